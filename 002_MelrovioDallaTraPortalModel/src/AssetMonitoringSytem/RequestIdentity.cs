@@ -1,0 +1,10 @@
+namespace Melrovio.DallaTra.Portal.Model.AssetMonitoringSytem
+{
+    /// <summary>
+    /// Request holding only an identity name.
+    /// </summary>
+    public class RequestIdentity
+    {
+        public string Name { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Melrovio.DallaTra.Portal.Model.AssetMonitoringSytem
+{
+    /// <summary>
+    /// Request holding only a user name.
+    /// </summary>
+    public class RequestUser
+    {
+        public string Name { get; set; }
+    }
+}

@@ -1,0 +1,30 @@
+using Melrovio.DallaTra.Configuration.ModelsConfig;
+using Melrovio.DallaTra.Portal.Model;
+using System.Data;
+
+namespace Melrovio.DallaTra.Service.ModelMapper
+{
+    public class DisciplineMapper
+    {
+        /// <summary>
+        /// Get a disciplina through the database line
+        /// </summary>
+        /// <param name="filterRow"></param>
+        /// <returns></returns>
+        public static Discipline RowToCause(DataRow filterRow, TableXML table)
+        {
+            return ObjectMapper.MapperTableToObject<Discipline>(filterRow, table);
+        }
+
+        /// <summary>
+        /// Get a database line through the disciplina object
+        /// </summary>
+        /// <param name="Discipline"></param>
+        /// <param name="newRow"></param>
+        /// <returns></returns>
+        public static DataRow CauseToRow(Discipline Discipline, TableXML table, DataRow newRow)
+        {
+            return ObjectMapper.MapperObjectToTable(Discipline, table, newRow);
+        }
+    }
+}

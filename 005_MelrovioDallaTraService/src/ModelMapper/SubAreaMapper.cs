@@ -1,0 +1,25 @@
+using System.Data;
+using Melrovio.DallaTra.Configuration.ModelsConfig;
+using Melrovio.DallaTra.Portal.Model.TableModel;
+
+namespace Melrovio.DallaTra.Service.ModelMapper
+{
+    public class SubAreaMapper
+    {
+        /// <summary>
+        /// Reads a SubArea from a table row, using the column layout given by the table definition.
+        /// </summary>
+        public static SubArea RowToArea(DataRow filterRow, TableXML table)
+        {
+            return ObjectMapper.MapperTableToObject<SubArea>(filterRow, table);
+        }
+
+        /// <summary>
+        /// Fills the supplied row from the sub area and returns that same row.
+        /// </summary>
+        public static DataRow AreaToRow(SubArea Discipline, TableXML table, DataRow newRow)
+        {
+            return ObjectMapper.MapperObjectToTable(Discipline, table, newRow);
+        }
+    }
+}

@@ -1,0 +1,212 @@
+using Melrovio.DallaTra.Configuration;
+using Melrovio.DallaTra.Configuration.ModelsConfig;
+using Melrovio.DallaTra.CustomException;
+using Melrovio.DallaTra.Log;
+using Melrovio.DallaTra.Portal.Model;
+using Melrovio.DallaTra.Service.Query;
+using Melrovio.DallaTra.Service.Service.Contracts.AFTable;
+using Melrovio.DallaTra.Service.Service.Contracts.Log;
+using Melrovio.DallaTra.Service.Service.Log;
+using Melrovio.DallaTra.Util;
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.Data;
+using System.Linq;
+using System.Linq.Expressions;
+using static Melrovio.DallaTra.Configuration.GlobalServiceConfig;
+using OSIsoft.AF;
+using Melrovio.DallaTra.Service.ModelMapper;
+
+namespace Melrovio.DallaTra.Service.Service
+{
+    /// <summary>
+    /// Service over the permission-identity table, which links a permission to a security identity
+    /// by name. Rows are soft-deleted through the Delete flag, and every read drops them.
+    /// </summary>
+    public class PermissionIdentityService : TableService, IPermissionIdentityService
+    {
+        private readonly string nameFileXML = "~/TabelasXML/SGP Hidrato - Permissão_Identidade.xml";
+        public override string GetTablePath()
+        {
+            return nameFileXML;
+        }
+
+        private DataTable GetFilterDataTable()
+        {
+            DataTable PermissionIdentityDataTable = GetDataTable();
+            return PermissionIdentityDataTable;
+        }
+
+        /// <summary>
+        /// Only rows not flagged as deleted, sorted by Name. The filter runs in memory after the
+        /// whole table has been loaded.
+        /// </summary>
+        public IEnumerable<PermissionIdentity> FindAll()
+        {
+            return this.GetAll<PermissionIdentity>()
+                .ToList()
+                .Where(x => x.Delete == false)
+                .OrderBy(x => x.Name);
+        }
+
+        /// <summary>
+        /// Looks only among non-deleted rows, so a soft-deleted link returns null here.
+        /// </summary>
+        public PermissionIdentity GetById(Guid idPermissionIdentity)
+        {
+            return FindAll()
+                .Where(x => x.ID.Equals(idPermissionIdentity))
+                .FirstOrDefault();
+        }
+
+        public IEnumerable<PermissionIdentity> GetByIdentityName(string identityName)
+        {
+            IEnumerable<PermissionIdentity> permissionIdentity = FindAll();
+
+            return permissionIdentity.Where(x => x.IdentityName.Equals(identityName) && x.Delete == false).ToList();
+        }
+
+        /// <summary>
+        /// Keeps links whose IdentityName equals the Name of any given identity, compared with
+        /// ordinal string equality. An empty list yields an empty result.
+        /// </summary>
+        public IEnumerable<PermissionIdentity> GetBySecList(IList<AFSecurityIdentity> aFSecurityIdentities)
+        {
+            return FindAll()
+                    .Where(x => aFSecurityIdentities.Any(z => z.Name == x.IdentityName))
+                    .Distinct().ToList().Where(x => x.Delete == false);
+        }
+
+        /// <summary>
+        /// Where never returns null, so the null branch never runs. No match gives null through
+        /// FirstOrDefault.
+        /// </summary>
+        public PermissionIdentity GetByName(string name)
+        {
+            var resultado =  FindAll().Where(x => x.Name.Equals(name) && x.Delete == false);
+            if (resultado == null)
+                return null;
+            return resultado
+                .FirstOrDefault();
+        }
+        public PermissionIdentity GetByNameAndDifferenceId(string name, Guid id)
+        {
+            return FindAll()
+                .Where(
+                x => x.Name.Equals(name) &&
+                x.ID != id &&
+                x.Delete == false)
+                .FirstOrDefault();
+        }
+
+        /// <summary>
+        /// A new ID is assigned before the checks. The duplicate rule is the pair PermissionId and
+        /// IdentityName, not Name. Name is only used in the message and must be non-null, or
+        /// ToString throws.
+        /// </summary>
+        public void Create(PermissionIdentity PermissionIdentity)
+        {
+            // Verificação de existência do PermissionIdentity
+            PermissionIdentity.ID = Guid.NewGuid();
+
+            if (FindAll().ToList().Any(
+                x => x.PermissionId == PermissionIdentity.PermissionId &&
+                x.IdentityName == PermissionIdentity.IdentityName)) {
+                throw new ExistingEntityByIdException(
+                    MessageException.ExistingEntityByNameAndTypeEquip(PermissionIdentity.Name.ToString(), "PermissionIdentity"));
+            }
+            
+            // The ID was just generated, so this only fires if a row already holds the same Guid.
+            if (this.GetById((Guid)PermissionIdentity.ID) != null)
+            {
+                throw new ExistingEntityByIdException(MessageException.ExistingEntityById(PermissionIdentity.Name.ToString(), "causa"));
+            }
+
+            DataTable PermissionIdentityDataTable = this.GetDataTable();
+
+            var PermissionIdentityRow = PermissionIdentityDataTable.NewRow();
+
+            SetFieldsPermissionIdentity(PermissionIdentityRow, PermissionIdentity);
+
+            PermissionIdentityDataTable.Rows.Add(PermissionIdentityRow);
+
+            // Gravar no AF
+            var afDatabase = this.GetDatabaseAF();
+            // Rows added to the DataTable reach the asset database only when it is checked in.
+            afDatabase.CheckIn();
+        }
+
+        /// <summary>
+        /// Excludes the row being edited from the pair check. ID must have a value, or .Value
+        /// throws.
+        /// </summary>
+        public void Edit(PermissionIdentity PermissionIdentity)
+        {
+            if (FindAll().ToList().Any(
+                x => x.ID != PermissionIdentity.ID.Value &&
+                x.PermissionId == PermissionIdentity.PermissionId &&
+                x.IdentityName == PermissionIdentity.IdentityName))
+            {
+                throw new ExistingEntityByIdException(
+                    MessageException.ExistingEntityByNameAndTypeEquip(PermissionIdentity.Name.ToString(), "PermissionIdentitye"));
+            }
+
+            DataTable PermissionIdentityDataTable = this.GetDataTable();
+            
+            // Finds the existing row for this entity, then overwrites its fields in place before
+            // check-in.
+            var PermissionIdentityRow = GetById(PermissionIdentityDataTable, PermissionIdentity, new PermissionIdentityService().GetTableXML());
+           PermissionIdentityMapper.PermissionIdentityToRow(PermissionIdentity, GetTableXML(), PermissionIdentityRow);
+            
+            // Gravar no AF
+            var afDatabase = this.GetDatabaseAF();
+            afDatabase.CheckIn();
+        }
+
+        /// <summary>
+        /// Throws if the ID is not found among non-deleted rows, because GetById returns null and
+        /// the flag is then set on null.
+        /// </summary>
+        public void Delete(Guid PermissionIdentityId)
+        {
+            DataTable PermissionIdentityDataTable = this.GetDataTable();
+            PermissionIdentity PermissionIdentity = this.GetById(PermissionIdentityId);
+
+            // The flag is written into the row first, but the row is then removed and
+            // AcceptChanges is called. This drops it from the table rather than leaving a flagged
+            // row, unlike the other services.
+            PermissionIdentity.Delete = true;
+            var PermissionIdentityRow = GetById(PermissionIdentityDataTable, PermissionIdentity, new PermissionIdentityService().GetTableXML());
+
+            PermissionIdentityMapper.PermissionIdentityToRow(PermissionIdentity, GetTableXML(), PermissionIdentityRow);
+            PermissionIdentityRow.Delete();
+            PermissionIdentityDataTable.AcceptChanges();
+            // Gravar no AF
+            var afDatabase = this.GetDatabaseAF();
+            afDatabase.CheckIn();
+        }
+
+        /// <summary>
+        /// Each match is deleted and checked in one by one. A failure partway leaves the earlier
+        /// links already removed.
+        /// </summary>
+        public void DeleteByIdentityName(string identityName)
+        {
+            var permissionIdentity = GetByIdentityName(identityName);
+            foreach (PermissionIdentity per in permissionIdentity)
+            {
+                if (per.ID.HasValue)
+                {
+                    Delete(per.ID.Value);
+                }
+            }
+        }
+
+        private void SetFieldsPermissionIdentity(DataRow PermissionIdentityRow, PermissionIdentity PermissionIdentity)
+        {
+            ModelsConfig.TableXML tablePermissionIdentityXML = new PermissionIdentityService().GetTableXML();
+            PermissionIdentityMapper.PermissionIdentityToRow(PermissionIdentity, tablePermissionIdentityXML, PermissionIdentityRow);
+        }
+    }
+}

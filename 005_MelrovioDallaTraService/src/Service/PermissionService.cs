@@ -1,0 +1,170 @@
+using Melrovio.DallaTra.Configuration;
+using Melrovio.DallaTra.Configuration.ModelsConfig;
+using Melrovio.DallaTra.CustomException;
+using Melrovio.DallaTra.Portal.Model;
+using Melrovio.DallaTra.Service.Query;
+using Melrovio.DallaTra.Service.Service.Contracts.AFTable;
+using Melrovio.DallaTra.Util;
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.Data;
+using System.Linq;
+using System.Linq.Expressions;
+using static Melrovio.DallaTra.Configuration.GlobalServiceConfig;
+using OSIsoft.AF;
+using Melrovio.DallaTra.Service.ModelMapper;
+
+namespace Melrovio.DallaTra.Service.Service
+{
+    /// <summary>
+    /// Service over the permission table. Deletion only sets the Delete flag, and the row stays in
+    /// the table.
+    /// </summary>
+    public class PermissionService : TableService, IPermissionService
+    {
+        private string nameFileXML = "~/TabelasXML/SGP Hidrato - Permissão.xml";
+        public override string GetTablePath()
+        {
+            return nameFileXML;
+        }
+
+        private DataTable GetFilterDataTable()
+        {
+            DataTable PermissionDataTable = GetDataTable();
+
+            return PermissionDataTable;
+        }
+
+        public IEnumerable<Permission> FindAll()
+        {
+            return this.GetAll<Permission>()
+                .ToList()
+                .Where(x => x.Delete == false)
+                .OrderBy(x => x.Name);
+        }
+
+        /// <summary>
+        /// Searches all rows, including soft-deleted ones, so a deleted permission can still be
+        /// fetched here and passed to Delete.
+        /// </summary>
+        public Permission GetById(Guid idPermission)
+        {
+            return this.GetAll<Permission>()
+                .ToList()
+                .Where(x => x.ID.Equals(idPermission))
+                .FirstOrDefault();
+        }
+
+        /// <summary>
+        /// Only non-deleted permissions attached to the given menu.
+        /// </summary>
+        public IEnumerable<Permission> GetByMenuId(Guid menuId)
+        {
+            return this.GetAll<Permission>().ToList().Where(x => x.MenuId.Equals(menuId) && x.Delete == false).ToList();
+        }
+
+        /// <summary>
+        /// Where never yields null, so only FirstOrDefault decides the null result.
+        /// </summary>
+        public Permission GetByName(string name)
+        {
+            var resultado = this.GetAll<Permission>()
+                .ToList()
+                .Where(x => x.Name.Equals(name) && x.Delete == false);
+            if (resultado == null)
+                return null;
+            return resultado
+                .FirstOrDefault();
+        }
+        public Permission GetByNameAndDifferenceId(string name, Guid id)
+        {
+            return this.GetAll<Permission>()
+                .ToList()
+                .Where(
+                x => x.Name.Equals(name) &&
+                x.ID != id &&
+                x.Delete == false)
+                .FirstOrDefault();
+        }
+
+        /// <summary>
+        /// A duplicate is the same Name under the same MenuId. The same name under another menu is
+        /// allowed.
+        /// </summary>
+        public void Create(Permission Permission)
+        {
+            // Verificação de existência do Permission
+            Permission.ID = Guid.NewGuid();
+
+            if (FindAll().ToList().Any(x => x.Name == Permission.Name && x.MenuId == Permission.MenuId))
+            {
+                throw new ExistingEntityByIdException(MessageException.ExistingEntityByNameAndTypeEquip(Permission.Name.ToString(), "Permissão"));
+            }
+
+            // Checks the freshly generated Guid against every row, deleted ones included.
+            if (this.GetById((Guid)Permission.ID) != null)
+            {
+                throw new ExistingEntityByIdException(MessageException.ExistingEntityById(Permission.Name.ToString(), "Permissão"));
+            }
+
+            DataTable PermissionDataTable = this.GetDataTable();
+
+            var PermissionRow = PermissionDataTable.NewRow();
+
+            SetFieldsPermission(PermissionRow, Permission);
+
+            PermissionDataTable.Rows.Add(PermissionRow);
+
+            // Gravar no AF
+            var afDatabase = this.GetDatabaseAF();
+            afDatabase.CheckIn();
+        }
+
+        public void Edit(Permission Permission)
+        {
+            // Applies the same Name plus MenuId rule while ignoring this permission's own row. ID
+            // must be set.
+            if (FindAll().ToList().Any(x => x.ID != Permission.ID.Value && x.Name == Permission.Name && x.MenuId == Permission.MenuId)) {
+                throw new ExistingEntityByIdException(MessageException.ExistingEntityByNameAndTypeEquip(Permission.Name.ToString(), "Permissão"));
+            }
+
+            DataTable PermissionDataTable = this.GetDataTable();
+            
+            var PermissionRow = GetById(PermissionDataTable, Permission, new PermissionService().GetTableXML());
+
+            PermissionMapper.PermissionToRow(Permission, GetTableXML(), PermissionRow);
+                        
+            // Gravar no AF
+            var afDatabase = this.GetDatabaseAF();
+            afDatabase.CheckIn();
+        }
+
+        /// <summary>
+        /// Soft delete: it sets the flag and rewrites the row, so the row stays and FindAll hides
+        /// it. An unknown ID makes GetById return null and throws.
+        /// </summary>
+        public void Delete(Guid PermissionId)
+        {
+            DataTable PermissionDataTable = this.GetDataTable();
+            Permission Permission = this.GetById(PermissionId);
+
+            Permission.Delete = true;
+
+            var PermissionRow = GetById(PermissionDataTable, Permission, new PermissionService().GetTableXML());
+
+            PermissionMapper.PermissionToRow(Permission, GetTableXML(), PermissionRow);
+
+            // Gravar no AF
+            var afDatabase = this.GetDatabaseAF();
+            afDatabase.CheckIn();
+        }
+        
+        private void SetFieldsPermission(DataRow PermissionRow, Permission Permission)
+        {
+           
+            ModelsConfig.TableXML tablePermissionXML = new PermissionService().GetTableXML();
+            PermissionMapper.PermissionToRow(Permission, tablePermissionXML, PermissionRow);
+        }
+    }
+}

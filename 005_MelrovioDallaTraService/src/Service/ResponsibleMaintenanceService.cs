@@ -1,0 +1,142 @@
+using Melrovio.DallaTra.Configuration.ModelsConfig;
+using Melrovio.DallaTra.CustomException;
+using Melrovio.DallaTra.Portal.Model;
+using Melrovio.DallaTra.Portal.Model.TableModel;
+using Melrovio.DallaTra.Service.ModelMapper;
+using Melrovio.DallaTra.Service.Service.Contracts.AFTable;
+using Melrovio.DallaTra.Util;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+
+namespace Melrovio.DallaTra.Service.Service
+{
+    /// <summary>
+    /// Service for the maintenance-responsible list; same rules as the process list, stored in its
+    /// own XML-described table.
+    /// </summary>
+    public class ResponsibleMaintenanceService : TableService, IResponsibleMaintenanceService
+    {
+        private readonly string nameFileXML = "~/TabelasXML/SGP Hidrato - Responsáveis Manutenção.xml";
+
+        public override string GetTablePath()
+        {
+            return nameFileXML;
+        }
+        public IEnumerable<ResponsibleMaintenance> FindAll()
+        {
+            // Soft-deleted rows are filtered out here, so lookups, duplicate checks and listings
+            // only see active entries, ordered by name.
+            return GetAll<ResponsibleMaintenance>().ToList().Where(x => x.Delete == false).OrderBy(x => x.Name);
+        }
+        public ResponsibleMaintenance GetById(Guid idResponsibleMaintenance)
+        {
+            // Returns null when the ID is unknown or belongs to a soft-deleted entry.
+            var data = FindAll()
+                .Where(x => x.ID.Equals(idResponsibleMaintenance))?.FirstOrDefault();
+
+            return data;
+        }
+
+        public ResponsibleMaintenance GetByName(string name)
+        {
+            var data = FindAll()
+                .Where(x => x.Name.Equals(name) && x.Delete == false)?.FirstOrDefault();
+
+            return data;
+        }
+        public ResponsibleMaintenance GetByNameAndDifferenceId(string name, Guid id)
+        {
+            // Finds an active entry with the same exact name but a different ID; this is the
+            // duplicate test an edit needs.
+            var data = FindAll()
+                .Where(x => x.Name.Equals(name) && x.ID != id && x.Delete == false)?.FirstOrDefault();
+
+            return data;
+        }
+
+        public IEnumerable<ResponsibleMaintenance> GetByRequest(SearchEvent request, out int totalRecords, out int filterRecords)
+        {
+            // The request is not applied as a filter, so totalRecords and filterRecords both hold
+            // the active-entry count.
+            return GetRowsByRequest(request, out totalRecords, out filterRecords).Distinct().ToList();
+        }
+        private IEnumerable<ResponsibleMaintenance> GetRowsByRequest(SearchEvent request, out int totalRecords, out int filterRecords)
+        {
+            GetDataTable();
+            List<ResponsibleMaintenance> materials = FindAll().ToList();
+
+            totalRecords = materials.Count();
+            filterRecords = materials.Count();
+
+            return materials.OrderBy(x => x.Name);
+        }
+
+        public void Create(ResponsibleMaintenance responsibleMaintenance)
+        {
+            // Any caller-supplied ID is overwritten by a new GUID before validation.
+            responsibleMaintenance.ID = Guid.NewGuid();
+
+            var data = FindAll().ToList();
+            // Duplicate names are checked only among active entries; a name freed by a soft delete
+            // can be used again.
+            if (data.Any(x => x.Name == responsibleMaintenance.Name))
+            {
+                throw new ExistingEntityByIdException(MessageException.ExistingEntityByNameAndTypeEquip(responsibleMaintenance.Name.ToString(), "ação"));
+            }
+
+            // The new GUID is checked against active entries before the row is added.
+            var cause = GetById(responsibleMaintenance.ID.Value);
+            if (cause != null)
+            {
+                throw new ExistingEntityByIdException(MessageException.ExistingEntityById(responsibleMaintenance.Name.ToString(), "ação"));
+
+            }
+
+            DataTable dataTable = GetDataTable();
+            DataRow NewRow = dataTable.NewRow();
+            SetFieldsResponsibleMaintenance(NewRow, responsibleMaintenance);
+            dataTable.Rows.Add(NewRow);
+            // CheckIn commits the new row to the AF database.
+            GetDatabaseAF().CheckIn();
+
+        }
+
+        public void Edit(ResponsibleMaintenance responsibleMaintenance)
+        {
+            var data = FindAll().ToList();
+            // ID must not be null here; an entry keeping its own name passes, while taking another
+            // active entry's name throws.
+            if (data.Any(x => x.ID != responsibleMaintenance.ID.Value && x.Name == responsibleMaintenance.Name))
+            {
+                throw new ExistingEntityByIdException(MessageException.ExistingEntityByNameAndTypeEquip(responsibleMaintenance.Name.ToString(), "ação"));
+            }
+
+            DataTable dataTable = GetDataTable();
+            DataRow dataRow = GetById(dataTable, responsibleMaintenance, GetTableXML());
+            ResponsibleMaintenanceMapper.ResponsibleMaintenanceToRow(responsibleMaintenance , GetTableXML(), dataRow);
+            GetDatabaseAF().CheckIn();
+        }
+
+        public void Delete(Guid responsibleMaintenanceId)
+        {
+            DataTable dataTable = GetDataTable();
+            // A null result for an unknown or deleted ID makes the next line throw
+            // NullReferenceException.
+            ResponsibleMaintenance   causeBusiness = GetById(responsibleMaintenanceId);
+            causeBusiness.Delete = true;
+            // The row is located by ID and rewritten with Delete set to true rather than removed
+            // from the table.
+            DataRow dataRow = GetById(dataTable, causeBusiness, GetTableXML());
+            ResponsibleMaintenanceMapper.ResponsibleMaintenanceToRow(causeBusiness, GetTableXML(), dataRow);
+            GetDatabaseAF().CheckIn();
+        }
+
+        private void SetFieldsResponsibleMaintenance(DataRow causeRow, ResponsibleMaintenance responsibleMaintenance)
+        {
+            TableXML tableXML = GetTableXML();
+             ResponsibleMaintenanceMapper.ResponsibleMaintenanceToRow(responsibleMaintenance, tableXML, causeRow);
+        }
+    }
+}

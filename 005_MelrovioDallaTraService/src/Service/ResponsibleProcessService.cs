@@ -1,0 +1,144 @@
+using Melrovio.DallaTra.Configuration.ModelsConfig;
+using Melrovio.DallaTra.CustomException;
+using Melrovio.DallaTra.Portal.Model;
+using Melrovio.DallaTra.Portal.Model.TableModel;
+using Melrovio.DallaTra.Service.ModelMapper;
+using Melrovio.DallaTra.Service.Service.Contracts.AFTable;
+using Melrovio.DallaTra.Util;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+
+namespace Melrovio.DallaTra.Service.Service
+{
+    /// <summary>
+    /// Service for the process-responsible list; rows live in the table described by the XML file
+    /// below, and deletion only sets the Delete flag.
+    /// </summary>
+    public class ResponsibleProcessService : TableService, IResponsibleProcessService
+    {
+        private readonly string nameFileXML = "~/TabelasXML/SGP Hidrato - Responsáveis Processo.xml";
+
+        public override string GetTablePath()
+        {
+            return nameFileXML;
+        }
+
+        public IEnumerable<ResponsibleProcess> FindAll()
+        {
+            // Soft-deleted rows are dropped here, so every lookup built on FindAll ignores them
+            // and results come back ordered by name.
+            return GetAll<ResponsibleProcess>().ToList().Where(x => x.Delete == false).OrderBy(x => x.Name);
+        }
+        public ResponsibleProcess GetById(Guid idResponsibleProcess)
+        {
+            // Returns null when no active entry has this ID, including a soft-deleted one.
+            var data = FindAll()
+                .Where(x => x.ID.Equals(idResponsibleProcess))?.FirstOrDefault();
+
+            return data;
+        }
+
+        public ResponsibleProcess GetByName(string name)
+        {
+            var data = FindAll()
+                .Where(x => x.Name.Equals(name) && x.Delete == false)?.FirstOrDefault();
+
+            return data;
+        }
+        public ResponsibleProcess GetByNameAndDifferenceId(string name, Guid id)
+        {
+            // Used for edits: finds another active entry already holding this name, skipping the
+            // entry being edited.
+            var data = FindAll()
+                .Where(x => x.Name.Equals(name) && x.ID != id && x.Delete == false)?.FirstOrDefault();
+
+            return data;
+        }
+
+        public IEnumerable<ResponsibleProcess> GetByRequest(SearchEvent request, out int totalRecords, out int filterRecords)
+        {
+            // The request argument does not narrow the result; both counts equal the number of
+            // active entries.
+            return GetRowsByRequest(request, out totalRecords, out filterRecords).Distinct().ToList();
+        }
+        private IEnumerable<ResponsibleProcess> GetRowsByRequest(SearchEvent request, out int totalRecords, out int filterRecords)
+        {
+            GetDataTable();
+            List<ResponsibleProcess> materials = FindAll().ToList();
+
+            totalRecords = materials.Count();
+            filterRecords = materials.Count();
+
+            return materials.OrderBy(x => x.Name);
+        }
+
+        public void Create(ResponsibleProcess responsibleMaintenance)
+        {
+            // The ID is set before the checks, so any ID the caller passed in is replaced.
+            responsibleMaintenance.ID = Guid.NewGuid();
+
+            var data = FindAll().ToList();
+            // Names are compared only against active entries, so a soft-deleted entry's name can
+            // be reused.
+            if (data.Any(x => x.Name == responsibleMaintenance.Name))
+            {
+                throw new ExistingEntityByIdException(MessageException.ExistingEntityByNameAndTypeEquip(responsibleMaintenance.Name.ToString(), "ação"));
+            }
+
+            // A freshly generated GUID is looked up against active entries before the row is
+            // written.
+            var cause = GetById(responsibleMaintenance.ID.Value);
+            if (cause != null)
+            {
+                throw new ExistingEntityByIdException(MessageException.ExistingEntityById(responsibleMaintenance.Name.ToString(), "ação"));
+
+            }
+
+            DataTable dataTable = GetDataTable();
+            DataRow NewRow = dataTable.NewRow();
+            SetFieldsResponsibleProcess(NewRow, responsibleMaintenance);
+            dataTable.Rows.Add(NewRow);
+            // CheckIn commits the added row to the AF database; until then the change stays local.
+            GetDatabaseAF().CheckIn();
+
+        }
+
+        public void Edit(ResponsibleProcess responsibleMaintenance)
+        {
+            var data = FindAll().ToList();
+            // ID must have a value or .Value throws; the entry may keep its own name but not take
+            // another active entry's name.
+            if (data.Any(x => x.ID != responsibleMaintenance.ID.Value && x.Name == responsibleMaintenance.Name))
+            {
+                throw new ExistingEntityByIdException(MessageException.ExistingEntityByNameAndTypeEquip(responsibleMaintenance.Name.ToString(), "ação"));
+            }
+
+            DataTable dataTable = GetDataTable();
+            DataRow dataRow = GetById(dataTable, responsibleMaintenance, GetTableXML());
+            ResponsibleProcessMapper.ResponsibleProcessToRow(responsibleMaintenance, GetTableXML(), dataRow);
+            GetDatabaseAF().CheckIn();
+        }
+
+        public void Delete(Guid responsibleMaintenanceId)
+        {
+            DataTable dataTable = GetDataTable();
+            // GetById returns null for a missing or already deleted ID, and the next line then
+            // throws NullReferenceException.
+            ResponsibleProcess causeBusiness = GetById(responsibleMaintenanceId);
+            causeBusiness.Delete = true;
+            // The row is found from the entity's ID and rewritten with Delete set, so the row
+            // stays in the table.
+            DataRow dataRow = GetById(dataTable, causeBusiness, GetTableXML());
+            ResponsibleProcessMapper.ResponsibleProcessToRow(causeBusiness, GetTableXML(), dataRow);
+            GetDatabaseAF().CheckIn();
+        }
+
+        private void SetFieldsResponsibleProcess(DataRow causeRow, ResponsibleProcess responsibleMaintenance)
+        {
+            TableXML tableXML = GetTableXML();
+            ResponsibleProcessMapper.ResponsibleProcessToRow(responsibleMaintenance, tableXML, causeRow);
+        }
+    }
+}

@@ -1,0 +1,74 @@
+using Melrovio.DallaTra.Configuration;
+using Melrovio.DallaTra.Portal.Model;
+using OSIsoft.AF.Asset;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Melrovio.DallaTra.Service.Service
+{
+    /// <summary>
+    /// Service layer to the table TypeEquipment
+    /// </summary>
+    public class TypeEquipmentService : BaseService
+    {
+        /// <summary>
+        /// Find all objects in the database
+        /// </summary>
+        /// <returns></returns>
+        public IEnumerable<TypeEquipment> FindAll()
+        {
+            return GetAll().ToList().Where(x => !x.Delete).OrderBy(x => x.Name);
+        }
+
+        /// <summary>
+        /// Find object by id
+        /// </summary>
+        /// <param name="idTypeEquipment">Id of the TypeEquipment</param>
+        /// <returns></returns>
+        public TypeEquipment GetById(Guid idTypeEquipment)
+        {
+            return GetAll().ToList().Where(x => x.ID.Equals(idTypeEquipment)).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// Find object by its name
+        /// </summary>
+        /// <param name="name">Name of the TypeEquipment</param>
+        /// <returns></returns>
+        public TypeEquipment GetByName(string name)
+        {
+            return GetAll().ToList().Where(x => x.Name.Equals(name) && !x.Delete).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// Get all the equipment types
+        /// </summary>
+        /// <returns></returns>
+        private List<TypeEquipment> GetAll()
+        {
+            var appSettingElementDisc = AFConfig.Config.GetAppSetting("CategoryElementTypeEquipment");
+
+            var discp = new List<TypeEquipment>();
+
+            var elementTemplates = (GetDatabaseAF()?.ElementTemplates);
+            if (elementTemplates != null && elementTemplates.Any())
+            {
+                foreach (AFElementTemplate template in elementTemplates)
+                {
+                    if (template.CategoriesString.Contains(appSettingElementDisc))
+                    {
+                        var e = new TypeEquipment()
+                        {
+                            ID = template.ID,
+                            Name = template.Name,
+                            Delete = false
+                        };
+                        discp.Add(e);
+                    }
+                }
+            }
+            return discp;
+        }
+    }
+}

@@ -1,0 +1,54 @@
+using System;
+using System.Collections.Generic;
+using System.Web.Http;
+using Melrovio.DallaTra.AttributeAuthorizes;
+using Melrovio.DallaTra.Configuration;
+using Melrovio.DallaTra.Portal.Model;
+using Melrovio.DallaTra.Service;
+using Melrovio.DallaTra.Log.core.log;
+
+namespace Melrovio.DallaTra.Portal.Controllers
+{
+    [EventFrameAuthorize]
+    public class TemplateController : ApiController
+    {        
+        public TemplateController()
+        {
+            Console.WriteLine("teste");
+        }
+
+
+        [HttpGet]
+        [ActionName("listInsert")]
+        public IEnumerable<TemplateAF> listInsert()
+        {
+            IEnumerable<TemplateAF> templatesAF = new TemplateService().GetEventFrameTemplatesForInsert();
+            return templatesAF;
+        }
+
+        [HttpGet]
+        [ActionName("list")]
+        public IEnumerable<TemplateAF> list()
+        {
+            IEnumerable<TemplateAF> templatesAF = new TemplateService().GetEventFrameTemplates();
+            return templatesAF;
+        }
+
+        [HttpGet]
+        [ActionName("getByBaseTemplate")]
+        public IHttpActionResult getByBaseTemplate()
+        {
+            try
+            {
+                string baseTemplate = AFConfig.Config.GetAppSetting("BaseTemplate");
+                List<string> templates = new TemplateService().GetByBaseTemplate(baseTemplate);
+                return Json(templates);
+            }
+            catch (Exception ex)
+            {
+                FWLog.DoLog(LogLevel.Error, ex.Message);
+                return BadRequest("Exceção inesperada.");
+            }
+        }
+    }
+}
