@@ -1,5 +1,4 @@
 using System.ComponentModel.DataAnnotations;
-using Melrovio.DallaTra.Enum;
 
 namespace Melrovio.DallaTra.Portal.Model
 {

@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Text.RegularExpressions;
+using AFConfig = Melrovio.DallaTra.Configuration.AFConfig;
 
 namespace Melrovio.DallaTra.Portal.Model
 {
@@ -38,10 +39,12 @@ namespace Melrovio.DallaTra.Portal.Model
         public DataTable OptionsTable { get; set; }
         public object Value { get; set; }
         public object ValueReference { get; set; }
-        public Enums.TypeAttribute TypeAttribute { get; set; }
+        public Enum.Enums.TypeAttribute TypeAttribute { get; set; }
         public bool IsHidden { get; set; }
         public int Order { get; set; }
         public Guid EventFrameId { get; set; }
+        public DateTime StartTime { get; set; }
+        public DateTime OffSet { get; set; }
 
         public AttributeAF() { }
 
@@ -115,18 +118,18 @@ namespace Melrovio.DallaTra.Portal.Model
         /// </summary>
         public void SetTypeAttribute()
         {
-            TypeAttribute = Enums.TypeAttribute.Value;
+            TypeAttribute = Enum.Enums.TypeAttribute.Value;
             if (CategoriesString.Contains(AFConfig.Config.GetAppSetting("CategoryAttributeElementReference")))
             {
-                TypeAttribute = Enums.TypeAttribute.Reference;
+                TypeAttribute = Enum.Enums.TypeAttribute.Reference;
             }
             if (IsTableLookup)
             {
-                TypeAttribute = Enums.TypeAttribute.TabelaLookup;
+                TypeAttribute = Enum.Enums.TypeAttribute.TabelaLookup;
             }
             if (Name == AFConfig.Config.GetAppSetting("AttributeNameSystemBalance"))
             {
-                TypeAttribute = Enums.TypeAttribute.Reference;
+                TypeAttribute = Enum.Enums.TypeAttribute.Reference;
             }
         }
 

@@ -12,6 +12,7 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Data;
 using System.Linq;
+using AFConfig = Melrovio.DallaTra.Configuration.AFConfig;
 
 namespace Melrovio.DallaTra.Portal.Model
 {
@@ -72,7 +73,7 @@ namespace Melrovio.DallaTra.Portal.Model
                 }
             }
         }
-        public Enums.EnumStatusEvent StatusEvent { get; set; }
+        public Enum.Enums.EnumStatusEvent StatusEvent { get; set; }
         public IList<AFAnnotation> Annotations { get; set; }
         public AFValues Values { get; set; }
         public bool Maintenance { get; set; }
@@ -118,7 +119,7 @@ namespace Melrovio.DallaTra.Portal.Model
                             prop.ValueReference = GetValuesFromAttributeReference(value.Attributes);
                         }
                     }
-                    else if (prop.TypeAttribute == Enums.TypeAttribute.TabelaLookup)
+                    else if (prop.TypeAttribute == Enum.Enums.TypeAttribute.TabelaLookup)
                     {
                         prop.ValueReference = prop.Value;
                     }
@@ -172,7 +173,7 @@ namespace Melrovio.DallaTra.Portal.Model
                             prop.ValueReference = prop.Value;
                         }
                     }
-                    else if (prop.TypeAttribute == Enums.TypeAttribute.Reference)
+                    else if (prop.TypeAttribute == Enum.Enums.TypeAttribute.Reference)
                     {
                         prop.ValueReference = prop.Value;
                     }
@@ -265,20 +266,20 @@ namespace Melrovio.DallaTra.Portal.Model
                     AFValue value = statusAttribute.GetValue();
                     if (value.ToString() == "")
                     {
-                        StatusEvent = Enums.EnumStatusEvent.Nothing;
+                        StatusEvent = Enum.Enums.EnumStatusEvent.Nothing;
                     }
                     else
                     {
                         // The integer is cast straight to the enum, so numbers outside the defined
                         // members are kept as they are.
-                        StatusEvent = (Enums.EnumStatusEvent)value.ValueAsInt32();
+                        StatusEvent = (Enum.Enums.EnumStatusEvent)value.ValueAsInt32();
                     }
 
                 }
             }
             catch(Exception ex)
             {
-                StatusEvent = Enums.EnumStatusEvent.Nothing;
+                StatusEvent = Enum.Enums.EnumStatusEvent.Nothing;
                 Log.core.log.FWLog.DoLog("Erro ao recuperar o status do Evento:\n" + ex.Message + "\n" + ex.StackTrace);
             }
             

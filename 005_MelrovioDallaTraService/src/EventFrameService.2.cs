@@ -17,6 +17,7 @@ using System.Data;
 using OSIsoft.AF.PI;
 using Melrovio.DallaTra.Log;
 using OSIsoft.AF.Asset;
+using AFConfig = Melrovio.DallaTra.Configuration.AFConfig;
 
 namespace Melrovio.DallaTra.Service
 {

@@ -15,6 +15,8 @@ using OSIsoft.AF.Time;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using AFConfig = Melrovio.DallaTra.Configuration.AFConfig;
+using FileConfig = Melrovio.DallaTra.Configuration.FileConfig;
 
 namespace Melrovio.DallaTra.Service
 {

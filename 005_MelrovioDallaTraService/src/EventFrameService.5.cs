@@ -6,7 +6,6 @@ using Melrovio.DallaTra.CustomException;
 using Melrovio.DallaTra.Factory;
 using Melrovio.DallaTra.Log;
 using Melrovio.DallaTra.Portal.Application.Service;
-using Melrovio.DallaTra.Portal.Enum;
 using Melrovio.DallaTra.Portal.Model;
 using Melrovio.DallaTra.Portal.Model.DTO;
 using Melrovio.DallaTra.Service.Service.Contracts;
@@ -23,6 +22,8 @@ using OSIsoft.AF.Data;
 using Melrovio.DallaTra.Service.Service;
 using Melrovio.DallaTra.Configuration;
 using Melrovio.DallaTra.Service.Infraestructure;
+using AFConfig = Melrovio.DallaTra.Configuration.AFConfig;
+using FileConfig = Melrovio.DallaTra.Configuration.FileConfig;
 
 namespace Melrovio.DallaTra.Service
 {

@@ -13,6 +13,7 @@ using Melrovio.DallaTra.Portal.Application.Service;
 using Melrovio.DallaTra.Service.Service.Contracts.AFGeneral;
 using Melrovio.DallaTra.Portal.Model.EntityModel;
 using Melrovio.DallaTra.Portal.Model;
+using AFConfig = Melrovio.DallaTra.Configuration.AFConfig;
 
 namespace Melrovio.DallaTra.Service
 {

@@ -1,10 +1,8 @@
 using Melrovio.DallaTra.Configuration.AFConfig;
-using Melrovio.DallaTra.Enum;
 using Melrovio.DallaTra.Portal.Application.Service;
 using Melrovio.DallaTra.Portal.Model;
 using Melrovio.DallaTra.Portal.Model.EntityModel;
 using Melrovio.DallaTra.Portal.Model.TableModel;
-using Melrovio.DallaTra.Log.Log.Contracts;
 using OSIsoft.AF.Asset;
 using OSIsoft.AF.EventFrame;
 using OSIsoft.AF.Search;
@@ -14,12 +12,11 @@ using System.Collections.Generic;
 using System.Linq;
 using Melrovio.DallaTra.Service.Service.Contracts.AFGeneral;
 using Melrovio.DallaTra.Service.Service.Contracts.AFTable;
-using Melrovio.DallaTra.Service.DataAccess.AFGeneral;
 using Melrovio.DallaTra.Service.Service;
-using Melrovio.DallaTra.Service.DataAccess.AFTable;
 using Melrovio.DallaTra.Util;
 using Melrovio.DallaTra.CustomException;
 using EnumStatusEvent = Melrovio.DallaTra.Enum.Enums.EnumStatusEvent;
+using AFConfig = Melrovio.DallaTra.Configuration.AFConfig;
 
 namespace Melrovio.DallaTra.Service
 {

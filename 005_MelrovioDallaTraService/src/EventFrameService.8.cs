@@ -11,7 +11,7 @@ using OSIsoft.AF.Asset;
 using OSIsoft.AF.EventFrame;
 using OSIsoft.AF.Search;
 using OSIsoft.AF.Time;
-using static Melrovio.DallaTra.Configuration.AFConfig;
+using Melrovio.DallaTra.Configuration.AFConfig;
 
 namespace Melrovio.DallaTra.Service
 {

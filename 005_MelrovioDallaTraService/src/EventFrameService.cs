@@ -22,10 +22,11 @@ using System.Threading.Tasks;
 using System.Web;
 using System.Xml.Linq;
 using Melrovio.DallaTra.Log.core.log;
+using AFConfig = Melrovio.DallaTra.Configuration.AFConfig;
 
 namespace Melrovio.DallaTra.Service
 {
-    public class EventFrameService : BaseService, IEventFrameService
+    public partial class EventFrameService : BaseService, IEventFrameService
     {
         private readonly IAttributeService _attributeService;
 

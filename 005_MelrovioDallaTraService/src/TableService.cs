@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using static Melrovio.DallaTra.Configuration.AFConfig;
+using Melrovio.DallaTra.Configuration.AFConfig;
 using static Melrovio.DallaTra.Service.ModelMapper.ObjectMapper;
 using OSIsoft.AF.Asset;
 using OSIsoft.AF;

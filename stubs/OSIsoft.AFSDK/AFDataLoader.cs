@@ -27,7 +27,7 @@ namespace OSIsoft.AF
     /// and &lt;Annotation creator&gt;text&lt;/Annotation&gt;, and &lt;Analysis name categories/&gt;.
     /// &lt;Right identity rights="Read,Write"/&gt; inside a Database, ElementTemplate, Table or Element grants
     /// rights on it. Names in "categories" are separated by ';'; types are .NET names without "System.";
-    /// times are read as in AF ("2023-04-02T08:00:00" is local time).
+    /// start and end are AF time strings ("2023-04-02T08:00:00" in local time, or "t-2d+8h"; no end is an open frame).
     /// </summary>
     internal static class AFDataLoader
     {
@@ -177,8 +177,8 @@ namespace OSIsoft.AF
                 ?? throw new InvalidDataException($"Unknown template {(string)x.Attribute("template")}");
             var ef = new AFEventFrame(db, (string)x.Attribute("name"), template) { IsLocked = (bool?)x.Attribute("locked") ?? false };
             if (x.Attribute("id") != null) ef.ID = (Guid)x.Attribute("id");
-            ef.SetStartTime(Local((string)x.Attribute("start")));
-            ef.SetEndTime(x.Attribute("end") == null ? null : (object)Local((string)x.Attribute("end")));
+            ef.SetStartTime(new AFTime((string)x.Attribute("start")));
+            ef.SetEndTime(x.Attribute("end") == null ? null : (object)new AFTime((string)x.Attribute("end")));
             var element = (string)x.Attribute("element");
             if (element != null) ef.PrimaryReferencedElement = db.AllElements().FirstOrDefault(e => e.GetPath().EndsWith(@"\" + element, StringComparison.OrdinalIgnoreCase));
             foreach (var v in x.Elements("Value"))
@@ -188,7 +188,5 @@ namespace OSIsoft.AF
                 new Data.AFAnnotation(ef) { Value = a.Value, Creator = (string)a.Attribute("creator") }.Save();
             ef.CheckIn();
         }
-
-        private static DateTime Local(string text) => DateTime.SpecifyKind(DateTime.Parse(text, CultureInfo.InvariantCulture), DateTimeKind.Local);
     }
 }

@@ -1,4 +1,3 @@
-using Melrovio.ElvoVio.Configuration;
 
 namespace Melrovio.DallaTra.Portal.Model.TableModel
 {

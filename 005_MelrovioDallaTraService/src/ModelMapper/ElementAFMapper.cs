@@ -4,6 +4,7 @@ using OSIsoft.AF;
 using OSIsoft.AF.Asset;
 using System;
 using System.Linq;
+using AFConfig = Melrovio.DallaTra.Configuration.AFConfig;
 
 namespace Melrovio.DallaTra.Service.ModelMapper
 {
@@ -15,7 +16,7 @@ namespace Melrovio.DallaTra.Service.ModelMapper
         /// <param name="afElement"></param>
         /// <param name="loadAttributes"></param>
         /// <returns></returns>
-        public static ElementAF AFElementToElementAF(AFElement afElement, bool loadAttributes = true)
+        public static ElementAF AFElementToElementAF(this AFElement afElement, bool loadAttributes = true)
         {
             if (afElement != null)
             {

@@ -1,6 +1,4 @@
-using Melrovio.DallaTra.Log.ILogger;
 using Melrovio.DallaTra.Portal.Model.AssetMonitoringSytem;
-using Melrovio.DallaTra.Util.Extension;
 using OSIsoft.AF;
 using OSIsoft.AF.Data;
 using OSIsoft.AF.EventFrame;

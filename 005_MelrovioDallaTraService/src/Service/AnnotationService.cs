@@ -1,13 +1,11 @@
 using System.Web;
 using Melrovio.DallaTra.Configuration.ModelsConfig;
-using Melrovio.DallaTra.CustomException;
 using Melrovio.DallaTra.Factory;
 using Melrovio.DallaTra.Portal.Model;
 using Melrovio.DallaTra.Portal.Model.TableModel;
 using Melrovio.DallaTra.Service.ModelMapper;
 using Melrovio.DallaTra.Service.Service.Contracts.AFGeneral;
 using Melrovio.DallaTra.Util;
-using Melrovio.HydroPorto.Enum;
 using OSIsoft.AF;
 using OSIsoft.AF.Asset;
 using OSIsoft.AF.Data;

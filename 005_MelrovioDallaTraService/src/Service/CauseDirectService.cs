@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Xml.Serialization;
+using ModelsConfig = Melrovio.DallaTra.Configuration.ModelsConfig;
 
 namespace Melrovio.DallaTra.Service.Service
 {

@@ -2,7 +2,6 @@ using Melrovio.DallaTra.Configuration;
 using Melrovio.DallaTra.Configuration.ModelsConfig;
 using Melrovio.DallaTra.CustomException;
 using Melrovio.DallaTra.Portal.Model;
-using Melrovio.DallaTra.Service.Query;
 using Melrovio.DallaTra.Service.Service.Contracts.AFTable;
 using Melrovio.DallaTra.Util;
 using System;
@@ -11,14 +10,10 @@ using System.Configuration;
 using System.Data;
 using System.Linq;
 using System.Linq.Expressions;
-using static Melrovio.DallaTra.Configuration.GlobalServiceConfig;
 using OSIsoft.AF;
 using Melrovio.DallaTra.Service.ModelMapper;
-using Melrovio.DallaTra.Configuration.ModelsConfig.Util;
-using Melrovio.DallaTra.Service.Service.Util;
-using Melrovio.DallaTra.Service.Service.Log;
-using Melrovio.DallaTra.Service.Service.Contracts.Log;
-using Melrovio.HydroPortal.BLL.ModelsConfig.Util;
+using AFConfig = Melrovio.DallaTra.Configuration.AFConfig;
+using ModelsConfig = Melrovio.DallaTra.Configuration.ModelsConfig;
 
 namespace Melrovio.DallaTra.Service.Service
 {

@@ -6,13 +6,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web.UI;
 using Melrovio.DallaTra.Service.ModelMapper;
-using Melrovio.HydroPorto.Enum.Tables;
 using Melrovio.DallaTra.Service.Service;
 using Melrovio.DallaTra.Service.Service.Contracts.AFTable;
-using static Melrovio.DallaTra.Service.Service.TableService;
 using System.Data;
 using Melrovio.DallaTra.Portal.Model.TableModel;
-using Melrovio.DallaTra.CustomException;
 
 namespace Melrovio.DallaTra.Service.Service
 {

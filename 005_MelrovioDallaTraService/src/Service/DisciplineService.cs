@@ -1,6 +1,5 @@
 using Melrovio.DallaTra.CustomException;
 using Melrovio.DallaTra.Portal.Model;
-using Melrovio.DallaTra.Service.Model.QueryFilter;
 using Melrovio.DallaTra.Service.ModelMapper;
 using Melrovio.DallaTra.Service.Service.Contracts.AFTable;
 using Melrovio.DallaTra.Util;

@@ -2,7 +2,6 @@ using Melrovio.DallaTra.Configuration;
 using Melrovio.DallaTra.Portal.Model.AssetMonitoringSytem;
 using Melrovio.DallaTra.Portal.Model.RequestModel;
 using Melrovio.DallaTra.Portal.Model.TableModel;
-using Melrovio.DallaTra.Service.Factory;
 using Melrovio.DallaTra.Service.ModelMapper;
 using Melrovio.DallaTra.Service.Service.Contracts;
 using Melrovio.DallaTra.Service.Service.Contracts.AFGeneral;
@@ -13,6 +12,7 @@ using OSIsoft.AF.Search;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using AFConfig = Melrovio.DallaTra.Configuration.AFConfig;
 
 namespace Melrovio.DallaTra.Service.Service
 {

@@ -13,6 +13,7 @@ using Melrovio.DallaTra.Portal.Model.TableModel;
 using Melrovio.DallaTra.Portal.Model;
 using Melrovio.DallaTra.Portal.Model.Enums;
 using Melrovio.DallaTra.Configuration.AFConfig;
+using AFConfig = Melrovio.DallaTra.Configuration.AFConfig;
 
 namespace Melrovio.DallaTra.Service.Service
 {
@@ -257,7 +258,7 @@ namespace Melrovio.DallaTra.Service.Service
             {
                 // AccountDisplayName must contain a backslash; without one, index 1 throws and the
                 // exception escapes the ForEach, so every recipient for this identity is lost.
-                var usuario = _securityService.GetUserFromAD(x.AccountDisplayName.Split('\\')[1], ADSearch.UserName);
+                var usuario = _securityService.GetUserFromAD(x.AccountDisplayName.Split('\\')[1], ADSearch.Login);
                 // Users with no directory entry or a blank email are logged and skipped, so the
                 // result may hold fewer entries than the identity has users.
                 if (!string.IsNullOrWhiteSpace(usuario?.Email))

@@ -1,15 +1,10 @@
 using Melrovio.DallaTra.Configuration.ModelsConfig;
 using Melrovio.DallaTra.CustomException;
-using Melrovio.DallaTra.Log.MelrovioLogger.Contracts;
-using Melrovio.DallaTra.Log.MelrovioLogger.Factory;
-using Melrovio.DallaTra.Portal.Mapper.BuilderString;
 using Melrovio.DallaTra.Portal.Model;
-using Melrovio.DallaTra.Service.ITService.Contracts;
 using Melrovio.DallaTra.Service.ModelMapper;
 using Melrovio.DallaTra.Service.Service;
 using Melrovio.DallaTra.Service.Service.Contracts.AFTable;
 using Melrovio.DallaTra.Util;
-using Melrovio.HydroPorto.Enum;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -14,6 +14,7 @@ using Melrovio.DallaTra.Log.core.log;
 using Melrovio.DallaTra.Service.Service.Contracts.AFTable;
 using Melrovio.DallaTra.Service.Service.Contracts.Regular;
 using Melrovio.DallaTra.Service.Service.Contracts.AFGeneral;
+using AFConfig = Melrovio.DallaTra.Configuration.AFConfig;
 
 namespace Melrovio.DallaTra.Service.Service
 {

@@ -3,10 +3,7 @@ using Melrovio.DallaTra.Configuration.ModelsConfig;
 using Melrovio.DallaTra.CustomException;
 using Melrovio.DallaTra.Log;
 using Melrovio.DallaTra.Portal.Model;
-using Melrovio.DallaTra.Service.Query;
 using Melrovio.DallaTra.Service.Service.Contracts.AFTable;
-using Melrovio.DallaTra.Service.Service.Contracts.Log;
-using Melrovio.DallaTra.Service.Service.Log;
 using Melrovio.DallaTra.Util;
 using System;
 using System.Collections.Generic;
@@ -14,9 +11,9 @@ using System.Configuration;
 using System.Data;
 using System.Linq;
 using System.Linq.Expressions;
-using static Melrovio.DallaTra.Configuration.GlobalServiceConfig;
 using OSIsoft.AF;
 using Melrovio.DallaTra.Service.ModelMapper;
+using ModelsConfig = Melrovio.DallaTra.Configuration.ModelsConfig;
 
 namespace Melrovio.DallaTra.Service.Service
 {

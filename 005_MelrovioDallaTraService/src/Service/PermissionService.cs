@@ -2,7 +2,6 @@ using Melrovio.DallaTra.Configuration;
 using Melrovio.DallaTra.Configuration.ModelsConfig;
 using Melrovio.DallaTra.CustomException;
 using Melrovio.DallaTra.Portal.Model;
-using Melrovio.DallaTra.Service.Query;
 using Melrovio.DallaTra.Service.Service.Contracts.AFTable;
 using Melrovio.DallaTra.Util;
 using System;
@@ -11,9 +10,9 @@ using System.Configuration;
 using System.Data;
 using System.Linq;
 using System.Linq.Expressions;
-using static Melrovio.DallaTra.Configuration.GlobalServiceConfig;
 using OSIsoft.AF;
 using Melrovio.DallaTra.Service.ModelMapper;
+using ModelsConfig = Melrovio.DallaTra.Configuration.ModelsConfig;
 
 namespace Melrovio.DallaTra.Service.Service
 {

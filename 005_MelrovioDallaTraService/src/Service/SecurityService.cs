@@ -19,6 +19,8 @@ using System.Globalization;
 using System.Linq;
 using System.Security.Principal;
 using System.Web;
+using AFConfig = Melrovio.DallaTra.Configuration.AFConfig;
+using FileConfig = Melrovio.DallaTra.Configuration.FileConfig;
 
 namespace Melrovio.DallaTra.Service.Service
 {

@@ -4,6 +4,7 @@ using OSIsoft.AF.Asset;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using AFConfig = Melrovio.DallaTra.Configuration.AFConfig;
 
 namespace Melrovio.DallaTra.Service.Service
 {

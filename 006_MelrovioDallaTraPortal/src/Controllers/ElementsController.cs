@@ -8,7 +8,7 @@ using Melrovio.DallaTra.CustomException;
 using Melrovio.DallaTra.Log.core.log;
 using Melrovio.DallaTra.Portal.Model.AssetMonitoringSytem;
 using Melrovio.DallaTra.Portal.Model.RequestModel;
-using Melrovio.DallaTra.Enum.Enums;
+using static Melrovio.DallaTra.Enum.Enums;
 
 namespace Melrovio.DallaTra.Portal.Controllers
 {

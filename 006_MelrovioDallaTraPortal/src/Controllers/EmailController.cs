@@ -5,7 +5,7 @@ using Melrovio.DallaTra.Service.Service.Contracts.AFGeneral;
 using Melrovio.DallaTra.Service.Service.Contracts.Regular;
 using System;
 using System.Web.Http;
-using Melrovio.DallaTra.Enum.Enums;
+using static Melrovio.DallaTra.Enum.Enums;
 using Melrovio.DallaTra.Portal.Model.EntityModel;
 
 namespace Melrovio.DallaTra.Portal.Controllers

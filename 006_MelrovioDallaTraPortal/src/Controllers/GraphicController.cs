@@ -12,6 +12,7 @@ using System.Collections.Generic;
 using System.Web;
 using System.Web.Http;
 using LogLevel = Melrovio.DallaTra.Log.core.log.LogLevel;
+using AFConfig = Melrovio.DallaTra.Configuration.AFConfig;
 
 namespace Melrovio.DallaTra.Portal.Controllers
 {

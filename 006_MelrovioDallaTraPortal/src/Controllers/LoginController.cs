@@ -6,6 +6,7 @@ using Melrovio.DallaTra.Service.Service.Contracts.Regular;
 using System;
 using System.Web;
 using System.Web.Http;
+using FileConfig = Melrovio.DallaTra.Configuration.FileConfig;
 
 namespace Melrovio.DallaTra.Portal.Controllers
 {

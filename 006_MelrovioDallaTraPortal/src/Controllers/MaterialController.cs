@@ -50,7 +50,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
         {
             try
             {
-                var objSaved = new MaterialService().Create(material);
+                new MaterialService().Create(material);
 
                 return Json(material);
             }
@@ -73,7 +73,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
         {
             try
             {
-                var objSaved = new MaterialService().Edit(material);
+                new MaterialService().Edit(material);
 
                 return Json(material);
             }
@@ -94,7 +94,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
         {
             try
             {
-                var objdeleted = new MaterialService().Delete(id);
+                new MaterialService().Delete(id);
 
                 return Json(id);
             }

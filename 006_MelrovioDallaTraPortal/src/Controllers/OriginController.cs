@@ -71,7 +71,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
         {
             try
             {
-                var objSaved = new OriginService().Edit(obj);
+                new OriginService().Edit(obj);
 
                 return Json(obj);
             }
@@ -91,7 +91,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
         {
             try
             {
-                var objDeleted = new OriginService().Delete(id);
+                new OriginService().Delete(id);
 
                 return Json(id);
             }

@@ -6,6 +6,7 @@ using Melrovio.DallaTra.Configuration;
 using Melrovio.DallaTra.Portal.Model;
 using Melrovio.DallaTra.Service;
 using Melrovio.DallaTra.Log.core.log;
+using AFConfig = Melrovio.DallaTra.Configuration.AFConfig;
 
 namespace Melrovio.DallaTra.Portal.Controllers
 {

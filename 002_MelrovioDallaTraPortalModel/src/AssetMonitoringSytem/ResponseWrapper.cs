@@ -1,0 +1,16 @@
+namespace Melrovio.DallaTra.Portal.Model.AssetMonitoringSytem
+{
+    using Melrovio.DallaTra.Enum;
+
+    /// <summary>
+    /// A successful envelope around data.
+    /// </summary>
+    public class ResponseWrapper<T> : Response<T>
+    {
+        public ResponseWrapper(T data)
+        {
+            Status = Enums.StatusResponse.Ok;
+            Data = data;
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Melrovio.DallaTra.Service.Service.Contracts.AFGeneral
+{
+    public interface IAnnotationService
+    {
+    }
+}

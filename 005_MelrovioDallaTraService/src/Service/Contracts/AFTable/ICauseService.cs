@@ -1,0 +1,8 @@
+using Melrovio.DallaTra.Portal.Model;
+
+namespace Melrovio.DallaTra.Service.Service.Contracts.AFTable
+{
+    public interface ICauseService : ITableBase<Cause>
+    {
+    }
+}

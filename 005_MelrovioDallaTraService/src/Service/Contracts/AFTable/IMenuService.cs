@@ -1,0 +1,8 @@
+using Melrovio.DallaTra.Portal.Model.AssetMonitoringSytem;
+
+namespace Melrovio.DallaTra.Service.Service.Contracts.AFTable
+{
+    public interface IMenuService : ITableBase<MenuAF>
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using Melrovio.DallaTra.Portal.Model.TableModel;
+
+namespace Melrovio.DallaTra.Service.Service.Contracts.AFTable
+{
+    public interface IResponsibleProcessService : ITableBase<ResponsibleProcess>
+    {
+    }
+}
