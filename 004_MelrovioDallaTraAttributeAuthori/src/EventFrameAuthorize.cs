@@ -1,37 +1,37 @@
-using Melrovio.DallaTra.CustomException;
 using Melrovio.DallaTra.Service.Service;
 using Melrovio.DallaTra.Util;
-using System;
+using System.Net;
+using System.Net.Http;
 using System.Web;
+using System.Web.Http.Controllers;
+using System.Web.Http.Filters;
 
 namespace Melrovio.DallaTra.AttributeAuthorizes
 {
-    public class EventFrameAuthorize : Attribute
+    /// <summary>
+    /// Checks the caller's permission on event frames for each request to the controller or
+    /// action it marks; a caller without it gets 401 with the unauthorized message.
+    /// </summary>
+    public class EventFrameAuthorize : AuthorizationFilterAttribute
     {
         public string Role { get; set; }
-        /// <summary>
-        /// The permission check runs inside the constructor, so it happens whenever an instance is
-        /// created and throws UnauthorizedException rather than returning false.
-        /// </summary>
+
         public EventFrameAuthorize()
         {
-            HttpContext httpContext = HttpContext.Current;
-
-            if (!this.AuthorizeCore(httpContext))
-            {
-                throw new UnauthorizedException(MessageException.UnauthorizedException());
-            }
         }
+
         public EventFrameAuthorize(string Role)
         {
-            // Role must be set before AuthorizeCore runs, otherwise the check falls through to the
-            // read-permission branch.
             this.Role = Role;
+        }
+
+        public override void OnAuthorization(HttpActionContext actionContext)
+        {
             HttpContext httpContext = HttpContext.Current;
 
             if (!this.AuthorizeCore(httpContext))
             {
-                throw new UnauthorizedException(MessageException.UnauthorizedException());
+                actionContext.Response = actionContext.Request.CreateErrorResponse(HttpStatusCode.Unauthorized, MessageException.UnauthorizedException());
             }
         }
 

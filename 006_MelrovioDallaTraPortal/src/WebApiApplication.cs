@@ -2,7 +2,9 @@ using Melrovio.DallaTra.Service.Singleton;
 using System.Web;
 using System.Web.Http;
 using System.Web.Mvc;
+using System.Web.Http.WebHost;
 using System.Web.Routing;
+using System.Web.SessionState;
 using Unity;
 
 namespace Melrovio.DallaTra.Portal
@@ -26,6 +28,23 @@ namespace Melrovio.DallaTra.Portal
             {
                 HttpContext.Current.SetSessionStateBehavior(System.Web.SessionState.SessionStateBehavior.Required);
             }
+        }
+
+        /// <summary>
+        /// Mono's session module looks only at whether the handler is IRequiresSessionState, so the
+        /// behaviour set above needs the Web API handler swapped for one that is.
+        /// </summary>
+        protected void Application_PostMapRequestHandler()
+        {
+            if (HttpContext.Current.Handler is HttpControllerHandler && !(HttpContext.Current.Handler is IRequiresSessionState))
+            {
+                HttpContext.Current.Handler = new SessionControllerHandler(HttpContext.Current.Request.RequestContext.RouteData);
+            }
+        }
+
+        private class SessionControllerHandler : HttpControllerHandler, IRequiresSessionState
+        {
+            public SessionControllerHandler(RouteData routeData) : base(routeData) { }
         }
 
         private bool IsWebApiRequest()

@@ -1,0 +1,1 @@
+<%@ Application Inherits="Melrovio.DallaTra.Portal.WebApiApplication" Language="C#" %>
