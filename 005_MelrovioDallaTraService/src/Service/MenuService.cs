@@ -73,11 +73,10 @@ namespace Melrovio.DallaTra.Service.Service
             //Seleciona a menu filtrando pelo nome
             var menu = GetAll<MenuAF>().FirstOrDefault(x => x.Name == name);
 
-            // Does not filter on Delete, so a soft-deleted menu can be returned; when no name
-            // matches, menu is null and the next access throws NullReferenceException.
+            // Does not filter on Delete, so a soft-deleted menu can be returned.
             IEnumerable<Permission> listPermissions = _permissionService.FindAll();
 
-            menu.PermissionsList = listPermissions.Where(x => x.MenuId == menu.IDItem).ToList();
+            if (menu != null) menu.PermissionsList = listPermissions.Where(x => x.MenuId == menu.IDItem).ToList();
 
             return menu;
         }
@@ -152,7 +151,7 @@ namespace Melrovio.DallaTra.Service.Service
             if (FindAll().ToList().Any(x => x.Name == menuAF.Name))
             {
                 throw new ExistingEntityByIdException(
-                    MessageException.ExistingEntityByNameAndTypeEquip(menuAF.Name.ToString(), ""));
+                    MessageException.ExistingEntityByNameAndTypeEquip(menuAF.Name.ToString(), "menu"));
             }
 
             //Seta um novo Id ao item
