@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 
 namespace MelrovioDallaTra.Tests.Http
@@ -78,5 +80,22 @@ namespace MelrovioDallaTra.Tests.Http
         public string From { get; set; }
         public List<string> To { get; } = new List<string>();
         public string Data { get; set; }
+
+        /// <summary>The Subject header, its RFC 2047 encoded words (Q or B) decoded.</summary>
+        public string Subject => Regex.Replace(Regex.Replace(Regex.Match(Data, @"^Subject: (.*(\r?\n[ \t].*)*)", RegexOptions.Multiline).Groups[1].Value, @"(?<=\?=)\s+(?==\?)|\r?\n", ""),
+            @"=\?[^?]+\?([QqBb])\?([^?]*)\?=", m => Encoding.UTF8.GetString(m.Groups[1].Value.ToUpperInvariant() == "B"
+                ? Convert.FromBase64String(m.Groups[2].Value)
+                : Regex.Replace(m.Groups[2].Value.Replace('_', ' '), "=([0-9A-Fa-f]{2})", h => ((char)Convert.ToByte(h.Groups[1].Value, 16)).ToString()).Select(c => (byte)c).ToArray()));
+
+        /// <summary>The body after the headers, base64 decoded when sent so.</summary>
+        public string Body
+        {
+            get
+            {
+                var body = new Regex(@"\r?\n\r?\n").Split(Data, 2)[1];
+                return Regex.IsMatch(Data, "^Content-Transfer-Encoding: base64", RegexOptions.Multiline | RegexOptions.IgnoreCase)
+                    ? Encoding.UTF8.GetString(Convert.FromBase64String(Regex.Replace(body, @"\s", ""))) : body;
+            }
+        }
     }
 }
