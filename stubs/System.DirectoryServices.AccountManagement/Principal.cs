@@ -23,11 +23,17 @@ namespace System.DirectoryServices.AccountManagement
         public string UserPrincipalName { get; private set; }
         public Guid? Guid { get; private set; }
 
-        /// <summary>Mono's DirectoryEntry of the found entry (null for a principal not read from the directory).</summary>
+        /// <summary>Mono's DirectoryEntry of the found entry (null for a principal not read from the directory), its
+        /// properties read and its connection closed (see PrincipalContext.Detach).</summary>
         public object GetUnderlyingObject()
         {
             if (entry == null && path != null)
+            {
                 entry = new DirectoryEntry(path);
+                entry.RefreshCache();
+                PrincipalContext.Detach(entry);
+                entry.Close();
+            }
             return entry;
         }
 

@@ -3,6 +3,7 @@
 // LdapBaseDn; the domain name (for DOMAIN\login and UPNs login@domain) is the context's name or the
 // DomainName appSetting. Searches bind anonymously; ValidateCredentials is a bind as the user's DN.
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Configuration;
 using System.Text;
 
@@ -44,7 +45,26 @@ namespace System.DirectoryServices.AccountManagement
             {
                 try { entry.RefreshCache(); return true; }
                 catch (Exception e) when (e.Message == "Invalid Credentials") { return false; }
+                finally { Detach(entry); }
             }
+        }
+
+        /// <summary>Before an entry or searcher is closed, ends the reader thread of its LDAP connection by shutting
+        /// the socket down (the reader sees the end of the stream and stops by itself), so that Novell's
+        /// Connection.shutdown has no reader to Thread.Abort: under Mono 6.8 that abort now and then kills the
+        /// process (SIGABRT in mono_exception_new_by_name_domain).</summary>
+        internal static void Detach(Component owner)
+        {
+            const Reflection.BindingFlags Field = Reflection.BindingFlags.Instance | Reflection.BindingFlags.NonPublic;
+            object ldap = owner.GetType().GetField("_conn", Field)?.GetValue(owner);
+            object connection = ldap?.GetType().GetField("conn", Field)?.GetValue(ldap);
+            var socket = connection?.GetType().GetField("socket", Field)?.GetValue(connection) as Net.Sockets.TcpClient;
+            var reader = connection?.GetType().GetField("reader", Field)?.GetValue(connection) as Threading.Thread;
+            if (socket?.Client == null || reader == null)
+                return;
+            try { socket.Client.Shutdown(Net.Sockets.SocketShutdown.Both); }
+            catch (Net.Sockets.SocketException) { }
+            reader.Join(5000);
         }
 
         public void Dispose() { }
@@ -89,6 +109,8 @@ namespace System.DirectoryServices.AccountManagement
             {
                 var list = new List<SearchResult>();
                 foreach (SearchResult r in results) list.Add(r);
+                Detach(searcher);
+                Detach(root);
                 return list;
             }
         }
