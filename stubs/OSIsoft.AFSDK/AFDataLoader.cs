@@ -52,7 +52,7 @@ namespace OSIsoft.AF
             foreach (var i in x.Elements("Identity"))
                 system.SecurityIdentities.Add((string)i.Attribute("name")).Description = (string)i.Attribute("description");
             foreach (var m in x.Elements("Mapping"))
-                system.SecurityMappings.Add((string)m.Attribute("name"), new System.Security.Principal.NTAccount((string)m.Attribute("account")),
+                system.SecurityMappings.Load((string)m.Attribute("name"), new System.Security.Principal.NTAccount((string)m.Attribute("account")),
                     system.SecurityIdentities[(string)m.Attribute("identity")]).Description = (string)m.Attribute("description");
             foreach (var d in x.Elements("Database"))
                 system.Databases.AddItem(LoadDatabase(system, d));

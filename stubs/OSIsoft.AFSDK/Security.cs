@@ -105,7 +105,19 @@ namespace OSIsoft.AF
 
     public class AFSecurityMappings : AFNamedCollection<AFSecurityMapping>
     {
+        /// <summary>Maps the account, resolved as AF resolves it to its SID, to the identity: an account that is not
+        /// a (POSIX, standing in for Windows) account of this machine throws IdentityNotMappedException, and a UPN
+        /// is kept as the account's DOMAIN\login name.</summary>
         public AFSecurityMapping Add(string name, NTAccount account, AFSecurityIdentity identity, string machineName = null)
+        {
+            string resolved = account == null ? null : new WindowsIdentity(account.Value).Name;
+            if (account != null && string.IsNullOrEmpty(resolved))
+                throw new IdentityNotMappedException($"Cannot map account name: {account.Value}");
+            return Load(name, account == null ? null : new NTAccount(resolved), identity);
+        }
+
+        /// <summary>Adds a mapping of the starting database without resolving its account (the accounts may not exist yet).</summary>
+        internal AFSecurityMapping Load(string name, NTAccount account, AFSecurityIdentity identity)
         {
             if (account == null || identity == null) throw new ArgumentNullException(account == null ? nameof(account) : nameof(identity));
             lock (AFStore.Sync)
