@@ -27,11 +27,12 @@ namespace System.DirectoryServices.AccountManagement
         public object GetUnderlyingObject()
         {
             if (entry == null && path != null)
-                entry = new DirectoryEntry(path);
+                entry = PrincipalContext.Keep(new DirectoryEntry(path));
             return entry;
         }
 
-        public void Dispose() => entry?.Dispose();
+        /// <summary>The entry is left to PrincipalContext.Keep, not disposed.</summary>
+        public void Dispose() { }
 
         internal virtual void Load(SearchResult r)
         {

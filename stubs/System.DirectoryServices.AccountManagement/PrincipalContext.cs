@@ -40,11 +40,27 @@ namespace System.DirectoryServices.AccountManagement
             if (found == null)
                 return false;
             string dn = Principal.Read(found, "entryDN");
-            using (var entry = new DirectoryEntry(found.Path, dn, password, AuthenticationTypes.None))
+            var entry = Keep(new DirectoryEntry(found.Path, dn, password, AuthenticationTypes.None));
+            try { entry.RefreshCache(); return true; }
+            catch (Exception e) when (e.Message == "Invalid Credentials") { return false; }
+        }
+
+        static readonly Queue<KeyValuePair<DateTime, object>> kept = new Queue<KeyValuePair<DateTime, object>>();
+
+        /// <summary>
+        /// Mono's LDAP client (Novell.Directory.Ldap) closes a connection's stream before it aborts the
+        /// connection's reader thread, a race that can end the whole process; so no entry or searcher is
+        /// disposed here, and each is kept from its finalizer for a minute, while slapd closes the idle
+        /// connection (idletimeout, start-slapd.sh) and its reader thread stops by itself.
+        /// </summary>
+        internal static T Keep<T>(T connection)
+        {
+            lock (kept)
             {
-                try { entry.RefreshCache(); return true; }
-                catch (Exception e) when (e.Message == "Invalid Credentials") { return false; }
+                while (kept.Count > 0 && DateTime.UtcNow - kept.Peek().Key > TimeSpan.FromMinutes(1)) kept.Dequeue();
+                kept.Enqueue(new KeyValuePair<DateTime, object>(DateTime.UtcNow, connection));
             }
+            return connection;
         }
 
         public void Dispose() { }
@@ -82,9 +98,9 @@ namespace System.DirectoryServices.AccountManagement
 
         internal List<SearchResult> FindAll(string filter)
         {
-            using (var root = new DirectoryEntry($"LDAP://{Server}/{BaseDn}"))
-            using (var searcher = new DirectorySearcher(root, "(&(objectClass=inetOrgPerson)" + filter + ")",
-                new[] { "entryDN", "entryUUID", "uid", "cn", "displayName", "description", "sn", "mail" }, SearchScope.Subtree))
+            var root = Keep(new DirectoryEntry($"LDAP://{Server}/{BaseDn}"));
+            var searcher = Keep(new DirectorySearcher(root, "(&(objectClass=inetOrgPerson)" + filter + ")",
+                new[] { "entryDN", "entryUUID", "uid", "cn", "displayName", "description", "sn", "mail" }, SearchScope.Subtree));
             using (SearchResultCollection results = searcher.FindAll())
             {
                 var list = new List<SearchResult>();

@@ -32,6 +32,8 @@ moduleload  back_mdb
 pidfile     $STATE/slapd.pid
 argsfile    $STATE/slapd.args
 loglevel    none
+# closes idle client connections, so that Mono's LDAP client never has to (see PrincipalContext.Keep)
+idletimeout 5
 
 database    mdb
 suffix      "$SUFFIX"
