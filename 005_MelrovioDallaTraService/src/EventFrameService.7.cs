@@ -130,8 +130,6 @@ namespace Melrovio.DallaTra.Service
                             SetStartTimeAndAddHoursEndTime(newEventFrameRealLoss, verificStop, maximo);
 
                             SetNameEventFrame(newEventFrameRealLoss);
-                            _attributeService.SetAttributeValueEventFrame(newEventFrameRealLoss, eventoStop.Name, attributeName, new AFTime(eventFrameEvent.StartTime));
-                            _attributeService.SetAttributeValueEventFrame(newEventFrameRealLoss, eventoStop.ID, attributeName, AttributeID, new AFTime(eventFrameEvent.StartTime));
 
                             SetAddSecoundsStartTimeAndEndTime(eventFrameEvent, verificStop, maximo, 1);
                             // Attribute names on the in-memory copy are resolved from their IDs
@@ -145,6 +143,8 @@ namespace Melrovio.DallaTra.Service
                             var resultado = _attributeService.GetValuesForAttributesUpdatesEventBaseScheduler(newEventFrameRealLoss, oldAFEventFrame, verificStop.Attributes);
 
                             _attributeService.UpdateValuesEventFrames(resultado);
+                            _attributeService.SetAttributeValueEventFrame(newEventFrameRealLoss, eventoStop.Name, attributeName, new AFTime(eventFrameEvent.StartTime));
+                            _attributeService.SetAttributeValueEventFrame(newEventFrameRealLoss, eventoStop.ID, attributeName, AttributeID, new AFTime(eventFrameEvent.StartTime));
                             #endregion
 
                         }
