@@ -33,7 +33,7 @@ pidfile     $STATE/slapd.pid
 argsfile    $STATE/slapd.args
 loglevel    none
 # closes idle client connections, so that Mono's LDAP client never has to (see PrincipalContext.Keep)
-idletimeout 5
+idletimeout 1
 
 database    mdb
 suffix      "$SUFFIX"
