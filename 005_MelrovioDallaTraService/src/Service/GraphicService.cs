@@ -1137,7 +1137,7 @@ namespace Melrovio.DallaTra.Service.Service
 
                                         DateTime firstTimeInNewDate = new DateTime(newDate.Year, newDate.Month, newDate.Day, 0, 0, 0);
 
-                                        if (firstTimeInNewDate.Date == evs.EndTime.Value.Date)
+                                        if (firstTimeInNewDate.Date == evs.EndTime.Value.Date && groupData.ContainsKey(firstTimeInNewDate))
                                         {
                                             DateTime endDateEvent = evs.EndTime.Value;
 
