@@ -324,12 +324,7 @@ namespace OSIsoft.AF.Asset
 
     public class AFAttributes : AFNamedCollection<AFAttribute>
     {
-        public AFValues GetValue()
-        {
-            var values = new AFValues();
-            values.AddRange(this.Select(a => a.GetValue()));
-            return values;
-        }
+        public AFValues GetValue() => AFValues.Of(this);
 
         /// <summary>Finds "A", "|A" or "|A|B" (a child of A).</summary>
         internal AFAttribute FindByPath(string path)
@@ -349,12 +344,7 @@ namespace OSIsoft.AF.Asset
 
     public class AFAttributeList : List<AFAttribute>
     {
-        public AFValues GetValue()
-        {
-            var values = new AFValues();
-            values.AddRange(this.Select(a => a.GetValue()));
-            return values;
-        }
+        public AFValues GetValue() => AFValues.Of(this);
     }
 
     [JsonObject(MemberSerialization.OptIn)]
@@ -386,7 +376,16 @@ namespace OSIsoft.AF.Asset
         public override string ToString() => IsNoData ? "No Data" : Convert.ToString(Value, CultureInfo.CurrentCulture) ?? "";
     }
 
-    public class AFValues : List<AFValue> { }
+    public class AFValues : List<AFValue>
+    {
+        /// <summary>The current values of the attributes, in their order.</summary>
+        internal static AFValues Of(IEnumerable<AFAttribute> attributes)
+        {
+            var values = new AFValues();
+            values.AddRange(attributes.Select(a => a.GetValue()));
+            return values;
+        }
+    }
 
     [JsonObject(MemberSerialization.OptIn)]
     public class AFTable : AFObject

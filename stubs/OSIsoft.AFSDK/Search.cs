@@ -54,29 +54,30 @@ namespace OSIsoft.AF.Search
             }
         }
 
-        internal bool Matches(AFEventFrame ef)
+        /// <summary>Whether an event frame or element meets this condition.</summary>
+        internal bool Matches(AFBaseElement item)
         {
             switch (Filter)
             {
                 case AFSearchFilter.ID:
                 case AFSearchFilter.EventFrameID:
-                    return Values.Any(v => Guid.TryParse(v, out var id) && id == ef.ID);
+                    return Values.Any(v => Guid.TryParse(v, out var id) && id == item.ID);
                 case AFSearchFilter.Name:
-                    return Compare(ef.Name) || AFStore.Like(ef.Name, Value);
+                    return Operator == AFSearchOperator.IsIn || Operator == AFSearchOperator.AnyIn ? Compare(item.Name) : AFStore.Like(item.Name, Value);
                 case AFSearchFilter.Template:
                 case AFSearchFilter.TemplateName:
-                    return ef.Template != null && Compare(ef.Template.Name);
+                    return item.Template != null && Compare(item.Template.Name);
                 case AFSearchFilter.Category:
                 case AFSearchFilter.ElementCategory:
-                    return ef.Categories.Any(c => Compare(c.Name));
+                    return item.Categories.Any(c => Compare(c.Name));
                 case AFSearchFilter.Start:
-                    return Order(ef.StartTime);
+                    return item is AFEventFrame start && Order(start.StartTime);
                 case AFSearchFilter.End:
-                    return Order(ef.EndTime);
+                    return item is AFEventFrame end && Order(end.EndTime);
                 case AFSearchFilter.Value:
                 case AFSearchFilter.AttributeValue:
                 case AFSearchFilter.Attribute:
-                    var value = ef.Attributes.FindByPath(Path)?.GetValue();
+                    var value = item.Attributes.FindByPath(Path)?.GetValue();
                     return value != null && value.IsGood && Compare(value.ToString());
                 default:
                     return true;
@@ -235,7 +236,7 @@ namespace OSIsoft.AF.Search
                     candidates = start == null ? Enumerable.Empty<AFElement>()
                         : allDescendants ? Descendants(start) : start.Elements.Items;
                 }
-                return candidates.Where(e => tokens.All(t => Matches(t, e))).Skip(startIndex).ToList();
+                return candidates.Where(e => tokens.All(t => t.Matches(e))).Skip(startIndex).ToList();
             }
         }
 
@@ -260,30 +261,6 @@ namespace OSIsoft.AF.Search
                 level = found.Elements;
             }
             return found;
-        }
-
-        private static bool Matches(AFSearchTokenBase t, AFElement e)
-        {
-            switch (t.Filter)
-            {
-                case AFSearchFilter.ID:
-                    return t.Values.Any(v => Guid.TryParse(v, out var id) && id == e.ID);
-                case AFSearchFilter.Name:
-                    return t.Operator == AFSearchOperator.IsIn || t.Operator == AFSearchOperator.AnyIn ? t.Compare(e.Name) : AFStore.Like(e.Name, t.Value);
-                case AFSearchFilter.Template:
-                case AFSearchFilter.TemplateName:
-                    return e.Template != null && (t.Operator == AFSearchOperator.Like ? AFStore.Like(e.Template.Name, t.Value) : t.Compare(e.Template.Name));
-                case AFSearchFilter.Category:
-                case AFSearchFilter.ElementCategory:
-                    return e.Categories.Any(c => t.Compare(c.Name));
-                case AFSearchFilter.Value:
-                case AFSearchFilter.AttributeValue:
-                case AFSearchFilter.Attribute:
-                    var value = e.Attributes.FindByPath(t.Path)?.GetValue();
-                    return value != null && value.IsGood && t.Compare(value.ToString());
-                default:
-                    return true;
-            }
         }
     }
 
