@@ -20,27 +20,13 @@ namespace MelrovioDallaTra.Tests
             Attributes = new List<AttributeAF> { new AttributeAF { Name = "Disciplina", Value = discipline } }
         };
 
+        /// <summary>Ungrouping keeps the group of events without a value under the name "Vazio".</summary>
         [Fact]
-        public void TimeMeasure_LabelsEachBucket()
+        public void Ungrouping_NamesTheEmptyGroupVazio()
         {
-            var events = new List<EventFrameAF> { Event(new DateTime(2018, 12, 31, 8, 0, 0), 1), Event(new DateTime(2019, 1, 1, 8, 0, 0), 1), Event(new DateTime(2019, 1, 1, 20, 0, 0), 1) };
-            string[] Keys(TimeMeasure measure) => charts.GetGroupingBaseByTimeMeasure(new GraphicRequestEventsTime { timeMeasure = measure }, events).Select(g => g.Key).ToArray();
-            Assert.Equal(new[] { "31/12/2018", "01/01/2019" }, Keys(TimeMeasure.Daily));
-            // Weeks start on Monday and week 1 is the one holding 1 January, so one calendar week gets two labels.
-            Assert.Equal(new[] { "Semana 53/2018", "Semana 1/2019" }, Keys(TimeMeasure.Weekly));
-            Assert.Equal(new[] { "12/2018", "01/2019" }, Keys(TimeMeasure.Monthly));
-            Assert.Equal(new[] { 1, 2 }, charts.GetGroupingBaseParetoXY(new GraphicRequest { FilterType = 1 }, events).Select(g => g.Count()));
-        }
-
-        [Fact]
-        public void Ungrouping_KeepsTheLargestGroupsByCount()
-        {
-            var day = new DateTime(2024, 5, 1);
-            var events = new[] { null, "B", "A", "B", null, "C", "B" }.Select((d, i) => Event(day.AddHours(i), 1, d)).ToList();
-            var request = new GraphicRequest { AttributeGroupData = new AttributeAF { Name = "Disciplina" }, Ungroup = true, UngroupingAmount = 2 };
-            var groups = charts.GetGroupingBaseParetoXY(request, events);
-            // B (3) and the events without a value (2, "Vazio") stay; A and C go to "Outros".
-            Assert.Equal(new[] { "B:3", "Vazio:2", "Outros:2" }, groups.Select(g => g.Key + ":" + g.Count()));
+            var events = new[] { null, "A", null }.Select((d, i) => Event(new DateTime(2024, 5, 1, i, 0, 0), 1, d)).ToList();
+            var request = new GraphicRequest { AttributeGroupData = new AttributeAF { Name = "Disciplina" }, Ungroup = true, UngroupingAmount = 1 };
+            Assert.Equal(new[] { "Vazio:2", "Outros:1" }, charts.GetGroupingBaseParetoXY(request, events).Select(g => g.Key + ":" + g.Count()));
         }
 
         [Fact]

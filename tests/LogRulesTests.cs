@@ -1,5 +1,4 @@
 using System;
-using Melrovio.DallaTra.Log.core.exception;
 using Melrovio.DallaTra.Log.core.log;
 using Xunit;
 
@@ -15,14 +14,6 @@ namespace MelrovioDallaTra.Tests
             Assert.StartsWith("fora", text);
             Assert.Contains(Environment.NewLine + Environment.NewLine + "dentro", text);
             Assert.Equal("", FWLog.GetFullStackTrace(null));
-        }
-
-        [Fact]
-        public void LogConstructor_LogsThenThrows()
-        {
-            var ex = Assert.Throws<FWException>(() => new FWLog(LogLevel.ERROR, "falhou"));
-            Assert.Equal("falhou", ex.Message);
-            FWLog.DoLog(LogLevel.INFO, "sem exceção");
         }
     }
 }

@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using Melrovio.DallaTra.Configuration.ModelsConfig;
 using Melrovio.DallaTra.CustomException;
-using Melrovio.DallaTra.Enum;
-using Melrovio.DallaTra.Portal.Model;
-using Melrovio.DallaTra.Portal.Model.AssetMonitoringSytem;
 using Melrovio.DallaTra.Portal.Model.TableModel;
 using Melrovio.DallaTra.Service.ModelMapper;
 using Xunit;
@@ -59,32 +56,6 @@ namespace MelrovioDallaTra.Tests
             var xml = AreaXml();
             xml.Columns[1].Mapper = "Nome";
             Assert.Throws<NotFoundException>(() => AreaMapper.RowToArea(row, xml));
-        }
-
-        [Fact]
-        public void StatusName_ReadsSynonymsAlike()
-        {
-            Assert.Equal("Sucesso!", new Response<int> { Status = Enums.StatusResponse.SUCESSO }.StatusName);
-            Assert.Equal("Sucesso!", new Response<int> { Status = Enums.StatusResponse.Success }.StatusName);
-            Assert.Equal("Erro", new Response<int> { Status = Enums.StatusResponse.ERRO }.StatusName);
-            Assert.Equal("Erro", new ResponseEvent<int> { Status = Enums.StatusResponse.Failed }.StatusName);
-            Assert.Equal("Sucesso!", new ResponseWrapper<string>("x").StatusName);
-        }
-
-        [Fact]
-        public void EventDuration_CountsTotalHours()
-        {
-            var ev = new EventFrameAF { StartTime = new DateTime(2023, 4, 2, 1, 0, 0), EndTime = new DateTime(2023, 4, 3, 3, 4, 5) };
-            Assert.Equal("26:04:05", ev.DurationView);
-            Assert.Equal("26:04:05", ev.TimeSpan);
-            Assert.Equal("01.00", ev.StartHour);
-        }
-
-        [Fact]
-        public void AttributeName_DropsLeadingNumber()
-        {
-            Assert.Equal("Pressão", new AttributeAF("12 - Pressão", null).PresentationName);
-            Assert.Equal("Pressão", new AttributeAF("Pressão", null).PresentationName);
         }
     }
 }

@@ -1,4 +1,5 @@
 using System.ComponentModel.DataAnnotations;
+using Melrovio.DallaTra.Enum;
 
 namespace Melrovio.DallaTra.Portal.Model
 {

@@ -5,6 +5,7 @@ using Melrovio.DallaTra.Portal.Model;
 using Melrovio.DallaTra.Service.Service.Contracts.AFGeneral;
 using Melrovio.DallaTra.Configuration;
 using OSIsoft.AF.Asset;
+using Melrovio.DallaTra.CustomException;
 using Melrovio.DallaTra.Util;
 using OSIsoft.AF;
 using AFConfig = Melrovio.DallaTra.Configuration.AFConfig;

@@ -38,7 +38,7 @@ namespace OSIsoft.AF.Asset
         internal void AddAttributesFrom(AFElementTemplate template)
         {
             foreach (var t in template.GetAllAttributeTemplates())
-                if (Attributes[t.Name] == null) Attributes.AddItem(new AFAttribute(this, null, t));
+                if (Attributes[t.Name] == null) Attributes.AddItem(new AFAttribute(this, t));
         }
     }
 
@@ -144,7 +144,6 @@ namespace OSIsoft.AF.Asset
         [JsonProperty] public bool HasChildren => AttributeTemplates.Count > 0;
         [JsonProperty] public bool IsHidden { get; internal set; }
         [JsonProperty] public bool IsManualDataEntry { get; internal set; }
-        public UOM DefaultUOM { get; internal set; }
         internal object DefaultValue;
     }
 
@@ -188,10 +187,9 @@ namespace OSIsoft.AF.Asset
         private bool hasValue;
         private AFTime timestamp;
 
-        internal AFAttribute(AFBaseElement element, AFAttribute parent, AFAttributeTemplate template)
+        internal AFAttribute(AFBaseElement element, AFAttributeTemplate template)
         {
             Element = element;
-            Parent = parent;
             Template = template;
             ID = template.ID;
             Name = template.Name;
@@ -200,9 +198,8 @@ namespace OSIsoft.AF.Asset
             DataReference = template.DataReference;
             IsHidden = template.IsHidden;
             IsManualDataEntry = template.IsManualDataEntry;
-            DefaultUOM = template.DefaultUOM;
             foreach (var c in template.Categories) Categories.AddItem(c);
-            foreach (var child in template.AttributeTemplates) Attributes.AddItem(new AFAttribute(element, this, child));
+            foreach (var child in template.AttributeTemplates) Attributes.AddItem(new AFAttribute(element, child));
             if (template.DefaultValue != null) Store(template.DefaultValue, default);
             Data = new AFData(this);
         }
@@ -222,14 +219,11 @@ namespace OSIsoft.AF.Asset
         public AFAttributeTemplate Template { get; }
         public AFDataReference DataReference { get; internal set; }
         public AFBaseElement Element { get; }
-        public AFAttribute Parent { get; }
         public AFDatabase Database => Element?.Database;
         public AFAttributes Attributes { get; } = new AFAttributes();
         [JsonProperty] public bool HasChildren => Attributes.Count > 0;
         [JsonProperty] public bool IsHidden { get; internal set; }
         [JsonProperty] public bool IsManualDataEntry { get; internal set; }
-        public UOM DefaultUOM { get; internal set; }
-        public UOM DisplayUOM { get; set; }
         public AFData Data { get; }
 
         /// <summary>The current value; a Table Lookup is read from its table, else "No Data" until written.</summary>

@@ -50,21 +50,11 @@ namespace OSIsoft.AF.Analysis
 namespace OSIsoft.AF.Diagnostics
 {
     /// <summary>One remote-call metric; the project only declares arrays of them.</summary>
-    public class AFRpcMetric
-    {
-        public string Name { get; set; }
-        public long Count { get; set; }
-        public TimeSpan Duration { get; set; }
-    }
+    public class AFRpcMetric { }
 }
 
 namespace OSIsoft.AF.Enumeration
 {
     /// <summary>A value of an enumeration set; the project only names this namespace.</summary>
-    public class AFEnumerationValue
-    {
-        public string Name { get; set; }
-        public int Value { get; set; }
-        public override string ToString() => Name;
-    }
+    public class AFEnumerationValue { }
 }

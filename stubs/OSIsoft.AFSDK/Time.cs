@@ -24,7 +24,7 @@ namespace OSIsoft.AF.Time
             : time is DateTime d ? new AFTime(d).UtcTime
             : new AFTime(time as string).UtcTime) { }
 
-        public static AFTime Now => new AFTime(DateTime.UtcNow);
+        internal static AFTime Now => new AFTime(DateTime.UtcNow);
 
         public DateTime UtcTime => new DateTime(utcTicks, DateTimeKind.Utc);
 
@@ -89,13 +89,6 @@ namespace OSIsoft.AF.Time
 
     public struct AFTimeRange
     {
-        public AFTimeRange(AFTime startTime, AFTime endTime)
-        {
-            StartTime = startTime;
-            EndTime = endTime;
-        }
-
-        public AFTime StartTime { get; }
-        public AFTime EndTime { get; }
+        public AFTimeRange(AFTime startTime, AFTime endTime) { }
     }
 }

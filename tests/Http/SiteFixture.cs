@@ -67,8 +67,6 @@ namespace MelrovioDallaTra.Tests.Http
             }
         }
 
-        public string SiteLog => File.ReadAllText(Path.Combine(work, "site/App_Data/portal.log"));
-
         /// <summary>A client signed in as EXAMPLE\login through Basic credentials, or anonymous with no login.</summary>
         public HttpClient Client(string login = null, string password = null)
         {

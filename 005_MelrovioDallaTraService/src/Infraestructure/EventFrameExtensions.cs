@@ -1,4 +1,4 @@
-using System.Globalization;
+using Melrovio.DallaTra.Util.Extensions;
 using OSIsoft.AF.EventFrame;
 
 namespace Melrovio.DallaTra.Service.Infraestructure
@@ -12,13 +12,7 @@ namespace Melrovio.DallaTra.Service.Infraestructure
         public static double GetIdAttributeValue(this AFEventFrame eventFrame, string attributeName)
         {
             var value = eventFrame.Attributes[attributeName]?.GetValue();
-            if (value == null || !value.IsGood)
-            {
-                return 0;
-            }
-
-            double.TryParse(value.ToString().Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out double id);
-            return id;
+            return value == null || !value.IsGood ? 0 : value.ToString().ParseDouble();
         }
     }
 }

@@ -1,5 +1,6 @@
 using System.Web;
 using Melrovio.DallaTra.Configuration.ModelsConfig;
+using Melrovio.DallaTra.CustomException;
 using Melrovio.DallaTra.Factory;
 using Melrovio.DallaTra.Portal.Model;
 using Melrovio.DallaTra.Portal.Model.TableModel;

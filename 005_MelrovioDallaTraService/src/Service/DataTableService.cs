@@ -10,6 +10,7 @@ using Melrovio.DallaTra.Service.Service;
 using Melrovio.DallaTra.Service.Service.Contracts.AFTable;
 using System.Data;
 using Melrovio.DallaTra.Portal.Model.TableModel;
+using Melrovio.DallaTra.CustomException;
 
 namespace Melrovio.DallaTra.Service.Service
 {
