@@ -182,9 +182,7 @@ namespace Melrovio.DallaTra.Portal.Model
                 }
                 else
                 {
-                    OptionsTable = table.Table;
-                    // Clear empties the AF table's own DataTable, not a copy.
-                    OptionsTable?.Clear();
+                    OptionsTable = table.Table.Clone();
                 }
             }
         }

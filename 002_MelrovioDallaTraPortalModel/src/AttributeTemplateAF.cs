@@ -85,16 +85,14 @@ namespace Melrovio.DallaTra.Portal.Model
                         // has no such column.
                         var validRows = table.Table.Select("Deletado = false");
                         // CopyToDataTable throws on an empty row set, so zero matches fall back to
-                        // the whole table instead.
+                        // the table's schema instead.
                         if (validRows.Count() > 0)
                         {
                           OptionsTable = validRows.CopyToDataTable();
                         }
                         else
                         {
-                          // In this branch OptionsTable shares the AF table's own DataTable rather
-                          // than a copy, and no rows are filtered out.
-                          OptionsTable = table.Table;
+                          OptionsTable = table.Table.Clone();
                         }
                     }
                 }
@@ -146,7 +144,7 @@ namespace Melrovio.DallaTra.Portal.Model
                       }
                       else
                       {
-                        OptionsTable = table.Table;
+                        OptionsTable = table.Table.Clone();
                       }
                     }
                 }

@@ -315,7 +315,7 @@ namespace Melrovio.DallaTra.Service
 
             //Search Default
             list.AddRange(new AFEventFrameSearch(GetDatabaseAF(), "Search Overlapped",
-               AFSearchMode.Inclusive, search.StartTime.AddHours(Offset.Hours), search.EndTime.Value.AddHours(Offset.Hours)).TokenCollection.ToList());
+               AFSearchMode.Overlapped, search.StartTime.AddHours(Offset.Hours), search.EndTime.Value.AddHours(Offset.Hours)).TokenCollection.ToList());
 
             //Caso exista o Template
             if (!string.IsNullOrEmpty(search.TemplateName))

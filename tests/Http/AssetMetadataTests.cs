@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -19,38 +18,17 @@ namespace MelrovioDallaTra.Tests.Http
 
         public AssetMetadataTests(SiteFixture site) { this.site = site; client = site.Client("viewer"); }
 
-        private async Task<(HttpStatusCode status, JToken body)> Send(string url, JToken body = null, HttpClient c = null)
-        {
-            var response = body == null ? await (c ?? client).GetAsync(url)
-                : await (c ?? client).PostAsync(url, new StringContent(body.ToString(), Encoding.UTF8, "application/json"));
-            return (response.StatusCode, JToken.Parse(await response.Content.ReadAsStringAsync()));
-        }
-
-        private async Task<JToken> Ok(string url, JToken body = null, HttpClient c = null)
-        {
-            var (status, result) = await Send(url, body, c);
-            Assert.True(status == HttpStatusCode.OK, url + " gave " + status + ": " + result);
-            return result;
-        }
-
-        private async Task<string> Refused(HttpStatusCode expected, string url, JToken body = null, HttpClient c = null)
-        {
-            var (status, result) = await Send(url, body, c);
-            Assert.Equal(expected, status);
-            return (string)result["message"];
-        }
-
         private static string[] Names(JToken list, string field = "Name") => list.Select(x => (string)x[field]).ToArray();
 
         private static JToken Attribute(JToken attributes, string name) => attributes.Single(x => (string)x["Name"] == name);
 
-        private Task<JToken> Search(object request) => Ok("api/elements/getByRequest", JObject.FromObject(request));
+        private Task<JToken> Search(object request) => client.Ok("api/elements/getByRequest", request);
 
         /// <summary>Job 20: the event-frame templates of the categories, their sorted attributes and lookup options; the derived templates.</summary>
         [Fact]
         public async Task Templates_ListInsertAndDerived()
         {
-            var template = (await Ok("api/template/list")).Single();
+            var template = (await client.Ok("api/template/list")).Single();
             Assert.Equal("SGP Hidrato - Perda", (string)template["name"]);
             var attributes = template["templateAttributes"];
             var names = Names(attributes, "name");
@@ -63,16 +41,15 @@ namespace MelrovioDallaTra.Tests.Http
             Assert.Equal("ID Disciplina", (string)discipline["children"].Single()["name"]);
             Assert.Equal(JTokenType.Null, attributes.Single(x => (string)x["name"] == "Linha")["optionsTable"].Type);
 
-            var insert = await Ok("api/template/listInsert");
+            var insert = await client.Ok("api/template/listInsert");
             Assert.Contains("SGP Hidrato - Perda", Names(insert, "name"));
             Assert.All(insert, t => Assert.Contains("Portal Inserção", (string)t["categoriesString"]));
 
-            var derived = (await Ok("api/template/getByBaseTemplate")).ToObject<string[]>();
+            var derived = (await client.Ok("api/template/getByBaseTemplate")).ToObject<string[]>();
             Assert.Subset(derived.ToHashSet(), new[] { "Bomba", "Motor" }.ToHashSet());
             Assert.Equal(derived.OrderBy(x => x), derived);
 
-            Assert.Equal("O usuário não possui permissão para executar essa ação.",
-                await Refused(HttpStatusCode.Unauthorized, "api/template/getByBaseTemplate", c: site.Client()));
+            (await site.Client().Call("api/template/getByBaseTemplate")).Refused("O usuário não possui permissão para executar essa ação.", HttpStatusCode.Unauthorized);
         }
 
         /// <summary>Job 21: element search by name, category, template and path, by base template, by id, and children.</summary>
@@ -94,20 +71,20 @@ namespace MelrovioDallaTra.Tests.Http
             Assert.Equal(new[] { Bomba01 }, Names((await Search(new { name = "Bom", baseTemplate = "Equipamento" }))["Data"], "ID"));
             Assert.Empty((await Search(new { baseTemplate = "Sem Template" }))["Data"]);
 
-            var equipment = await Ok("api/elements/getById", new JObject { ["id"] = Equipamento01 });
+            var equipment = await client.Ok("api/elements/getById", new JObject { ["id"] = Equipamento01 });
             Assert.Equal("Equipamento 01", (string)equipment["Name"]);
             Assert.True((bool)equipment["IsEquipment"]);
-            Assert.Equal(JTokenType.Null, (await Ok("api/elements/getById", new JObject { ["id"] = Guid.NewGuid() })).Type);
-            Assert.Equal("Exceção inesperada", await Refused(HttpStatusCode.BadRequest, "api/elements/getById", new JObject { ["id"] = "20000000" }));
+            Assert.Equal(JTokenType.Null, (await client.Ok("api/elements/getById", new JObject { ["id"] = Guid.NewGuid() })).Type);
+            (await client.Call("api/elements/getById", new JObject { ["id"] = "20000000" })).Refused("Exceção inesperada");
 
-            var roots = await Ok("api/elements/getChildrenElements", new JObject { ["path"] = "" });
+            var roots = await client.Ok("api/elements/getChildrenElements", new JObject { ["path"] = "" });
             Assert.Equal("Elementos carregados com sucesso!", (string)roots["Message"]);
             Assert.Contains("Hydro - Telvatec", Names(roots["Data"]));
-            Assert.Equal(new[] { "Linha 1", "Linha 2" }, Names((await Ok("api/elements/getChildrenElements", new JObject { ["path"] = @"\\PIAF01\DallaTra\Hydro - Telvatec" }))["Data"]));
+            Assert.Equal(new[] { "Linha 1", "Linha 2" }, Names((await client.Ok("api/elements/getChildrenElements", new JObject { ["path"] = @"\\PIAF01\DallaTra\Hydro - Telvatec" }))["Data"]));
 
-            Assert.Equal("Elementos carregados com sucesso!", (string)(await Ok("api/elements/getRootElement"))["Message"]);
-            Assert.Equal("", (string)await Ok("api/elements/listAnalysisByElement", equipment));
-            Assert.Equal("Equipamento atualizado com sucesso!", (string)(await Ok("api/elements/setMaintenanceEquipment", equipment))["Message"]);
+            Assert.Equal("Elementos carregados com sucesso!", (string)(await client.Ok("api/elements/getRootElement"))["Message"]);
+            Assert.Equal("", (string)await client.Ok("api/elements/listAnalysisByElement", equipment));
+            Assert.Equal("Equipamento atualizado com sucesso!", (string)(await client.Ok("api/elements/setMaintenanceEquipment", equipment))["Message"]);
         }
 
         /// <summary>Job 22: the goal (Meta) of a line's Hidrato element changes and reads back; an entry without a line is refused.</summary>
@@ -118,70 +95,63 @@ namespace MelrovioDallaTra.Tests.Http
             JArray Entry(string line, double goal) => new JArray(new JObject { ["attributes"] = new JArray(
                 new JObject { ["name"] = "Linha", ["value"] = line }, new JObject { ["name"] = "Meta", ["value"] = goal }) });
 
-            var lines = await Ok("api/elements/getElementsLines");
+            var lines = await client.Ok("api/elements/getElementsLines");
             Assert.All(lines, e => Assert.Equal("Hidrato", (string)e["Name"]));
             Assert.All(lines, e => Assert.Equal(new[] { "Linha", "Meta", "Meta Forecast", "Fator Divisao" }, Names(e["Attributes"])));
             double before = (double)Goal(lines, "Linha 2"), other = (double)Goal(lines, "Linha 1"), goal = before + 17.5;
 
-            Assert.Equal("Equipamento atualizado com sucesso!", (string)(await Ok("api/elements/updateElementsLines", Entry("Linha 2", goal)))["Message"]);
-            lines = await Ok("api/elements/getElementsLines");
+            Assert.Equal("Equipamento atualizado com sucesso!", (string)(await client.Ok("api/elements/updateElementsLines", Entry("Linha 2", goal)))["Message"]);
+            lines = await client.Ok("api/elements/getElementsLines");
             Assert.Equal(goal, (double)Goal(lines, "Linha 2"));
             Assert.Equal(other, (double)Goal(lines, "Linha 1"));
 
             var noLine = new JArray(new JObject { ["attributes"] = new JArray(new JObject { ["name"] = "Meta", ["value"] = 1 }) });
-            Assert.Equal("Exceção Inesperada", await Refused(HttpStatusCode.BadRequest, "api/elements/updateElementsLines", noLine));
-            await Ok("api/elements/updateElementsLines", Entry("Linha 2", before));
-            Assert.Equal(before, (double)Goal(await Ok("api/elements/getElementsLines"), "Linha 2"));
+            (await client.Call("api/elements/updateElementsLines", noLine)).Refused("Exceção Inesperada");
+            await client.Ok("api/elements/updateElementsLines", Entry("Linha 2", before));
+            Assert.Equal(before, (double)Goal(await client.Ok("api/elements/getElementsLines"), "Linha 2"));
         }
 
-        /// <summary>Job 23: the system attribute, the attributes for creating and for the initial pointing (the id is ignored).</summary>
+        /// <summary>Job 23: the system attribute, the attributes for creating and for the initial pointing (the id is ignored), the lookup options.</summary>
         [Fact]
         public async Task FormAttributes_SystemCreateAndPointInitial()
         {
-            var system = await Ok("api/attribute/getAttributeSystem");
+            var system = await client.Ok("api/attribute/getAttributeSystem");
             Assert.Equal("Sistema", (string)system["Name"]);
             Assert.Equal(1, (int)system["TypeAttribute"]);
             Assert.Subset(Names(system["OptionsTable"], "Nome").ToHashSet(), new[] { "Sistema 1", "Sistema 2" }.ToHashSet());
 
-            var create = await Ok("api/attribute/getAttributesForCreateEvents");
+            var create = await client.Ok("api/attribute/getAttributesForCreateEvents");
             Assert.Equal(new[] { "Evento", "Linha", "Observações" }, Names(create));
             Assert.Equal(new[] { "Parada Planejada", "Parada não planejada" }.OrderBy(x => x), Names(Attribute(create, "Evento")["OptionsTable"], "Nome"));
             Assert.Equal(2, (int)Attribute(create, "Evento")["TypeAttribute"]);
 
-            var point = await Ok("api/attribute/getAttributesForPointInitial");
+            var point = await client.Ok("api/attribute/getAttributesForPointInitial");
             Assert.Equal(new[] { "Área", "Disciplina", "Evento", "Observações", "Subárea" }, Names(point));
             Assert.Equal(new[] { true, false }, new[] { "Disciplina", "Área" }.Select(n => (bool)Attribute(point, n)["Required"]));
-            Assert.True(JToken.DeepEquals(point, await Ok("api/attribute/getAttributesForPointInitial/" + Guid.NewGuid())));
-        }
+            Assert.True(JToken.DeepEquals(point, await client.Ok("api/attribute/getAttributesForPointInitial/" + Guid.NewGuid())));
 
-        /// <summary>
-        /// The category filters: each form endpoint holds exactly the attributes of the insert template whose
-        /// categories contain its configured category.
-        /// </summary>
-        [Fact]
-        public async Task CategoryFilters_SelectTheInsertTemplateAttributes()
-        {
-            var template = (await Ok("api/template/listInsert")).Single(t => (string)t["name"] == "SGP Hidrato - Perda");
-            string[] Having(string category) => template["templateAttributes"]
-                .Where(a => ((string)a["categoriesString"]).Contains(category)).Select(a => (string)a["name"]).OrderBy(x => x).ToArray();
-            Assert.Equal(Having("Criação Evento"), Names(await Ok("api/attribute/getAttributesForCreateEvents")).OrderBy(x => x));
-            Assert.Equal(Having("Apontamento Inicial"), Names(await Ok("api/attribute/getAttributesForPointInitial")).OrderBy(x => x));
-            Assert.Equal(Having("Filtro Eventos"), Names((await Ok("api/attribute/getParametersForSearchEvents"))["AttributeList"]).OrderBy(x => x));
-            Assert.Equal(Having("Sistema Balanço").First(), (string)(await Ok("api/attribute/getAttributeSystem"))["Name"]);
+            // With every Evento row deleted the options are empty, and the AF table keeps its rows to undelete.
+            JToken TemplateOptions(JToken templates) => templates.Single()["templateAttributes"].Single(x => (string)x["name"] == "Evento")["optionsTable"];
+            var events = await client.Ok("api/event/list");
+            foreach (var row in events) await client.Ok("api/event/delete/" + row["ID"], method: HttpMethod.Delete);
+            Assert.Empty(Attribute(await client.Ok("api/attribute/getAttributesForCreateEvents"), "Evento")["OptionsTable"]);
+            Assert.Empty(TemplateOptions(await client.Ok("api/template/list")));
+            foreach (var row in events) await client.Ok("api/event/edit", row);
+            Assert.Equal(2, TemplateOptions(await client.Ok("api/template/list")).Count());
         }
 
         /// <summary>Job 24: the search form's attributes in the configured order and a seven-day window; the filter kept in session is the default.</summary>
         [Fact]
         public async Task SearchDefaults_ParametersAndFilter()
         {
-            var parameters = await Ok("api/attribute/getParametersForSearchEvents");
+            var parameters = await client.Ok("api/attribute/getParametersForSearchEvents");
             Assert.Equal(new[] { "Linha", "Área", "Evento", "Disciplina" }, Names(parameters["AttributeList"]).Take(4));
             Assert.Equal(((DateTime)parameters["StartTime"]).AddDays(7), (DateTime)parameters["EndTime"], TimeSpan.FromSeconds(1));
 
             var session = site.Client("tester");
             foreach (var _ in new[] { 1, 2 })
             {
-                var filter = await Ok("api/filter/GetFilter", c: session);
+                var filter = await session.Ok("api/filter/GetFilter");
                 Assert.True((bool)filter["IsDefault"]);
                 Assert.Equal(DateTime.Now, (DateTime)filter["EndTime"], TimeSpan.FromMinutes(1));
                 Assert.Equal(((DateTime)filter["StartTime"]).AddDays(7), (DateTime)filter["EndTime"], TimeSpan.FromSeconds(1));

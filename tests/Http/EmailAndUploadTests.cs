@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Text;
 using System.Threading.Tasks;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
@@ -22,14 +21,6 @@ namespace MelrovioDallaTra.Tests.Http
 
         public EmailAndUploadTests(SiteFixture site) { this.site = site; }
 
-        private async Task<(HttpStatusCode status, string body)> Post(HttpClient client, string url, HttpContent content)
-        {
-            var response = await client.PostAsync(url, content);
-            return (response.StatusCode, await response.Content.ReadAsStringAsync());
-        }
-
-        private static StringContent Json(JToken body) => new StringContent(body.ToString(), Encoding.UTF8, "application/json");
-
         private static JObject EmailRequest(string id, string seq) => new JObject
         {
             ["eventFrame"] = new JObject { ["id"] = id, ["attributes"] = new JArray(new JObject { ["name"] = "ID Sequencial", ["value"] = seq }) },
@@ -46,9 +37,8 @@ namespace MelrovioDallaTra.Tests.Http
         {
             var client = site.Client("tester");
             var seq = "S" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            var (status, text) = await Post(client, "api/email/sendEmailWhenDisciplineChanges", Json(EmailRequest(Event01, seq)));
-            Assert.True(status == HttpStatusCode.OK, text);
-            Assert.Equal("Email enviado com sucesso!", (string)JObject.Parse(text)["Message"]);
+            var sent = await client.Ok("api/email/sendEmailWhenDisciplineChanges", EmailRequest(Event01, seq));
+            Assert.Equal("Email enviado com sucesso!", (string)sent["Message"]);
 
             var mail = site.Smtp.Messages.Single(m => m.Data.Contains(seq));
             Assert.Equal(new[] { "tester@example.local" }, mail.To);
@@ -57,16 +47,14 @@ namespace MelrovioDallaTra.Tests.Http
             Assert.Contains("text/html", mail.Data);
             var body = WebUtility.HtmlDecode(mail.Body);
             Assert.Contains($"O Apontamento Detalhado do evento {seq} foi modificado pelo engenheiro de turno Teodoro Tester e a disciplina Elétrica " +
-                $"foi modificada para a disciplina Mecânica da área Área A <a href='*/#/Events/edit/{Event01} '>Link do Evento</a>.", body);
+                $"foi modificada para a disciplina Mecânica da área Área A <a href='http://127.0.0.1:9300/#/Events/edit/{Event01} '>Link do Evento</a>.", body);
             Assert.Contains("Linha: Linha 1", body);
             Assert.Contains("Equipamento: Equipamento 01", body);
 
             var none = "S" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            Assert.Equal(HttpStatusCode.OK, (await Post(client, "api/email/sendEmailWhenDisciplineChanges",
-                Json(EmailRequest("ef000000-0000-0000-0000-000000000002", none)))).status);
-            var (missing, message) = await Post(client, "api/email/sendEmailWhenDisciplineChanges", Json(EmailRequest(Guid.NewGuid().ToString(), none)));
-            Assert.Equal(HttpStatusCode.BadRequest, missing);
-            Assert.Equal("Object reference not set to an instance of an object", (string)JObject.Parse(message)["message"]);
+            await client.Ok("api/email/sendEmailWhenDisciplineChanges", EmailRequest("ef000000-0000-0000-0000-000000000002", none));
+            (await client.Call("api/email/sendEmailWhenDisciplineChanges", EmailRequest(Guid.NewGuid().ToString(), none)))
+                .Refused("Object reference not set to an instance of an object");
             Assert.DoesNotContain(site.Smtp.Messages, m => m.Data.Contains(none));
         }
 
@@ -102,11 +90,11 @@ namespace MelrovioDallaTra.Tests.Http
             return (table.ChildElements.Count - 1).ToString();
         }
 
-        private Task<(HttpStatusCode status, string body)> Upload(string fileName, byte[] content)
+        private Task<(HttpStatusCode Status, JToken Body)> Upload(string fileName, byte[] content)
         {
             var form = new MultipartFormDataContent();
             form.Add(new ByteArrayContent(content), "file", fileName);
-            return Post(site.Client(), "api/forecastworksheetupload/upload", form);
+            return site.Client().Call("api/forecastworksheetupload/upload", form);
         }
 
         /// <summary>
@@ -136,8 +124,8 @@ namespace MelrovioDallaTra.Tests.Http
                 new object[] { "", "Área A", "Linha 1", motive, 7, 8 },
                 new object[] { Day(-2), "Área A", "Linha 1", motive, 1, 1 });
             var (status, text) = await Upload("Forecast semana.xlsx", workbook);
-            Assert.True(status == HttpStatusCode.OK, text);
-            Assert.Equal("Upload realizado, porém alguns registros não foram inseridos. Verifique na planilha quais registros estão com os campos motivo/redução LTH/tempo vazios ou zerados", JToken.Parse(text));
+            Assert.True(status == HttpStatusCode.OK, text?.ToString());
+            Assert.Equal("Upload realizado, porém alguns registros não foram inseridos. Verifique na planilha quais registros estão com os campos motivo/redução LTH/tempo vazios ou zerados", (string)text);
 
             var chart = new JObject
             {
@@ -147,20 +135,14 @@ namespace MelrovioDallaTra.Tests.Http
                 ["filterDataAttributes"] = new JArray(new JObject { ["name"] = "Linha", ["value"] = "Linha 1,Linha 2" },
                     new JObject { ["name"] = "Área", ["value"] = "Área A,Área B" }, new JObject { ["name"] = "Disciplina", ["value"] = "Mecânica,Elétrica,Operação" })
             };
-            var (chartStatus, chartText) = await Post(site.Client("tester"), "api/graphic/graphicScheduledPlannedStop", Json(chart));
-            Assert.True(chartStatus == HttpStatusCode.OK, chartText);
-            var scheduled = JObject.Parse(chartText)["Data"].ToDictionary(g => (string)g["ItemLabel"], g => (double)g["OverlappedItems"][0]["ItemValue"]);
+            var scheduled = (await site.Client("tester").Ok("api/graphic/graphicScheduledPlannedStop", chart))["Data"].ToDictionary(g => (string)g["ItemLabel"], g => (double)g["OverlappedItems"][0]["ItemValue"]);
             Assert.Equal(10 * 500 / 100 + 3 * 500 / 100, scheduled["Área A"]);
             Assert.Equal(4 * 400 / 100 + 1 * 400 / 100, scheduled["Área B"]);
 
             foreach (var (name, message) in new[] {
                 ("Plano.xlsx", "Arquivo incorreto. A planilha a ser enviada deve começar com Forecast. Nome da planilha enviada: Plano.xlsx"),
                 ("Forecast.xls", "Apenas extensões .xlsx são permitidas!") })
-            {
-                var (refused, refusal) = await Upload(name, workbook);
-                Assert.Equal(HttpStatusCode.BadRequest, refused);
-                Assert.Equal(message, (string)JObject.Parse(refusal)["message"]);
-            }
+                (await Upload(name, workbook)).Refused(message);
         }
     }
 }

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace MelrovioDallaTra.Tests.Http
 {
-    /// <summary>Small helpers for the loss-event (event frame) jobs: calls, and reading events out of replies.</summary>
+    /// <summary>The calls every test makes through the site, and small helpers for the loss-event (event frame) jobs.</summary>
     internal static class EventFrameHttp
     {
         public const string AreaA = "22222222-0000-0000-0000-000000000001", AreaB = "22222222-0000-0000-0000-000000000002";
@@ -18,13 +18,29 @@ namespace MelrovioDallaTra.Tests.Http
         public const string NaoPlanejada = "55555555-0000-0000-0000-000000000002";
         public static readonly Guid Unknown = new Guid("ef000000-0000-0000-0000-0000000000ff");
 
-        /// <summary>GET path, or POST body as JSON (a string is sent as it is); the status and the parsed reply.</summary>
-        public static async Task<(HttpStatusCode Status, JToken Body)> Call(this HttpClient client, string path, object body = null)
+        /// <summary>The days of January 2025 on which the loss-event tests put their events, each test on its own.</summary>
+        public static DateTime Day(int day, int hour, int minute = 0) => new DateTime(2025, 1, day, hour, minute, 0);
+
+        /// <summary>
+        /// GET path, or POST body (HttpContent as it is, a string as it is, else as JSON), or the given method;
+        /// the status and the parsed reply.
+        /// </summary>
+        public static async Task<(HttpStatusCode Status, JToken Body)> Call(this HttpClient client, string path, object body = null, HttpMethod method = null)
         {
-            var response = body == null ? await client.GetAsync(path)
-                : await client.PostAsync(path, new StringContent(body as string ?? JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json"));
+            var request = new HttpRequestMessage(method ?? (body == null ? HttpMethod.Get : HttpMethod.Post), path);
+            if (body != null)
+                request.Content = body as HttpContent ?? new StringContent(body as string ?? JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
+            var response = await client.SendAsync(request);
             var text = await response.Content.ReadAsStringAsync();
             return (response.StatusCode, text.Length == 0 ? null : JToken.Parse(text));
+        }
+
+        /// <summary>Asserts a 200 and gives the parsed reply.</summary>
+        public static async Task<JToken> Ok(this HttpClient client, string path, object body = null, HttpMethod method = null)
+        {
+            var (status, reply) = await client.Call(path, body, method);
+            Assert.True(status == HttpStatusCode.OK, path + " gave " + status + ": " + reply);
+            return reply;
         }
 
         /// <summary>Asserts a 400 (or the given status) whose message is the expected one.</summary>

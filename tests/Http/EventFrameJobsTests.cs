@@ -16,8 +16,6 @@ namespace MelrovioDallaTra.Tests.Http
 
         public EventFrameJobsTests(SiteFixture site) { this.site = site; }
 
-        private static DateTime Day(int day, int hour, int minute = 0) => new DateTime(2025, 1, day, hour, minute, 0);
-
         [Fact]
         public async Task Get_EventWithItsAttributes()
         {

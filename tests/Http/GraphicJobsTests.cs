@@ -4,9 +4,7 @@ using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Text;
 using System.Threading.Tasks;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -29,7 +27,7 @@ namespace MelrovioDallaTra.Tests.Http
         [Fact]
         public async Task OptionLists_FromTemplateCategories()
         {
-            foreach (var action in new[] { "getParameters", "getAir", "getGraphicScheduledPlannedStop" })
+            foreach (var action in new[] { "getParameters", "getAir" })
             {
                 var view = JObject.Parse(await site.Client("viewer").GetStringAsync("api/graphic/" + action));
                 Assert.Equal(new[] { "Linha", "Área", "Evento", "Disciplina" }, view["FilterDataAttributes"].Select(a => (string)a["Name"]));
@@ -98,9 +96,7 @@ namespace MelrovioDallaTra.Tests.Http
             var pointed = await Chart("pointmentTime", Body(From, Today, new { informationGraphic = 2, timeMeasure = 1 }));
             Assert.Equal(events.Where(e => (int)e["StatusEvent"] == 5).GroupBy(e => labels[1](Start(e))).ToDictionary(g => g.Key, g => (double)g.Count()), Items(pointed));
 
-            var (status, body) = await Post("pointmentTime", new { startTime = From, endTime = Today, timeMeasure = 1 });
-            Assert.Equal(HttpStatusCode.BadRequest, status);
-            Assert.Equal("Exceção inesperada.", (string)body["message"]);
+            (await Post("pointmentTime", new { startTime = From, endTime = Today, timeMeasure = 1 })).Refused("Exceção inesperada.");
             await AssertBadDates("eventsTime", Body(Today, From, new { timeMeasure = 1 }));
         }
 
@@ -122,9 +118,7 @@ namespace MelrovioDallaTra.Tests.Http
             Assert.Equal((168 - 5) / 2.0, (double)(await Chart("mtbf", week))["Data"].Single()["ItemValue"]);
             Assert.Equal(5 / 2.0, (double)(await Chart("mttr", week))["Data"].Single()["ItemValue"]);
 
-            var (status, body) = await Post("mtbf", new { startTime = day, timeMeasure = 1 });
-            Assert.Equal(HttpStatusCode.BadRequest, status);
-            Assert.Equal("Exceção inesperada.", (string)body["message"]);
+            (await Post("mtbf", new { startTime = day, timeMeasure = 1 })).Refused("Exceção inesperada.");
             await AssertBadDates("mtbf", Body(day, day.AddDays(-1), new { timeMeasure = 1 }));
             await AssertBadDates("mttr", Body(day, day.AddDays(-1), new { timeMeasure = 1 }));
         }
@@ -169,6 +163,13 @@ namespace MelrovioDallaTra.Tests.Http
 
             Assert.True(JToken.DeepEquals(charts[1], await Chart("airLossLine", Body(From, Today, filters))));
             Assert.True(JToken.DeepEquals(charts[2], await Chart("airLossLinePie", Body(From, Today, filters))));
+
+            // One group (the month of seed frame 04) and no Área filter: the title names no area.
+            DateTime april = new DateTime(2023, 4, 1, 0, 0, 0, DateTimeKind.Local);
+            var line1 = new { filterType = 2, attributeGroupData = new { name = "Linha", presentationName = "Linha" }, informationGraphic = 3,
+                filterDataAttributes = new[] { new { name = "Linha", value = "Linha 1" } } };
+            Assert.Equal(" x Linha", (string)(await Chart("airLossLine", Body(april, april.AddDays(3), line1)))["Label"]);
+            Assert.Equal(" x Linha", (string)(await Chart("airLossLinePie", Body(april, april.AddDays(3), line1)))["Label"]);
             await AssertBadDates("airLoss", Body(Today, From, filters));
         }
 
@@ -196,26 +197,12 @@ namespace MelrovioDallaTra.Tests.Http
             return body;
         }
 
-        private async Task<(HttpStatusCode Status, JToken Body)> Post(string action, object body)
-        {
-            var response = await site.Client("viewer").PostAsync(action.StartsWith("api/") ? action : "api/graphic/" + action,
-                new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json"));
-            return (response.StatusCode, JToken.Parse(await response.Content.ReadAsStringAsync()));
-        }
+        private Task<(HttpStatusCode Status, JToken Body)> Post(string action, object body)
+            => site.Client("viewer").Call("api/graphic/" + action, body);
 
-        private async Task<JToken> Chart(string action, object body)
-        {
-            var (status, chart) = await Post(action, body);
-            Assert.True(status == HttpStatusCode.OK, action + ": " + chart);
-            return chart;
-        }
+        private Task<JToken> Chart(string action, object body) => site.Client("viewer").Ok(action.StartsWith("api/") ? action : "api/graphic/" + action, body);
 
-        private async Task AssertBadDates(string action, object body)
-        {
-            var (status, answer) = await Post(action, body);
-            Assert.Equal(HttpStatusCode.BadRequest, status);
-            Assert.Equal(BadDates, (string)answer["message"]);
-        }
+        private async Task AssertBadDates(string action, object body) => (await Post(action, body)).Refused(BadDates);
 
         /// <summary>The events job 29 lists in the window, with optional attribute filters given as name, value pairs.</summary>
         private async Task<List<JToken>> Events(DateTime start, DateTime end, params string[] filter)

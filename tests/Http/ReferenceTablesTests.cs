@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
-using System.Net;
 using System.Net.Http;
-using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -18,28 +16,7 @@ namespace MelrovioDallaTra.Tests.Http
 
         public ReferenceTablesTests(SiteFixture site) { this.site = site; client = site.Client(); }
 
-        private async Task<(HttpStatusCode status, JToken body)> Send(HttpMethod method, string url, JToken body = null)
-        {
-            var request = new HttpRequestMessage(method, url);
-            if (body != null) request.Content = new StringContent(body.ToString(), Encoding.UTF8, "application/json");
-            var response = await client.SendAsync(request);
-            var text = await response.Content.ReadAsStringAsync();
-            return (response.StatusCode, text.Length == 0 ? JValue.CreateNull() : JToken.Parse(text));
-        }
-
-        private async Task<JToken> Ok(HttpMethod method, string url, JToken body = null)
-        {
-            var (status, result) = await Send(method, url, body);
-            Assert.True(status == HttpStatusCode.OK, url + " gave " + status + ": " + result);
-            return result;
-        }
-
-        private async Task<string> Refused(string url, JToken body, HttpMethod method = null)
-        {
-            var (status, result) = await Send(method ?? HttpMethod.Post, url, body);
-            Assert.Equal(HttpStatusCode.BadRequest, status);
-            return result.Type == JTokenType.Object ? (string)result["message"] : (string)result;
-        }
+        private Task<JToken> Delete(string url) => client.Ok(url, method: HttpMethod.Delete);
 
         private static string Unique(string prefix) => prefix + " " + Guid.NewGuid().ToString("N").Substring(0, 8);
 
@@ -72,51 +49,51 @@ namespace MelrovioDallaTra.Tests.Http
             string api = $"api/{controller}/", name = Unique("Teste"), renamed = name + " editado";
             var body = JObject.Parse(extra);
             body["name"] = name;
-            var created = await Ok(HttpMethod.Post, api + "create" + kind, body);
-            var row = Named(await Ok(HttpMethod.Get, api + "list" + kind), name);
+            var created = await client.Ok(api + "create" + kind, body);
+            var row = Named(await client.Ok(api + "list" + kind), name);
             Assert.NotNull(row);
             var id = (string)row["ID"];
             if (controller == "line" || controller == "discipline") Assert.Equal("Excluído com sucesso", (string)created);
             else Assert.Equal(id, (string)created["ID"]);
 
-            var got = (JObject)await Ok(HttpMethod.Get, api + "get" + kind + "/" + id);
+            var got = (JObject)await client.Ok(api + "get" + kind + "/" + id);
             Assert.Equal(name, (string)got["Name"]);
             foreach (var field in JObject.Parse(extra).Properties())
                 Assert.True(JToken.DeepEquals(field.Value, got.GetValue(field.Name, StringComparison.OrdinalIgnoreCase)), field.Name);
             if (kind == "CauseRoot") Assert.Equal("Falha mecânica", (string)got["CauseDirect"]["Name"]);
 
             got["Name"] = renamed;
-            await Ok(HttpMethod.Post, api + "edit" + kind, got);
-            var list = await Ok(HttpMethod.Get, api + "list" + kind);
+            await client.Ok(api + "edit" + kind, got);
+            var list = await client.Ok(api + "list" + kind);
             Assert.Null(Named(list, name));
             Assert.Equal(id, (string)Named(list, renamed)["ID"]);
 
             body["name"] = renamed;
-            Assert.Equal(Duplicate(label, renamed, typeEquip), await Refused(api + "create" + kind, body));
-            Assert.NotNull(Named(await Ok(HttpMethod.Get, api + "list" + kind), renamed));
+            (await client.Call(api + "create" + kind, body)).Refused(Duplicate(label, renamed, typeEquip));
+            Assert.NotNull(Named(await client.Ok(api + "list" + kind), renamed));
 
-            Assert.Equal(id, (string)await Ok(HttpMethod.Delete, api + "delete" + kind + "/" + id));
-            Assert.Null(Named(await Ok(HttpMethod.Get, api + "list" + kind), renamed));
+            Assert.Equal(id, (string)await Delete(api + "delete" + kind + "/" + id));
+            Assert.Null(Named(await client.Ok(api + "list" + kind), renamed));
         }
 
         /// <summary>Job 15: systems are read only (list and get).</summary>
         [Fact]
         public async Task Systems_ListAndGet()
         {
-            var list = await Ok(HttpMethod.Get, "api/systembalance/list");
+            var list = await client.Ok("api/systembalance/list");
             var names = list.Select(x => (string)x["Name"]).ToList();
             Assert.Contains("Sistema 1", names);
             Assert.Equal(names.OrderBy(x => x), names);
-            var system = await Ok(HttpMethod.Get, "api/systembalance/get/12121212-0000-0000-0000-000000000002");
+            var system = await client.Ok("api/systembalance/get/12121212-0000-0000-0000-000000000002");
             Assert.Equal("Sistema 2", (string)system["Name"]);
-            Assert.Equal(JTokenType.Null, (await Ok(HttpMethod.Get, "api/systembalance/get/" + Guid.NewGuid())).Type);
+            Assert.Equal(JTokenType.Null, (await client.Ok("api/systembalance/get/" + Guid.NewGuid())).Type);
         }
 
         /// <summary>Job 16: equipment types are the element templates of the configured category.</summary>
         [Fact]
         public async Task EquipmentTypes_AreTemplatesOfTheCategory()
         {
-            var names = (await Ok(HttpMethod.Get, "api/typeequipment/list")).Select(x => (string)x["Name"]).ToList();
+            var names = (await client.Ok("api/typeequipment/list")).Select(x => (string)x["Name"]).ToList();
             Assert.Equal(new[] { "Bomba", "Motor" }, names);
         }
 
@@ -128,34 +105,39 @@ namespace MelrovioDallaTra.Tests.Http
         public async Task Menus_CreateWithDefaultPermissions_EditDelete()
         {
             string name = Unique("Menu"), renamed = name + " editado";
-            var created = await Ok(HttpMethod.Post, "api/menu/create", new JObject { ["name"] = name, ["typeItem"] = "Database" });
+            var created = await client.Ok("api/menu/create", new JObject { ["name"] = name, ["typeItem"] = "Database" });
             var id = (string)created["IDItem"];
-            var menu = Named(await Ok(HttpMethod.Get, "api/menu/list"), name);
+            var menu = Named(await client.Ok("api/menu/list"), name);
             Assert.Equal(id, (string)menu["IDItem"]);
             Assert.Equal(new[] { "Escrever", "Excluir", "Ler" }, menu["PermissionsList"].Select(x => (string)x["Name"]).OrderBy(x => x));
 
-            var write = (await Ok(HttpMethod.Get, "api/permission/getByMenuId/" + id)).Single(x => (string)x["Name"] == "Escrever");
-            await Ok(HttpMethod.Delete, "api/permission/delete/" + write["ID"]);
-            Assert.Equal("Sucesso!", (string)await Ok(HttpMethod.Post, "api/menu/addDefaultPermissions", new JObject { ["name"] = name }));
+            var write = (await client.Ok("api/permission/getByMenuId/" + id)).Single(x => (string)x["Name"] == "Escrever");
+            await Delete("api/permission/delete/" + write["ID"]);
+            Assert.Equal("Sucesso!", (string)await client.Ok("api/menu/addDefaultPermissions", new JObject { ["name"] = name }));
             Assert.Equal(new[] { "Escrever", "Excluir", "Ler" },
-                (await Ok(HttpMethod.Get, "api/permission/getByMenuId/" + id)).Select(x => (string)x["Name"]).OrderBy(x => x));
+                (await client.Ok("api/permission/getByMenuId/" + id)).Select(x => (string)x["Name"]).OrderBy(x => x));
             string missing = Unique("Menu");
-            Assert.Equal("Sucesso!", (string)await Ok(HttpMethod.Post, "api/menu/addDefaultPermissions", new JObject { ["name"] = missing }));
-            var added = Named(await Ok(HttpMethod.Get, "api/menu/list"), missing);
+            Assert.Equal("Sucesso!", (string)await client.Ok("api/menu/addDefaultPermissions", new JObject { ["name"] = missing }));
+            var added = Named(await client.Ok("api/menu/list"), missing);
             Assert.Equal(3, added["PermissionsList"].Count());
-            await Ok(HttpMethod.Delete, "api/menu/delete/" + added["IDItem"]);
+            await Delete("api/menu/delete/" + added["IDItem"]);
 
-            var got = (JObject)await Ok(HttpMethod.Get, "api/menu/get/" + id);
+            var got = (JObject)await client.Ok("api/menu/get/" + id);
             Assert.Equal(name, (string)got["Name"]);
             got["Name"] = renamed;
-            await Ok(HttpMethod.Post, "api/menu/edit", got);
-            Assert.Equal("Database", (string)(await Ok(HttpMethod.Get, "api/menu/get/" + id))["TypeItem"]);
-            Assert.Equal(Duplicate("menu", renamed, true), await Refused("api/menu/create", new JObject { ["name"] = renamed }));
-            Assert.Equal(id, (string)Named(await Ok(HttpMethod.Get, "api/menu/list"), renamed)["IDItem"]);
+            await client.Ok("api/menu/edit", got);
+            Assert.Equal("Database", (string)(await client.Ok("api/menu/get/" + id))["TypeItem"]);
+            (await client.Call("api/menu/create", new JObject { ["name"] = renamed })).Refused(Duplicate("menu", renamed, true));
+            Assert.Equal(id, (string)Named(await client.Ok("api/menu/list"), renamed)["IDItem"]);
 
-            await Ok(HttpMethod.Delete, "api/menu/delete/" + id);
-            Assert.Null(Named(await Ok(HttpMethod.Get, "api/menu/list"), renamed));
-            Assert.Equal(JTokenType.Null, (await Ok(HttpMethod.Get, "api/menu/get/" + id)).Type);
+            await Delete("api/menu/delete/" + id);
+            Assert.Null(Named(await client.Ok("api/menu/list"), renamed));
+            Assert.Equal(JTokenType.Null, (await client.Ok("api/menu/get/" + id)).Type);
+
+            // A new menu under a deleted menu's name gets the default permissions itself.
+            var again = (string)(await client.Ok("api/menu/create", new JObject { ["name"] = renamed }))["IDItem"];
+            Assert.Equal(3, Named(await client.Ok("api/menu/list"), renamed)["PermissionsList"].Count());
+            await Delete("api/menu/delete/" + again);
         }
 
         /// <summary>Job 19: permissions are unique by name within a menu; createList stops at the first duplicate.</summary>
@@ -164,49 +146,55 @@ namespace MelrovioDallaTra.Tests.Http
         {
             string menuId = Guid.NewGuid().ToString(), otherMenu = Guid.NewGuid().ToString();
             JObject P(string n, string m = null) => new JObject { ["name"] = n, ["menuId"] = m ?? menuId };
-            var id = (string)(await Ok(HttpMethod.Post, "api/permission/create", P("Aprovar")))["ID"];
-            Assert.Contains(await Ok(HttpMethod.Get, "api/permission/list"), x => (string)x["ID"] == id && (string)x["MenuId"] == menuId);
-            var got = (JObject)await Ok(HttpMethod.Get, "api/permission/get/" + id);
+            var id = (string)(await client.Ok("api/permission/create", P("Aprovar")))["ID"];
+            Assert.Contains(await client.Ok("api/permission/list"), x => (string)x["ID"] == id && (string)x["MenuId"] == menuId);
+            var got = (JObject)await client.Ok("api/permission/get/" + id);
             Assert.Equal(menuId, (string)got["MenuId"]);
             got["Name"] = "Revisar";
-            await Ok(HttpMethod.Post, "api/permission/edit", got);
+            await client.Ok("api/permission/edit", got);
 
-            var listed = await Ok(HttpMethod.Post, "api/permission/createList", new JArray(P("Ler"), P("Escrever")));
+            var listed = await client.Ok("api/permission/createList", new JArray(P("Ler"), P("Escrever")));
             Assert.Equal(2, listed.Count());
-            Assert.Equal(Duplicate("Permissão", "Revisar", true),
-                await Refused("api/permission/createList", new JArray(P("Excluir"), P("Revisar"), P("Imprimir"))));
-            await Ok(HttpMethod.Post, "api/permission/create", P("Revisar", otherMenu));
+            (await client.Call("api/permission/createList", new JArray(P("Excluir"), P("Revisar"), P("Imprimir")))).Refused(Duplicate("Permissão", "Revisar", true));
+            await client.Ok("api/permission/create", P("Revisar", otherMenu));
             Assert.Equal(new[] { "Escrever", "Excluir", "Ler", "Revisar" },
-                (await Ok(HttpMethod.Get, "api/permission/getByMenuId/" + menuId)).Select(x => (string)x["Name"]).OrderBy(x => x));
+                (await client.Ok("api/permission/getByMenuId/" + menuId)).Select(x => (string)x["Name"]).OrderBy(x => x));
 
-            await Ok(HttpMethod.Delete, "api/permission/delete/" + id);
-            Assert.DoesNotContain(await Ok(HttpMethod.Get, "api/permission/getByMenuId/" + menuId), x => (string)x["ID"] == id);
-            Assert.True((bool)(await Ok(HttpMethod.Get, "api/permission/get/" + id))["Delete"]);
+            await Delete("api/permission/delete/" + id);
+            Assert.DoesNotContain(await client.Ok("api/permission/getByMenuId/" + menuId), x => (string)x["ID"] == id);
+            Assert.True((bool)(await client.Ok("api/permission/get/" + id))["Delete"]);
         }
 
         /// <summary>
         /// The duplicate rule: exact (case-sensitive) names among live rows only, the row being edited
-        /// excluded; failure modes are unique by (name, equipment type).
+        /// excluded; failure modes are unique by (name, equipment type); root causes whatever their direct cause.
         /// </summary>
         [Fact]
         public async Task DuplicateCheck_ExactNameAmongLiveRowsOtherThanItself()
         {
             string name = Unique("Área"), lower = name.ToLowerInvariant();
             var line = "11111111-0000-0000-0000-000000000001";
-            await Ok(HttpMethod.Post, "api/area/create", new JObject { ["name"] = name, ["lineId"] = line });
-            await Ok(HttpMethod.Post, "api/area/create", new JObject { ["name"] = lower, ["lineId"] = line });
-            var list = await Ok(HttpMethod.Get, "api/area/list");
+            await client.Ok("api/area/create", new JObject { ["name"] = name, ["lineId"] = line });
+            await client.Ok("api/area/create", new JObject { ["name"] = lower, ["lineId"] = line });
+            var list = await client.Ok("api/area/list");
             JObject first = (JObject)Named(list, name), second = (JObject)Named(list, lower);
-            await Ok(HttpMethod.Post, "api/area/edit", first);
+            await client.Ok("api/area/edit", first);
             second["Name"] = name;
-            Assert.Equal(Duplicate("causa", name, false), await Refused("api/area/edit", second));
-            await Ok(HttpMethod.Delete, "api/area/delete/" + first["ID"]);
-            await Ok(HttpMethod.Post, "api/area/create", new JObject { ["name"] = name, ["lineId"] = line });
+            (await client.Call("api/area/edit", second)).Refused(Duplicate("causa", name, false));
+            await Delete("api/area/delete/" + first["ID"]);
+            await client.Ok("api/area/create", new JObject { ["name"] = name, ["lineId"] = line });
 
             string mode = Unique("Modo");
-            await Ok(HttpMethod.Post, "api/failmode/create", new JObject { ["name"] = mode, ["typeEquipment"] = "Bomba" });
-            await Ok(HttpMethod.Post, "api/failmode/create", new JObject { ["name"] = mode, ["typeEquipment"] = "Motor" });
-            Assert.Equal(2, (await Ok(HttpMethod.Get, "api/failmode/list")).Count(x => (string)x["Name"] == mode));
+            await client.Ok("api/failmode/create", new JObject { ["name"] = mode, ["typeEquipment"] = "Bomba" });
+            await client.Ok("api/failmode/create", new JObject { ["name"] = mode, ["typeEquipment"] = "Motor" });
+            Assert.Equal(2, (await client.Ok("api/failmode/list")).Count(x => (string)x["Name"] == mode));
+
+            // A root cause whose direct cause is deleted still names the duplicate.
+            var direct = (string)(await client.Ok("api/cause/createCauseDirect", new JObject { ["name"] = Unique("Direta") }))["ID"];
+            var root = new JObject { ["name"] = Unique("Raiz"), ["idCauseDirect"] = direct };
+            await client.Ok("api/cause/createCauseRoot", root);
+            await Delete("api/cause/deleteCauseDirect/" + direct);
+            (await client.Call("api/cause/createCauseRoot", root)).Refused(Duplicate("causa", (string)root["name"], false));
         }
 
         /// <summary>
@@ -219,17 +207,17 @@ namespace MelrovioDallaTra.Tests.Http
         {
             foreach (var controller in new[] { "material", "origin" })
             {
-                var id = (string)(await Ok(HttpMethod.Post, $"api/{controller}/create", new JObject { ["name"] = Unique("Apagar") }))["ID"];
-                await Ok(HttpMethod.Delete, $"api/{controller}/delete/{id}");
-                Assert.True((bool)(await Ok(HttpMethod.Get, $"api/{controller}/get/{id}"))["Delete"]);
-                await Ok(HttpMethod.Delete, $"api/{controller}/delete/{id}");
+                var id = (string)(await client.Ok($"api/{controller}/create", new JObject { ["name"] = Unique("Apagar") }))["ID"];
+                await Delete($"api/{controller}/delete/{id}");
+                Assert.True((bool)(await client.Ok($"api/{controller}/get/{id}"))["Delete"]);
+                await Delete($"api/{controller}/delete/{id}");
             }
-            var action = (string)(await Ok(HttpMethod.Post, "api/action/create", new JObject { ["name"] = Unique("Apagar") }))["ID"];
-            await Ok(HttpMethod.Delete, "api/action/delete/" + action);
-            Assert.Equal(JTokenType.Null, (await Ok(HttpMethod.Get, "api/action/get/" + action)).Type);
-            Assert.Equal("Exceção inesperada.", await Refused("api/action/delete/" + action, null, HttpMethod.Delete));
-            Assert.Equal("Exceção inesperada.", await Refused("api/action/edit", new JObject { ["id"] = Guid.NewGuid(), ["name"] = Unique("X") }));
-            Assert.Equal("Exceção inesperada.", await Refused("api/action/edit", new JObject { ["name"] = Unique("X") }));
+            var action = (string)(await client.Ok("api/action/create", new JObject { ["name"] = Unique("Apagar") }))["ID"];
+            await Delete("api/action/delete/" + action);
+            Assert.Equal(JTokenType.Null, (await client.Ok("api/action/get/" + action)).Type);
+            (await client.Call("api/action/delete/" + action, method: HttpMethod.Delete)).Refused("Exceção inesperada.");
+            (await client.Call("api/action/edit", new JObject { ["id"] = Guid.NewGuid(), ["name"] = Unique("X") })).Refused("Exceção inesperada.");
+            (await client.Call("api/action/edit", new JObject { ["name"] = Unique("X") })).Refused("Exceção inesperada.");
         }
     }
 }

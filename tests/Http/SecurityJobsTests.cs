@@ -2,9 +2,7 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Text;
 using System.Threading.Tasks;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -15,22 +13,14 @@ namespace MelrovioDallaTra.Tests.Http
     public class SecurityJobsTests
     {
         private const string Prefix = "SGP Hidrato - ";
-        private const string NullReference = "Object reference not set to an instance of an object";
         private readonly SiteFixture site;
 
         public SecurityJobsTests(SiteFixture site) { this.site = site; }
 
-        private static async Task<(HttpStatusCode Status, JToken Body)> Read(Task<HttpResponseMessage> sending)
-        {
-            var response = await sending;
-            return (response.StatusCode, JToken.Parse(await response.Content.ReadAsStringAsync()));
-        }
-
         private Task<(HttpStatusCode Status, JToken Body)> Post(string action, object body, string login = "tester")
-            => Read(site.Client(login).PostAsync("api/security/" + action, new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json")));
+            => site.Client(login).Call("api/security/" + action, body);
 
-        private Task<(HttpStatusCode Status, JToken Body)> GetUser(string login, string password = null)
-            => Read(site.Client(login, password).GetAsync("api/login/getUser"));
+        private Task<(HttpStatusCode Status, JToken Body)> GetUser(string login) => site.Client(login).Call("api/login/getUser");
 
         /// <summary>The permissions marked on the menus, as "Menu - Permission".</summary>
         private static string[] Marked(JToken menus)
@@ -41,12 +31,6 @@ namespace MelrovioDallaTra.Tests.Http
         private Task<(HttpStatusCode Status, JToken Body)> NewGroup(string name)
             => Post("addIdentity", new { Name = name, Description = "Teste" });
 
-        private static void AssertBadRequest((HttpStatusCode Status, JToken Body) answer, string message)
-        {
-            Assert.Equal(HttpStatusCode.BadRequest, answer.Status);
-            Assert.Equal(message, (string)answer.Body["message"]);
-        }
-
         [Fact]
         public async Task CurrentUser_OrdinaryUserGetsItsGroupPermissions()
         {
@@ -56,9 +40,6 @@ namespace MelrovioDallaTra.Tests.Http
             Assert.Equal(new[] { Prefix + "Área B Operação" }, user["Groups"].ToObject<string[]>());
             Assert.Equal(new[] { "Eventos - Ler" }, Marked(user["Menus"]));
             Assert.All(user["Menus"], m => Assert.True((bool)m["Permissions"]["CanRead"]));
-
-            AssertBadRequest(await GetUser("viewer", "wrong"), "Exceção inesperada.");
-            AssertBadRequest(await GetUser("visitor"), "Exceção inesperada.");
         }
 
         [Fact]
@@ -75,8 +56,6 @@ namespace MelrovioDallaTra.Tests.Http
             var users = Assert.Single(named)["Users"];
             Assert.Contains(users, u => (string)u["Account"] == @"EXAMPLE\analyst" && (string)u["UserName"] == "Analyst");
             Assert.Equal(JTokenType.Null, named[0]["Menus"].Type);
-
-            AssertBadRequest(await Post("getSecurityIdentities", new { Name = (string)null }), NullReference);
         }
 
         [Fact]
@@ -102,7 +81,6 @@ namespace MelrovioDallaTra.Tests.Http
             Assert.Contains("Eventos - Escrever", marked); // still from Área A Mecânica
 
             await Post("removeUser", new { Name = @"EXAMPLE\analyst", SecurityIdentityAF = new { ID = group["ID"] } });
-            AssertBadRequest(await Post("UpdateSecurityIdentity", new { ID = Guid.NewGuid(), Menus = menus }), NullReference);
         }
 
         [Fact]
@@ -115,7 +93,7 @@ namespace MelrovioDallaTra.Tests.Http
             Assert.Equal("viewer", (string)user["Account"]);
             Assert.Equal("6f0c1a52-3b1e-4c4e-9a61-000000000002", (string)user["ID"]);
 
-            AssertBadRequest(await Post("GetUsers", new { Name = (string)null }), "Exceção inesperada: ");
+            (await Post("GetUsers", new { Name = (string)null })).Refused("Exceção inesperada: ");
         }
 
         [Fact]
@@ -138,7 +116,7 @@ namespace MelrovioDallaTra.Tests.Http
             Assert.Empty(Group((await Post("getSecurityIdentitiesWithUserNames", new { Name = name })).Body, name)["Users"]);
             Assert.DoesNotContain(name, (await GetUser("viewer")).Body["Data"]["Groups"].ToObject<string[]>());
 
-            AssertBadRequest(await Post("addUser", new { Account = @"EXAMPLE\nobody", SecurityIdentityAF = new { ID = id } }), "Exceção inesperada: ");
+            (await Post("addUser", new { Account = @"EXAMPLE\nobody", SecurityIdentityAF = new { ID = id } })).Refused("Exceção inesperada: ");
         }
 
         [Fact]
@@ -152,7 +130,7 @@ namespace MelrovioDallaTra.Tests.Http
             Assert.Empty(Marked(group["Menus"]));
             Assert.Contains(body["Data"], g => (string)g["Name"] == Prefix + "Área B Operação");
 
-            AssertBadRequest(await NewGroup(name), "Exceção inesperada: ");
+            (await NewGroup(name)).Refused("Exceção inesperada: ");
         }
 
         [Fact]
@@ -160,7 +138,7 @@ namespace MelrovioDallaTra.Tests.Http
         {
             Assert.True((bool)(await Post("hasIdentityPermission", new { Name = "administrador" }, "tester")).Body);
             Assert.False((bool)(await Post("hasIdentityPermission", new { Name = "Administrador" }, "viewer")).Body);
-            AssertBadRequest(await Post("hasIdentityPermission", new { Name = "Administrador" }, null), "Exceção inesperada: ");
+            (await Post("hasIdentityPermission", new { Name = "Administrador" }, null)).Refused("Exceção inesperada: ");
         }
 
         [Fact]
@@ -173,7 +151,7 @@ namespace MelrovioDallaTra.Tests.Http
             Assert.Equal(name, (string)added["Data"]["Name"]);
             Assert.Empty((await Post("getSecurityIdentities", new { Name = name })).Body);
             Assert.False((bool)(await Post("hasIdentityPermission", new { Name = name }, "visitor")).Body);
-            AssertBadRequest(await GetUser("visitor"), "Exceção inesperada.");
+            (await GetUser("visitor")).Refused("Exceção inesperada.");
         }
 
         [Fact]

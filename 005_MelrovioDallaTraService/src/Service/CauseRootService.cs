@@ -72,8 +72,7 @@ namespace Melrovio.DallaTra.Service.Service
 			{
 				CauseRoot causeRoot2 = causeRoot;
 				IEnumerable<CauseDirect> source2 = list;
-				// First throws InvalidOperationException if no direct cause matches IDCauseDirect.
-				causeRoot2.CauseDirect = source2?.Where((CauseDirect x) => x.ID == causeRoot.IDCauseDirect)?.First<CauseDirect>();
+				causeRoot2.CauseDirect = source2?.Where((CauseDirect x) => x.ID == causeRoot.IDCauseDirect)?.FirstOrDefault<CauseDirect>();
 			}
 			return causeRoot;
 		}
@@ -89,7 +88,7 @@ namespace Melrovio.DallaTra.Service.Service
 			{
 				CauseRoot causeRoot2 = causeRoot;
 				IEnumerable<CauseDirect> source = list2;
-				causeRoot2.CauseDirect = source?.Where((CauseDirect x) => x.ID == causeRoot.IDCauseDirect)?.First<CauseDirect>();
+				causeRoot2.CauseDirect = source?.Where((CauseDirect x) => x.ID == causeRoot.IDCauseDirect)?.FirstOrDefault<CauseDirect>();
 			}
 			return causeRoot;
 		}

@@ -180,13 +180,9 @@ namespace Melrovio.DallaTra.Service.Service
             }
         }
 
-        /// <summary>
-        /// The event link comes from the URLApplication setting, while the other methods read
-        /// URLSistema. The two settings must agree for the links to open the same site.
-        /// </summary>
         public void SendEmailWhenDisciplineChanges(SendDisciplineChangeEmailRequest request, List<AttributeAF> attributes)
         {
-            var eventFrameLink = string.Format("{0}/#/Events/edit/{1}", ConfigFile.GetAppSetting("URLApplication"), request.EventFrame.ID);
+            var eventFrameLink = string.Format("{0}/#/Events/edit/{1}", ConfigFile.GetAppSetting("URLSistema"), request.EventFrame.ID);
             var calcinador = AFConfig.Config.GetAppSetting("NameTemplateElementLine");
             // Each FirstOrDefault(...).Value throws if the named attribute is missing, so all of
             // these attributes must be present on the request. There is no catch in this method.

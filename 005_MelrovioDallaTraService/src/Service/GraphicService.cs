@@ -1447,8 +1447,7 @@ namespace Melrovio.DallaTra.Service.Service
             if (groupings.Count == 1)
             {
                 // With a single group, the title comes from the "Área" filter value.
-                // FirstOrDefault gives null when no such filter was sent.
-                graphicData.Label = searchEvent.AttributeList.Where(a=>a.Name.Equals("Área")).FirstOrDefault().Value?.ToString() + " x Linha";
+                graphicData.Label = searchEvent.AttributeList.Where(a=>a.Name.Equals("Área")).FirstOrDefault()?.Value?.ToString() + " x Linha";
             }
             else
             {
@@ -1564,7 +1563,7 @@ namespace Melrovio.DallaTra.Service.Service
 
             if (groupings.Count == 1)
             {
-                graphicData.Label = searchEvent.AttributeList.Where(a => a.Name.Equals("Área")).FirstOrDefault().Value?.ToString() + " x Linha";
+                graphicData.Label = searchEvent.AttributeList.Where(a => a.Name.Equals("Área")).FirstOrDefault()?.Value?.ToString() + " x Linha";
             }
             else
             {

@@ -71,9 +71,8 @@ namespace Melrovio.DallaTra.Service.Service
         public MenuAF GetByName(string name)
         {
             //Seleciona a menu filtrando pelo nome
-            var menu = GetAll<MenuAF>().FirstOrDefault(x => x.Name == name);
+            var menu = GetAll<MenuAF>().FirstOrDefault(x => x.Name == name && !x.Delete);
 
-            // Does not filter on Delete, so a soft-deleted menu can be returned.
             IEnumerable<Permission> listPermissions = _permissionService.FindAll();
 
             if (menu != null) menu.PermissionsList = listPermissions.Where(x => x.MenuId == menu.IDItem).ToList();
