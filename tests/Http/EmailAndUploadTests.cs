@@ -91,11 +91,7 @@ namespace MelrovioDallaTra.Tests.Http
         }
 
         private Task<(HttpStatusCode Status, JToken Body)> Upload(string fileName, byte[] content)
-        {
-            var form = new MultipartFormDataContent();
-            form.Add(new ByteArrayContent(content), "file", fileName);
-            return site.Client().Call("api/forecastworksheetupload/upload", form);
-        }
+            => site.Client().Call("api/forecastworksheetupload/upload", new MultipartFormDataContent { { new ByteArrayContent(content), "file", fileName } });
 
         /// <summary>
         /// Job 56: each row after the header becomes a scheduled stop with TonneLTH = reduction × Meta Forecast /
@@ -124,7 +120,7 @@ namespace MelrovioDallaTra.Tests.Http
                 new object[] { "", "Área A", "Linha 1", motive, 7, 8 },
                 new object[] { Day(-2), "Área A", "Linha 1", motive, 1, 1 });
             var (status, text) = await Upload("Forecast semana.xlsx", workbook);
-            Assert.True(status == HttpStatusCode.OK, text?.ToString());
+            Assert.Equal(HttpStatusCode.OK, status);
             Assert.Equal("Upload realizado, porém alguns registros não foram inseridos. Verifique na planilha quais registros estão com os campos motivo/redução LTH/tempo vazios ou zerados", (string)text);
 
             var chart = new JObject

@@ -200,7 +200,7 @@ namespace MelrovioDallaTra.Tests.Http
         private Task<(HttpStatusCode Status, JToken Body)> Post(string action, object body)
             => site.Client("viewer").Call("api/graphic/" + action, body);
 
-        private Task<JToken> Chart(string action, object body) => site.Client("viewer").Ok(action.StartsWith("api/") ? action : "api/graphic/" + action, body);
+        private Task<JToken> Chart(string action, object body) => site.Client("viewer").Ok("api/graphic/" + action, body);
 
         private async Task AssertBadDates(string action, object body) => (await Post(action, body)).Refused(BadDates);
 
@@ -208,7 +208,7 @@ namespace MelrovioDallaTra.Tests.Http
         private async Task<List<JToken>> Events(DateTime start, DateTime end, params string[] filter)
         {
             var attributes = Enumerable.Range(0, filter.Length / 2).Select(i => new { name = filter[2 * i], value = filter[2 * i + 1] });
-            return (await Chart("api/eventframe/list", new { startTime = start, endTime = end, attributeList = attributes })).ToList();
+            return (await site.Client("viewer").Ok("api/eventframe/list", new { startTime = start, endTime = end, attributeList = attributes })).ToList();
         }
 
         private static Dictionary<string, double> Items(JToken chart) =>

@@ -11,10 +11,9 @@ namespace MelrovioDallaTra.Tests.Http
     [Collection("site")]
     public class ReferenceTablesTests
     {
-        private readonly SiteFixture site;
         private readonly HttpClient client;
 
-        public ReferenceTablesTests(SiteFixture site) { this.site = site; client = site.Client(); }
+        public ReferenceTablesTests(SiteFixture site) { client = site.Client(); }
 
         private Task<JToken> Delete(string url) => client.Ok(url, method: HttpMethod.Delete);
 
