@@ -130,8 +130,7 @@ namespace Melrovio.DallaTra.Portal.Model
                 }
                 else
                 {
-                    // Doubles are rounded to 2 places, e.g. 3.14159 becomes 3.14, but a good value
-                    // is then reconverted below and replaces the rounded one.
+                    // Doubles are rounded to 2 places, e.g. 3.14159 becomes 3.14.
                     if (value.Type == typeof(double))
                     {
                         double.TryParse(GetValueFromAFValue(value)?.ToString(), out double aDouble);
@@ -139,7 +138,7 @@ namespace Melrovio.DallaTra.Portal.Model
                     }
                     // When the conversion to the wrapper's type fails, Value becomes an empty
                     // string regardless of that type.
-                    if (value.GetValue().IsGood)
+                    else if (value.GetValue().IsGood)
                     {
                         try
                         {

@@ -10,15 +10,15 @@ namespace Melrovio.DallaTra.Portal
             routes.IgnoreRoute("{resource}.axd/{*pathInfo}");
 
             routes.MapRoute(
-                name: "Default",
-                url: "{controller}/{action}/{id}",
-                defaults: new { id = UrlParameter.Optional }
-            );
-
-            routes.MapRoute(
                 name: "GetComponentsByTypeEquipment",
                 url: "component/getByTypeEquipment/{idTypeEquipment}",
                 defaults: new { controller = "component", action = "getByTypeEquipment", id = UrlParameter.Optional }
+            );
+
+            routes.MapRoute(
+                name: "Default",
+                url: "{controller}/{action}/{id}",
+                defaults: new { id = UrlParameter.Optional }
             );
         }
     }

@@ -1,5 +1,6 @@
 using Melrovio.DallaTra.Configuration.ModelsConfig;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web.Hosting;
@@ -12,18 +13,18 @@ namespace Melrovio.DallaTra.Configuration.AFConfig
     /// </summary>
     public class TableXMLConfigAF
     {
-        private static Dictionary<string, TableXML> KeyValues = new Dictionary<string, TableXML>();
+        private static ConcurrentDictionary<string, TableXML> KeyValues = new ConcurrentDictionary<string, TableXML>();
         public static TableXML GetTable(string fileNameTable)
         {
             TableXML table;
-            // Lookups read the dictionary without the lock while additions hold it; the key check
-            // is repeated inside the lock so a file is added only once.
+            // Lookups read the concurrent dictionary without the lock while additions hold it; the
+            // key check is repeated inside the lock so a file is added only once.
             if (!KeyValues.TryGetValue(fileNameTable, out table))
             {
                 lock (typeof(TableXMLConfigAF))
                 {
                     if (!KeyValues.ContainsKey(fileNameTable))
-                        KeyValues.Add(fileNameTable, ReadTableXML(fileNameTable));
+                        KeyValues.TryAdd(fileNameTable, ReadTableXML(fileNameTable));
                 }
             }
             // Read again from the dictionary, because the TryGetValue result is left unset when
@@ -44,9 +45,8 @@ namespace Melrovio.DallaTra.Configuration.AFConfig
             // Only the first Tabela element is used; if there is none, this throws a null
             // reference.
             table.Name = doc.Descendants("Tabela").FirstOrDefault().Attribute("Name").Value;
-            // Mapper is whatever attribute comes right after Name, so attribute order in the XML
-            // matters. For example, Name="A" Mapper="B" gives Mapper B.
-            table.Mapper = doc.Descendants("Tabela").FirstOrDefault().Attribute("Name").NextAttribute.Value;
+            // Mapper is the Mapper attribute, wherever it stands; null when there is none.
+            table.Mapper = doc.Descendants("Tabela").FirstOrDefault().Attribute("Mapper")?.Value;
                 
 
             // Every Coluna element in the document is taken, whatever its parent. A missing

@@ -76,10 +76,9 @@ namespace Melrovio.DallaTra.Configuration.ConnectionAF
 
                     string nameDatabaseAF = ConfigFile.GetAppSetting(ConstantsKeyFile.DatabaseName);
                     AFDatabase db = ps.Databases[nameDatabaseAF];
-                    // This message shows the config key name, not the configured database name.
                     if (db == null)
                         throw new Exception(string.Format("The database {0} not found in server {1}",
-                            ConstantsKeyFile.DatabaseName, ps));
+                            nameDatabaseAF, ps));
                     // Refresh reloads the database from the server before it is cached for the
                     // request.
                     db.Refresh();
@@ -89,12 +88,13 @@ namespace Melrovio.DallaTra.Configuration.ConnectionAF
             }
             else
             {
-                // Unlike the web branch there is no null check, so an unknown database name fails
-                // at Refresh rather than with a descriptive message.
                 PISystem ps = GetPISystem();
 
                 string nameDatabaseAF = ConfigFile.GetAppSetting(ConstantsKeyFile.DatabaseName);
                 AFDatabase db = ps.Databases[nameDatabaseAF];
+                if (db == null)
+                    throw new Exception(string.Format("The database {0} not found in server {1}",
+                        nameDatabaseAF, ps));
                 db.Refresh();
 
                 return db;

@@ -59,13 +59,13 @@ namespace Melrovio.DallaTra.Service.Service
       if (!string.IsNullOrEmpty(usuario))
       {
         // Criando PrincipalContext
-        PrincipalContext domain = new PrincipalContext(ContextType.Domain);
-
+        using (PrincipalContext domain = new PrincipalContext(ContextType.Domain))
         // Recupera usuário do diretório ativo pelo SAMAccountName
-        UserPrincipal user = UserPrincipal.FindByIdentity(domain, usuario);
-
-        //Converte o usuário UserPrincipal para WindowsIdentity
-        return user != null ? new WindowsIdentity(user.UserPrincipalName) : null;
+        using (UserPrincipal user = UserPrincipal.FindByIdentity(domain, usuario))
+        {
+          //Converte o usuário UserPrincipal para WindowsIdentity
+          return user != null ? new WindowsIdentity(user.UserPrincipalName) : null;
+        }
       }
       else
         return null;
@@ -79,12 +79,13 @@ namespace Melrovio.DallaTra.Service.Service
     {
       // Tries the name as a SAM account name first, then as a user principal name, so either login
       // form is accepted.
-      using (var user = UserPrincipal.FindByIdentity(UserPrincipal.Current.Context, IdentityType.SamAccountName, userName) ??
-                        UserPrincipal.FindByIdentity(UserPrincipal.Current.Context, IdentityType.UserPrincipalName, userName))
+      using (var current = UserPrincipal.Current)
+      using (var user = UserPrincipal.FindByIdentity(current.Context, IdentityType.SamAccountName, userName) ??
+                        UserPrincipal.FindByIdentity(current.Context, IdentityType.UserPrincipalName, userName))
       {
         // Credentials are validated against the context of the process user, not the found user; a
         // null lookup reaches UserPrincipalName and throws.
-        if (UserPrincipal.Current.Context.ValidateCredentials(userName, password))
+        if (current.Context.ValidateCredentials(userName, password))
           return new WindowsIdentity(user.UserPrincipalName);
         else
           return null;

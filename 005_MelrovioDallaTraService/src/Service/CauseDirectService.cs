@@ -116,8 +116,9 @@ namespace Melrovio.DallaTra.Service.Service
     {
       var dataTable = GetDataTable();
       var cause = GetById(causeId);
-      // Soft delete: the row stays and is flagged; an unknown or already deleted id gives null
-      // here and throws.
+      // Soft delete: the row stays and is flagged; an unknown or already deleted id is not found.
+      if (cause == null)
+        throw new ItemNotFoundException(MessageException.NotFound(causeId, "causa", "table", GetTableName()));
       cause.Delete = true;
       DataRow row = GetById(dataTable, cause, GetTableXML());
 

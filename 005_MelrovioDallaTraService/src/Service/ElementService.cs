@@ -292,7 +292,7 @@ namespace Melrovio.DallaTra.Service.Service
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
-                return null;
+                throw;
             }
         }
 

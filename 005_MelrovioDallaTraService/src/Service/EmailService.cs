@@ -271,7 +271,7 @@ namespace Melrovio.DallaTra.Service.Service
         {
             try
             {
-                MailMessage mail = new MailMessage();
+                using MailMessage mail = new MailMessage();
 
                 foreach (var email in emails)
                 {

@@ -137,8 +137,7 @@ namespace Melrovio.DallaTra.Service.Service
             AFDatabase database = GetDatabaseAF();
             AFSecurity objectSecurity = null;
 
-            FWLog.DoLog(LogLevel.Debug, database.Tables.Select(x => x.Name).ToArray().ToString());     
-            FWLog.DoLog(LogLevel.Debug, database.Tables.Select(x => x.Name).ToArray().ToString());     
+            FWLog.DoLog(LogLevel.Debug, string.Join(", ", database.Tables.Select(x => x.Name)));
 
             switch (menu.SecurityItem)
             {

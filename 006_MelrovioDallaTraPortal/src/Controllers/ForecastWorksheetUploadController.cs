@@ -30,9 +30,9 @@ namespace Melrovio.DallaTra.Portal.Controllers
                 // are ignored.
                 var file = HttpContext.Current.Request.Files.Count > 0 ? HttpContext.Current.Request.Files[0] : null;
 
-                // The extension check is exact and case-sensitive, so a name ending in ".XLSX" is
-                // rejected. A request with no file skips this check and fails below instead.
-                if (file != null && Path.GetExtension(file.FileName) != ".xlsx")
+                // The extension check ignores case, so a name ending in ".XLSX" is accepted. A
+                // request with no file skips this check and fails below instead.
+                if (file != null && !string.Equals(Path.GetExtension(file.FileName), ".xlsx", StringComparison.OrdinalIgnoreCase))
                 {
                     throw new PortalException(MessageException.OnlyXLSXExtensionAllowed);
                 }

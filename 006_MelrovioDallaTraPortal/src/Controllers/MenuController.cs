@@ -2,6 +2,7 @@
 
 using System;
 using System.Web.Http;
+using System.Web.Http.Results;
 using Melrovio.DallaTra.Log.core.log;
 using Melrovio.DallaTra.CustomException;
 using Melrovio.DallaTra.Enum;
@@ -65,7 +66,8 @@ namespace Melrovio.DallaTra.Portal.Controllers
             {
                 _menuService.Create(obj);
 
-                AddDefaultPermissions(obj);
+                if (AddDefaultPermissions(obj) is BadRequestErrorMessageResult failed)
+                    return failed;
                 return Json(obj);
             }
             catch (ExistingEntityByIdException e)

@@ -117,9 +117,9 @@ namespace Melrovio.DallaTra.Log.core.locale
         }
 
         /// <summary>
-        /// Placeholders %1..%n take their values in order. "\\%" gives a literal %, which is then
-        /// also open to substitution. Because the replacements run in ascending order, %1 also
-        /// matches the start of %10.
+        /// Placeholders %1..%n take their values. "\\%" gives a literal %, which is then also open
+        /// to substitution. The replacements run in descending order, so %1 does not take the
+        /// start of %10.
         /// </summary>
         private static string translateMessageParameters( string p_Message, string[] p_Parameters )
         {
@@ -127,7 +127,7 @@ namespace Melrovio.DallaTra.Log.core.locale
 
             messageResult = p_Message.Replace( "\\\\", "\\" );
             messageResult = messageResult.Replace( "\\%", "%" );
-            for( int i = 1; i <= p_Parameters.Length; i++ )
+            for( int i = p_Parameters.Length; i >= 1; i-- )
             {
                 messageResult = messageResult.Replace( "%" + i.ToString(), p_Parameters[i - 1] );
             }
@@ -195,9 +195,9 @@ namespace Melrovio.DallaTra.Log.core.locale
                     }
                     catch( Exception e )
                     {
-                        // On a failed read, locale keeps the previous folder's lines, so that
-                        // folder's entries are reused for this one.
-                        FWLogger.getInstance().log( " file locale was not found [" + locale + "].", LogLevel.ERROR, e );
+                        // On a failed read this folder gets no lines, so its keys fall back to themselves.
+                        locale = new string[] { };
+                        FWLogger.getInstance().log( " file locale was not found [" + strdirs + "].", LogLevel.ERROR, e );
                     }
 
                     IDictionary<string, string> hConfig = new Dictionary<string, string>();

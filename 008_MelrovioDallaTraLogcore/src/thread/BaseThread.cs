@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using Melrovio.DallaTra.Log.core.log;
 
 namespace Melrovio.DallaTra.Log.core.thread
 {
@@ -22,7 +23,7 @@ namespace Melrovio.DallaTra.Log.core.thread
         /// Setting this cuts short the wait between calls, so Stop does not sit out a whole
         /// interval.
         /// </summary>
-        private ManualResetEvent waitEvent = new ManualResetEvent(true);
+        private ManualResetEvent waitEvent = new ManualResetEvent(false);
 
         private Thread m_Thread;
         private String m_Name;
@@ -123,13 +124,14 @@ namespace Melrovio.DallaTra.Log.core.thread
                 if (shutdownEvent.WaitOne(0))
                     break;
 
-                // Any exception from OnTimedEvent is swallowed so the loop keeps running.
+                // Any exception from OnTimedEvent is logged and the loop keeps running.
                 try
                 {
                     OnTimedEvent();
                 }
-                catch
+                catch (Exception e)
                 {
+                    FWLogger.getInstance().log("Thread [" + m_Name + "] failed.", LogLevel.ERROR, e);
                 }
                 finally
                 {
@@ -160,7 +162,7 @@ namespace Melrovio.DallaTra.Log.core.thread
 
         protected virtual void OnTimedEvent()
         {
-            // Reached, and swallowed by Run, on every pass when a subclass does not override this.
+            // Reached, and logged by Run, on every pass when a subclass does not override this.
             throw new Exception("This method should be overridden by child class");
         }
 

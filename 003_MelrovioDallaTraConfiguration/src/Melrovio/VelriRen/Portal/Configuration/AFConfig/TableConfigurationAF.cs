@@ -110,7 +110,7 @@ namespace Melrovio.VelriRen.Portal.Configuration.AFConfig
         {
             if (key is null)
             {
-                throw new ArgumentNullException(key);
+                throw new ArgumentNullException(nameof(key));
             }
             // Must use the same upper-casing as the load loop or lookups miss.
             key = key.ToUpper();
