@@ -107,7 +107,7 @@ namespace Melrovio.DallaTra.Service.Service
 			{
 				CauseRoot causeRoot = cause;
 				IEnumerable<CauseDirect> source = list2;
-				causeRoot.CauseDirect = source?.Where((CauseDirect x) => x.ID == cause.IDCauseDirect)?.First<CauseDirect>();
+				causeRoot.CauseDirect = source?.Where((CauseDirect x) => x.ID == cause.IDCauseDirect)?.FirstOrDefault<CauseDirect>();
 			}
 			// The request does not narrow the list, so both counts equal the number of non-deleted
 			// entries.
