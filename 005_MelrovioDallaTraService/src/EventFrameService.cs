@@ -239,6 +239,11 @@ namespace Melrovio.DallaTra.Service
                 // Get eventframe just for set values of attributes fixed of event (Inicio, Fim, etc)
                 AFEventFrame afEventFrame = GetAFEventFrameById(eventFrame.ID);
 
+                // An event without an end cannot be pointed or re-pointed. This is checked before
+                // anything is written, so a refused request leaves the event as it was.
+                if ((eventFrame.StatusEvent == Enum.Enums.EnumStatusEvent.CREATED || eventFrame.StatusEvent == Enum.Enums.EnumStatusEvent.POINTED_DELETE) && !IsDateTime(eventFrame.EndTime.ToString()))
+                    throw new InvalidDateException(MessageException.EventOpenedCantBePointed());
+
                 // The frame is unlocked before any value or time is written to it.
                 UnlockEventFrame(afEventFrame);
 
@@ -284,9 +289,6 @@ namespace Melrovio.DallaTra.Service
                         break;
 
                     case Enum.Enums.EnumStatusEvent.CREATED:
-                        if (!IsDateTime(eventFrame.EndTime.ToString()))
-                            throw new InvalidDateException(MessageException.EventOpenedCantBePointed());
-
                         messageAnnot = $@"O usuário {userName} apontou a perda.";
                         attributeNameUser = AFConfig.Config.GetAppSetting("AttributeNameUserPoint");
 
@@ -314,9 +316,6 @@ namespace Melrovio.DallaTra.Service
                         break;
 
                     case Enum.Enums.EnumStatusEvent.POINTED_DELETE:
-                        if (!IsDateTime(eventFrame.EndTime.ToString()))
-                            throw new InvalidDateException(MessageException.EventOpenedCantBePointed());
-
                         messageAnnot = $@"O usuário {userName} reapontou a perda.";
                         attributeNameUser = AFConfig.Config.GetAppSetting("AttributeNameUserPoint");
 

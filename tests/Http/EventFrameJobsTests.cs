@@ -152,6 +152,13 @@ namespace MelrovioDallaTra.Tests.Http
             var seq = Value(await tester.Get(id), "ID Sequencial");
             int mails = site.Smtp.Messages.Count;
 
+            // Pointing needs an end; the refused call leaves the event as it was.
+            (await tester.Point(id, Day(9, 7), null, 5, Attr("Observações", "sem fim"))).Refused("Exceção Inesperada");
+            var open = await tester.Get(id);
+            Assert.NotEqual(5, (int)open["StatusEvent"]);
+            Assert.Equal(Day(9, 8), (DateTime)open["StartTime"]);
+            Assert.NotEqual("sem fim", Value(open, "Observações"));
+
             var created = await tester.Point(id, Day(9, 8), Day(9, 9), 5,
                 Attr("ID Sequencial", seq), Attr("Disciplina", Mecanica, Mecanica), Attr("DisciplinaOld", "Operação"));
             Assert.Equal(HttpStatusCode.OK, created.Status);
