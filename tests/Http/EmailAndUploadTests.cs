@@ -96,10 +96,11 @@ namespace MelrovioDallaTra.Tests.Http
         /// <summary>
         /// Job 56: each row after the header becomes a scheduled stop with TonneLTH = reduction × Meta Forecast /
         /// Fator Divisao of its line (Linha 1: 500/100, Linha 2: 400/100), checked through the scheduled-vs-actual
-        /// chart (job 47), which sums TonneLTH per area and line. Rows without motive, reduction or time are
-        /// skipped and reported; a row without a date value is passed over; a blank date ends the import; a second
-        /// stop on the same day and line is only logged; a new motive is created once and then found. A name that
-        /// does not start with the workbook name, and a file that is not .xlsx, are refused.
+        /// chart (job 47), which sums TonneLTH per area and line. Rows without motive, reduction or time (also
+        /// a cell with no value, or left out) are skipped and reported; a row without a date value is passed over;
+        /// a blank date ends the import; a second stop on the same day and line is only logged; a new motive is
+        /// created once and then found. A name that does not start with the workbook name, and a file that is not
+        /// .xlsx, are refused.
         /// </summary>
         [Fact]
         public async Task ForecastUpload_RowsBecomeScheduledStops()
@@ -115,6 +116,8 @@ namespace MelrovioDallaTra.Tests.Http
                 new object[] { Day(-4), "Área A", "Linha 1", "", 7, 8 },
                 new object[] { Day(-4), "Área A", "Linha 1", motive, 0, 8 },
                 new object[] { Day(-4), "Área A", "Linha 1", motive, 7, 0 },
+                new object[] { Day(-4), "Área A", "Linha 1", null, 7, 8 },
+                new object[] { Day(-4), "Área A", "Linha 1", motive, 7 },
                 new object[] { null, "Área A", "Linha 1", motive, 7, 8 },
                 new object[] { Day(-3), "Área B", "Linha 2", motive, 1, 1 },
                 new object[] { "", "Área A", "Linha 1", motive, 7, 8 },

@@ -76,7 +76,11 @@ namespace Melrovio.DallaTra.Service.Service
                     {
                         var scheduledStop = new Portal.Model.TableModel.ScheduledStop();
 
-                        var cells = row.Elements<Cell>().ToList();
+                        // A blank cell may be left out of the row, so each of the columns A to F
+                        // takes the cell whose reference names it (or, without references, the cell
+                        // at its position); a column with no cell reads as a cell without a value.
+                        var listed = row.Elements<Cell>().ToList();
+                        var cells = "ABCDEF".Select(column => listed.Where((c, n) => (c.CellReference?.Value.TrimEnd("0123456789".ToCharArray()) ?? ((char)('A' + n)).ToString()) == column.ToString()).FirstOrDefault() ?? new Cell()).ToList();
 
                         // Rows whose first cell has no value are skipped without ending the loop.
                         if (cells[0].CellValue == null)
@@ -142,12 +146,12 @@ namespace Melrovio.DallaTra.Service.Service
 
         /// <summary>
         /// Resolves shared string cells through the workbook's shared string table; other cells
-        /// return their raw text.
+        /// return their raw text, and a cell without a value returns null.
         /// </summary>
         private string GetCellValue(Cell cell, WorkbookPart workbookPart)
         {
-            string value = cell.CellValue.InnerText;
-            if (cell.DataType != null && cell.DataType.Value == CellValues.SharedString)
+            string value = cell.CellValue?.InnerText;
+            if (value != null && cell.DataType != null && cell.DataType.Value == CellValues.SharedString)
             {
                 var stringTable = workbookPart.SharedStringTablePart.SharedStringTable;
                 // For shared strings the cell value is an index into the shared string table.
