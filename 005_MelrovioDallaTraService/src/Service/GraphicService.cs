@@ -152,9 +152,9 @@ namespace Melrovio.DallaTra.Service.Service
                     string LossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LOSSTONNE) ? lossTAttribute : lossM3Attribute;
 
                     // Each event contributes the parsed value of its first attribute with the
-                    // configured loss name. FirstOrDefault gives null when that attribute is
-                    // missing.
-                    double lossItem = Math.Round(grouping.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(LossAttribute))).Sum(x => x.Value.ToString().ParseDouble()), 2);
+                    // configured loss name. An event without that attribute, or without a value,
+                    // adds 0.
+                    double lossItem = Math.Round(grouping.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(LossAttribute))).Sum(x => (x?.Value?.ToString()).ParseDouble()), 2);
 
                     graphicDataItem.ItemValue = lossItem;
                 }
@@ -234,7 +234,7 @@ namespace Melrovio.DallaTra.Service.Service
                 {
                     string LossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LOSSTONNE) ? lossTAttribute : lossM3Attribute;
 
-                    double lossItem = Math.Round(grouping.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(LossAttribute))).Sum(x => x.Value.ToString().ParseDouble()), 2);
+                    double lossItem = Math.Round(grouping.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(LossAttribute))).Sum(x => (x?.Value?.ToString()).ParseDouble()), 2);
 
                     graphicDataItem.ItemValue = lossItem;
                 }
@@ -339,7 +339,7 @@ namespace Melrovio.DallaTra.Service.Service
                                 lossAttrs.AddRange(x.Attributes.Where(z => z.Name.Equals(LossAttribute)).ToList());
                             });
 
-                            double lossAttr = Math.Round(lossAttrs.Sum(x => { return x.Value.ToString().ParseDouble(); }), 2);
+                            double lossAttr = Math.Round(lossAttrs.Sum(x => { return (x.Value?.ToString()).ParseDouble(); }), 2);
 
                             child.ItemValue = lossAttr;
                         }
@@ -361,7 +361,7 @@ namespace Melrovio.DallaTra.Service.Service
                 {
                     string LossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LOSSTONNE) ? lossTAttribute : lossM3Attribute;
 
-                    double lossItem = Math.Round(grouping.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(LossAttribute))).Sum(x => x.Value.ToString().ParseDouble()), 2);
+                    double lossItem = Math.Round(grouping.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(LossAttribute))).Sum(x => (x?.Value?.ToString()).ParseDouble()), 2);
 
                     graphicDataItem.ItemValue = lossItem;
                 }
@@ -1408,7 +1408,7 @@ namespace Melrovio.DallaTra.Service.Service
                 {
                     string LossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LOSSTONNE) ? lossTAttribute : lossM3Attribute;
 
-                    double lossItem = Math.Round(grouping.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(LossAttribute))).Sum(x => x.Value.ToString().ParseDouble()), 2);
+                    double lossItem = Math.Round(grouping.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(LossAttribute))).Sum(x => (x?.Value?.ToString()).ParseDouble()), 2);
 
                     graphicDataItem.ItemValue = lossItem;
                 }
@@ -1474,7 +1474,7 @@ namespace Melrovio.DallaTra.Service.Service
                 {
                     string LossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LOSSTONNE) ? lossTAttribute : lossM3Attribute;
 
-                    double lossItem = Math.Round(grouping.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(LossAttribute))).Sum(x => x.Value.ToString().ParseDouble()), 2);
+                    double lossItem = Math.Round(grouping.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(LossAttribute))).Sum(x => (x?.Value?.ToString()).ParseDouble()), 2);
 
                     graphicDataItem.ItemValue = lossItem;
                 }
@@ -1500,7 +1500,7 @@ namespace Melrovio.DallaTra.Service.Service
                     {
                         string LossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LOSSTONNE) ? lossTAttribute : lossM3Attribute;
 
-                        double lossItem = Math.Round(subGroup.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(LossAttribute))).Sum(x => x.Value.ToString().ParseDouble()), 2);
+                        double lossItem = Math.Round(subGroup.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(LossAttribute))).Sum(x => (x?.Value?.ToString()).ParseDouble()), 2);
 
                         subGraphicDataItem.ItemValue = lossItem;
                     }
@@ -1589,7 +1589,7 @@ namespace Melrovio.DallaTra.Service.Service
                 {
                     string LossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LOSSTONNE) ? lossTAttribute : lossM3Attribute;
 
-                    double lossItem = Math.Round(grouping.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(LossAttribute))).Sum(x => x.Value.ToString().ParseDouble()), 2);
+                    double lossItem = Math.Round(grouping.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(LossAttribute))).Sum(x => (x?.Value?.ToString()).ParseDouble()), 2);
 
                     graphicDataItem.ItemValue = lossItem;
                 }
@@ -1616,7 +1616,7 @@ namespace Melrovio.DallaTra.Service.Service
                     {
                         string LossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LOSSTONNE) ? lossTAttribute : lossM3Attribute;
 
-                        double lossItem = Math.Round(subGroup.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(LossAttribute))).Sum(x => x.Value.ToString().ParseDouble()), 2);
+                        double lossItem = Math.Round(subGroup.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(LossAttribute))).Sum(x => (x?.Value?.ToString()).ParseDouble()), 2);
 
                         subGraphicDataItem.ItemValue = lossItem;
                     }
@@ -1681,7 +1681,7 @@ namespace Melrovio.DallaTra.Service.Service
                 double lossItem = Math.Round(
                     grouping
                     .Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(lossTAttribute)))
-                    .Sum(x => x.Value.ToString().ParseDouble()), 2);
+                    .Sum(x => (x?.Value?.ToString()).ParseDouble()), 2);
                 graphicDataItem.ItemValue = lossItem;
                 graphicDataItem.OverlappedItems = new List<GraphicDataItem>();
 
