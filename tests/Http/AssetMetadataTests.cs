@@ -87,7 +87,7 @@ namespace MelrovioDallaTra.Tests.Http
             Assert.Equal("Equipamento atualizado com sucesso!", (string)(await client.Ok("api/elements/setMaintenanceEquipment", equipment))["Message"]);
         }
 
-        /// <summary>Job 22: the goal (Meta) of a line's Hidrato element changes and reads back; an entry without a line is refused.</summary>
+        /// <summary>Job 22: the goal (Meta) of a line's Hidrato element changes and reads back, for that line name only; an entry without a line is refused.</summary>
         [Fact]
         public async Task LineGoals_UpdateAndReadBack()
         {
@@ -104,6 +104,10 @@ namespace MelrovioDallaTra.Tests.Http
             lines = await client.Ok("api/elements/getElementsLines");
             Assert.Equal(goal, (double)Goal(lines, "Linha 2"));
             Assert.Equal(other, (double)Goal(lines, "Linha 1"));
+
+            // A value that only begins the line names matches no line.
+            await client.Ok("api/elements/updateElementsLines", Entry("Linha", goal));
+            Assert.Equal(other, (double)Goal(await client.Ok("api/elements/getElementsLines"), "Linha 1"));
 
             var noLine = new JArray(new JObject { ["attributes"] = new JArray(new JObject { ["name"] = "Meta", ["value"] = 1 }) });
             (await client.Call("api/elements/updateElementsLines", noLine)).Refused("Exceção Inesperada");

@@ -305,10 +305,10 @@ namespace Melrovio.DallaTra.Service.Service
                 var valueElementAtual = elementAtual.Attributes.Where(x => x.Name == "Linha").Select(x => (object)x.Value).FirstOrDefault();
                 foreach (var elementAF in element.Elements)
                 {
-                    // Matches any child whose ToString starts with the submitted "Linha" value, so
-                    // a short value such as "Linha 1" also matches "Linha 10". A list entry with
-                    // no "Linha" attribute throws a NullReferenceException here.
-                    if (elementAF.ToString().StartsWith(valueElementAtual.ToString()))
+                    // Matches the child whose ToString equals the submitted "Linha" value, so
+                    // "Linha 1" does not also match "Linha 10". A list entry with no "Linha"
+                    // attribute throws a NullReferenceException here.
+                    if (elementAF.ToString().Equals(valueElementAtual.ToString()))
                     {
                         // Writes the submitted "Meta" value into the child's "Hidrato" element,
                         // then checks in the parent line element. A line with no "Hidrato" child
