@@ -83,7 +83,7 @@ namespace Melrovio.DallaTra.Service
 
                 FWLog.DoLog(LogLevel.Info, "eventFrame.Line > " + eventFrame.Line);
 
-                var afElementParent = lineElement.Where(x => x.Name == eventFrame.Line).FirstOrDefault();
+                var afElementParent = lineElement.Where(x => x.Name == eventFrame.Line).FirstOrDefault() ?? throw new ItemNotFoundException(MessageException.NotFound(eventFrame.Line, "linha", "database", GetDatabaseAF()));
 
                 FWLog.DoLog(LogLevel.Info, "afElementParent > " + afElementParent.Name);
 
@@ -120,7 +120,7 @@ namespace Melrovio.DallaTra.Service
 
                 if (afTemplate == null)
                 {
-                    throw new ItemNotFoundException(MessageException.NotFound(eventFrame.Template?.Name, null, "database", afDatabase));
+                    throw new ItemNotFoundException(MessageException.NotFound(templateName, null, "database", afDatabase));
                 }
 
                 // An overlapping event in the same period is checked for before anything is

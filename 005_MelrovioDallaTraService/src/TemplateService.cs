@@ -119,7 +119,7 @@ namespace Melrovio.DallaTra.Service
         public List<String> GetByBaseTemplate(String baseTemplateName)
         {
             var database = GetDatabaseAF();
-            AFElementTemplate baseTemplate = database.ElementTemplates[baseTemplateName];
+            AFElementTemplate baseTemplate = database.ElementTemplates[baseTemplateName] ?? throw new ItemNotFoundException(MessageException.NotFound(baseTemplateName, "template", "database", database));
 
             //FindDerivedTemplates(recursive, sortField, sortOrder, maxCount)
             var list = baseTemplate.FindDerivedTemplates(false, AFSortField.Name, AFSortOrder.Ascending, 9999).Select(x => x.Name).ToList();

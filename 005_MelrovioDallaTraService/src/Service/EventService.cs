@@ -134,13 +134,13 @@ namespace Melrovio.DallaTra.Service.Service
 
         /// <summary>
         /// Soft delete: the row stays in the table with Delete set to true. GetById only sees
-        /// active events, so an unknown or already deleted ID gives null here.
+        /// active events, so an unknown or already deleted ID is reported as not found.
         /// </summary>
         public void Delete(Guid EventId)
         {
             DataTable table = GetDataTable();
 
-            Event Event = GetById(EventId);
+            Event Event = GetById(EventId) ?? throw new ItemNotFoundException(MessageException.NotFound(EventId, "evento"));
             Event.Delete = true;
 
             DataRow row = GetById(table, Event, new EventService().GetTableXML());

@@ -120,13 +120,13 @@ namespace Melrovio.DallaTra.Service.Service
 
         /// <summary>
         /// Soft delete: the row is kept with Delete set to true. An unknown or already deleted ID
-        /// gives null from GetById.
+        /// gives null from GetById and is reported as not found.
         /// </summary>
         public void Delete(Guid failModeId)
         {
             DataTable table = GetDataTable();
 
-            var failMode = GetById(failModeId);
+            var failMode = GetById(failModeId) ?? throw new ItemNotFoundException(MessageException.NotFound(failModeId, "modo de falha"));
             failMode.Delete = true;
 
             DataRow row = GetById(table, failMode,

@@ -98,7 +98,7 @@ namespace Melrovio.DallaTra.Service.Service
         {
             var dataTable = GetDataTable();
 
-            var Line = GetById(causeId);
+            var Line = GetById(causeId) ?? throw new ItemNotFoundException(MessageException.NotFound(causeId, "linha"));
 
             Line.Delete = true;
 

@@ -194,8 +194,8 @@ namespace Melrovio.DallaTra.Service.Service
             DataTable dtMaterial = GetDataTable();
 
             // GetMaterialByID also returns materials already marked deleted, so deleting twice
-            // just rewrites the flag; an unknown id yields null and the next line throws.
-            Material material = GetMaterialByID(id);
+            // just rewrites the flag; an unknown id yields null and is reported as not found.
+            Material material = GetMaterialByID(id) ?? throw new ItemNotFoundException(MessageException.NotFound(id, "material"));
             material.Delete = true;
 
             DataRow row = GetById(dtMaterial, material, GetTableXML());

@@ -207,9 +207,9 @@ namespace Melrovio.DallaTra.Service.Service
         {
             DataTable dtMenu = GetDataTable();
 
-            // Only live menus are found; an id of a deleted or unknown menu yields null, and the
-            // next line throws NullReferenceException.
-            MenuAF menuAF = GetById(menuAFId);
+            // Only live menus are found; an id of a deleted or unknown menu yields null, which is
+            // reported as not found.
+            MenuAF menuAF = GetById(menuAFId) ?? throw new ItemNotFoundException(MessageException.NotFound(menuAFId, "menu"));
             menuAF.Delete = true;
 
             DataRow row = GetById(dtMenu, menuAF, GetTableXML());

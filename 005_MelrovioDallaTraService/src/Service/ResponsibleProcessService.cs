@@ -124,9 +124,9 @@ namespace Melrovio.DallaTra.Service.Service
         public void Delete(Guid responsibleMaintenanceId)
         {
             DataTable dataTable = GetDataTable();
-            // GetById returns null for a missing or already deleted ID, and the next line then
-            // throws NullReferenceException.
-            ResponsibleProcess causeBusiness = GetById(responsibleMaintenanceId);
+            // GetById returns null for a missing or already deleted ID, which is reported as not
+            // found.
+            ResponsibleProcess causeBusiness = GetById(responsibleMaintenanceId) ?? throw new ItemNotFoundException(MessageException.NotFound(responsibleMaintenanceId, "responsável"));
             causeBusiness.Delete = true;
             // The row is found from the entity's ID and rewritten with Delete set, so the row
             // stays in the table.
