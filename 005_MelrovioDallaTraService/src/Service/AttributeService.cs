@@ -365,11 +365,12 @@ namespace Melrovio.DallaTra.Service.Service
             // For "Table Lookup" attributes the value is written to the first child attribute in
             // category "Referencia Tabela", not to the lookup attribute itself. When the old event
             // has such a child, its stored value is parsed as a Guid and copied, so a non-Guid
-            // value throws FormatException here.
+            // value throws FormatException here. An old event without the attribute has no such
+            // child.
             if ((att.DataReference?.Name == "Table Lookup"))
             {
                 /* Recupera o valor antigo dos atributos*/
-                var getAttributesOldReferenceTable = oldAtt.Attributes.Cast<AFAttribute>().Where(x => x.CategoriesString.Contains("Referencia Tabela")).ToList();
+                var getAttributesOldReferenceTable = oldAtt?.Attributes.Cast<AFAttribute>().Where(x => x.CategoriesString.Contains("Referencia Tabela")).ToList() ?? new List<AFAttribute>();
 
                 /* Recupera o valor novo dos atributos*/
                 var getAttributesReferenceTable = att.Attributes.Cast<AFAttribute>().Where(x => x.CategoriesString.Contains("Referencia Tabela")).ToList();
