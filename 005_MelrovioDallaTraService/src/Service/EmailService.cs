@@ -79,7 +79,7 @@ namespace Melrovio.DallaTra.Service.Service
                         $"Por favor, não responda este e-mail.";
                         
 
-                    SendEmail(emailsToSend, $"SGP Hidrato - Apontamento Inicial Finalizado do Evento {eventFrameName}", body);
+                    SendEmail(emailsToSend, $"SGP Hidrato - {pointmentType} Finalizado do Evento {eventFrameName}", body);
                 }
                 else
                 {
@@ -133,7 +133,7 @@ namespace Melrovio.DallaTra.Service.Service
                     $" da área {area?.Name}" +
                     $" <a href='{eventFrameLink}'>Link do Evento</a><br/>" +
                     $"Por favor, não responda este e-mail.";
-                SendEmail(emailsToSend, $"SGP Hidrato - Apontamento Inicial Finalizado do Evento {eventFrameName}", body);
+                SendEmail(emailsToSend, $"SGP Hidrato - {pointmentType} Finalizado do Evento {eventFrameName}", body);
 
             }
             else { FWLog.DoLog($"Nenhum email do {pointmentType} foi enviado por falta de permissão ou porque não foi possível recuperar o usuário do AD através dos emails"); }
