@@ -298,16 +298,18 @@ namespace Melrovio.DallaTra.Service
 
         public IEnumerable<AFEventFrame> GetAFEventsByRequest(SearchEvent search)
         {
-            var af = new AFEventFrameSearch(GetDatabaseAF(), @"Find EventFrames Events by Request", GetListAFSearchToken(search))
+            // The search is disposed once its results are read, which releases its server cache.
+            using (var af = new AFEventFrameSearch(GetDatabaseAF(), @"Find EventFrames Events by Request", GetListAFSearchToken(search))
             {
                 ThrowOnError = true,
                 CacheTimeout = TimeSpan.FromMinutes(10),
                 CacheInterval = TimeSpan.FromMinutes(10)
-            };
+            })
+            {
+                IEnumerable<AFEventFrame> resultEventFrames = af.FindEventFrames().ToList();
 
-            IEnumerable<AFEventFrame> resultEventFrames = af.FindEventFrames();
-
-            return resultEventFrames.OrderByDescending(x => x.StartTime);
+                return resultEventFrames.OrderByDescending(x => x.StartTime);
+            }
         }
 
         public AFEventFrame GetAFEventFrameById(Guid id)

@@ -137,7 +137,7 @@ namespace OSIsoft.AF.Search
     }
 
     /// <summary>Finds the checked-in event frames of a database that meet every token, ordered by start time.</summary>
-    public class AFEventFrameSearch
+    public class AFEventFrameSearch : IDisposable
     {
         private readonly AFDatabase database;
         private readonly List<AFSearchTokenBase> tokens;
@@ -171,6 +171,8 @@ namespace OSIsoft.AF.Search
         }
 
         public IEnumerable<AFEventFrame> FindObjects(int startIndex = 0, bool fullLoad = false, int pageSize = 0) => FindEventFrames(startIndex, fullLoad, pageSize);
+
+        public void Dispose() { }
     }
 
     /// <summary>
