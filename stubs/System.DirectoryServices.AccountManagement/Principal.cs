@@ -84,7 +84,7 @@ namespace System.DirectoryServices.AccountManagement
         public void Dispose() { }
     }
 
-    public class PrincipalSearchResult<T> : IEnumerable<T>
+    public class PrincipalSearchResult<T> : IEnumerable<T>, IDisposable
     {
         readonly List<T> items;
 
@@ -92,5 +92,7 @@ namespace System.DirectoryServices.AccountManagement
 
         public IEnumerator<T> GetEnumerator() => items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => items.GetEnumerator();
+
+        public void Dispose() { }
     }
 }

@@ -586,9 +586,8 @@ namespace Melrovio.DallaTra.Service.Service
                     }
 
                     using (var searcher = new PrincipalSearcher(user))
+                    using (System.DirectoryServices.AccountManagement.PrincipalSearchResult<Principal> result = searcher.FindAll())
                     {
-                        System.DirectoryServices.AccountManagement.PrincipalSearchResult<Principal> result = searcher.FindAll();
-
                         // An empty result is only logged; the empty User is returned.
                         if (result.Count() == 0)
                         {
@@ -748,9 +747,8 @@ namespace Melrovio.DallaTra.Service.Service
                     user.SamAccountName = logon;
 
                     using (var searcher = new PrincipalSearcher(user))
+                    using (System.DirectoryServices.AccountManagement.PrincipalSearchResult<Principal> result = searcher.FindAll())
                     {
-                        System.DirectoryServices.AccountManagement.PrincipalSearchResult<Principal> result = searcher.FindAll();
-
                         if (result.Count() == 0)
                         {
                             FWLog.DoLog("Matricula " + logon + " não encontrada!");

@@ -24,13 +24,15 @@ namespace Melrovio.DallaTra.Service.Service
                     Enabled = true
                 };
 
-                var searcher = new PrincipalSearcher(up);
+                using (var searcher = new PrincipalSearcher(up))
+                using (var result = searcher.FindAll())
+                {
+                    var list = result.Cast<UserPrincipal>();
 
-                var list = searcher.FindAll().Cast<UserPrincipal>();
+                    var users = list.OrderBy(x => x.Surname).ToList().Where(x => x.Name.ToUpper().Contains(query.ToUpper())).Select(user => SecurityMappingAFMapper.UserPrincipalToSecurityMappingAF(user)).ToList();
 
-                var users = list.OrderBy(x => x.Surname).ToList().Where(x => x.Name.ToUpper().Contains(query.ToUpper())).Select(user => SecurityMappingAFMapper.UserPrincipalToSecurityMappingAF(user)).ToList();
-
-                return users;
+                    return users;
+                }
             }
         }
 
@@ -49,11 +51,13 @@ namespace Melrovio.DallaTra.Service.Service
                     Enabled = true
                 };
 
-                var searcher = new PrincipalSearcher(up);
+                using (var searcher = new PrincipalSearcher(up))
+                using (var result = searcher.FindAll())
+                {
+                    var list = result.Cast<UserPrincipal>();
 
-                var list = searcher.FindAll().Cast<UserPrincipal>();
-
-                return list.OrderBy(x => x.Surname).ToList().Select(x => SecurityMappingAFMapper.UserPrincipalToSecurityMappingAF(x)).FirstOrDefault()?.Name;
+                    return list.OrderBy(x => x.Surname).ToList().Select(x => SecurityMappingAFMapper.UserPrincipalToSecurityMappingAF(x)).FirstOrDefault()?.Name;
+                }
             }
         }
     }
