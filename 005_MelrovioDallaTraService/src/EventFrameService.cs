@@ -83,7 +83,7 @@ namespace Melrovio.DallaTra.Service
 
                 FWLog.DoLog(LogLevel.Info, "eventFrame.Line > " + eventFrame.Line);
 
-                var afElementParent = lineElement.Where(x => x.Name == eventFrame.Line).FirstOrDefault();
+                var afElementParent = lineElement.Where(x => x.Name == eventFrame.Line).FirstOrDefault() ?? throw new ItemNotFoundException(MessageException.NotFound(eventFrame.Line, "linha", "database", GetDatabaseAF()));
 
                 FWLog.DoLog(LogLevel.Info, "afElementParent > " + afElementParent.Name);
 
@@ -120,7 +120,7 @@ namespace Melrovio.DallaTra.Service
 
                 if (afTemplate == null)
                 {
-                    throw new ItemNotFoundException(MessageException.NotFound(eventFrame.Template?.Name, null, "database", afDatabase));
+                    throw new ItemNotFoundException(MessageException.NotFound(templateName, null, "database", afDatabase));
                 }
 
                 // An overlapping event in the same period is checked for before anything is
@@ -239,6 +239,11 @@ namespace Melrovio.DallaTra.Service
                 // Get eventframe just for set values of attributes fixed of event (Inicio, Fim, etc)
                 AFEventFrame afEventFrame = GetAFEventFrameById(eventFrame.ID);
 
+                // An event without an end cannot be pointed or re-pointed. This is checked before
+                // anything is written, so a refused request leaves the event as it was.
+                if ((eventFrame.StatusEvent == Enum.Enums.EnumStatusEvent.CREATED || eventFrame.StatusEvent == Enum.Enums.EnumStatusEvent.POINTED_DELETE) && !IsDateTime(eventFrame.EndTime.ToString()))
+                    throw new InvalidDateException(MessageException.EventOpenedCantBePointed());
+
                 // The frame is unlocked before any value or time is written to it.
                 UnlockEventFrame(afEventFrame);
 
@@ -284,9 +289,6 @@ namespace Melrovio.DallaTra.Service
                         break;
 
                     case Enum.Enums.EnumStatusEvent.CREATED:
-                        if (!IsDateTime(eventFrame.EndTime.ToString()))
-                            throw new InvalidDateException(MessageException.EventOpenedCantBePointed());
-
                         messageAnnot = $@"O usuário {userName} apontou a perda.";
                         attributeNameUser = AFConfig.Config.GetAppSetting("AttributeNameUserPoint");
 
@@ -314,9 +316,6 @@ namespace Melrovio.DallaTra.Service
                         break;
 
                     case Enum.Enums.EnumStatusEvent.POINTED_DELETE:
-                        if (!IsDateTime(eventFrame.EndTime.ToString()))
-                            throw new InvalidDateException(MessageException.EventOpenedCantBePointed());
-
                         messageAnnot = $@"O usuário {userName} reapontou a perda.";
                         attributeNameUser = AFConfig.Config.GetAppSetting("AttributeNameUserPoint");
 
