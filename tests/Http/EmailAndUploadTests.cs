@@ -98,8 +98,8 @@ namespace MelrovioDallaTra.Tests.Http
         /// Fator Divisao of its line (Linha 1: 500/100, Linha 2: 400/100), checked through the scheduled-vs-actual
         /// chart (job 47), which sums TonneLTH per area and line. Rows without motive, reduction or time are
         /// skipped and reported; a row without a date value is passed over; a blank date ends the import; a second
-        /// stop on the same day and line is only logged; a new motive is created once and then found. A name that
-        /// does not start with the workbook name, and a file that is not .xlsx, are refused.
+        /// stop on the same day and line, and a row of an unknown line, are only logged; a new motive is created once
+        /// and then found. A name that does not start with the workbook name, and a file that is not .xlsx, are refused.
         /// </summary>
         [Fact]
         public async Task ForecastUpload_RowsBecomeScheduledStops()
@@ -109,6 +109,7 @@ namespace MelrovioDallaTra.Tests.Http
             var workbook = Workbook("Forecast",
                 new object[] { "Data", "Área", "Linha", "Motivo", "Redução LTH", "Tempo" },
                 new object[] { Day(-6), "Área A", "Linha 1", motive, 10, 8 },
+                new object[] { Day(-6), "Área A", "Linha 9", motive, 5, 5 },
                 new object[] { Day(-5), "Área A", "Linha 1", "Manutenção preventiva", 3, 2 },
                 new object[] { Day(-6), "Área A", "Linha 1", motive, 2, 2 },
                 new object[] { Day(-5), "Área B", "Linha 2", motive, 4, 1 },

@@ -121,18 +121,21 @@ namespace Melrovio.DallaTra.Service.Service
                         scheduledStop.Time = time;
 
                         
-                        // Meta Forecast and Fator Divisao are read from the first line element
-                        // whose path contains the line name.
-                        var metaForecast = double.Parse(scheduledStops.Where(x => x.Path.Contains(_lineService.GetByName(GetCellValue(cells[2], workbookPart))?.Name)).Select(x => x.Attributes).FirstOrDefault().Find(x => x.Name.Equals("Meta Forecast")).Value.ToString());
-                        var fatorDivision = double.Parse(scheduledStops.Where(x => x.Path.Contains(_lineService.GetByName(GetCellValue(cells[2], workbookPart))?.Name)).Select(x => x.Attributes).FirstOrDefault().Find(x => x.Name.Equals("Fator Divisao")).Value.ToString());
+                        // A row whose line, line element or attribute is not found fails like a failed
+                        // create: it is logged as a warning and the import goes on with the next row.
+                        TryExecute(() =>
+                        {
+                            // Meta Forecast and Fator Divisao are read from the first line element
+                            // whose path contains the line name.
+                            var metaForecast = double.Parse(scheduledStops.Where(x => x.Path.Contains(_lineService.GetByName(GetCellValue(cells[2], workbookPart))?.Name)).Select(x => x.Attributes).FirstOrDefault().Find(x => x.Name.Equals("Meta Forecast")).Value.ToString());
+                            var fatorDivision = double.Parse(scheduledStops.Where(x => x.Path.Contains(_lineService.GetByName(GetCellValue(cells[2], workbookPart))?.Name)).Select(x => x.Attributes).FirstOrDefault().Find(x => x.Name.Equals("Fator Divisao")).Value.ToString());
 
-                        // Example: a reduction of 10 with Meta Forecast 500 and Fator Divisao 100
-                        // gives 10 * 500 / 100 = 50.
-                        scheduledStop.TonneLTH = (reductionLTH * metaForecast) / fatorDivision;
+                            // Example: a reduction of 10 with Meta Forecast 500 and Fator Divisao 100
+                            // gives 10 * 500 / 100 = 50.
+                            scheduledStop.TonneLTH = (reductionLTH * metaForecast) / fatorDivision;
 
-                        // A failed create is logged as a warning and the import goes on with the
-                        // next row.
-                        TryExecute(() => _scheduledStopService.Create(scheduledStop));
+                            _scheduledStopService.Create(scheduledStop);
+                        });
                     }
                 }
             }
