@@ -94,9 +94,9 @@ namespace Melrovio.DallaTra.Service
 
                           
                         }
-                        // The stop is marked executed once any matching unplanned stoppage has
-                        // been handled, even an overrun. Later frames in this loop are still
-                        // processed for the same stop.
+                        // The stop is marked executed once a matching unplanned stoppage has been
+                        // handled, even an overrun. Only that one (the longest) is handled for the
+                        // stop; the loop ends after its check-in.
                         stop.Executed = true;
                         new ScheduledStopService().Edit(stop);
                         // This is the overrun split. A new frame covers start to start + maximum
@@ -152,6 +152,7 @@ namespace Melrovio.DallaTra.Service
                         // Checking in commits every edit made for this frame, both the relabel and
                         // the split.
                         GetDatabaseAF().CheckIn();
+                        break;
                     }
 
 

@@ -286,7 +286,8 @@ namespace MelrovioDallaTra.Tests.Http
         [Fact]
         public async Task SchedulerStop_RelabelsAndSplitsByTheStopThresholds()
         {
-            // The seeded stop of Linha 1 / Área A on 2023-04-02 lasts 8 h: more than 5.6 h is planned, beyond 8.8 h split.
+            // The seeded stop of Linha 1 / Área A on 2023-04-02 lasts 8 h: more than 5.6 h is planned, beyond 8.8 h split;
+            // only the longest match (seeded frame 04, 9 h) is handled.
             var tester = site.Client("tester");
             async Task<Guid> Unplanned(DateTime start, DateTime end)
             {
@@ -307,7 +308,7 @@ namespace MelrovioDallaTra.Tests.Http
             var planned = (await tester.Call("api/eventframe/list", Window(At(0), At(10)))).Body.Single(e => (DateTime)e["StartTime"] == At(1));
             Assert.Equal(At(9, 48), (DateTime)planned["EndTime"]);
             Assert.Equal("Parada Planejada", Value(planned, "Evento"));
-            Assert.Equal("Parada Planejada", Value(await tester.Get(within), "Evento"));
+            Assert.Equal("Parada não planejada", Value(await tester.Get(within), "Evento"));
             Assert.Equal("Parada não planejada", Value(await tester.Get(shorter), "Evento"));
 
             // The stop is executed now: a later unplanned stop of that day stays as it is.
