@@ -114,7 +114,8 @@ namespace Melrovio.DallaTra.Service
                 }
 
                 AFDatabase afDatabase = GetDatabaseAF();
-                string templateName = AFConfig.Config.GetAppSetting("NameTemplateManual");
+                // A template asked for by name (CreateEventsByTemplate) is used; otherwise the manual one.
+                string templateName = eventFrame.Template?.Name ?? AFConfig.Config.GetAppSetting("NameTemplateManual");
                 AFElementTemplate afTemplate = afDatabase.ElementTemplates[templateName];
                 eventFrame.Template = new TemplateAF(afTemplate);
 
@@ -174,10 +175,10 @@ namespace Melrovio.DallaTra.Service
 
         public void CreateEventsByTemplate(CustomEventFrameCreateDTO search)
         {
-            // The template name defaults when blank, so the TemplateName part of the check below
-            // can only fail if the default is changed.
+            // The template name defaults to the manual template when blank, so the TemplateName
+            // part of the check below can only fail if that setting is blank.
             if (String.IsNullOrWhiteSpace(search.TemplateName))
-                search.TemplateName = "SGP Hidrato - Perda Manual";
+                search.TemplateName = AFConfig.Config.GetAppSetting("NameTemplateManual");
             // Offset 0 is rejected here because the loop would otherwise never advance sTime.
             if (String.IsNullOrWhiteSpace(search.StartTime) || String.IsNullOrWhiteSpace(search.EndTime) || String.IsNullOrWhiteSpace(search.TemplateName) || search.Offset == 0)
             {

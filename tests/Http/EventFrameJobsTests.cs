@@ -81,6 +81,10 @@ namespace MelrovioDallaTra.Tests.Http
             var done = await tester.Call("api/eventframe/createEventFramesByHourAndTemplate",
                 new { startTime = "2025-01-05T08:00:00", endTime = "2025-01-05T09:00:00", offset = 20, equipment = "Linha 2" });
             Assert.Equal("Operação realizada com sucesso!", (string)done.Body);
+            // The template asked for is used, so one that AF does not hold creates nothing.
+            var unknown = await tester.Call("api/eventframe/createEventFramesByHourAndTemplate",
+                new { startTime = "2025-01-05T10:00:00", endTime = "2025-01-05T10:20:00", offset = 20, templateName = "Modelo inexistente", equipment = "Linha 2" });
+            Assert.Equal(HttpStatusCode.BadRequest, unknown.Status);
 
             var listed = (await tester.Call("api/eventframe/list", Window(Day(5, 0), Day(5, 23)))).Body;
             Assert.Equal(new[] { Day(5, 8, 40), Day(5, 8, 20), Day(5, 8) }, listed.Select(e => (DateTime)e["StartTime"]));
