@@ -253,7 +253,7 @@ namespace Melrovio.DallaTra.Service.Service
 
         /// <summary>
         /// Grants AF rights on each menu's guarding object, one right per call. Menus whose
-        /// Permissions is null are skipped.
+        /// Permissions is null, or that have no guarding object, are skipped.
         /// </summary>
         public void CreateSecurity(SecurityIdentityAF securityIdentityAF)
         {
@@ -269,6 +269,8 @@ namespace Melrovio.DallaTra.Service.Service
                     // The same security object is reused for every right granted below on this
                     // menu.
                     AFSecurity objectSecurity = GetObjectSecurity(menu);
+                    if (objectSecurity == null)
+                        continue;
 
                     // Each flag adds one separate explicit entry. With Read and Write both set,
                     // the group ends up with both rights on the object.
