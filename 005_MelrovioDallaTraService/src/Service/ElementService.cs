@@ -260,7 +260,7 @@ namespace Melrovio.DallaTra.Service.Service
                     search.ThrowOnError = true;
                     search.CacheTimeout = TimeSpan.FromMinutes(10);
                     search.CacheInterval = TimeSpan.FromMinutes(10);
-                    result = search.FindElements();
+                    result = search.FindElements().ToList();
                 }
 
                 return result;
