@@ -22,7 +22,7 @@ namespace Melrovio.DallaTra.Service.Singleton
         /// </summary>
         public void StartCheckingQueue()
         {
-            Thread thread = new Thread(CheckForEmptyIds);
+            Thread thread = new Thread(CheckForEmptyIds) { IsBackground = true };
             thread.Start();
         }
 
