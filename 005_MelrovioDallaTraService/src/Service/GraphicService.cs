@@ -716,8 +716,8 @@ namespace Melrovio.DallaTra.Service.Service
                     if (
                         StringExtensions.ParseDouble(
                             StringExtensions.Coalesce(
-                                evt.Attributes.FirstOrDefault(x => x.Name == LossAttributeName).Value
-                                   .ToString(), "0")) == 0)
+                                evt.Attributes.FirstOrDefault(x => x.Name == LossAttributeName)?.Value
+                                   ?.ToString(), "0")) == 0)
                     {
                         lstNoLoss.Add(evt);
                         continue;
