@@ -130,7 +130,7 @@ namespace Melrovio.DallaTra.Service.Service
             failMode.Delete = true;
 
             DataRow row = GetById(table, failMode,
-                                new CauseService().GetTableXML());
+                                GetTableXML());
 
             FailModeMapper.FailModeToRow(failMode, GetTableXML(), row);
 
