@@ -11,9 +11,9 @@ namespace Melrovio.DallaTra.Service.ModelMapper
         /// </summary>
         /// <param name="filterRow"></param>
         /// <returns></returns>
-        public static CauseRootMapper RowToCause(DataRow filterRow, TableXML table)
+        public static CauseRoot RowToCause(DataRow filterRow, TableXML table)
         {
-            return ObjectMapper.MapperTableToObject<CauseRootMapper>(filterRow, table);
+            return ObjectMapper.MapperTableToObject<CauseRoot>(filterRow, table);
         }
 
         /// <summary>
