@@ -81,6 +81,10 @@ namespace MelrovioDallaTra.Tests.Http
             var done = await tester.Call("api/eventframe/createEventFramesByHourAndTemplate",
                 new { startTime = "2025-01-05T08:00:00", endTime = "2025-01-05T09:00:00", offset = 20, equipment = "Linha 2" });
             Assert.Equal("Operação realizada com sucesso!", (string)done.Body);
+            // The template asked for is used, so one that AF does not hold creates nothing.
+            var unknown = await tester.Call("api/eventframe/createEventFramesByHourAndTemplate",
+                new { startTime = "2025-01-05T10:00:00", endTime = "2025-01-05T10:20:00", offset = 20, templateName = "Modelo inexistente", equipment = "Linha 2" });
+            Assert.Equal(HttpStatusCode.BadRequest, unknown.Status);
 
             var listed = (await tester.Call("api/eventframe/list", Window(Day(5, 0), Day(5, 23)))).Body;
             Assert.Equal(new[] { Day(5, 8, 40), Day(5, 8, 20), Day(5, 8) }, listed.Select(e => (DateTime)e["StartTime"]));
@@ -293,7 +297,8 @@ namespace MelrovioDallaTra.Tests.Http
         [Fact]
         public async Task SchedulerStop_RelabelsAndSplitsByTheStopThresholds()
         {
-            // The seeded stop of Linha 1 / Área A on 2023-04-02 lasts 8 h: more than 5.6 h is planned, beyond 8.8 h split.
+            // The seeded stop of Linha 1 / Área A on 2023-04-02 lasts 8 h: more than 5.6 h is planned, beyond 8.8 h split;
+            // only the longest match (seeded frame 04, 9 h) is handled.
             var tester = site.Client("tester");
             async Task<Guid> Unplanned(DateTime start, DateTime end)
             {
@@ -314,7 +319,7 @@ namespace MelrovioDallaTra.Tests.Http
             var planned = (await tester.Call("api/eventframe/list", Window(At(0), At(10)))).Body.Single(e => (DateTime)e["StartTime"] == At(1));
             Assert.Equal(At(9, 48), (DateTime)planned["EndTime"]);
             Assert.Equal("Parada Planejada", Value(planned, "Evento"));
-            Assert.Equal("Parada Planejada", Value(await tester.Get(within), "Evento"));
+            Assert.Equal("Parada não planejada", Value(await tester.Get(within), "Evento"));
             Assert.Equal("Parada não planejada", Value(await tester.Get(shorter), "Evento"));
 
             // The stop is executed now: a later unplanned stop of that day stays as it is.
