@@ -25,7 +25,7 @@ namespace Melrovio.DallaTra.Service
     {
         public void GetSchedulerStop()
         {
-            DateTime hj = new DateTime(2023, 4, 03, 0, 0, 1);
+            DateTime hj = DateTime.Now;
 
             DateTime ontem = hj.AddDays(-1);
 

@@ -60,7 +60,7 @@ namespace MelrovioDallaTra.Tests.Http
 
         /// <summary>An .xlsx workbook with one sheet whose rows are given cell by cell: a number, a shared
         /// string, or null for a cell with no value.</summary>
-        private static byte[] Workbook(string sheetName, params object[][] rows)
+        internal static byte[] Workbook(string sheetName, params object[][] rows)
         {
             using (var stream = new MemoryStream())
             {

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -286,32 +287,38 @@ namespace MelrovioDallaTra.Tests.Http
         [Fact]
         public async Task SchedulerStop_RelabelsAndSplitsByTheStopThresholds()
         {
-            // The seeded stop of Linha 1 / Área A on 2023-04-02 lasts 8 h: more than 5.6 h is planned, beyond 8.8 h split.
+            // A 4 h stop of yesterday, uploaded (job 56) for an area of its own on Linha 1: more than 2.8 h is planned, beyond 4.4 h split.
             var tester = site.Client("tester");
+            var area = "Área " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var areaId = (string)(await tester.Ok("api/area/create", new { name = area, lineId = "11111111-0000-0000-0000-000000000001" }))["ID"];
+            DateTime At(int hour, int minute = 0) => DateTime.Today.AddDays(-1).AddHours(hour).AddMinutes(minute);
+            var workbook = EmailAndUploadTests.Workbook("Forecast", new object[] { "Data", "Área", "Linha", "Motivo", "Redução LTH", "Tempo" },
+                new object[] { At(0).ToOADate(), area, "Linha 1", "Motivo " + area, 1, 4 });
+            await site.Client().Ok("api/forecastworksheetupload/upload", new MultipartFormDataContent { { new ByteArrayContent(workbook), "file", "Forecast.xlsx" } });
             async Task<Guid> Unplanned(DateTime start, DateTime end)
             {
-                var id = await tester.Create("Linha 1", start, end, Attr("Área", "Área A", AreaA), Attr("Evento", "Parada não planejada", NaoPlanejada));
+                var id = await tester.Create("Linha 1", start, end, Attr("Área", area, areaId), Attr("Evento", "Parada não planejada", NaoPlanejada));
                 Assert.Equal(HttpStatusCode.OK, (await tester.Point(id, start, end, 3)).Status);
                 return id;
             }
-            DateTime At(int hour, int minute = 0) => new DateTime(2023, 4, 2, hour, minute, 0);
-            var within = await Unplanned(At(10, 30), At(16, 30));
-            var shorter = await Unplanned(At(16, 45), At(17, 15));
+            var longer = await Unplanned(At(0, 30), At(5, 30));
+            var within = await Unplanned(At(6), At(9));
+            var shorter = await Unplanned(At(9, 15), At(9, 45));
 
             (await site.Client().Call("api/eventframe/getSchedulerStop")).Refused("O usuário não possui permissão para executar essa ação.", HttpStatusCode.Unauthorized);
             Assert.Equal("", (string)(await tester.Call("api/eventframe/getSchedulerStop")).Body);
 
-            var seeded = await tester.Get(new Guid("ef000000-0000-0000-0000-000000000004"));
-            Assert.Equal(At(9, 48) + TimeSpan.FromSeconds(1), (DateTime)seeded["StartTime"]);
-            Assert.Equal("Parada não planejada", Value(seeded, "Evento"));
-            var planned = (await tester.Call("api/eventframe/list", Window(At(0), At(10)))).Body.Single(e => (DateTime)e["StartTime"] == At(1));
-            Assert.Equal(At(9, 48), (DateTime)planned["EndTime"]);
+            var moved = await tester.Get(longer);
+            Assert.Equal(At(4, 54) + TimeSpan.FromSeconds(1), (DateTime)moved["StartTime"]);
+            Assert.Equal("Parada não planejada", Value(moved, "Evento"));
+            var planned = (await tester.Call("api/eventframe/list", Window(At(0), At(5)))).Body.Single(e => (DateTime)e["StartTime"] == At(0, 30));
+            Assert.Equal(At(4, 54), (DateTime)planned["EndTime"]);
             Assert.Equal("Parada Planejada", Value(planned, "Evento"));
             Assert.Equal("Parada Planejada", Value(await tester.Get(within), "Evento"));
             Assert.Equal("Parada não planejada", Value(await tester.Get(shorter), "Evento"));
 
             // The stop is executed now: a later unplanned stop of that day stays as it is.
-            var later = await Unplanned(At(17, 30), At(23, 30));
+            var later = await Unplanned(At(13, 30), At(16, 30));
             await tester.Call("api/eventframe/getSchedulerStop");
             Assert.Equal("Parada não planejada", Value(await tester.Get(later), "Evento"));
         }
