@@ -52,9 +52,9 @@ namespace Melrovio.DallaTra.Service
                 var item = eventFrames[i];
 
                 // Only events whose template carries the configured "available" category become
-                // portal records. Others are dropped without notice, so the result can be shorter
-                // than the input.
-                if (item.Template.Categories.Contains(categoryAvailable))
+                // portal records. Others, and events without a template, are dropped without
+                // notice, so the result can be shorter than the input.
+                if (item.Template?.Categories.Contains(categoryAvailable) == true)
                 {
                     var eventFrame = new EventFrameAF
                     {
@@ -146,7 +146,7 @@ namespace Melrovio.DallaTra.Service
             {
                 var item = eventFrames[i];
 
-                if (item.Template.Categories.Contains(categoryAvailable))
+                if (item.Template?.Categories.Contains(categoryAvailable) == true)
                 {
                     var eventFrame = new EventFrameAF
                     {
@@ -255,7 +255,7 @@ namespace Melrovio.DallaTra.Service
 
                 var item = eventFrames[i];
 
-                if (item.Template.Categories.Contains(categoryAvailable))
+                if (item.Template?.Categories.Contains(categoryAvailable) == true)
                 {
                     var eventFrame = new EventFrameAF
                     {

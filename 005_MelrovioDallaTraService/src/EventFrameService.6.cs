@@ -80,7 +80,7 @@ namespace Melrovio.DallaTra.Service
                 var eventFrame = eventFrames[start];
                 // This filter runs after the window is cut, so skipped frames still use up slots
                 // in the page.
-                if (!eventFrame.Template.Categories.Contains(categoria)) continue;
+                if (eventFrame.Template?.Categories.Contains(categoria) != true) continue;
                 EventFrameAF eventFrameTransfer = new EventFrameAF
                 {
                     ID   = eventFrame.ID,
