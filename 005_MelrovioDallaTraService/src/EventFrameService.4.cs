@@ -133,15 +133,14 @@ namespace Melrovio.DallaTra.Service
             string OrderAttributeDetailMaintenance = AFConfig.Config.GetAppSetting("OrderAttributeDetailMaintenance");
 
 
-            // The detail type is compared to the whole configured list text, case-insensitively,
-            // not to each item in it. Only an exact full match selects maintenance or operation
-            // ordering.
-            if (eventFrame.StatusEvent != Enums.EnumStatusEvent.PontoInicial && Value.ToLower() == MaintenanceDisciplinesList.ToLower())
+            // The detail type is compared, case-insensitively, to each item of the configured
+            // comma list. A match selects maintenance or operation ordering.
+            if (eventFrame.StatusEvent != Enums.EnumStatusEvent.PontoInicial && MaintenanceDisciplinesList.ToLower().Split(',').Contains(Value.ToLower()))
             {
                 orderAttributes = OrderAttributeDetailMaintenance;
                 categoryAttributeFilter = maintenanceAttrCategory;
             }
-            else if (eventFrame.StatusEvent != Enums.EnumStatusEvent.PontoInicial && Value.ToLower() == OpertaionDisciplinesList.ToLower())
+            else if (eventFrame.StatusEvent != Enums.EnumStatusEvent.PontoInicial && OpertaionDisciplinesList.ToLower().Split(',').Contains(Value.ToLower()))
             {
                 orderAttributes = OrderAttributeDetailOperationProcess;
                 categoryAttributeFilter = operationAttrCategory;
