@@ -44,7 +44,9 @@ namespace Melrovio.DallaTra.Service
             var attributeObservacoes = AFConfig.Config.GetAppSetting("AttrtibuteObservacoes");
             var attributeObservacoesGenerica = AFConfig.Config.GetAppSetting("AttributeNameDisciplina");
             var attributeTag = AFConfig.Config.GetAppSetting("AttributeNameTag");
-            eventFrames = OrderBySort(eventFrames, search.SortField, search.SortOrder);
+            // Without a search, the input order is kept as given.
+            if (search != null)
+                eventFrames = OrderBySort(eventFrames, search.SortField, search.SortOrder);
 
             // The paging window is [start, max). For example, 25 frames with Rows=10 and
             // SearchIndex=20 give indices 20 to 24. If the list is shorter than Rows, the whole
