@@ -152,8 +152,8 @@ namespace Melrovio.DallaTra.Service.Service
         {
             var lstResult = GetAll<SubArea>().ToList();
             var lstArea = _areaService.FindAll().ToList();
-            // Used by Edit to find another live record that already holds the name. The record
-            // being edited is excluded by its id.
+            // Finds another live record, in any area, that already holds the name. The record with
+            // this id is excluded.
             var s = lstResult.Where(x => x.Name.Equals(name) && x.ID != id && !x.Delete).FirstOrDefault();
             if (s != null)
             {
@@ -200,9 +200,9 @@ namespace Melrovio.DallaTra.Service.Service
         /// <param name="SubArea"></param>
         public void Edit(SubArea SubArea)
         {
-            // Unlike Create, this check is global and ignores the area. Two areas cannot both hold
-            // a sub-area being renamed to the same name.
-            if (GetByNameAndDifferenceId(SubArea.Name, SubArea.ID.Value) != null)
+            // As in Create, the name must be unique only within the sub-area's area. The record's
+            // own ID is skipped, so saving without renaming does not clash with itself.
+            if (FindAll().Any(x => x.ID != SubArea.ID.Value && x.Name == SubArea.Name && x.IDArea == SubArea.IDArea))
             {
                 throw new ExistingEntityByIdException(Util.MessageException.ExistingEntityByName(SubArea.Name.ToString(), "causa"));
             }
