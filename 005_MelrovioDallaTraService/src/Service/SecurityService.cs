@@ -270,8 +270,8 @@ namespace Melrovio.DallaTra.Service.Service
                     // menu.
                     AFSecurity objectSecurity = GetObjectSecurity(menu);
 
-                    // Each flag adds one separate explicit entry. With Read and Write both set,
-                    // the group ends up with both rights on the object.
+                    // Each flag appends its right next to the group's existing rights, so with
+                    // Read and Write both set the group ends up with both rights on the object.
                     if (menu.Permissions.CanRead)
                     {
                         AFSecurity.AddIdentity(
@@ -280,7 +280,7 @@ namespace Melrovio.DallaTra.Service.Service
                             new List<AFSecurity>() { objectSecurity },
                             AFSecurityRights.Read,
                             AFSecurityRights.None,
-                            AFSecurityOperation.SetExplicit,
+                            AFSecurityOperation.Append,
                             false);
                     }
 
@@ -292,7 +292,7 @@ namespace Melrovio.DallaTra.Service.Service
                             new List<AFSecurity>() { objectSecurity },
                             AFSecurityRights.Write,
                             AFSecurityRights.None,
-                            AFSecurityOperation.SetExplicit,
+                            AFSecurityOperation.Append,
                             false);
                     }
 
@@ -304,7 +304,7 @@ namespace Melrovio.DallaTra.Service.Service
                             new List<AFSecurity>() { objectSecurity },
                             AFSecurityRights.Delete,
                             AFSecurityRights.None,
-                            AFSecurityOperation.SetExplicit,
+                            AFSecurityOperation.Append,
                             false);
                     }
 
@@ -316,7 +316,7 @@ namespace Melrovio.DallaTra.Service.Service
                             new List<AFSecurity>() { objectSecurity },
                             AFSecurityRights.ReadData,
                             AFSecurityRights.None,
-                            AFSecurityOperation.SetExplicit,
+                            AFSecurityOperation.Append,
                             false);
                     }
 
@@ -328,7 +328,7 @@ namespace Melrovio.DallaTra.Service.Service
                             new List<AFSecurity>() { objectSecurity },
                             AFSecurityRights.WriteData,
                             AFSecurityRights.None,
-                            AFSecurityOperation.SetExplicit,
+                            AFSecurityOperation.Append,
                             false);
                     }
 
@@ -340,7 +340,7 @@ namespace Melrovio.DallaTra.Service.Service
                             new List<AFSecurity>() { objectSecurity },
                             AFSecurityRights.Admin,
                             AFSecurityRights.None,
-                            AFSecurityOperation.SetExplicit,
+                            AFSecurityOperation.Append,
                             false);
                     }
                 }
