@@ -29,6 +29,15 @@ namespace MelrovioDallaTra.Tests
             Assert.Equal(new[] { "Vazio:2", "Outros:1" }, charts.GetGroupingBaseParetoXY(request, events).Select(g => g.Key + ":" + g.Count()));
         }
 
+        /// <summary>The per-day grouping holds each day of the range, with its events and hours.</summary>
+        [Fact]
+        public void OverTime_HoldsEachDayOfTheRange()
+        {
+            var request = new GraphicRequest { StartTime = new DateTime(2024, 5, 1), EndTime = new DateTime(2024, 5, 3, 23, 59, 59) };
+            var days = charts.GetGroupingBaseOverTime(request, new List<EventFrameAF> { Event(new DateTime(2024, 5, 2, 10, 0, 0), 3) });
+            Assert.Equal(new[] { "01/05 0 0", "02/05 1 3", "03/05 0 0" }, days.Select(d => $"{d.Key:dd/MM} {d.Value.NumEvents} {d.Value.Duration}"));
+        }
+
         [Fact]
         public void MtbfMttr_EventsAreClippedToTheBucket()
         {

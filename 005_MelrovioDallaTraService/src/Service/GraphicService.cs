@@ -996,9 +996,9 @@ namespace Melrovio.DallaTra.Service.Service
             }
 
             List<DateTime> listDatesSelected = new List<DateTime>();
-            DateTime item = default;
-            DateTime lastDate = default;
-            while (startTime.Date <= lastDate.Date)
+            DateTime item = startTime;
+            DateTime lastDate = request.EndTime.GetValueOrDefault();
+            while (item.Date <= lastDate.Date)
             {
                 listDatesSelected.Add(new DateTime(item.Year, item.Month, item.Day));
                 item = item.AddDays(1);
