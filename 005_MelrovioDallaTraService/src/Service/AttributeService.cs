@@ -122,8 +122,7 @@ namespace Melrovio.DallaTra.Service.Service
         public void SetAttributeValueEventFramePrimaryElement(AFEventFrame eventFrame, object value, string attributeName, AFTime startTime)
         {
             // PrimaryReferencedElement and the attribute lookup are not null-checked. A missing
-            // attribute leads to an exception that the catch block cannot log, because the message
-            // reads att.Name.
+            // attribute makes the write throw, and the catch block logs it by the name asked for.
             AFAttribute att = eventFrame.PrimaryReferencedElement.Attributes[attributeName];
 
             try
@@ -137,7 +136,7 @@ namespace Melrovio.DallaTra.Service.Service
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.WARNING, "Não foi possível escrever o valor " + value.ToString() + " no attributo " + att.Name + " - " + ex.Message);
+                FWLog.DoLog(LogLevel.WARNING, "Não foi possível escrever o valor " + value.ToString() + " no attributo " + attributeName + " - " + ex.Message);
             }
         }
 
