@@ -238,7 +238,8 @@ namespace Melrovio.DallaTra.Service.Service
             using (var search = new AFElementSearch(base.GetDatabaseAF(), "TemplateSearch", query))
             {
                 search.CacheTimeout = TimeSpan.FromMinutes(10);
-                result = search.FindObjects();
+                // Read before the search is disposed, which ends its enumeration.
+                result = search.FindObjects().ToList();
             }
             return result.ToList();
         }
