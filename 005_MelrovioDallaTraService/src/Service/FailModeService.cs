@@ -111,7 +111,7 @@ namespace Melrovio.DallaTra.Service.Service
             }
 
             DataTable table = GetDataTable();
-            DataRow row = GetById(table, failMode, new ActionService().GetTableXML());
+            DataRow row = GetById(table, failMode, GetTableXML());
 
             FailModeMapper.FailModeToRow(failMode, GetTableXML(), row);
 
