@@ -21,7 +21,7 @@ namespace Melrovio.DallaTra.Service.ModelMapper
             if (afElement != null)
             {
                 var appSettingElementEquipament = AFConfig.Config.GetAppSetting("CategoryElementEquipment");
-                var appSettingElementBaseEquipament = AFConfig.Config.GetAppSetting("CategoryElementEquipment");
+                var appSettingElementBaseEquipament = AFConfig.Config.GetAppSetting("BaseTemplate");
 
                 var element = new ElementAF
                 {
