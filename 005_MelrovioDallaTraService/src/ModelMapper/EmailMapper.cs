@@ -11,9 +11,9 @@ namespace Melrovio.DallaTra.Service.ModelMapper
         /// </summary>
         /// <param name="filterRow"></param>
         /// <returns></returns>
-        public static CauseDirectMapper RowToEmail(DataRow filterRow, TableXML table)
+        public static Email RowToEmail(DataRow filterRow, TableXML table)
         {
-            return ObjectMapper.MapperTableToObject<CauseDirectMapper>(filterRow, table);
+            return ObjectMapper.MapperTableToObject<Email>(filterRow, table);
         }
 
         /// <summary>
