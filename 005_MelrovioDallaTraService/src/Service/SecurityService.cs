@@ -271,8 +271,8 @@ namespace Melrovio.DallaTra.Service.Service
                     if (objectSecurity == null)
                         continue;
 
-                    // Each flag adds one separate explicit entry. With Read and Write both set,
-                    // the group ends up with both rights on the object.
+                    // Each flag appends its right next to the group's existing rights, so with
+                    // Read and Write both set the group ends up with both rights on the object.
                     if (menu.Permissions.CanRead)
                     {
                         AFSecurity.AddIdentity(
@@ -281,7 +281,7 @@ namespace Melrovio.DallaTra.Service.Service
                             new List<AFSecurity>() { objectSecurity },
                             AFSecurityRights.Read,
                             AFSecurityRights.None,
-                            AFSecurityOperation.SetExplicit,
+                            AFSecurityOperation.Append,
                             false);
                     }
 
@@ -293,7 +293,7 @@ namespace Melrovio.DallaTra.Service.Service
                             new List<AFSecurity>() { objectSecurity },
                             AFSecurityRights.Write,
                             AFSecurityRights.None,
-                            AFSecurityOperation.SetExplicit,
+                            AFSecurityOperation.Append,
                             false);
                     }
 
@@ -305,7 +305,7 @@ namespace Melrovio.DallaTra.Service.Service
                             new List<AFSecurity>() { objectSecurity },
                             AFSecurityRights.Delete,
                             AFSecurityRights.None,
-                            AFSecurityOperation.SetExplicit,
+                            AFSecurityOperation.Append,
                             false);
                     }
 
@@ -317,7 +317,7 @@ namespace Melrovio.DallaTra.Service.Service
                             new List<AFSecurity>() { objectSecurity },
                             AFSecurityRights.ReadData,
                             AFSecurityRights.None,
-                            AFSecurityOperation.SetExplicit,
+                            AFSecurityOperation.Append,
                             false);
                     }
 
@@ -329,7 +329,7 @@ namespace Melrovio.DallaTra.Service.Service
                             new List<AFSecurity>() { objectSecurity },
                             AFSecurityRights.WriteData,
                             AFSecurityRights.None,
-                            AFSecurityOperation.SetExplicit,
+                            AFSecurityOperation.Append,
                             false);
                     }
 
@@ -341,7 +341,7 @@ namespace Melrovio.DallaTra.Service.Service
                             new List<AFSecurity>() { objectSecurity },
                             AFSecurityRights.Admin,
                             AFSecurityRights.None,
-                            AFSecurityOperation.SetExplicit,
+                            AFSecurityOperation.Append,
                             false);
                     }
                 }
