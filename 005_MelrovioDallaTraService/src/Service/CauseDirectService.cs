@@ -115,10 +115,8 @@ namespace Melrovio.DallaTra.Service.Service
     public void Delete(Guid causeId)
     {
       var dataTable = GetDataTable();
-      var cause = GetById(causeId);
       // Soft delete: the row stays and is flagged; an unknown or already deleted id is not found.
-      if (cause == null)
-        throw new ItemNotFoundException(MessageException.NotFound(causeId, "causa", "table", GetTableName()));
+      var cause = GetById(causeId) ?? throw new ItemNotFoundException(MessageException.NotFound(causeId, "causa", "table", GetTableName()));
       cause.Delete = true;
       DataRow row = GetById(dataTable, cause, GetTableXML());
 
