@@ -2,11 +2,11 @@
 # Builds the solution and starts the site on 127.0.0.1 with what it needs around it: the directory
 # (slapd), the POSIX accounts behind Windows identities (needs root), Python's SMTP debugging server
 # and the repaired xsp4. Usage: ./start.sh [PORT] (default 9300) to start, ./start.sh stop to stop.
-# The slapd and SMTP ports are those of 006_MelrovioDallaTraPortal/Web.config (3899 and 2525).
+# The slapd and SMTP ports are those of Melrovio.DallaTra.Portal/Web.config (3899 and 2525).
 set -euo pipefail
 ROOT=$(cd "$(dirname "$0")" && pwd)
 RUN=$ROOT/.run
-SITE=$ROOT/006_MelrovioDallaTraPortal
+SITE=$ROOT/Melrovio.DallaTra.Portal
 
 stop() {
   for pid in "$RUN/xsp.pid" "$RUN/smtp.pid" "$RUN/slapd/slapd.pid"; do
@@ -29,4 +29,4 @@ MONO_PATH="$RUN/xsp4" TMPDIR="$RUN/tmp" nohup mono "$RUN/xsp4/xsp4.exe" --port "
 echo $! > "$RUN/xsp.pid"
 for _ in $(seq 1 100); do curl -s -o /dev/null "http://127.0.0.1:$PORT/" && break; sleep 0.2; done
 echo "site: http://127.0.0.1:$PORT/api/...   sign in with Basic credentials, e.g. curl -u 'EXAMPLE\\tester:tester123'"
-echo "log: 006_MelrovioDallaTraPortal/App_Data/portal.log, e-mails: .run/smtp.log; stop: ./start.sh stop"
+echo "log: Melrovio.DallaTra.Portal/App_Data/portal.log, e-mails: .run/smtp.log; stop: ./start.sh stop"

@@ -36,7 +36,7 @@ namespace MelrovioDallaTra.Tests.Http
             Run(Path.Combine(root, "stubs/directory/make-accounts.sh"), "EXAMPLE");
             Smtp = new SmtpListener();
 
-            var source = Path.Combine(root, "006_MelrovioDallaTraPortal");
+            var source = Path.Combine(root, "Melrovio.DallaTra.Portal");
             foreach (var dir in new[] { "bin", "TabelasXML", "Areas" }.Where(d => Directory.Exists(Path.Combine(source, d))))
                 Run("cp", $"-r \"{Path.Combine(source, dir)}\" \"{site}/\"", mkdir: site);
             File.Copy(Path.Combine(source, "Global.asax"), Path.Combine(site, "Global.asax"));
