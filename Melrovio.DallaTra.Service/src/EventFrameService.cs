@@ -67,29 +67,29 @@ namespace Melrovio.DallaTra.Service
         public EventFrameAF Create(EventFrameAF eventFrame)
         {
 
-            FWLog.DoLog(LogLevel.Info, "Create");
+            FWLog.DoLog(LogLevel.INFO, "Create");
 
 
             using (var probe = new AFProbe("CreateStop", GetPISystem()))
             {
-                FWLog.DoLog(LogLevel.Info, "GetPISystem() [OK]");
+                FWLog.DoLog(LogLevel.INFO, "GetPISystem() [OK]");
                 string nameTemplateElement = AFConfig.Config.GetAppSetting("NameTemplateElementLine");
 
-                FWLog.DoLog(LogLevel.Info, "nameTemplateElement : " + nameTemplateElement);
+                FWLog.DoLog(LogLevel.INFO, "nameTemplateElement : " + nameTemplateElement);
 
                 var lineElement = _elementService.GetAFElementsByTemplate(nameTemplateElement);
 
-                FWLog.DoLog(LogLevel.Info, string.Format("Found {0} afElements", lineElement.Count()));
+                FWLog.DoLog(LogLevel.INFO, string.Format("Found {0} afElements", lineElement.Count()));
 
-                FWLog.DoLog(LogLevel.Info, "eventFrame.Line > " + eventFrame.Line);
+                FWLog.DoLog(LogLevel.INFO, "eventFrame.Line > " + eventFrame.Line);
 
                 var afElementParent = lineElement.Where(x => x.Name == eventFrame.Line).FirstOrDefault() ?? throw new ItemNotFoundException(MessageException.NotFound(eventFrame.Line, "linha", "database", GetDatabaseAF()));
 
-                FWLog.DoLog(LogLevel.Info, "afElementParent > " + afElementParent.Name);
+                FWLog.DoLog(LogLevel.INFO, "afElementParent > " + afElementParent.Name);
 
                 var afElementLine = afElementParent.Elements["Hidrato"];
 
-                FWLog.DoLog(LogLevel.Info, string.Format("afElementParent.Elements[\"Hidrato\"] > {0}", afElementLine));
+                FWLog.DoLog(LogLevel.INFO, string.Format("afElementParent.Elements[\"Hidrato\"] > {0}", afElementLine));
 
                 // The start and end must both be valid dates. The start must not be later than the
                 // end, and the end must not be in the future in local time.

@@ -29,7 +29,7 @@ namespace Melrovio.DallaTra.Configuration.AFConfig
             }
             catch (Exception e)
             {
-                FWLog.DoLog(LogLevel.Error, e.Message);
+                FWLog.DoLog(LogLevel.ERROR, e.Message);
                 return null;
             }
         }

@@ -9,15 +9,6 @@ namespace Melrovio.DallaTra.Log.core.log
         ERROR,
         FATAL,
         DEBUG,
-        INFO,
-        // Other spellings the callers use, each sharing the value of its level.
-        Warning = WARNING,
-        WARN = WARNING,
-        Error = ERROR,
-        Emergency = FATAL,
-        Debug = DEBUG,
-        Info = INFO,
-        Information = INFO,
-        INFORMATION = INFO
+        INFO
     }
 }

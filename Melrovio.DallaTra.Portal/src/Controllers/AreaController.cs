@@ -32,7 +32,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -48,7 +48,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -64,12 +64,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (ExistingEntityByIdException ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return BadRequest(ex.Message);
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -85,12 +85,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (ExistingEntityByIdException ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return BadRequest(ex.Message);
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -106,7 +106,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return BadRequest("Exceção inesperada.");
             }
 

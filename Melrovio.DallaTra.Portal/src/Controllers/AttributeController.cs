@@ -28,7 +28,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception e)
             {
-                DoLog(LogLevel.Error, "Erro ao recuperar attributo sistema: " + e.Message + " \n"
+                DoLog(LogLevel.ERROR, "Erro ao recuperar attributo sistema: " + e.Message + " \n"
                     + e.StackTrace);
 
                 return BadRequest("Exceção Inesperada");
@@ -46,7 +46,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception e)
             {
-                DoLog(LogLevel.Error, "Erro ao carregar paremetros de pesquisa: " +
+                DoLog(LogLevel.ERROR, "Erro ao carregar paremetros de pesquisa: " +
                     e.Message + "\n " + e.StackTrace);
                 return BadRequest("Exceção inesperada.");
             }
@@ -63,7 +63,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception e)
             {
-                DoLog(LogLevel.Error, "Erro ao carregar paremetros de pesquisa: " +
+                DoLog(LogLevel.ERROR, "Erro ao carregar paremetros de pesquisa: " +
                     e.Message + "\n " + e.StackTrace);
                 return BadRequest("Exceção inesperada.");
             }
@@ -80,7 +80,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception e)
             {
-                DoLog(LogLevel.Error, "Erro ao carregar paremetros de pesquisa: " +
+                DoLog(LogLevel.ERROR, "Erro ao carregar paremetros de pesquisa: " +
                     e.Message + "\n " + e.StackTrace);
                 return BadRequest("Exceção inesperada.");
             }
@@ -95,7 +95,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception e)
             {
-                DoLog(LogLevel.Error, "Erro ao carregar paremetros de pesquisa: " +
+                DoLog(LogLevel.ERROR, "Erro ao carregar paremetros de pesquisa: " +
                     e.Message + "\n " + e.StackTrace);
                 return BadRequest("Exceção inesperada.");
             }

@@ -46,7 +46,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -62,7 +62,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -82,12 +82,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (ExistingEntityByIdException ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return BadRequest(ex.Message);
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -107,12 +107,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (ExistingEntityByIdException ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return BadRequest(ex.Message);
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -128,7 +128,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return BadRequest("Exceção inesperada.");
             }
 
@@ -149,7 +149,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -165,7 +165,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -181,12 +181,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (ExistingEntityByIdException ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return BadRequest(ex.Message);
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -202,12 +202,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (ExistingEntityByIdException ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return BadRequest(ex.Message);
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -221,7 +221,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return BadRequest("Exceção inesperada.");
             }
 
@@ -242,7 +242,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -258,7 +258,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -274,12 +274,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (ExistingEntityByIdException ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return BadRequest(ex.Message);
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -295,12 +295,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (ExistingEntityByIdException ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return BadRequest(ex.Message);
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -313,7 +313,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return BadRequest("Exceção inesperada.");
             }
 

@@ -48,7 +48,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
          }
          catch (Exception ex)
          {
-            Log.core.log.FWLog.DoLog(Log.core.log.LogLevel.Error, "Erro ao carregar a disciplina: " + ex.Message);
+            Log.core.log.FWLog.DoLog(Log.core.log.LogLevel.ERROR, "Erro ao carregar a disciplina: " + ex.Message);
             return BadRequest("Exceção inesperada");
          }
       }
@@ -65,12 +65,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
          }
          catch (CustomException.ExistingEntityByIdException e)
          {
-            Log.core.log.FWLog.DoLog(Log.core.log.LogLevel.Error, e.Message);
+            Log.core.log.FWLog.DoLog(Log.core.log.LogLevel.ERROR, e.Message);
             return BadRequest(e.Message);
          }
          catch (Exception ex)
          {
-            Log.core.log.FWLog.DoLog(Log.core.log.LogLevel.Error, "Erro ao inserir a disciplina: " + ex.Message);
+            Log.core.log.FWLog.DoLog(Log.core.log.LogLevel.ERROR, "Erro ao inserir a disciplina: " + ex.Message);
             return BadRequest("Exceção inesperada");
          }
       }
@@ -87,12 +87,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
          }
          catch (CustomException.ExistingEntityByIdException e)
          {
-            Log.core.log.FWLog.DoLog(Log.core.log.LogLevel.Error, e.Message);
+            Log.core.log.FWLog.DoLog(Log.core.log.LogLevel.ERROR, e.Message);
             return BadRequest(e.Message);
          }
          catch (Exception ex)
          {
-            Log.core.log.FWLog.DoLog(Log.core.log.LogLevel.Error, "Erro ao editar a disciplina: " + ex.Message);
+            Log.core.log.FWLog.DoLog(Log.core.log.LogLevel.ERROR, "Erro ao editar a disciplina: " + ex.Message);
             return BadRequest("Exceção inesperada");
          }
       }
@@ -106,7 +106,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
          }
          catch (Exception ex)
          {
-            Log.core.log.FWLog.DoLog(Log.core.log.LogLevel.Error, "Erro ao excluir a disciplina: " + ex.Message);
+            Log.core.log.FWLog.DoLog(Log.core.log.LogLevel.ERROR, "Erro ao excluir a disciplina: " + ex.Message);
             return BadRequest("Exceção inesperada");
          }
       }

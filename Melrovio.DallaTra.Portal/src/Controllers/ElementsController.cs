@@ -54,7 +54,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
          }
          catch (Exception ex)
          {
-            FWLog.DoLog(LogLevel.Error, "Erro ao procurar elementos por categoria: " + ex.Message + "\n" + ex.StackTrace);
+            FWLog.DoLog(LogLevel.ERROR, "Erro ao procurar elementos por categoria: " + ex.Message + "\n" + ex.StackTrace);
             return BadRequest("Exceção inesperada");
          }
       }
@@ -71,7 +71,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
          }
          catch (Exception ex)
          {
-            FWLog.DoLog(LogLevel.Error, "Erro ao procurar elementos por categoria: " + ex.Message + "\n" + ex.StackTrace);
+            FWLog.DoLog(LogLevel.ERROR, "Erro ao procurar elementos por categoria: " + ex.Message + "\n" + ex.StackTrace);
             return BadRequest("Exceção inesperada");
          }
       }
@@ -90,7 +90,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
          }
          catch (Exception ex)
          {
-            FWLog.DoLog(LogLevel.Error, "Erro ao recuperar o elemento raiz: " + ex.Message + "\n" + ex.StackTrace);
+            FWLog.DoLog(LogLevel.ERROR, "Erro ao recuperar o elemento raiz: " + ex.Message + "\n" + ex.StackTrace);
             return BadRequest("Exceção inesperada");
 
          }
@@ -117,7 +117,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
          }
          catch (Exception ex)
          {
-            FWLog.DoLog(LogLevel.Error, "Erro ao recuperar o elemento raiz: " + ex.Message + "\n" + ex.StackTrace);
+            FWLog.DoLog(LogLevel.ERROR, "Erro ao recuperar o elemento raiz: " + ex.Message + "\n" + ex.StackTrace);
             return BadRequest("Exceção inesperada");
 
          }
@@ -153,12 +153,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
          }
          catch (PortalException e)
          {
-            FWLog.DoLog(LogLevel.Error, "Erro ao atualizar Equipamento(manutenção) : " + e.Message + " \n " + e.StackTrace);
+            FWLog.DoLog(LogLevel.ERROR, "Erro ao atualizar Equipamento(manutenção) : " + e.Message + " \n " + e.StackTrace);
             return BadRequest(e.Message);
          }
          catch (Exception e)
          {
-            FWLog.DoLog(LogLevel.Error, "Erro ao atualizar Equipamento(manutenção): " + e.Message + "\n" + e.StackTrace);
+            FWLog.DoLog(LogLevel.ERROR, "Erro ao atualizar Equipamento(manutenção): " + e.Message + "\n" + e.StackTrace);
             return BadRequest("Exceção Inesperada");
          }
       }
@@ -197,12 +197,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
          }
          catch (PortalException e)
          {
-            FWLog.DoLog(LogLevel.Error, "Erro ao atualizar Equipamento(manutenção) : " + e.Message + " \n " + e.StackTrace);
+            FWLog.DoLog(LogLevel.ERROR, "Erro ao atualizar Equipamento(manutenção) : " + e.Message + " \n " + e.StackTrace);
             return BadRequest(e.Message);
          }
          catch (Exception e)
          {
-            FWLog.DoLog(LogLevel.Error, "Erro ao atualizar Equipamento(manutenção): " + e.Message + "\n" + e.StackTrace);
+            FWLog.DoLog(LogLevel.ERROR, "Erro ao atualizar Equipamento(manutenção): " + e.Message + "\n" + e.StackTrace);
             return BadRequest("Exceção Inesperada");
          }
       }

@@ -49,7 +49,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception e)
             {
-                FWLog.DoLog(LogLevel.Error, e.Message);
+                FWLog.DoLog(LogLevel.ERROR, e.Message);
                 return BadRequest(e.Message);
             }
         }

@@ -34,7 +34,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception e)
             {
-                FWLog.DoLog(LogLevel.Error, e.Message);
+                FWLog.DoLog(LogLevel.ERROR, e.Message);
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -51,7 +51,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception e)
             {
-                FWLog.DoLog(LogLevel.Error, e.Message);
+                FWLog.DoLog(LogLevel.ERROR, e.Message);
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -68,12 +68,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (ExistingEntityByIdException e)
             {
-                FWLog.DoLog(LogLevel.Error, e.Message);
+                FWLog.DoLog(LogLevel.ERROR, e.Message);
                 return BadRequest(e.Message);
             }
             catch (Exception e)
             {
-                FWLog.DoLog(LogLevel.Error, e.Message);
+                FWLog.DoLog(LogLevel.ERROR, e.Message);
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -88,12 +88,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (ExistingEntityByIdException e)
             {
-                FWLog.DoLog(LogLevel.Error, e.Message);
+                FWLog.DoLog(LogLevel.ERROR, e.Message);
                 return BadRequest(e.Message);
             }
             catch (Exception e)
             {
-                FWLog.DoLog(LogLevel.Error, e.Message);
+                FWLog.DoLog(LogLevel.ERROR, e.Message);
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -107,7 +107,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception e)
             {
-                FWLog.DoLog(LogLevel.Error , e.Message);
+                FWLog.DoLog(LogLevel.ERROR , e.Message);
                 return BadRequest("Exceção inesperada.");
             }
         }

@@ -50,12 +50,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (ItemNotFoundException ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return this.BadRequest(ex.Message);
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return this.BadRequest("Exceção inesperada.");
             }
         }
@@ -71,12 +71,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (ItemNotFoundException ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return this.BadRequest(ex.Message);
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return this.BadRequest("Exceção inesperada.");
             }
         }
@@ -97,12 +97,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (ItemNotFoundException ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return this.BadRequest(ex.Message);
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return this.BadRequest("Exceção inesperada.");
             }
         }
@@ -124,17 +124,17 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (InvalidDateException ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return this.BadRequest(ex.Message);
             }
             catch (ExistingEventException ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return this.BadRequest(ex.Message);
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return this.BadRequest("Exceção Inesperada.");
             }
         }
@@ -155,18 +155,18 @@ namespace Melrovio.DallaTra.Portal.Controllers
                 }
                 var result = _eventFrameService.GetEventsByRequest(searchEvent);
                 // The null-conditional makes a null result log an empty count instead of throwing.
-                FWLog.DoLog(LogLevel.Debug, "Retoronou " + result?.Count() + " eventos - Controller");
+                FWLog.DoLog(LogLevel.DEBUG, "Retoronou " + result?.Count() + " eventos - Controller");
 
                 return Json(result);
             }
             catch (ItemNotFoundException ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return this.BadRequest(ex.Message);
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return this.BadRequest("Exceção Inesperada.");
             }
         }
@@ -186,18 +186,18 @@ namespace Melrovio.DallaTra.Portal.Controllers
                 var result = _eventFrameService.GetEventsByRequestLazy(searchEvent);
                 // The lazy result wraps the events, so the count comes from EventFrames and logs
                 // empty when either level is null.
-                FWLog.DoLog(LogLevel.Debug, "Retoronou " + result?.EventFrames?.Count() + " eventos - Controller");
+                FWLog.DoLog(LogLevel.DEBUG, "Retoronou " + result?.EventFrames?.Count() + " eventos - Controller");
 
                 return Json(result);
             }
             catch (ItemNotFoundException ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return this.BadRequest(ex.Message);
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return this.BadRequest("Exceção Inesperada.");
             }
         }
@@ -214,18 +214,18 @@ namespace Melrovio.DallaTra.Portal.Controllers
                     searchEvent = GetLastOrDefaultSearchEvent();
                 }
                 var result = _eventFrameService.GetEventsByRequestForExcel(searchEvent);
-                FWLog.DoLog(LogLevel.Debug, "Retoronou " + result?.Count() + " eventos - Controller");
+                FWLog.DoLog(LogLevel.DEBUG, "Retoronou " + result?.Count() + " eventos - Controller");
 
                 return Json(result);
             }
             catch (ItemNotFoundException ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return this.BadRequest(ex.Message);
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return this.BadRequest("Exceção Inesperada.");
             }
         }
@@ -244,17 +244,17 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (ItemNotFoundException ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return this.BadRequest(ex.Message);
             }
             catch (UnauthorizedException ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return this.BadRequest(ex.Message);
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return this.BadRequest("Exceção Inesperada");
             }
         }
@@ -271,12 +271,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (ItemNotFoundException ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return this.BadRequest(ex.Message);
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return this.BadRequest("Exceção Inesperada");
             }
         }
@@ -295,17 +295,17 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (ExistingEventException ex)
             {
-                FWLog.DoLog(LogLevel.Error, $"Erro ao unificar eventos: {ex.Message}\n{ex.StackTrace}");
+                FWLog.DoLog(LogLevel.ERROR, $"Erro ao unificar eventos: {ex.Message}\n{ex.StackTrace}");
                 return this.BadRequest(ex.Message);
             }
             catch (StopExceedMaxIntervalUnifyException ex)
             {
-                FWLog.DoLog(LogLevel.Error, $"Erro ao unificar eventos: {ex.Message}\n{ex.StackTrace}");
+                FWLog.DoLog(LogLevel.ERROR, $"Erro ao unificar eventos: {ex.Message}\n{ex.StackTrace}");
                 return this.BadRequest(ex.Message);
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, $"Erro ao unificar eventos: {ex.Message}\n{ex.StackTrace}");
+                FWLog.DoLog(LogLevel.ERROR, $"Erro ao unificar eventos: {ex.Message}\n{ex.StackTrace}");
                 return this.BadRequest("Exceção Inesperada");
             }
         }
@@ -325,12 +325,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (NotFoundException ex)
             {
-                FWLog.DoLog(LogLevel.Error, $"Erro ao excluir eventos: {ex.Message}\n{ex.StackTrace}");
+                FWLog.DoLog(LogLevel.ERROR, $"Erro ao excluir eventos: {ex.Message}\n{ex.StackTrace}");
                 return this.BadRequest(ex.Message);
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, $"Erro ao excluir eventos: {ex.Message}\n{ex.StackTrace}");
+                FWLog.DoLog(LogLevel.ERROR, $"Erro ao excluir eventos: {ex.Message}\n{ex.StackTrace}");
                 return this.BadRequest(ex.Message);
             }
         }
@@ -349,7 +349,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, $"Erro ao excluir eventos: {ex.Message}\n{ex.StackTrace}");
+                FWLog.DoLog(LogLevel.ERROR, $"Erro ao excluir eventos: {ex.Message}\n{ex.StackTrace}");
                 return this.BadRequest("Erro ao dividir os eventos: " + ex.Message);
             }
         }
@@ -365,7 +365,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             {
                 // Logs the requested range before the update, so the log shows the input even when
                 // the update fails.
-                FWLog.DoLog(LogLevel.Info, $"(SequentialID) Dados enviados: startTime:{request.StartTime}, endTime:{request.EndTime}");
+                FWLog.DoLog(LogLevel.INFO, $"(SequentialID) Dados enviados: startTime:{request.StartTime}, endTime:{request.EndTime}");
                 _eventFrameService.UpdateSequentialIds(request.StartTime, request.EndTime);
 
                 return Json("OK");
@@ -376,7 +376,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, $"Erro ao gerar id sequencial: {ex.Message} \n{ex.StackTrace}");
+                FWLog.DoLog(LogLevel.ERROR, $"Erro ao gerar id sequencial: {ex.Message} \n{ex.StackTrace}");
                 return this.BadRequest("Ocorreu um erro ao gerar o id sequencial. Consulte o log.");
             }
         }
@@ -402,7 +402,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, $"Erro ao copiar evento: {ex.Message}\n{ex.StackTrace}");
+                FWLog.DoLog(LogLevel.ERROR, $"Erro ao copiar evento: {ex.Message}\n{ex.StackTrace}");
                 return this.BadRequest("Exceção Inesperada");
             }
         }
@@ -436,17 +436,17 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (NumberUnselectedMinimumEventsException ex)
             {
-                FWLog.DoLog(LogLevel.Error, $"Erro ao copiar evento: {ex.Message}\n{ex.StackTrace}");
+                FWLog.DoLog(LogLevel.ERROR, $"Erro ao copiar evento: {ex.Message}\n{ex.StackTrace}");
                 return this.BadRequest(ex.Message);
             }
             catch (NoCopiedEventException ex)
             {
-                FWLog.DoLog(LogLevel.Error, $"Erro ao copiar evento: {ex.Message}\n{ex.StackTrace}");
+                FWLog.DoLog(LogLevel.ERROR, $"Erro ao copiar evento: {ex.Message}\n{ex.StackTrace}");
                 return this.BadRequest(ex.Message);
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, $"Erro ao copiar evento: {ex.Message}\n{ex.StackTrace}");
+                FWLog.DoLog(LogLevel.ERROR, $"Erro ao copiar evento: {ex.Message}\n{ex.StackTrace}");
                 return this.BadRequest("Exceção Inesperada");
             }
         }
@@ -467,7 +467,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, MessageException.FailRecalculatelLoss + ex.Message + "\n" + ex.StackTrace);
+                FWLog.DoLog(LogLevel.ERROR, MessageException.FailRecalculatelLoss + ex.Message + "\n" + ex.StackTrace);
                 return this.BadRequest(MessageException.FailRecalculatelLoss);
             }
         }
@@ -517,7 +517,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, $"Erro ao executar a operação: {ex.Message}\n{ex.StackTrace}");
+                FWLog.DoLog(LogLevel.ERROR, $"Erro ao executar a operação: {ex.Message}\n{ex.StackTrace}");
                 return this.BadRequest(ex.Message + "\n" + ex.StackTrace);
             }
            
@@ -537,7 +537,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return this.BadRequest(ex.Message);
             }
         }
@@ -554,18 +554,18 @@ namespace Melrovio.DallaTra.Portal.Controllers
                     searchEvent = GetLastOrDefaultSearchEvent();
                 }
                 var result = _eventFrameService.GetEventsByRequestLossPeriodo(searchEvent);
-                FWLog.DoLog(LogLevel.Debug, "Retoronou " + result?.EventFrames?.Count() + " eventos - Controller");
+                FWLog.DoLog(LogLevel.DEBUG, "Retoronou " + result?.EventFrames?.Count() + " eventos - Controller");
 
                 return Json(result);
             }
             catch (ItemNotFoundException ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return this.BadRequest(ex.Message);
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return this.BadRequest("Exceção Inesperada.");
             }
         }
@@ -583,12 +583,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (ItemNotFoundException ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return this.BadRequest(ex.Message);
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return this.BadRequest("Exceção Inesperada.");
             }
         }

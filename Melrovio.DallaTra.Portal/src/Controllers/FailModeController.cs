@@ -25,7 +25,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -40,7 +40,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -55,12 +55,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (ExistingEntityByIdException ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return BadRequest(ex.Message);
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -75,12 +75,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (ExistingEntityByIdException ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return BadRequest(ex.Message);
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -94,7 +94,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return BadRequest("Exceção inesperada.");
             }
         }

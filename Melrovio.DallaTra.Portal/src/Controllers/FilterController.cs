@@ -21,7 +21,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, $"Erro ao recuperar o filtro: {ex.Message}");
+                FWLog.DoLog(LogLevel.ERROR, $"Erro ao recuperar o filtro: {ex.Message}");
                 return BadRequest("Exceção inesperada.");
             }
         }

@@ -62,12 +62,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (PortalException ex)
             {
-                FWLog.DoLog(LogLevel.Debug, $"Erro no método {System.Reflection.MethodBase.GetCurrentMethod()}", ex);
+                FWLog.DoLog(LogLevel.DEBUG, $"Erro no método {System.Reflection.MethodBase.GetCurrentMethod()}", ex);
                 return this.BadRequest(ex.Message);
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Debug, $"Erro no método {System.Reflection.MethodBase.GetCurrentMethod()}", ex);
+                FWLog.DoLog(LogLevel.DEBUG, $"Erro no método {System.Reflection.MethodBase.GetCurrentMethod()}", ex);
                 return this.BadRequest(MessageException.DefaultHttpErrorResponse);
             }
         }

@@ -37,7 +37,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, $"Erro ao carregar paremetros de gráfico: {ex.Message}\n {ex.StackTrace}");
+                FWLog.DoLog(LogLevel.ERROR, $"Erro ao carregar paremetros de gráfico: {ex.Message}\n {ex.StackTrace}");
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -52,7 +52,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, $"Erro ao carregar paremetros de gráfico: {ex.Message}\n {ex.StackTrace}");
+                FWLog.DoLog(LogLevel.ERROR, $"Erro ao carregar paremetros de gráfico: {ex.Message}\n {ex.StackTrace}");
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -67,7 +67,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, $"Erro ao carregar paremetros de gráfico: {ex.Message}\n {ex.StackTrace}");
+                FWLog.DoLog(LogLevel.ERROR, $"Erro ao carregar paremetros de gráfico: {ex.Message}\n {ex.StackTrace}");
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -84,12 +84,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (InvalidDateException ex)
             {
-                FWLog.DoLog(LogLevel.Error, $"Erro ao gerar dados do gráfico pareto xy: {ex.Message}\n {ex.StackTrace}");
+                FWLog.DoLog(LogLevel.ERROR, $"Erro ao gerar dados do gráfico pareto xy: {ex.Message}\n {ex.StackTrace}");
                 return BadRequest(ex.Message);
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, $"Erro ao gerar dados do gráfico pareto xy: {ex.Message}\n {ex.StackTrace}");
+                FWLog.DoLog(LogLevel.ERROR, $"Erro ao gerar dados do gráfico pareto xy: {ex.Message}\n {ex.StackTrace}");
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -104,12 +104,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (InvalidDateException ex)
             {
-                FWLog.DoLog(LogLevel.Error, $"Erro ao gerar dados do gráfico pizza: {ex.Message}\n {ex.StackTrace}");
+                FWLog.DoLog(LogLevel.ERROR, $"Erro ao gerar dados do gráfico pizza: {ex.Message}\n {ex.StackTrace}");
                 return BadRequest(ex.Message);
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, $"Erro ao gerar dados do gráfico pizza: {ex.Message}\n {ex.StackTrace}");
+                FWLog.DoLog(LogLevel.ERROR, $"Erro ao gerar dados do gráfico pizza: {ex.Message}\n {ex.StackTrace}");
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -124,12 +124,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (InvalidDateException ex)
             {
-                FWLog.DoLog(LogLevel.Error, $"Erro ao gerar dados do gráfico eventos x tempo: {ex.Message}\n {ex.StackTrace}");
+                FWLog.DoLog(LogLevel.ERROR, $"Erro ao gerar dados do gráfico eventos x tempo: {ex.Message}\n {ex.StackTrace}");
                 return BadRequest(ex.Message);
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, $"Erro ao gerar dados do gráfico eventos x tempo: {ex.Message}\n {ex.StackTrace}");
+                FWLog.DoLog(LogLevel.ERROR, $"Erro ao gerar dados do gráfico eventos x tempo: {ex.Message}\n {ex.StackTrace}");
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -149,12 +149,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (InvalidDateException ex)
             {
-                FWLog.DoLog(LogLevel.Error, $"Erro ao gerar dados do gráfico eventos x tempo: {ex.Message}\n {ex.StackTrace}");
+                FWLog.DoLog(LogLevel.ERROR, $"Erro ao gerar dados do gráfico eventos x tempo: {ex.Message}\n {ex.StackTrace}");
                 return BadRequest(ex.Message);
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, $"Erro ao gerar dados do gráfico eventos x tempo: {ex.Message}\n {ex.StackTrace}");
+                FWLog.DoLog(LogLevel.ERROR, $"Erro ao gerar dados do gráfico eventos x tempo: {ex.Message}\n {ex.StackTrace}");
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -169,12 +169,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (InvalidDateException ex)
             {
-                FWLog.DoLog(LogLevel.Error, $"Erro ao gerar dados do gráfico MTBF: {ex.Message}\n {ex.StackTrace}");
+                FWLog.DoLog(LogLevel.ERROR, $"Erro ao gerar dados do gráfico MTBF: {ex.Message}\n {ex.StackTrace}");
                 return BadRequest(ex.Message);
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, $"Erro ao gerar dados do gráfico MTBF: {ex.Message}\n {ex.StackTrace}");
+                FWLog.DoLog(LogLevel.ERROR, $"Erro ao gerar dados do gráfico MTBF: {ex.Message}\n {ex.StackTrace}");
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -189,12 +189,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (InvalidDateException ex)
             {
-                FWLog.DoLog(LogLevel.Error, $"Erro ao gerar dados do gráfico MTTR: {ex.Message}\n {ex.StackTrace}");
+                FWLog.DoLog(LogLevel.ERROR, $"Erro ao gerar dados do gráfico MTTR: {ex.Message}\n {ex.StackTrace}");
                 return BadRequest(ex.Message);
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, $"Erro ao gerar dados do gráfico MTTR: {ex.Message}\n {ex.StackTrace}");
+                FWLog.DoLog(LogLevel.ERROR, $"Erro ao gerar dados do gráfico MTTR: {ex.Message}\n {ex.StackTrace}");
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -208,12 +208,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (InvalidDateException ex)
             {
-                FWLog.DoLog(LogLevel.Error, $"Erro ao gerar dados do gráfico painel de gestão: {ex.Message}\n {ex.StackTrace}");
+                FWLog.DoLog(LogLevel.ERROR, $"Erro ao gerar dados do gráfico painel de gestão: {ex.Message}\n {ex.StackTrace}");
                 return BadRequest(ex.Message);
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, $"Erro ao gerar dados do gráfico painel de gestão: {ex.Message}\n {ex.StackTrace}");
+                FWLog.DoLog(LogLevel.ERROR, $"Erro ao gerar dados do gráfico painel de gestão: {ex.Message}\n {ex.StackTrace}");
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -228,7 +228,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, $"Erro ao carregar paremetros de gráfico: {ex.Message}\n {ex.StackTrace}");
+                FWLog.DoLog(LogLevel.ERROR, $"Erro ao carregar paremetros de gráfico: {ex.Message}\n {ex.StackTrace}");
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -243,12 +243,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (InvalidDateException ex)
             {
-                FWLog.DoLog(LogLevel.Error, $"Erro ao gerar dados do gráfico: {ex.Message}\n {ex.StackTrace}");
+                FWLog.DoLog(LogLevel.ERROR, $"Erro ao gerar dados do gráfico: {ex.Message}\n {ex.StackTrace}");
                 return BadRequest(ex.Message);
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, $"Erro ao gerar dados do gráfico: {ex.Message}\n {ex.StackTrace}");
+                FWLog.DoLog(LogLevel.ERROR, $"Erro ao gerar dados do gráfico: {ex.Message}\n {ex.StackTrace}");
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -263,12 +263,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (InvalidDateException ex)
             {
-                FWLog.DoLog(LogLevel.Error, $"Erro ao gerar dados do gráfico: {ex.Message}\n {ex.StackTrace}");
+                FWLog.DoLog(LogLevel.ERROR, $"Erro ao gerar dados do gráfico: {ex.Message}\n {ex.StackTrace}");
                 return BadRequest(ex.Message);
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, $"Erro ao gerar dados do gráfico: {ex.Message}\n {ex.StackTrace}");
+                FWLog.DoLog(LogLevel.ERROR, $"Erro ao gerar dados do gráfico: {ex.Message}\n {ex.StackTrace}");
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -283,12 +283,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (InvalidDateException ex)
             {
-                FWLog.DoLog(LogLevel.Error, $"Erro ao gerar dados do gráfico: {ex.Message}\n {ex.StackTrace}");
+                FWLog.DoLog(LogLevel.ERROR, $"Erro ao gerar dados do gráfico: {ex.Message}\n {ex.StackTrace}");
                 return BadRequest(ex.Message);
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, $"Erro ao gerar dados do gráfico: {ex.Message}\n {ex.StackTrace}");
+                FWLog.DoLog(LogLevel.ERROR, $"Erro ao gerar dados do gráfico: {ex.Message}\n {ex.StackTrace}");
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -303,7 +303,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, $"Erro ao carregar paremetros de gráfico: {ex.Message}\n {ex.StackTrace}");
+                FWLog.DoLog(LogLevel.ERROR, $"Erro ao carregar paremetros de gráfico: {ex.Message}\n {ex.StackTrace}");
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -318,12 +318,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (InvalidDateException ex)
             {
-                FWLog.DoLog(LogLevel.Error, $"Erro ao gerar dados do gráfico: {ex.Message}\n {ex.StackTrace}");
+                FWLog.DoLog(LogLevel.ERROR, $"Erro ao gerar dados do gráfico: {ex.Message}\n {ex.StackTrace}");
                 return BadRequest(ex.Message);
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, $"Erro ao gerar dados do gráfico: {ex.Message}\n {ex.StackTrace}");
+                FWLog.DoLog(LogLevel.ERROR, $"Erro ao gerar dados do gráfico: {ex.Message}\n {ex.StackTrace}");
                 return BadRequest("Exceção inesperada.");
             }
         }

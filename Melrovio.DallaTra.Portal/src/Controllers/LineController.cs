@@ -49,7 +49,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, "Erro ao carregar a disciplina: " + ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, "Erro ao carregar a disciplina: " + ex.Message);
                 return BadRequest("Exceção inesperada");
             }
         }
@@ -68,12 +68,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Melrovio.DallaTra.CustomException.ExistingEntityByIdException ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return BadRequest(ex.Message);
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, "Erro ao inserir a disciplina: " + ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, "Erro ao inserir a disciplina: " + ex.Message);
                 return BadRequest("Exceção inesperada");
             }
         }
@@ -89,12 +89,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Melrovio.DallaTra.CustomException.ExistingEntityByIdException ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return BadRequest(ex.Message);
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, "Erro ao editar a disciplina: " + ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, "Erro ao editar a disciplina: " + ex.Message);
                 return BadRequest("Exceção inesperada");
             }
 
@@ -113,7 +113,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, "Erro ao excluir a disciplina: " + ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, "Erro ao excluir a disciplina: " + ex.Message);
                 return BadRequest("Exceção inesperada");
             }
         }

@@ -46,7 +46,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, $"Erro ao logar: {ex.Message}");
+                FWLog.DoLog(LogLevel.ERROR, $"Erro ao logar: {ex.Message}");
                 return BadRequest("Exceção inesperada.");
             }
         }

@@ -22,7 +22,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, "Erro ao recuperar material: " + ex.Message + " \n" + ex.StackTrace);
+                FWLog.DoLog(LogLevel.ERROR, "Erro ao recuperar material: " + ex.Message + " \n" + ex.StackTrace);
                 return BadRequest("Exceção Inesperada");
             }
 
@@ -38,7 +38,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, "Erro ao listar materiais: " + ex.Message + " \n" + ex.StackTrace);
+                FWLog.DoLog(LogLevel.ERROR, "Erro ao listar materiais: " + ex.Message + " \n" + ex.StackTrace);
                 return BadRequest("Exceção Inesperada");
             }
 
@@ -56,13 +56,13 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (ExistingEntityByIdException exc)
             {
-                FWLog.DoLog(LogLevel.Error, exc.Message);
+                FWLog.DoLog(LogLevel.ERROR, exc.Message);
                 return BadRequest(exc.Message);
 
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -79,13 +79,13 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (ExistingEntityByIdException exc)
             {
-                FWLog.DoLog(LogLevel.Error, exc.Message);
+                FWLog.DoLog(LogLevel.ERROR, exc.Message);
                 return BadRequest(exc.Message);
 
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -100,12 +100,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (ExistingEntityByIdException exc)
             {
-                FWLog.DoLog(LogLevel.Error, "Erro ao excluir material: " + exc.Message + "\n" + exc.StackTrace);
+                FWLog.DoLog(LogLevel.ERROR, "Erro ao excluir material: " + exc.Message + "\n" + exc.StackTrace);
                 return BadRequest(exc.Message);
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, "Erro ao excluir material: " + ex.Message + "\n" + ex.StackTrace);
+                FWLog.DoLog(LogLevel.ERROR, "Erro ao excluir material: " + ex.Message + "\n" + ex.StackTrace);
                 return BadRequest("Exceção Inesperada");
             }
         }

@@ -37,7 +37,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception e)
             {
-                FWLog.DoLog(LogLevel.Emergency, e.Message, e);
+                FWLog.DoLog(LogLevel.FATAL, e.Message, e);
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -53,7 +53,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception e)
             {
-                FWLog.DoLog(LogLevel.Emergency, e.Message, e);
+                FWLog.DoLog(LogLevel.FATAL, e.Message, e);
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -72,12 +72,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (ExistingEntityByIdException e)
             {
-                FWLog.DoLog(LogLevel.Emergency, e.Message, e);
+                FWLog.DoLog(LogLevel.FATAL, e.Message, e);
                 return BadRequest(e.Message);
             }
             catch (Exception e)
             {
-                FWLog.DoLog(LogLevel.Emergency, e.Message, e);
+                FWLog.DoLog(LogLevel.FATAL, e.Message, e);
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -93,12 +93,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (ExistingEntityByIdException e)
             {
-                FWLog.DoLog(LogLevel.Emergency, e.Message, e);
+                FWLog.DoLog(LogLevel.FATAL, e.Message, e);
                 return BadRequest(e.Message);
             }
             catch (Exception e)
             {
-                FWLog.DoLog(LogLevel.Emergency, e.Message, e);
+                FWLog.DoLog(LogLevel.FATAL, e.Message, e);
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -112,7 +112,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception e)
             {
-                FWLog.DoLog(LogLevel.Emergency, e.Message, e);
+                FWLog.DoLog(LogLevel.FATAL, e.Message, e);
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -166,7 +166,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception e)
             {
-                FWLog.DoLog(LogLevel.Emergency, "Houve um erro no método AddDefaultPermissions!", e);
+                FWLog.DoLog(LogLevel.FATAL, "Houve um erro no método AddDefaultPermissions!", e);
                 var result = new ResponseEvent<string>()
                 {
                     Status = Enums.StatusResponse.Failed,
@@ -186,7 +186,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception e)
             {
-                FWLog.DoLog(LogLevel.Emergency, "Houve um erro!", e);
+                FWLog.DoLog(LogLevel.FATAL, "Houve um erro!", e);
             }
         }
     }

@@ -22,7 +22,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -38,7 +38,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -55,12 +55,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (ExistingEntityByIdException exc)
             {
-                FWLog.DoLog(LogLevel.Error, exc.Message);
+                FWLog.DoLog(LogLevel.ERROR, exc.Message);
                 return BadRequest(exc.Message);
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -77,12 +77,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (ExistingEntityByIdException exc)
             {
-                FWLog.DoLog(LogLevel.Error, exc.Message);
+                FWLog.DoLog(LogLevel.ERROR, exc.Message);
                 return BadRequest(exc.Message);
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -97,7 +97,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, ex.Message);
+                FWLog.DoLog(LogLevel.ERROR, ex.Message);
                 return BadRequest("Exceção inesperada.");
             }
         }

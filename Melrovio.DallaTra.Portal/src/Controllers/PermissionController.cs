@@ -24,7 +24,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception e)
             {
-                FWLog.DoLog(LogLevel.Emergency, e.Message);
+                FWLog.DoLog(LogLevel.FATAL, e.Message);
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -40,7 +40,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception e)
             {
-                FWLog.DoLog(LogLevel.Emergency, e.Message);
+                FWLog.DoLog(LogLevel.FATAL, e.Message);
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -56,12 +56,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (ExistingEntityByIdException e)
             {
-                FWLog.DoLog(LogLevel.Emergency, e.Message);
+                FWLog.DoLog(LogLevel.FATAL, e.Message);
                 return BadRequest(e.Message);
             }
             catch (Exception e)
             {
-                FWLog.DoLog(LogLevel.Emergency, e.Message);
+                FWLog.DoLog(LogLevel.FATAL, e.Message);
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -82,12 +82,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (ExistingEntityByIdException e)
             {
-                FWLog.DoLog(LogLevel.Emergency, e.Message);
+                FWLog.DoLog(LogLevel.FATAL, e.Message);
                 return BadRequest(e.Message);
             }
             catch (Exception e)
             {
-                FWLog.DoLog(LogLevel.Emergency, e.Message);
+                FWLog.DoLog(LogLevel.FATAL, e.Message);
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -103,12 +103,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (ExistingEntityByIdException e)
             {
-                FWLog.DoLog(LogLevel.Emergency, e.Message);
+                FWLog.DoLog(LogLevel.FATAL, e.Message);
                 return BadRequest(e.Message);
             }
             catch (Exception e)
             {
-                FWLog.DoLog(LogLevel.Emergency, e.Message);
+                FWLog.DoLog(LogLevel.FATAL, e.Message);
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -122,7 +122,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception e)
             {
-                FWLog.DoLog(LogLevel.Emergency, e.Message);
+                FWLog.DoLog(LogLevel.FATAL, e.Message);
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -138,7 +138,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception e)
             {
-                FWLog.DoLog(LogLevel.Emergency, "Erro ao recuperar os Permissiones do idTipoEquipamento" + id + ": " + e.Message + "\n" + e.StackTrace);
+                FWLog.DoLog(LogLevel.FATAL, "Erro ao recuperar os Permissiones do idTipoEquipamento" + id + ": " + e.Message + "\n" + e.StackTrace);
                 return BadRequest("Exceção inesperada.");
             }
         }

@@ -27,7 +27,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception e)
             {
-                FWLog.DoLog(LogLevel.Emergency, e.Message, e);
+                FWLog.DoLog(LogLevel.FATAL, e.Message, e);
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -43,7 +43,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception e)
             {
-                FWLog.DoLog(LogLevel.Emergency, e.Message, e);
+                FWLog.DoLog(LogLevel.FATAL, e.Message, e);
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -59,12 +59,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (ExistingEntityByIdException e)
             {
-                FWLog.DoLog(LogLevel.Emergency, e.Message, e);
+                FWLog.DoLog(LogLevel.FATAL, e.Message, e);
                 return BadRequest(e.Message);
             }
             catch (Exception e)
             {
-                FWLog.DoLog(LogLevel.Emergency, e.Message, e);
+                FWLog.DoLog(LogLevel.FATAL, e.Message, e);
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -80,12 +80,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (ExistingEntityByIdException e)
             {
-                FWLog.DoLog(LogLevel.Emergency, e.Message, e);
+                FWLog.DoLog(LogLevel.FATAL, e.Message, e);
                 return BadRequest(e.Message);
             }
             catch (Exception e)
             {
-                FWLog.DoLog(LogLevel.Emergency, e.Message, e);
+                FWLog.DoLog(LogLevel.FATAL, e.Message, e);
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -99,7 +99,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception e)
             {
-                FWLog.DoLog(LogLevel.Emergency, e.Message, e);
+                FWLog.DoLog(LogLevel.FATAL, e.Message, e);
                 return BadRequest("Exceção inesperada.");
             }
         }

@@ -25,7 +25,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception e)
             {
-                FWLog.DoLog(LogLevel.Emergency, e.Message, e);
+                FWLog.DoLog(LogLevel.FATAL, e.Message, e);
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -41,7 +41,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception e)
             {
-                FWLog.DoLog(LogLevel.Emergency, e.Message, e);
+                FWLog.DoLog(LogLevel.FATAL, e.Message, e);
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -57,12 +57,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (ExistingEntityByIdException e)
             {
-                FWLog.DoLog(LogLevel.Emergency, e.Message, e);
+                FWLog.DoLog(LogLevel.FATAL, e.Message, e);
                 return BadRequest(e.Message);
             }
             catch (Exception e)
             {
-                FWLog.DoLog(LogLevel.Emergency, e.Message);
+                FWLog.DoLog(LogLevel.FATAL, e.Message);
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -78,12 +78,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (ExistingEntityByIdException e)
             {
-                FWLog.DoLog(LogLevel.Emergency, e.Message, e);
+                FWLog.DoLog(LogLevel.FATAL, e.Message, e);
                 return BadRequest(e.Message);
             }
             catch (Exception e)
             {
-                FWLog.DoLog(LogLevel.Emergency, e.Message, e);
+                FWLog.DoLog(LogLevel.FATAL, e.Message, e);
                 return BadRequest("Exceção inesperada.");
             }
         }
@@ -97,7 +97,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception e)
             {
-                FWLog.DoLog(LogLevel.Emergency, e.Message, e);
+                FWLog.DoLog(LogLevel.FATAL, e.Message, e);
                 return BadRequest("Exceção inesperada.");
             }
         }

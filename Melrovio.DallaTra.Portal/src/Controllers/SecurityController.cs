@@ -32,7 +32,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Information, $"Erro ao executar a função SecurityController.GetSecurityIdentities {ex.Message}. {ex.StackTrace}");
+                FWLog.DoLog(LogLevel.INFO, $"Erro ao executar a função SecurityController.GetSecurityIdentities {ex.Message}. {ex.StackTrace}");
                 return BadRequest(ex.Message);
             }
             
@@ -50,7 +50,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Information, $"Erro ao executar a função SecurityController.GetSecurityIdentitiesWithUserNames {ex.Message}. {ex.StackTrace}");
+                FWLog.DoLog(LogLevel.INFO, $"Erro ao executar a função SecurityController.GetSecurityIdentitiesWithUserNames {ex.Message}. {ex.StackTrace}");
                 return BadRequest(ex.Message);
             }
 
@@ -68,7 +68,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Information, ex.Message);
+                FWLog.DoLog(LogLevel.INFO, ex.Message);
                 return BadRequest(ex.Message);
             }
 
@@ -86,7 +86,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Information, $"Erro ao executar a função SecurityController.GetUsers {ex.Message}. {ex.StackTrace}");
+                FWLog.DoLog(LogLevel.INFO, $"Erro ao executar a função SecurityController.GetUsers {ex.Message}. {ex.StackTrace}");
                 ResponseEvent<string> response = new ResponseEvent<string>() { Status = Enums.StatusResponse.ERRO, Message = "Exceção inesperada: "};
                 return BadRequest(response.Message);
             }
@@ -110,7 +110,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Information, $"Erro ao executar a função SecurityController.AddUser {ex.Message}. {ex.StackTrace}");
+                FWLog.DoLog(LogLevel.INFO, $"Erro ao executar a função SecurityController.AddUser {ex.Message}. {ex.StackTrace}");
                 ResponseEvent<string> responseerror = new ResponseEvent<string>() { Status = Enums.StatusResponse.ERRO, Message = "Exceção inesperada: " };
                 return BadRequest(responseerror.Message);
             }
@@ -133,7 +133,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Information, $"Erro ao executar a função SecurityController.RemoveUser {ex.Message}. {ex.StackTrace}");
+                FWLog.DoLog(LogLevel.INFO, $"Erro ao executar a função SecurityController.RemoveUser {ex.Message}. {ex.StackTrace}");
                 ResponseEvent<string> response = new ResponseEvent<string>() { Status = Enums.StatusResponse.ERRO, Message = "Exceção inesperada: " };
                 return BadRequest(response.Message);
             }
@@ -158,7 +158,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Information, $"Erro ao executar a função SecurityController.AddIdentity {ex.Message}. {ex.StackTrace}");
+                FWLog.DoLog(LogLevel.INFO, $"Erro ao executar a função SecurityController.AddIdentity {ex.Message}. {ex.StackTrace}");
                 ResponseEvent<string> response = new ResponseEvent<string>() { Status = Enums.StatusResponse.ERRO, Message = "Exceção inesperada: " };
                 return BadRequest(response.Message);
             }
@@ -177,7 +177,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Information, $"Erro ao executar a função SecurityController.HasIdentityPermission { ex.Message }. {ex.StackTrace}");
+                FWLog.DoLog(LogLevel.INFO, $"Erro ao executar a função SecurityController.HasIdentityPermission { ex.Message }. {ex.StackTrace}");
                 ResponseEvent<string> response = new ResponseEvent<string>() { Status = Enums.StatusResponse.ERRO, Message = "Exceção inesperada: " };
                 return BadRequest(response.Message);
             }

@@ -21,7 +21,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, "Erro ao recuperar sistema: " + ex.Message + " \n" + ex.StackTrace);
+                FWLog.DoLog(LogLevel.ERROR, "Erro ao recuperar sistema: " + ex.Message + " \n" + ex.StackTrace);
                 return BadRequest("Exceção Inesperada");
             }
 
@@ -38,7 +38,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, "Erro ao listar sistema: " + ex.Message + " \n" + ex.StackTrace);
+                FWLog.DoLog(LogLevel.ERROR, "Erro ao listar sistema: " + ex.Message + " \n" + ex.StackTrace);
                 return BadRequest("Exceção Inesperada");
             }
         }

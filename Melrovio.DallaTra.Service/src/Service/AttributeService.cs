@@ -46,7 +46,7 @@ namespace Melrovio.DallaTra.Service.Service
             AFAttribute att = eventFrame.Attributes[attributeName];
             if (att == null)
             {
-                FWLog.DoLog(LogLevel.INFORMATION, MessageException.NotFound(attributeName, "atributo", "EventFrame", eventFrame.ID));
+                FWLog.DoLog(LogLevel.INFO, MessageException.NotFound(attributeName, "atributo", "EventFrame", eventFrame.ID));
             }
             return att;
         }
@@ -63,7 +63,7 @@ namespace Melrovio.DallaTra.Service.Service
             AFAttribute att = eventFrame.Attributes[attributeName];
             if (att == null)
             {
-                FWLog.DoLog(LogLevel.INFORMATION, MessageException.NotFound(attributeName, "atributo", "EventFrame", eventFrame.ID));
+                FWLog.DoLog(LogLevel.INFO, MessageException.NotFound(attributeName, "atributo", "EventFrame", eventFrame.ID));
                 throw new NotFoundException(MessageException.NotFound(attributeName, "atributo", "EventFrame", eventFrame.ID));
             }
 
@@ -169,11 +169,11 @@ namespace Melrovio.DallaTra.Service.Service
             }
             catch (NotFoundException exception)
             {
-                FWLog.DoLog(LogLevel.INFORMATION, "Erro ao inserir valor no atributo:" + exception.Message + "\n " + exception.StackTrace);
+                FWLog.DoLog(LogLevel.INFO, "Erro ao inserir valor no atributo:" + exception.Message + "\n " + exception.StackTrace);
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.INFORMATION, "Erro ao inserir valor no atributo " + attr.Name + " :" + ex.Message + "\n " + ex.StackTrace);
+                FWLog.DoLog(LogLevel.INFO, "Erro ao inserir valor no atributo " + attr.Name + " :" + ex.Message + "\n " + ex.StackTrace);
             }
 
         }
@@ -238,17 +238,17 @@ namespace Melrovio.DallaTra.Service.Service
             {
                 if (errors.Errors != null && errors.Errors.Count > 0)
                 {
-                    FWLog.DoLog(LogLevel.INFORMATION, string.Join("; ", errors.Errors.Select(item => $"Error AFValue '{item.Key}': {item.Value}")));
+                    FWLog.DoLog(LogLevel.INFO, string.Join("; ", errors.Errors.Select(item => $"Error AFValue '{item.Key}': {item.Value}")));
                 }
 
                 if (errors.PIServerErrors != null && errors.PIServerErrors.Count > 0)
                 {
-                    FWLog.DoLog(LogLevel.INFORMATION, string.Join("; ", errors.PIServerErrors.Select(item => $"Error AFValue '{item.Key}': {item.Value}")));
+                    FWLog.DoLog(LogLevel.INFO, string.Join("; ", errors.PIServerErrors.Select(item => $"Error AFValue '{item.Key}': {item.Value}")));
                 }
 
                 if (errors.PISystemErrors != null && errors.PISystemErrors.Count > 0)
                 {
-                    FWLog.DoLog(LogLevel.INFORMATION, string.Join("; ", errors.PISystemErrors.Select(item => $"Error AFValue '{item.Key}': {item.Value}")));
+                    FWLog.DoLog(LogLevel.INFO, string.Join("; ", errors.PISystemErrors.Select(item => $"Error AFValue '{item.Key}': {item.Value}")));
                 }
             }
         }

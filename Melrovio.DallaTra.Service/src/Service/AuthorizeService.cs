@@ -131,7 +131,7 @@ namespace Melrovio.DallaTra.Service.Service
       sbLog.Append("Template:" + templateName + " ");
       sbLog.Append("Operation:" + role + " ");
       sbLog.Append($"Allowed:{allowed}");
-      FWLog.DoLog(LogLevel.Info, $"User:{userWindows.Name} Template:{templateName} Operation:{role} allowed:{allowed}");
+      FWLog.DoLog(LogLevel.INFO, $"User:{userWindows.Name} Template:{templateName} Operation:{role} allowed:{allowed}");
 
       return allowed;
     }
@@ -171,7 +171,7 @@ namespace Melrovio.DallaTra.Service.Service
       sbLog.Append("Template:" + templateName + " ");
       sbLog.Append("Operation:" + role + " ");
       sbLog.Append($"Allowed:{allowed}");
-      FWLog.DoLog(LogLevel.Info, $"User:{userWindows.Name} Template:{templateName} Operation:{role} allowed:{allowed}");
+      FWLog.DoLog(LogLevel.INFO, $"User:{userWindows.Name} Template:{templateName} Operation:{role} allowed:{allowed}");
 
       return allowed;
     }

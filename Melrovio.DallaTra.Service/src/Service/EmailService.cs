@@ -90,7 +90,7 @@ namespace Melrovio.DallaTra.Service.Service
             {
                 // The exception is discarded here, so the log does not tell a missing attribute
                 // apart from an area lookup failure.
-                FWLog.DoLog(LogLevel.WARN, $"Não foi possível enviar o email");
+                FWLog.DoLog(LogLevel.WARNING, $"Não foi possível enviar o email");
             }
 
         }
@@ -176,7 +176,7 @@ namespace Melrovio.DallaTra.Service.Service
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.WARN, ex.Message);
+                FWLog.DoLog(LogLevel.WARNING, ex.Message);
             }
         }
 

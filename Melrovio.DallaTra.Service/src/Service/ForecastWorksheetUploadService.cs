@@ -186,7 +186,7 @@ namespace Melrovio.DallaTra.Service.Service
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.WARN, ex.Message, ex);
+                FWLog.DoLog(LogLevel.WARNING, ex.Message, ex);
             }
         }
     }

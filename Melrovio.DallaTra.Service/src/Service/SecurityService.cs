@@ -137,7 +137,7 @@ namespace Melrovio.DallaTra.Service.Service
             AFDatabase database = GetDatabaseAF();
             AFSecurity objectSecurity = null;
 
-            FWLog.DoLog(LogLevel.Debug, string.Join(", ", database.Tables.Select(x => x.Name)));
+            FWLog.DoLog(LogLevel.DEBUG, string.Join(", ", database.Tables.Select(x => x.Name)));
 
             switch (menu.SecurityItem)
             {
@@ -454,7 +454,7 @@ namespace Melrovio.DallaTra.Service.Service
         /// </summary>
         public UserAF GetPermissionsUser(WindowsIdentity windowsidentity)
         {
-            FWLog.DoLog(LogLevel.Debug, "GetPermissionsUser");
+            FWLog.DoLog(LogLevel.DEBUG, "GetPermissionsUser");
 
             string administratorGroup = AFConfig.Config.GetAppSetting("AdministratorGroup");
             UserAF userAF = new UserAF()
@@ -462,8 +462,8 @@ namespace Melrovio.DallaTra.Service.Service
                 Name = windowsidentity.Name
             };
 
-            FWLog.DoLog(LogLevel.Debug, "administratorGroup: " + administratorGroup);
-            FWLog.DoLog(LogLevel.Debug, "userAF - AccountName:" + userAF.AccountName + " Groups:" + userAF.Groups?.ToString() + " HasAdmin: " + userAF.HasAdmin + " Name: " + userAF.Name);
+            FWLog.DoLog(LogLevel.DEBUG, "administratorGroup: " + administratorGroup);
+            FWLog.DoLog(LogLevel.DEBUG, "userAF - AccountName:" + userAF.AccountName + " Groups:" + userAF.Groups?.ToString() + " HasAdmin: " + userAF.HasAdmin + " Name: " + userAF.Name);
 
             AFDatabase database = GetDatabaseAF();
             AFSecurity.ClearSecurityRightsCache(GetPISystem());
@@ -473,7 +473,7 @@ namespace Melrovio.DallaTra.Service.Service
 
             IList<AFSecurityIdentity> identitiesUser = AFSecurity.GetUserIdentities(GetPISystem(), windowsidentity);
 
-            FWLog.DoLog(LogLevel.Debug, "Identidades do usuário " + windowsidentity.Name + ": " + string.Join(",", identitiesUser.Select(x => x.Name).ToList()) + " " + $"Count{identitiesUser.Count}");
+            FWLog.DoLog(LogLevel.DEBUG, "Identidades do usuário " + windowsidentity.Name + ": " + string.Join(",", identitiesUser.Select(x => x.Name).ToList()) + " " + $"Count{identitiesUser.Count}");
 
             // Only groups carrying the configured prefix count. The prefix is trimmed and lowered
             // before the comparison.
@@ -492,7 +492,7 @@ namespace Melrovio.DallaTra.Service.Service
             // other users.
             userAF.Menus = _menuService.FindAll().ToList();
 
-            FWLog.DoLog(LogLevel.Debug, $"Identidades filtradas {windowsidentity.Name}: {identitiesUser.Select(x => x.Name).ToArray()} Count{identitiesUser.Count}");
+            FWLog.DoLog(LogLevel.DEBUG, $"Identidades filtradas {windowsidentity.Name}: {identitiesUser.Select(x => x.Name).ToArray()} Count{identitiesUser.Count}");
 
             var permissions = _permissionIdentityService.GetBySecList(identitiesUser).ToList();
 
@@ -534,7 +534,7 @@ namespace Melrovio.DallaTra.Service.Service
                     var securityEntry = objectSecurity.GetSecurityEntries().FirstOrDefault(x => x.Identity.ID == identitiesUser.FirstOrDefault()?.ID);
 
                     AFSecurityRights afSecurityRights = securityEntry.Rights;
-                    FWLog.DoLog(LogLevel.Debug, $"Menu:{menu.Name} do usuário: Rights: {afSecurityRights}");
+                    FWLog.DoLog(LogLevel.DEBUG, $"Menu:{menu.Name} do usuário: Rights: {afSecurityRights}");
 
                     // Administrators get all rights whatever the entry says.
                     if (userAF.HasAdmin)
@@ -617,7 +617,7 @@ namespace Melrovio.DallaTra.Service.Service
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, FWLog.GetFullStackTrace(ex));
+                FWLog.DoLog(LogLevel.ERROR, FWLog.GetFullStackTrace(ex));
             }
 
             return userFoundActivePerson;
@@ -772,7 +772,7 @@ namespace Melrovio.DallaTra.Service.Service
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.Error, FWLog.GetFullStackTrace(ex));
+                FWLog.DoLog(LogLevel.ERROR, FWLog.GetFullStackTrace(ex));
             }
 
             return name;

@@ -83,7 +83,7 @@ namespace Melrovio.VelriRen.Portal.Configuration.AFConfig
                 }
                 else
                 {
-                    FWLog.DoLog(LogLevel.Warning, $"Existing key {key} in the configuration table value stored {v}");
+                    FWLog.DoLog(LogLevel.WARNING, $"Existing key {key} in the configuration table value stored {v}");
                 }
             }
         }
