@@ -9,10 +9,5 @@ namespace Melrovio.DallaTra.Portal.Model
         Amount =2,
         LossT = 3,
         LossM = 4,
-        // Names the chart service reads, each sharing the value of its measure.
-        DURATIONHOURS = Duration,
-        QUANTITYEVENTS = Amount,
-        LOSSTONNE = LossT,
-        LOSSM3 = LossM,
     }
 }

@@ -7,10 +7,6 @@ namespace Melrovio.DallaTra.Portal.Model
     { 
         Daily = 1,
         Weekly =2, 
-        Monthly = 3,
-        // Names the chart service reads, each sharing the value of its bucket size.
-        DAY = Daily,
-        WEEK = Weekly,
-        MONTH = Monthly
+        Monthly = 3
     }
 }

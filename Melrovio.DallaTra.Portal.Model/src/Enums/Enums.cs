@@ -6,19 +6,14 @@ namespace Melrovio.DallaTra.Enum
     public static class Enums
     {
         /// <summary>
-        /// Status of an API envelope; names that mean the same state share its value, so
-        /// StatusName reads them alike.
+        /// Status of an API envelope.
         /// </summary>
         public enum StatusResponse
         {
             Error = 0,
             Ok = 1,
             Warning = 2,
-            Info = 3,
-            ERRO = Error,
-            Failed = Error,
-            SUCESSO = Ok,
-            Success = Ok
+            Info = 3
         }
 
         /// <summary>

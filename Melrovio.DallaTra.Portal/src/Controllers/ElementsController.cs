@@ -45,7 +45,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             var response = new Response<List<ElementAF>>()
             {
-               Status = StatusResponse.Success,
+               Status = StatusResponse.Ok,
                Message = "Pesquisa realizada com sucesso!",
                Data = listElement
             };
@@ -83,7 +83,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             var response = new Response<ElementAF>()
             {
                Message = "Elementos carregados com sucesso!",
-               Status = StatusResponse.Success
+               Status = StatusResponse.Ok
             };
 
             return Json(response);
@@ -106,7 +106,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             var response = new Response<List<ElementAF>>()
             {
                Message = "Elementos carregados com sucesso!",
-               Status = StatusResponse.Success
+               Status = StatusResponse.Ok
             };
 
             // ToList materialises the children inside the try, so enumeration errors are caught
@@ -145,7 +145,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             var response = new Response<ElementAF>()
             {
                Message = "Equipamento atualizado com sucesso!",
-               Status = StatusResponse.Success
+               Status = StatusResponse.Ok
             };
 
             return Json(response);
@@ -185,7 +185,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             var response = new Response<ElementAF>()
             {
                Message = "Equipamento atualizado com sucesso!",
-               Status = StatusResponse.Success
+               Status = StatusResponse.Ok
             };
 
             // The success response is only sent if UpdateElementLines returns. A PortalException

@@ -40,7 +40,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
 
                 var response = new ResponseEvent<string>
                 {
-                    Status = StatusResponse.Success,
+                    Status = StatusResponse.Ok,
                     Message = "Email enviado com sucesso!"
                 };
 

@@ -169,7 +169,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
                 FWLog.DoLog(LogLevel.FATAL, "Houve um erro no método AddDefaultPermissions!", e);
                 var result = new ResponseEvent<string>()
                 {
-                    Status = Enums.StatusResponse.Failed,
+                    Status = Enums.StatusResponse.Error,
                     Message = "Exceção inesperada: "
                 };
                 return BadRequest(result.Message);

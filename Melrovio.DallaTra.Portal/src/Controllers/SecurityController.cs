@@ -87,7 +87,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             catch (Exception ex)
             {
                 FWLog.DoLog(LogLevel.INFO, $"Erro ao executar a função SecurityController.GetUsers {ex.Message}. {ex.StackTrace}");
-                ResponseEvent<string> response = new ResponseEvent<string>() { Status = Enums.StatusResponse.ERRO, Message = "Exceção inesperada: "};
+                ResponseEvent<string> response = new ResponseEvent<string>() { Status = Enums.StatusResponse.Error, Message = "Exceção inesperada: "};
                 return BadRequest(response.Message);
             }
 
@@ -103,7 +103,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
                 var securityResult = _securityService.AddUser(securityMappingAF);
 
                 ResponseEvent<SecurityIdentityAF> response = new ResponseEvent<SecurityIdentityAF>();
-                response.Status = Enums.StatusResponse.SUCESSO;
+                response.Status = Enums.StatusResponse.Ok;
                 response.Message = "Usuário Inserido com sucesso!";
                 response.Data = securityResult;
                 return Json(response);
@@ -111,7 +111,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             catch (Exception ex)
             {
                 FWLog.DoLog(LogLevel.INFO, $"Erro ao executar a função SecurityController.AddUser {ex.Message}. {ex.StackTrace}");
-                ResponseEvent<string> responseerror = new ResponseEvent<string>() { Status = Enums.StatusResponse.ERRO, Message = "Exceção inesperada: " };
+                ResponseEvent<string> responseerror = new ResponseEvent<string>() { Status = Enums.StatusResponse.Error, Message = "Exceção inesperada: " };
                 return BadRequest(responseerror.Message);
             }
 
@@ -126,7 +126,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
                 var securityResult = _securityService.RemoveUser(securityMappingAF);
 
                 ResponseEvent<SecurityIdentityAF> response = new ResponseEvent<SecurityIdentityAF>();
-                response.Status = Enums.StatusResponse.SUCESSO;
+                response.Status = Enums.StatusResponse.Ok;
                 response.Message = "Usuário excluído com sucesso!";
                 response.Data = securityResult;
                 return Json(response);
@@ -134,7 +134,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             catch (Exception ex)
             {
                 FWLog.DoLog(LogLevel.INFO, $"Erro ao executar a função SecurityController.RemoveUser {ex.Message}. {ex.StackTrace}");
-                ResponseEvent<string> response = new ResponseEvent<string>() { Status = Enums.StatusResponse.ERRO, Message = "Exceção inesperada: " };
+                ResponseEvent<string> response = new ResponseEvent<string>() { Status = Enums.StatusResponse.Error, Message = "Exceção inesperada: " };
                 return BadRequest(response.Message);
             }
 
@@ -151,7 +151,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
                 var retorno = _securityService.AddIdentity(securityIdentityAF);
 
                 ResponseEvent<List<SecurityIdentityAF>> response = new ResponseEvent<List<SecurityIdentityAF>>();
-                response.Status = Enums.StatusResponse.SUCESSO;
+                response.Status = Enums.StatusResponse.Ok;
                 response.Message = "Identidade Inserida com sucesso!";
                 response.Data = retorno;
                 return Json(response);
@@ -159,7 +159,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             catch (Exception ex)
             {
                 FWLog.DoLog(LogLevel.INFO, $"Erro ao executar a função SecurityController.AddIdentity {ex.Message}. {ex.StackTrace}");
-                ResponseEvent<string> response = new ResponseEvent<string>() { Status = Enums.StatusResponse.ERRO, Message = "Exceção inesperada: " };
+                ResponseEvent<string> response = new ResponseEvent<string>() { Status = Enums.StatusResponse.Error, Message = "Exceção inesperada: " };
                 return BadRequest(response.Message);
             }
 
@@ -178,7 +178,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             catch (Exception ex)
             {
                 FWLog.DoLog(LogLevel.INFO, $"Erro ao executar a função SecurityController.HasIdentityPermission { ex.Message }. {ex.StackTrace}");
-                ResponseEvent<string> response = new ResponseEvent<string>() { Status = Enums.StatusResponse.ERRO, Message = "Exceção inesperada: " };
+                ResponseEvent<string> response = new ResponseEvent<string>() { Status = Enums.StatusResponse.Error, Message = "Exceção inesperada: " };
                 return BadRequest(response.Message);
             }
 

@@ -139,17 +139,17 @@ namespace Melrovio.DallaTra.Service.Service
                 // Null keys come from attributes with no value and are shown as "Vazio".
                 graphicDataItem.ItemLabel = grouping.Key != null ? grouping.Key.ToString() : "Vazio";
 
-                if (graphicRequest.InformationGraphic == InformationGraphics.QUANTITYEVENTS)
+                if (graphicRequest.InformationGraphic == InformationGraphics.Amount)
                 {
                     graphicDataItem.ItemValue = grouping.Count();
                 }
-                else if (graphicRequest.InformationGraphic == InformationGraphics.DURATIONHOURS)
+                else if (graphicRequest.InformationGraphic == InformationGraphics.Duration)
                 {
                     graphicDataItem.ItemValue = Math.Round(grouping.Sum(x => x.Duration.TotalHours), 2);
                 }
-                else if (graphicRequest.InformationGraphic == InformationGraphics.LOSSTONNE || graphicRequest.InformationGraphic == InformationGraphics.LOSSM3)
+                else if (graphicRequest.InformationGraphic == InformationGraphics.LossT || graphicRequest.InformationGraphic == InformationGraphics.LossM)
                 {
-                    string LossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LOSSTONNE) ? lossTAttribute : lossM3Attribute;
+                    string LossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LossT) ? lossTAttribute : lossM3Attribute;
 
                     // Each event contributes the parsed value of its first attribute with the
                     // configured loss name. An event without that attribute, or without a value,
@@ -222,17 +222,17 @@ namespace Melrovio.DallaTra.Service.Service
 
                 graphicDataItem.ItemLabel = grouping.Key != null ? grouping.Key.ToString() : "Vazio";
 
-                if (graphicRequest.InformationGraphic == InformationGraphics.QUANTITYEVENTS)
+                if (graphicRequest.InformationGraphic == InformationGraphics.Amount)
                 {
                     graphicDataItem.ItemValue = grouping.Count();
                 }
-                else if (graphicRequest.InformationGraphic == InformationGraphics.DURATIONHOURS)
+                else if (graphicRequest.InformationGraphic == InformationGraphics.Duration)
                 {
                     graphicDataItem.ItemValue = Math.Round(grouping.Sum(x => x.Duration.TotalHours), 2);
                 }
-                else if (graphicRequest.InformationGraphic == InformationGraphics.LOSSTONNE || graphicRequest.InformationGraphic == InformationGraphics.LOSSM3)
+                else if (graphicRequest.InformationGraphic == InformationGraphics.LossT || graphicRequest.InformationGraphic == InformationGraphics.LossM)
                 {
-                    string LossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LOSSTONNE) ? lossTAttribute : lossM3Attribute;
+                    string LossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LossT) ? lossTAttribute : lossM3Attribute;
 
                     double lossItem = Math.Round(grouping.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(LossAttribute))).Sum(x => (x?.Value?.ToString()).ParseDouble()), 2);
 
@@ -317,22 +317,22 @@ namespace Melrovio.DallaTra.Service.Service
                         // matches events whose value is null.
                         List<EventFrameAF> eventFrameAFs = events.Where(x => x.Attributes.Any(z => z.Name.Equals(graphicRequest.OverlapContext) && z.Value?.ToString() == attr.Key)).ToList();
 
-                        if (graphicRequest.InformationGraphic == InformationGraphics.QUANTITYEVENTS)
+                        if (graphicRequest.InformationGraphic == InformationGraphics.Amount)
                         {
                             // The count here is of matching attributes, so an event with the
                             // context attribute twice is counted twice.
                             child.ItemValue = attr.Count();
                         }
-                        else if (graphicRequest.InformationGraphic == InformationGraphics.DURATIONHOURS)
+                        else if (graphicRequest.InformationGraphic == InformationGraphics.Duration)
                         {
                             child.ItemValue = Math.Round(eventFrameAFs.Sum(x => x.Duration.TotalHours), 2);
                         }
-                        else if (graphicRequest.InformationGraphic == InformationGraphics.LOSSTONNE || graphicRequest.InformationGraphic == InformationGraphics.LOSSM3)
+                        else if (graphicRequest.InformationGraphic == InformationGraphics.LossT || graphicRequest.InformationGraphic == InformationGraphics.LossM)
                         {
 
                             List<AttributeAF> lossAttrs = new List<AttributeAF>();
 
-                            string LossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LOSSTONNE) ? lossTAttribute : lossM3Attribute;
+                            string LossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LossT) ? lossTAttribute : lossM3Attribute;
 
                             eventFrameAFs.ForEach(x =>
                             {
@@ -349,17 +349,17 @@ namespace Melrovio.DallaTra.Service.Service
                     }
                 }
 
-                if (graphicRequest.InformationGraphic == InformationGraphics.QUANTITYEVENTS)
+                if (graphicRequest.InformationGraphic == InformationGraphics.Amount)
                 {
                     graphicDataItem.ItemValue = grouping.Count();
                 }
-                else if (graphicRequest.InformationGraphic == InformationGraphics.DURATIONHOURS)
+                else if (graphicRequest.InformationGraphic == InformationGraphics.Duration)
                 {
                     graphicDataItem.ItemValue = Math.Round(grouping.Sum(x => x.Duration.TotalHours), 2);
                 }
-                else if (graphicRequest.InformationGraphic == InformationGraphics.LOSSTONNE || graphicRequest.InformationGraphic == InformationGraphics.LOSSM3)
+                else if (graphicRequest.InformationGraphic == InformationGraphics.LossT || graphicRequest.InformationGraphic == InformationGraphics.LossM)
                 {
-                    string LossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LOSSTONNE) ? lossTAttribute : lossM3Attribute;
+                    string LossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LossT) ? lossTAttribute : lossM3Attribute;
 
                     double lossItem = Math.Round(grouping.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(LossAttribute))).Sum(x => (x?.Value?.ToString()).ParseDouble()), 2);
 
@@ -383,7 +383,7 @@ namespace Melrovio.DallaTra.Service.Service
         {
             List<IGrouping<string, EventFrameAF>> groupEvents = new List<IGrouping<string, EventFrameAF>>();
 
-            if (request.timeMeasure == TimeMeasure.DAY)
+            if (request.timeMeasure == TimeMeasure.Daily)
             {
                 groupEvents = listEvents.GroupBy(x =>
                 {
@@ -394,7 +394,7 @@ namespace Melrovio.DallaTra.Service.Service
 
                 }).ToList();
             }
-            else if (request.timeMeasure == TimeMeasure.WEEK)
+            else if (request.timeMeasure == TimeMeasure.Weekly)
             {
                 groupEvents = listEvents.GroupBy(x =>
                 {
@@ -406,7 +406,7 @@ namespace Melrovio.DallaTra.Service.Service
 
                 }).ToList();
             }
-            else if (request.timeMeasure == TimeMeasure.MONTH)
+            else if (request.timeMeasure == TimeMeasure.Monthly)
             {
                 groupEvents = listEvents.GroupBy(x =>
                 {
@@ -467,11 +467,11 @@ namespace Melrovio.DallaTra.Service.Service
                 // gives 15/01 00:00 to 14/02 23:59:59.
                 DateTime partStartTime = new DateTime(part.Item2.Year, part.Item2.Month, part.Item2.Day, 0, 0, 0);
                 DateTime partEndTime = new DateTime(part.Item2.Year, part.Item2.Month, part.Item2.Day, 23, 59, 59);
-                if (graphicRequest.timeMeasure == TimeMeasure.WEEK)
+                if (graphicRequest.timeMeasure == TimeMeasure.Weekly)
                 {
                     partEndTime = partEndTime.AddDays(6);
                 }
-                else if (graphicRequest.timeMeasure == TimeMeasure.MONTH)
+                else if (graphicRequest.timeMeasure == TimeMeasure.Monthly)
                 {
                     int days = DateTime.DaysInMonth(partStartTime.Year, partStartTime.Month);
                     partEndTime = partEndTime.AddDays(days - 1);
@@ -498,11 +498,11 @@ namespace Melrovio.DallaTra.Service.Service
                 // The bucket length in hours must match the span built above: 24 for a day, 168
                 // for a week, or 24 × days in the starting month. If these drift apart, MTBF stops
                 // being comparable between buckets.
-                if (graphicRequest.timeMeasure == TimeMeasure.DAY)
+                if (graphicRequest.timeMeasure == TimeMeasure.Daily)
                 {
                     lenght = 24;
                 }
-                else if (graphicRequest.timeMeasure == TimeMeasure.WEEK)
+                else if (graphicRequest.timeMeasure == TimeMeasure.Weekly)
                 {
                     lenght = 168;
                 }
@@ -597,11 +597,11 @@ namespace Melrovio.DallaTra.Service.Service
 
                 DateTime partStartTime = new DateTime(part.Item2.Year, part.Item2.Month, part.Item2.Day, 0, 0, 0);
                 DateTime partEndTime = new DateTime(part.Item2.Year, part.Item2.Month, part.Item2.Day, 23, 59, 59);
-                if (graphicRequest.timeMeasure == TimeMeasure.WEEK)
+                if (graphicRequest.timeMeasure == TimeMeasure.Weekly)
                 {
                     partEndTime = partEndTime.AddDays(6);
                 }
-                else if (graphicRequest.timeMeasure == TimeMeasure.MONTH)
+                else if (graphicRequest.timeMeasure == TimeMeasure.Monthly)
                 {
                     int days = DateTime.DaysInMonth(partStartTime.Year, partStartTime.Month);
                     partEndTime = partEndTime.AddDays(days - 1);
@@ -625,7 +625,7 @@ namespace Melrovio.DallaTra.Service.Service
                     }
                 }
 
-                if (graphicRequest.timeMeasure != TimeMeasure.DAY && graphicRequest.timeMeasure != TimeMeasure.WEEK)
+                if (graphicRequest.timeMeasure != TimeMeasure.Daily && graphicRequest.timeMeasure != TimeMeasure.Weekly)
                 {
                     int month = partStartTime.Month;
                     int year = partStartTime.Year;
@@ -933,7 +933,7 @@ namespace Melrovio.DallaTra.Service.Service
 
             List<IGrouping<string, KeyValuePair<DateTime, GroupEvent>>> groupEvents = new List<IGrouping<string, KeyValuePair<DateTime, GroupEvent>>>();
 
-            if (request.timeMeasure == TimeMeasure.DAY)
+            if (request.timeMeasure == TimeMeasure.Daily)
             {
                 groupEvents = groupData.GroupBy(x =>
                 {
@@ -945,7 +945,7 @@ namespace Melrovio.DallaTra.Service.Service
 
                 }).ToList();
             }
-            else if (request.timeMeasure == TimeMeasure.WEEK)
+            else if (request.timeMeasure == TimeMeasure.Weekly)
             {
                 groupEvents = groupData.GroupBy(x =>
                 {
@@ -953,7 +953,7 @@ namespace Melrovio.DallaTra.Service.Service
 
                 }).ToList();
             }
-            else if (request.timeMeasure == TimeMeasure.MONTH)
+            else if (request.timeMeasure == TimeMeasure.Monthly)
             {
                 groupEvents = groupData.GroupBy(x =>
                 {
@@ -1200,7 +1200,7 @@ namespace Melrovio.DallaTra.Service.Service
 
                 switch (timeMeasure)
                 {
-                    case TimeMeasure.DAY:
+                    case TimeMeasure.Daily:
                         delta = TimeSpan.FromHours(24);
 
                         // The year is shown only for dates outside the current year. These labels
@@ -1212,13 +1212,13 @@ namespace Melrovio.DallaTra.Service.Service
                             part = currentDate.ToString("dd/MM");
 
                         break;
-                    case TimeMeasure.WEEK:
+                    case TimeMeasure.Weekly:
                         delta = TimeSpan.FromHours(168);
 
                         part = $"Semana {CultureInfo.CurrentCulture.Calendar.GetWeekOfYear(currentDate, CalendarWeekRule.FirstDay, DayOfWeek.Monday)}/{currentDate.ToString("yyyy")}";
 
                         break;
-                    case TimeMeasure.MONTH:
+                    case TimeMeasure.Monthly:
                         int month = currentDate.Month;
                         int days = DateTime.DaysInMonth(currentDate.Year, month);
 
@@ -1396,17 +1396,17 @@ namespace Melrovio.DallaTra.Service.Service
 
                 graphicDataItem.ItemLabel = grouping.Key != null ? grouping.Key.ToString() : "Vazio";
 
-                if (graphicRequest.InformationGraphic == InformationGraphics.QUANTITYEVENTS)
+                if (graphicRequest.InformationGraphic == InformationGraphics.Amount)
                 {
                     graphicDataItem.ItemValue = grouping.Count();
                 }
-                else if (graphicRequest.InformationGraphic == InformationGraphics.DURATIONHOURS)
+                else if (graphicRequest.InformationGraphic == InformationGraphics.Duration)
                 {
                     graphicDataItem.ItemValue = Math.Round(grouping.Sum(x => x.Duration.TotalHours), 2);
                 }
-                else if (graphicRequest.InformationGraphic == InformationGraphics.LOSSTONNE || graphicRequest.InformationGraphic == InformationGraphics.LOSSM3)
+                else if (graphicRequest.InformationGraphic == InformationGraphics.LossT || graphicRequest.InformationGraphic == InformationGraphics.LossM)
                 {
-                    string LossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LOSSTONNE) ? lossTAttribute : lossM3Attribute;
+                    string LossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LossT) ? lossTAttribute : lossM3Attribute;
 
                     double lossItem = Math.Round(grouping.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(LossAttribute))).Sum(x => (x?.Value?.ToString()).ParseDouble()), 2);
 
@@ -1462,17 +1462,17 @@ namespace Melrovio.DallaTra.Service.Service
 
                 graphicDataItem.ItemLabel = grouping.Key != null ? grouping.Key.ToString() : "Vazio";
 
-                if (graphicRequest.InformationGraphic == InformationGraphics.QUANTITYEVENTS)
+                if (graphicRequest.InformationGraphic == InformationGraphics.Amount)
                 {
                     graphicDataItem.ItemValue = grouping.Count();
                 }
-                else if (graphicRequest.InformationGraphic == InformationGraphics.DURATIONHOURS)
+                else if (graphicRequest.InformationGraphic == InformationGraphics.Duration)
                 {
                     graphicDataItem.ItemValue = Math.Round(grouping.Sum(x => x.Duration.TotalHours), 2);
                 }
-                else if (graphicRequest.InformationGraphic == InformationGraphics.LOSSTONNE || graphicRequest.InformationGraphic == InformationGraphics.LOSSM3)
+                else if (graphicRequest.InformationGraphic == InformationGraphics.LossT || graphicRequest.InformationGraphic == InformationGraphics.LossM)
                 {
-                    string LossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LOSSTONNE) ? lossTAttribute : lossM3Attribute;
+                    string LossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LossT) ? lossTAttribute : lossM3Attribute;
 
                     double lossItem = Math.Round(grouping.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(LossAttribute))).Sum(x => (x?.Value?.ToString()).ParseDouble()), 2);
 
@@ -1488,17 +1488,17 @@ namespace Melrovio.DallaTra.Service.Service
                     GraphicDataItem subGraphicDataItem = new GraphicDataItem();
                     subGraphicDataItem.ItemLabel = subGroup.Key != null ? subGroup.Key.ToString() : "Vazio";
 
-                    if (graphicRequest.InformationGraphic == InformationGraphics.QUANTITYEVENTS)
+                    if (graphicRequest.InformationGraphic == InformationGraphics.Amount)
                     {
                         subGraphicDataItem.ItemValue = subGroup.Count();
                     }
-                    else if (graphicRequest.InformationGraphic == InformationGraphics.DURATIONHOURS)
+                    else if (graphicRequest.InformationGraphic == InformationGraphics.Duration)
                     {
                         subGraphicDataItem.ItemValue = Math.Round(subGroup.Sum(x => x.Duration.TotalHours), 2);
                     }
-                    else if (graphicRequest.InformationGraphic == InformationGraphics.LOSSTONNE || graphicRequest.InformationGraphic == InformationGraphics.LOSSM3)
+                    else if (graphicRequest.InformationGraphic == InformationGraphics.LossT || graphicRequest.InformationGraphic == InformationGraphics.LossM)
                     {
-                        string LossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LOSSTONNE) ? lossTAttribute : lossM3Attribute;
+                        string LossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LossT) ? lossTAttribute : lossM3Attribute;
 
                         double lossItem = Math.Round(subGroup.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(LossAttribute))).Sum(x => (x?.Value?.ToString()).ParseDouble()), 2);
 
@@ -1577,17 +1577,17 @@ namespace Melrovio.DallaTra.Service.Service
 
                 graphicDataItem.ItemLabel = grouping.Key != null ? grouping.Key.ToString() : "Vazio";
 
-                if (graphicRequest.InformationGraphic == InformationGraphics.QUANTITYEVENTS)
+                if (graphicRequest.InformationGraphic == InformationGraphics.Amount)
                 {
                     graphicDataItem.ItemValue = grouping.Count();
                 }
-                else if (graphicRequest.InformationGraphic == InformationGraphics.DURATIONHOURS)
+                else if (graphicRequest.InformationGraphic == InformationGraphics.Duration)
                 {
                     graphicDataItem.ItemValue = Math.Round(grouping.Sum(x => x.Duration.TotalHours), 2);
                 }
-                else if (graphicRequest.InformationGraphic == InformationGraphics.LOSSTONNE || graphicRequest.InformationGraphic == InformationGraphics.LOSSM3)
+                else if (graphicRequest.InformationGraphic == InformationGraphics.LossT || graphicRequest.InformationGraphic == InformationGraphics.LossM)
                 {
-                    string LossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LOSSTONNE) ? lossTAttribute : lossM3Attribute;
+                    string LossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LossT) ? lossTAttribute : lossM3Attribute;
 
                     double lossItem = Math.Round(grouping.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(LossAttribute))).Sum(x => (x?.Value?.ToString()).ParseDouble()), 2);
 
@@ -1604,17 +1604,17 @@ namespace Melrovio.DallaTra.Service.Service
                     GraphicDataItem subGraphicDataItem = new GraphicDataItem();
                     subGraphicDataItem.ItemLabel = subGroup.Key != null ? subGroup.Key.ToString() : "Vazio";
 
-                    if (graphicRequest.InformationGraphic == InformationGraphics.QUANTITYEVENTS)
+                    if (graphicRequest.InformationGraphic == InformationGraphics.Amount)
                     {
                         subGraphicDataItem.ItemValue = subGroup.Count();
                     }
-                    else if (graphicRequest.InformationGraphic == InformationGraphics.DURATIONHOURS)
+                    else if (graphicRequest.InformationGraphic == InformationGraphics.Duration)
                     {
                         subGraphicDataItem.ItemValue = Math.Round(subGroup.Sum(x => x.Duration.TotalHours), 2);
                     }
-                    else if (graphicRequest.InformationGraphic == InformationGraphics.LOSSTONNE || graphicRequest.InformationGraphic == InformationGraphics.LOSSM3)
+                    else if (graphicRequest.InformationGraphic == InformationGraphics.LossT || graphicRequest.InformationGraphic == InformationGraphics.LossM)
                     {
-                        string LossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LOSSTONNE) ? lossTAttribute : lossM3Attribute;
+                        string LossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LossT) ? lossTAttribute : lossM3Attribute;
 
                         double lossItem = Math.Round(subGroup.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(LossAttribute))).Sum(x => (x?.Value?.ToString()).ParseDouble()), 2);
 
