@@ -9,7 +9,6 @@ using Melrovio.DallaTra.Util;
 using Melrovio.DallaTra.CustomException;
 using OSIsoft.AF.EventFrame;
 using OSIsoft.AF.Time;
-using Melrovio.DallaTra.Portal.Application.Service;
 using Melrovio.DallaTra.Service.Service.Contracts.AFGeneral;
 using Melrovio.DallaTra.Portal.Model.EntityModel;
 using Melrovio.DallaTra.Portal.Model;

@@ -1,6 +1,5 @@
 using Melrovio.DallaTra.Configuration.AFConfig;
 using Melrovio.DallaTra.Enum;
-using Melrovio.DallaTra.Portal.Application.Service;
 using Melrovio.DallaTra.Portal.Model;
 using Melrovio.DallaTra.Portal.Model.EntityModel;
 using Melrovio.DallaTra.Portal.Model.TableModel;

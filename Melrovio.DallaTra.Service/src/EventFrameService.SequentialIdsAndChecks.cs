@@ -5,7 +5,6 @@ using System.Web;
 using Melrovio.DallaTra.CustomException;
 using Melrovio.DallaTra.Factory;
 using Melrovio.DallaTra.Log;
-using Melrovio.DallaTra.Portal.Application.Service;
 using Melrovio.DallaTra.Portal.Model;
 using Melrovio.DallaTra.Portal.Model.DTO;
 using Melrovio.DallaTra.Service.Service.Contracts;

@@ -6,7 +6,6 @@ using OSIsoft.AF.EventFrame;
 using Melrovio.DallaTra.Configuration;
 using OSIsoft.AF.Search;
 using Melrovio.DallaTra.Service.Service.Contracts.AFGeneral;
-using Melrovio.DallaTra.Portal.Application.Service;
 using Melrovio.DallaTra.Portal.Model;
 using OSIsoft.AF.Time;
 using OSIsoft.AF;

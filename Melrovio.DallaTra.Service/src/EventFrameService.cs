@@ -1,6 +1,5 @@
 using Melrovio.DallaTra.Configuration;
 using Melrovio.DallaTra.CustomException;
-using Melrovio.DallaTra.Portal.Application.Service;
 using Melrovio.DallaTra.Portal.Model;
 using Melrovio.DallaTra.Portal.Model.DTO;
 using Melrovio.DallaTra.Portal.Model.TableModel;

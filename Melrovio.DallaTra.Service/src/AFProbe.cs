@@ -4,7 +4,7 @@ using OSIsoft.AF;
 using OSIsoft.AF.Diagnostics;
 using OSIsoft.AF.Time;
 
-namespace Melrovio.DallaTra.Portal.Application.Service
+namespace Melrovio.DallaTra.Service
 {
     /// <summary>
     /// Meant to be used in a using block around one named operation against a PISystem. The
