@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Text;
 
 namespace Melrovio.DallaTra.Util
@@ -10,7 +9,7 @@ namespace Melrovio.DallaTra.Util
     /// </summary>
     public class MessageException
     {
-        public static string FailRecalculatelLoss = "Houve um erro ao recalcular as perdas!";
+        public static string FailRecalculateLoss = "Houve um erro ao recalcular as perdas!";
 
         public static string NotImplemented = "Funcionalidade ainda não foi implementada!";
 
@@ -75,9 +74,8 @@ namespace Melrovio.DallaTra.Util
             {
                 var childName = child.ToString();
                 // Upper-cases only the first character and keeps the rest, e.g. "equipamento"
-                // becomes "Equipamento"; an empty ToString result is left empty so First is never
-                // called on it.
-                childName = string.IsNullOrEmpty(childName) ? childName : string.Join("", childName.First()).ToUpper() + string.Join("", childName.Skip(1));
+                // becomes "Equipamento"; an empty ToString result is left empty.
+                childName = string.IsNullOrEmpty(childName) ? childName : childName.Substring(0, 1).ToUpper() + childName.Substring(1);
                 messageExceptionNotFound.Append(String.Format("{0} {1} ", childName, childIdentifier));
             }
 

@@ -467,8 +467,8 @@ namespace Melrovio.DallaTra.Portal.Controllers
             }
             catch (Exception ex)
             {
-                FWLog.DoLog(LogLevel.ERROR, MessageException.FailRecalculatelLoss + ex.Message + "\n" + ex.StackTrace);
-                return this.BadRequest(MessageException.FailRecalculatelLoss);
+                FWLog.DoLog(LogLevel.ERROR, MessageException.FailRecalculateLoss + ex.Message + "\n" + ex.StackTrace);
+                return this.BadRequest(MessageException.FailRecalculateLoss);
             }
         }
         #endregion

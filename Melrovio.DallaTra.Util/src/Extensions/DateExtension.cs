@@ -37,12 +37,9 @@ namespace Melrovio.DallaTra.Util.Extensions
 
         public static int GetWeekNumber(this DateTime dateTime)
         {
-           // FirstDay rule with Monday start: week 1 is the partial week containing 1 January, so
-           // 1 January is always week 1; the calendar comes from the current culture.
-           return CultureInfo.CurrentCulture.Calendar.GetWeekOfYear(
-            dateTime,
-           CalendarWeekRule.FirstDay, DayOfWeek.Monday); ;
-
+            // FirstDay rule with Monday start: week 1 is the partial week containing 1 January, so
+            // 1 January is always week 1; the calendar comes from the current culture.
+            return CultureInfo.CurrentCulture.Calendar.GetWeekOfYear(dateTime, CalendarWeekRule.FirstDay, DayOfWeek.Monday);
         }
     }
 }
