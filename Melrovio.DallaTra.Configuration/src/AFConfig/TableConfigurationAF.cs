@@ -34,7 +34,6 @@ namespace Melrovio.VelriRen.Portal.Configuration.AFConfig
             // and a new request reloads it.
             if (HttpContext.Current.Items[ContextKeyAFConfig] is null)
             {
-                instance = new TableConfigurationAF();
                 lock (typeof(TableConfigurationAF))
                 {
                     instance = new TableConfigurationAF();
@@ -51,21 +50,21 @@ namespace Melrovio.VelriRen.Portal.Configuration.AFConfig
         private TableConfigurationAF()
         {
             var db = Connection.Instance.GetDatabaseAF();
-            string tableConfigAF = ConfigFile.GetAppSetting("TableConfigAF");
+            string tableConfigAF = ConfigFile.GetAppSetting(ConstantsKeyFile.TableConfigName);
             AFTable tableConfig = db.Tables[tableConfigAF];
 
             if (tableConfig is null)
             {
-                throw new Exception($"The table config {"TableConfigAF"} not found in database {db}");
+                throw new Exception($"The table config {ConstantsKeyFile.TableConfigName} not found in database {db}");
             }
             // Refresh reloads the table data from the server before rows are read.
             tableConfig.Refresh();
 
-            string columnKeyAF = ConfigFile.GetAppSetting("ColumnKeyAF");
+            string columnKeyAF = ConfigFile.GetAppSetting(ConstantsKeyFile.ColumnKeyName);
             // Both columns must be string typed because each cell is converted with ToString and
             // then compared as a key.
             CheckColumnType(tableConfig, columnKeyAF);
-            string columnValueAF = ConfigFile.GetAppSetting("ColumnValueAF");
+            string columnValueAF = ConfigFile.GetAppSetting(ConstantsKeyFile.ColumnValueName);
             CheckColumnType(tableConfig, columnValueAF);
 
             KeyValues = new Dictionary<string, string>();

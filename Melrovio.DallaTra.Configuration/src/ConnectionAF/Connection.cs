@@ -121,10 +121,10 @@ namespace Melrovio.DallaTra.Configuration.ConnectionAF
                     // from that list gives null and throws below.
                     PISystems pss = new PISystems();
 
-                    string s = ConfigFile.GetAppSetting(ConstantsKeyFile.ServerName);
-                    PISystem ps = pss[s];
+                    string serverName = ConfigFile.GetAppSetting(ConstantsKeyFile.ServerName);
+                    PISystem ps = pss[serverName];
                     if (ps == null)
-                        throw new Exception("The Server " + ConfigFile.GetAppSetting(ConstantsKeyFile.ServerName) + " not found");
+                        throw new Exception("The Server " + serverName + " not found");
 
                     // The system is connected before it is cached, so later calls in the same
                     // request reuse the open connection.
@@ -139,10 +139,10 @@ namespace Melrovio.DallaTra.Configuration.ConnectionAF
                 // Connect to PI asset framework
                 PISystems pss = new PISystems();
 
-                string s = ConfigFile.GetAppSetting(ConstantsKeyFile.ServerName);
-                PISystem ps = pss[s];
+                string serverName = ConfigFile.GetAppSetting(ConstantsKeyFile.ServerName);
+                PISystem ps = pss[serverName];
                 if (ps == null)
-                    throw new Exception("The Server " + ConfigFile.GetAppSetting(ConstantsKeyFile.ServerName) + " not found");
+                    throw new Exception("The Server " + serverName + " not found");
 
                 ConnectPISystem(ps);
 
@@ -154,7 +154,7 @@ namespace Melrovio.DallaTra.Configuration.ConnectionAF
         /// Connects with the configured credentials and falls back to the process identity if that
         /// connection throws.
         /// </summary>
-        private void ConnectPISystem(PISystem PISystem)
+        private void ConnectPISystem(PISystem piSystem)
         {
             NetworkCredential networkCredential = GetUserConnectToPI();
             // With no credentials nothing is connected here, and the connection is left to the
@@ -169,12 +169,12 @@ namespace Melrovio.DallaTra.Configuration.ConnectionAF
                 {
                     // Skipping an already connected system avoids connecting twice when the
                     // PISystem object is shared.
-                    if (!PISystem.ConnectionInfo.IsConnected)
-                        PISystem.Connect(networkCredential);
+                    if (!piSystem.ConnectionInfo.IsConnected)
+                        piSystem.Connect(networkCredential);
                 }
                 catch (Exception)
                 {
-                    PISystem.Connect();
+                    piSystem.Connect();
                 }
             }
         }

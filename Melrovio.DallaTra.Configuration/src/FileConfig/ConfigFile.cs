@@ -24,7 +24,7 @@ namespace Melrovio.DallaTra.Configuration.FileConfig
             // A missing key and a blank value are treated alike, so every setting read this way is
             // mandatory.
             string value = ConfigurationManager.AppSettings[key];
-            if (string.IsNullOrWhiteSpace((value)))
+            if (string.IsNullOrWhiteSpace(value))
                 throw new Exception("The field " + key + " in the config file is not valid");
 
             return value;
