@@ -20,16 +20,14 @@ namespace Melrovio.DallaTra.AttributeAuthorizes
         {
         }
 
-        public EventFrameAuthorize(string Role)
+        public EventFrameAuthorize(string role)
         {
-            this.Role = Role;
+            this.Role = role;
         }
 
         public override void OnAuthorization(HttpActionContext actionContext)
         {
-            HttpContext httpContext = HttpContext.Current;
-
-            if (!this.AuthorizeCore(httpContext))
+            if (!this.AuthorizeCore(HttpContext.Current))
             {
                 actionContext.Response = actionContext.Request.CreateErrorResponse(HttpStatusCode.Unauthorized, MessageException.UnauthorizedException());
             }
