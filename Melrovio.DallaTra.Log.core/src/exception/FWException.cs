@@ -1,5 +1,4 @@
 using System;
-using Melrovio.DallaTra.Log.core.exception;
 
 namespace Melrovio.DallaTra.Log.core.exception
 {

@@ -123,9 +123,7 @@ namespace Melrovio.DallaTra.Log.core.locale
         /// </summary>
         private static string translateMessageParameters( string p_Message, string[] p_Parameters )
         {
-            string messageResult = "";
-
-            messageResult = p_Message.Replace( "\\\\", "\\" );
+            string messageResult = p_Message.Replace( "\\\\", "\\" );
             messageResult = messageResult.Replace( "\\%", "%" );
             for( int i = p_Parameters.Length; i >= 1; i-- )
             {
@@ -141,7 +139,7 @@ namespace Melrovio.DallaTra.Log.core.locale
             string keyTrim = "";
             string valueTrim = "";
             string directory;
-            string directory2;
+            string localeName;
             string[] directories = { };
             string[] locale = { };
 
@@ -167,28 +165,28 @@ namespace Melrovio.DallaTra.Log.core.locale
                 return;
             }
 
-            foreach( string strdirs in directories )
+            foreach( string localeDirectory in directories )
             {
-                var di = new DirectoryInfo( Path.Combine( directory, strdirs ) );
+                var di = new DirectoryInfo( Path.Combine( directory, localeDirectory ) );
                 if( ( di.Attributes & FileAttributes.Hidden ) != FileAttributes.Hidden )
                 {
 
 
                     // The folder name after "\locale\" becomes the locale key. This depends on
                     // Windows path separators.
-                    directory2 = strdirs.Substring( strdirs.IndexOf( "\\locale" ) + 8 );
+                    localeName = localeDirectory.Substring( localeDirectory.IndexOf( "\\locale" ) + 8 );
                     try
                     {
                         switch( p_Type )
                         {
                             case FWI18nType.CLIENT:
-                                locale = LocaleUtil.readLocale( strdirs + "\\locale.properties" );
+                                locale = LocaleUtil.readLocale( localeDirectory + "\\locale.properties" );
                                 break;
                             case FWI18nType.SERVER:
-                                locale = LocaleUtil.readLocale( strdirs + "\\locale.business.properties" );
+                                locale = LocaleUtil.readLocale( localeDirectory + "\\locale.business.properties" );
                                 break;
                             case FWI18nType.HELP:
-                                locale = LocaleUtil.readLocale( strdirs + "\\locale.help.properties" );
+                                locale = LocaleUtil.readLocale( localeDirectory + "\\locale.help.properties" );
                                 break;
 
                         }
@@ -197,7 +195,7 @@ namespace Melrovio.DallaTra.Log.core.locale
                     {
                         // On a failed read this folder gets no lines, so its keys fall back to themselves.
                         locale = new string[] { };
-                        FWLogger.getInstance().log( " file locale was not found [" + strdirs + "].", LogLevel.ERROR, e );
+                        FWLogger.getInstance().log( " file locale was not found [" + localeDirectory + "].", LogLevel.ERROR, e );
                     }
 
                     IDictionary<string, string> hConfig = new Dictionary<string, string>();
@@ -221,7 +219,7 @@ namespace Melrovio.DallaTra.Log.core.locale
                                 // logged.
                                 if( hConfig.ContainsKey( keyTrim ) )
                                 {
-                                    FWLogger.getInstance().log( "Key [" + keyTrim.Trim() + "] duplicated for locale [ " + directory2 + "].", LogLevel.WARNING );
+                                    FWLogger.getInstance().log( "Key [" + keyTrim + "] duplicated for locale [ " + localeName + "].", LogLevel.WARNING );
                                     continue;
                                 }
                                 hConfig.Add( keyTrim, valueTrim );
@@ -230,25 +228,25 @@ namespace Melrovio.DallaTra.Log.core.locale
                     }
                     catch( Exception )
                     {
-                        FWLogger.getInstance().log( "locale file [" + directory2 + "] in invalid format.", LogLevel.ERROR );
+                        FWLogger.getInstance().log( "locale file [" + localeName + "] in invalid format.", LogLevel.ERROR );
                         continue;
                     }
                     if( p_Type == FWI18nType.CLIENT )
                     {
                         // Dictionary.Add throws if two folders map to the same locale name.
-                        HashI18nLocaleClient.Add( directory2, hConfig );
+                        HashI18nLocaleClient.Add( localeName, hConfig );
                     }
                     else
                     {
                         if( p_Type == FWI18nType.SERVER )
                         {
-                            HashI18nLocaleServer.Add( directory2, hConfig );
+                            HashI18nLocaleServer.Add( localeName, hConfig );
                         }
                         else
                         {
                             if( p_Type == FWI18nType.HELP )
                             {
-                                HashI18nHelpClient.Add( directory2, hConfig );
+                                HashI18nHelpClient.Add( localeName, hConfig );
                             }
                         }
                     }
