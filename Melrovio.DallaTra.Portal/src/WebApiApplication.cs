@@ -18,15 +18,15 @@ namespace Melrovio.DallaTra.Portal
             GlobalConfiguration.Configure(WebApiConfig.Register);
             FilterConfig.RegisterGlobalFilters(GlobalFilters.Filters);
             RouteConfig.RegisterRoutes(RouteTable.Routes);
-            IQueueHandler _queueHandler = UnityConfig.Container.Resolve<IQueueHandler>();
-            _queueHandler.StartCheckingQueue();
+            IQueueHandler queueHandler = UnityConfig.Container.Resolve<IQueueHandler>();
+            queueHandler.StartCheckingQueue();
         }
 
         protected void Application_PostAuthorizeRequest()
         {
             if (IsWebApiRequest())
             {
-                HttpContext.Current.SetSessionStateBehavior(System.Web.SessionState.SessionStateBehavior.Required);
+                HttpContext.Current.SetSessionStateBehavior(SessionStateBehavior.Required);
             }
         }
 

@@ -53,8 +53,6 @@ namespace Melrovio.DallaTra.Portal
             config.Formatters.Remove(config.Formatters.XmlFormatter);
 
             jsonFormatter.SerializerSettings.DateTimeZoneHandling = DateTimeZoneHandling.Local;
-
-            var settings = GlobalConfiguration.Configuration.Formatters.JsonFormatter.SerializerSettings;
         }
     }
 }
