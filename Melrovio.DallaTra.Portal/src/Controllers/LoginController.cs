@@ -26,7 +26,6 @@ namespace Melrovio.DallaTra.Portal.Controllers
         {
             try
             {
-                string userName = User.Identity.Name;
                 string userSaved = GetUserSaved();
                 if (User.Identity.IsAuthenticated)
                 {
