@@ -41,8 +41,8 @@ namespace Melrovio.DallaTra.Portal.Controllers
         {
             try
             {
-                var cause1 = _causeService.GetById(id);
-                return Json(cause1);
+                var cause = _causeService.GetById(id);
+                return Json(cause);
             }
             catch (Exception ex)
             {
@@ -144,8 +144,8 @@ namespace Melrovio.DallaTra.Portal.Controllers
         {
             try
             {
-                var cause1 = _causeDirectService.GetById(id);
-                return Json(cause1);
+                var cause = _causeDirectService.GetById(id);
+                return Json(cause);
             }
             catch (Exception ex)
             {
@@ -237,8 +237,8 @@ namespace Melrovio.DallaTra.Portal.Controllers
         {
             try
             {
-                var cause1 = _causeRootService.GetById(id);
-                return Json(cause1);
+                var cause = _causeRootService.GetById(id);
+                return Json(cause);
             }
             catch (Exception ex)
             {

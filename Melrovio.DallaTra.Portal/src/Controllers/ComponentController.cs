@@ -20,8 +20,8 @@ namespace Melrovio.DallaTra.Portal.Controllers
         {
             try
             {
-                var obj = _componentService.GetById(id);
-                return Json(obj);
+                var component = _componentService.GetById(id);
+                return Json(component);
             }
             catch (Exception e)
             {
@@ -36,8 +36,8 @@ namespace Melrovio.DallaTra.Portal.Controllers
         {
             try
             {
-                var component = _componentService.FindAll();
-                return Json(component);
+                var components = _componentService.FindAll();
+                return Json(components);
             }
             catch (Exception e)
             {

@@ -25,8 +25,8 @@ namespace Melrovio.DallaTra.Portal.Controllers
 
             // ToList runs the query inside the try, so errors raised while enumerating are caught
             // here instead of during JSON serialization.
-            var obj = _disciplineService.FindAll().ToList();
-            return Json(obj);
+            var disciplines = _disciplineService.FindAll().ToList();
+            return Json(disciplines);
 
          }
          catch (Exception ex)

@@ -29,8 +29,8 @@ namespace Melrovio.DallaTra.Portal.Controllers
         {
             try
             {
-                var obj = _eventService.GetById(id);
-                return Json(obj);
+                var evento = _eventService.GetById(id);
+                return Json(evento);
             }
             catch (Exception e)
             {
@@ -46,8 +46,8 @@ namespace Melrovio.DallaTra.Portal.Controllers
             {
                 // The result is handed to Json without ToList. If FindAll returns a deferred
                 // sequence, it is enumerated during serialization, outside this try.
-                var obj = _eventService.FindAll();
-                return Json(obj);
+                var eventos = _eventService.FindAll();
+                return Json(eventos);
             }
             catch (Exception e)
             {
@@ -57,14 +57,14 @@ namespace Melrovio.DallaTra.Portal.Controllers
         }
 
         [HttpPost, ActionName("create")]
-        public IHttpActionResult create(Event obj)
+        public IHttpActionResult create(Event evento)
         {
             try
             {
                 // The submitted object is echoed back. Values the service assigns only appear in
                 // the response if the service changes this same instance.
-                _eventService.Create(obj);
-                return Json(obj);
+                _eventService.Create(evento);
+                return Json(evento);
             }
             catch (ExistingEntityByIdException e)
             {
@@ -79,12 +79,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
         }
 
         [HttpPost, ActionName("edit")]
-        public IHttpActionResult edit(Event obj)
+        public IHttpActionResult edit(Event evento)
         {
             try
             {
-                _eventService.Edit(obj);
-                return Json(obj);
+                _eventService.Edit(evento);
+                return Json(evento);
             }
             catch (ExistingEntityByIdException e)
             {

@@ -16,8 +16,8 @@ namespace Melrovio.DallaTra.Portal.Controllers
         {
             try
             {
-                var obj = GetLastOrDefaultSearchEvent();
-                return Json(obj);
+                var search = GetLastOrDefaultSearchEvent();
+                return Json(search);
             }
             catch (Exception ex)
             {

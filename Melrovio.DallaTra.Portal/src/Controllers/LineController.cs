@@ -30,8 +30,8 @@ namespace Melrovio.DallaTra.Portal.Controllers
             {
                 // ToList forces the query here so that enumeration errors land in this try block
                 // instead of during serialization.
-                var line = _lineService.FindAll().ToList();
-                return Json(line);
+                var lines = _lineService.FindAll().ToList();
+                return Json(lines);
             }
             catch (Exception ex)
             {
@@ -44,8 +44,8 @@ namespace Melrovio.DallaTra.Portal.Controllers
         {
             try
             {
-                var Line = _lineService.GetById(id);
-                return Json(Line);
+                var line = _lineService.GetById(id);
+                return Json(line);
             }
             catch (Exception ex)
             {

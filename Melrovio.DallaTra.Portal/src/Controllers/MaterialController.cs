@@ -33,8 +33,8 @@ namespace Melrovio.DallaTra.Portal.Controllers
         {
             try
             {
-                var dbMap = new MaterialService().GetMaterials();
-                return Json(dbMap);
+                var materials = new MaterialService().GetMaterials();
+                return Json(materials);
             }
             catch (Exception ex)
             {

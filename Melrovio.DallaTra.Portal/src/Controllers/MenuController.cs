@@ -21,9 +21,9 @@ namespace Melrovio.DallaTra.Portal.Controllers
         private readonly ISecurityService _securityService;
         private readonly IPermissionService _permissionService;
 
-        public MenuController(IMenuService eventService, ISecurityService securityService, IPermissionService permissionService)
+        public MenuController(IMenuService menuService, ISecurityService securityService, IPermissionService permissionService)
         {
-            _menuService = eventService;
+            _menuService = menuService;
             _securityService = securityService;
             _permissionService = permissionService;
         }
@@ -32,8 +32,8 @@ namespace Melrovio.DallaTra.Portal.Controllers
         {
             try
             {
-                var obj = _menuService.GetById(id);
-                return Json(obj);
+                var menu = _menuService.GetById(id);
+                return Json(menu);
             }
             catch (Exception e)
             {
@@ -48,8 +48,8 @@ namespace Melrovio.DallaTra.Portal.Controllers
         {
             try
             {
-                var men = _menuService.FindAll();
-                return Json(men);
+                var menus = _menuService.FindAll();
+                return Json(menus);
             }
             catch (Exception e)
             {
@@ -60,15 +60,15 @@ namespace Melrovio.DallaTra.Portal.Controllers
 
         [HttpPost]
         [ActionName("create")]
-        public IHttpActionResult create(MenuAF obj)
+        public IHttpActionResult create(MenuAF menu)
         {
             try
             {
-                _menuService.Create(obj);
+                _menuService.Create(menu);
 
-                if (AddDefaultPermissions(obj) is BadRequestErrorMessageResult failed)
+                if (AddDefaultPermissions(menu) is BadRequestErrorMessageResult failed)
                     return failed;
-                return Json(obj);
+                return Json(menu);
             }
             catch (ExistingEntityByIdException e)
             {
@@ -84,12 +84,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
 
         [HttpPost]
         [ActionName("edit")]
-        public IHttpActionResult edit(MenuAF obj)
+        public IHttpActionResult edit(MenuAF menu)
         {
             try
             {
-                _menuService.Edit(obj);
-                return Json(obj);
+                _menuService.Edit(menu);
+                return Json(menu);
             }
             catch (ExistingEntityByIdException e)
             {

@@ -45,13 +45,13 @@ namespace Melrovio.DallaTra.Portal.Controllers
 
         [HttpPost]
         [ActionName("create")]
-        public IHttpActionResult create(Origin obj)
+        public IHttpActionResult create(Origin origin)
         {
             try
             {
-                new OriginService().Create(obj);
+                new OriginService().Create(origin);
 
-                return Json(obj);
+                return Json(origin);
             }
             catch (ExistingEntityByIdException exc)
             {
@@ -67,13 +67,13 @@ namespace Melrovio.DallaTra.Portal.Controllers
 
         [HttpPost]
         [ActionName("edit")]
-        public IHttpActionResult edit(Origin obj)
+        public IHttpActionResult edit(Origin origin)
         {
             try
             {
-                new OriginService().Edit(obj);
+                new OriginService().Edit(origin);
 
-                return Json(obj);
+                return Json(origin);
             }
             catch (ExistingEntityByIdException exc)
             {

@@ -133,8 +133,8 @@ namespace Melrovio.DallaTra.Portal.Controllers
         {
             try
             {
-                var Permissions = new PermissionService().GetByMenuId(id);
-                return Json(Permissions);
+                var permissions = new PermissionService().GetByMenuId(id);
+                return Json(permissions);
             }
             catch (Exception e)
             {

@@ -22,8 +22,8 @@ namespace Melrovio.DallaTra.Portal.Controllers
         {
             try
             {
-                var obj = _responsibleMaintenanceService.GetById(id);
-                return Json(obj);
+                var responsibleMaintenance = _responsibleMaintenanceService.GetById(id);
+                return Json(responsibleMaintenance);
             }
             catch (Exception e)
             {
@@ -38,8 +38,8 @@ namespace Melrovio.DallaTra.Portal.Controllers
         {
             try
             {
-                var men = _responsibleMaintenanceService.FindAll();
-                return Json(men);
+                var responsibleMaintenances = _responsibleMaintenanceService.FindAll();
+                return Json(responsibleMaintenances);
             }
             catch (Exception e)
             {

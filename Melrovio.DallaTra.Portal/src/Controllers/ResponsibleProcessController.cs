@@ -20,8 +20,8 @@ namespace Melrovio.DallaTra.Portal.Controllers
         {
             try
             {
-                var obj = _responsibleProcessService.GetById(id);
-                return Json(obj);
+                var responsibleProcess = _responsibleProcessService.GetById(id);
+                return Json(responsibleProcess);
             }
             catch (Exception e)
             {
@@ -36,8 +36,8 @@ namespace Melrovio.DallaTra.Portal.Controllers
         {
             try
             {
-                var men = _responsibleProcessService.FindAll();
-                return Json(men);
+                var responsibleProcesses = _responsibleProcessService.FindAll();
+                return Json(responsibleProcesses);
             }
             catch (Exception e)
             {
