@@ -41,7 +41,7 @@ namespace Melrovio.DallaTra.Portal
 
             config.Routes.MapHttpRoute(
                 name: "DefaultApi",
-                routeTemplate: $"api/{{controller}}/{{action}}/{{id}}",
+                routeTemplate: "api/{controller}/{action}/{id}",
                 defaults: new { id = RouteParameter.Optional }
             );
 

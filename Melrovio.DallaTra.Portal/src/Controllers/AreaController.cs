@@ -55,12 +55,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
 
         [HttpPost]
         [ActionName("create")]
-        public IHttpActionResult create(Area Area)
+        public IHttpActionResult create(Area area)
         {
             try
             {
-                _areaService.Create(Area);
-                return Json(Area);
+                _areaService.Create(area);
+                return Json(area);
             }
             catch (ExistingEntityByIdException ex)
             {
@@ -76,12 +76,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
 
         [HttpPost]
         [ActionName("edit")]
-        public IHttpActionResult edit(Area Area)
+        public IHttpActionResult edit(Area area)
         {
             try
             {
-                _areaService.Edit(Area);
-                return Json(Area);
+                _areaService.Edit(area);
+                return Json(area);
             }
             catch (ExistingEntityByIdException ex)
             {

@@ -512,8 +512,8 @@ namespace Melrovio.DallaTra.Portal.Controllers
         {
             try
             {
-                FWLog.DoLog($"Método UpdateSequentialIds executado com sucesso!");
-                return Ok($"Operação realizada com sucesso!");
+                FWLog.DoLog("Método UpdateSequentialIds executado com sucesso!");
+                return Ok("Operação realizada com sucesso!");
             }
             catch (Exception ex)
             {
@@ -533,7 +533,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
                  // Any exception message, including unexpected ones, is returned to the client as
                  // is.
                  _eventFrameService.CreateEventsByTemplate(search);
-                return Ok($"Operação realizada com sucesso!");
+                return Ok("Operação realizada com sucesso!");
             }
             catch (Exception ex)
             {

@@ -47,12 +47,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
 
         [HttpPost]
         [ActionName("create")]
-        public IHttpActionResult create(Permission Permission)
+        public IHttpActionResult create(Permission permission)
         {
             try
             {
-                new PermissionService().Create(Permission);
-                return Json(Permission);
+                new PermissionService().Create(permission);
+                return Json(permission);
             }
             catch (ExistingEntityByIdException e)
             {
@@ -68,12 +68,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
 
         [HttpPost]
         [ActionName("createList")]
-        public IHttpActionResult createList(List<Permission> Permissions)
+        public IHttpActionResult createList(List<Permission> permissions)
         {
             try
             {
                 var permissionsCreated = new List<Permission>();
-                foreach (var permission in Permissions)
+                foreach (var permission in permissions)
                 {
                     new PermissionService().Create(permission);
                     permissionsCreated.Add(permission);
@@ -94,12 +94,12 @@ namespace Melrovio.DallaTra.Portal.Controllers
 
         [HttpPost]
         [ActionName("edit")]
-        public IHttpActionResult edit(Permission Permission)
+        public IHttpActionResult edit(Permission permission)
         {
             try
             {
-                new PermissionService().Edit(Permission);
-                return Json(Permission);
+                new PermissionService().Edit(permission);
+                return Json(permission);
             }
             catch (ExistingEntityByIdException e)
             {

@@ -12,13 +12,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
 {
     [EventFrameAuthorize]
     public class TemplateController : ApiController
-    {        
-        public TemplateController()
-        {
-            Console.WriteLine("teste");
-        }
-
-
+    {
         [HttpGet]
         [ActionName("listInsert")]
         public IEnumerable<TemplateAF> listInsert()
