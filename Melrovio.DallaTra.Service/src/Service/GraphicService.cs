@@ -43,9 +43,9 @@ namespace Melrovio.DallaTra.Service.Service
         {
             GraphicSearchView graphicSearchView = new GraphicSearchView();
 
-            string categoryAttributeAvailableFilterGraphics = AFConfig.Config.GetAppSetting("CategoryAttributeAvailableGroupingGraphics");
+            string categoryAttributeAvailableGroupingGraphics = AFConfig.Config.GetAppSetting("CategoryAttributeAvailableGroupingGraphics");
 
-            string categoryAttributeAvailableGroupingGraphics = AFConfig.Config.GetAppSetting("CategoryAttributeAvailableFilterGraphics");
+            string categoryAttributeAvailableFilterGraphics = AFConfig.Config.GetAppSetting("CategoryAttributeAvailableFilterGraphics");
 
             IEnumerable<AttributeAF> templatesAttributes = _attributeService.GetAttributesFromTemplatesAvailable().Distinct();
 
@@ -53,9 +53,9 @@ namespace Melrovio.DallaTra.Service.Service
 
             graphicSearchView.EndTime = DateTime.Now;
 
-            graphicSearchView.FilterDataAttributes = templatesAttributes.Where(x => x.CategoriesString.Contains(categoryAttributeAvailableGroupingGraphics)).OrderBy(x => x.Name);
+            graphicSearchView.FilterDataAttributes = templatesAttributes.Where(x => x.CategoriesString.Contains(categoryAttributeAvailableFilterGraphics)).OrderBy(x => x.Name);
 
-            graphicSearchView.AttributesAvailableToGroup = templatesAttributes.Where(x => x.CategoriesString.Contains(categoryAttributeAvailableFilterGraphics)).OrderBy(x => x.Name);
+            graphicSearchView.AttributesAvailableToGroup = templatesAttributes.Where(x => x.CategoriesString.Contains(categoryAttributeAvailableGroupingGraphics)).OrderBy(x => x.Name);
 
             string orderAttributesValue = AFConfig.Config.GetAppSetting("OrderAttributesGraphics");
 
@@ -149,12 +149,12 @@ namespace Melrovio.DallaTra.Service.Service
                 }
                 else if (graphicRequest.InformationGraphic == InformationGraphics.LossT || graphicRequest.InformationGraphic == InformationGraphics.LossM)
                 {
-                    string LossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LossT) ? lossTAttribute : lossM3Attribute;
+                    string lossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LossT) ? lossTAttribute : lossM3Attribute;
 
                     // Each event contributes the parsed value of its first attribute with the
                     // configured loss name. An event without that attribute, or without a value,
                     // adds 0.
-                    double lossItem = Math.Round(grouping.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(LossAttribute))).Sum(x => (x?.Value?.ToString()).ParseDouble()), 2);
+                    double lossItem = Math.Round(grouping.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(lossAttribute))).Sum(x => (x?.Value?.ToString()).ParseDouble()), 2);
 
                     graphicDataItem.ItemValue = lossItem;
                 }
@@ -232,9 +232,9 @@ namespace Melrovio.DallaTra.Service.Service
                 }
                 else if (graphicRequest.InformationGraphic == InformationGraphics.LossT || graphicRequest.InformationGraphic == InformationGraphics.LossM)
                 {
-                    string LossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LossT) ? lossTAttribute : lossM3Attribute;
+                    string lossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LossT) ? lossTAttribute : lossM3Attribute;
 
-                    double lossItem = Math.Round(grouping.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(LossAttribute))).Sum(x => (x?.Value?.ToString()).ParseDouble()), 2);
+                    double lossItem = Math.Round(grouping.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(lossAttribute))).Sum(x => (x?.Value?.ToString()).ParseDouble()), 2);
 
                     graphicDataItem.ItemValue = lossItem;
                 }
@@ -332,11 +332,11 @@ namespace Melrovio.DallaTra.Service.Service
 
                             List<AttributeAF> lossAttrs = new List<AttributeAF>();
 
-                            string LossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LossT) ? lossTAttribute : lossM3Attribute;
+                            string lossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LossT) ? lossTAttribute : lossM3Attribute;
 
                             eventFrameAFs.ForEach(x =>
                             {
-                                lossAttrs.AddRange(x.Attributes.Where(z => z.Name.Equals(LossAttribute)).ToList());
+                                lossAttrs.AddRange(x.Attributes.Where(z => z.Name.Equals(lossAttribute)).ToList());
                             });
 
                             double lossAttr = Math.Round(lossAttrs.Sum(x => { return (x.Value?.ToString()).ParseDouble(); }), 2);
@@ -359,9 +359,9 @@ namespace Melrovio.DallaTra.Service.Service
                 }
                 else if (graphicRequest.InformationGraphic == InformationGraphics.LossT || graphicRequest.InformationGraphic == InformationGraphics.LossM)
                 {
-                    string LossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LossT) ? lossTAttribute : lossM3Attribute;
+                    string lossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LossT) ? lossTAttribute : lossM3Attribute;
 
-                    double lossItem = Math.Round(grouping.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(LossAttribute))).Sum(x => (x?.Value?.ToString()).ParseDouble()), 2);
+                    double lossItem = Math.Round(grouping.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(lossAttribute))).Sum(x => (x?.Value?.ToString()).ParseDouble()), 2);
 
                     graphicDataItem.ItemValue = lossItem;
                 }
@@ -519,14 +519,14 @@ namespace Melrovio.DallaTra.Service.Service
                     // MTBF is the hours of the bucket not spent in events, divided by the number
                     // of events. Example: a day of 24 h with 3 events totalling 6 h gives (24 - 6)
                     // / 3 = 6.
-                    double count = Math.Round((lenght - durationTotal) / events, 2);
+                    double mtbf = Math.Round((lenght - durationTotal) / events, 2);
                     // Overlapping or clipped events can add up to more than the bucket length, so
                     // a negative result is shown as 0.
-                    if (count < 0)
+                    if (mtbf < 0)
                     {
-                        count = 0;
+                        mtbf = 0;
                     }
-                    item.ItemValue = count;
+                    item.ItemValue = mtbf;
                 }
                 else
                 {
@@ -559,7 +559,7 @@ namespace Melrovio.DallaTra.Service.Service
 
             graphicRequest.EndTime = graphicRequest.EndTime?.ToLocalTime();
 
-            string goalMTBF = AFConfig.Config.GetAppSetting("GoalMTTR");
+            string goalMTTR = AFConfig.Config.GetAppSetting("GoalMTTR");
 
             GraphicData graphicData = new GraphicData();
 
@@ -643,7 +643,7 @@ namespace Melrovio.DallaTra.Service.Service
                     item.ItemValue = 0;
                 }
 
-                if (int.TryParse(goalMTBF, out int result))
+                if (int.TryParse(goalMTTR, out int result))
                 {
                     item.Goal = result;
                 }
@@ -662,8 +662,8 @@ namespace Melrovio.DallaTra.Service.Service
 
         public GraphicData GetGraphicDataForManagementPanel(GraphicRequest graphicRequest)
         {
-            String NameTemplateElementLine = AFConfig.Config.GetAppSetting("NameTemplateElementLine");
-            String LossAttributeName = AFConfig.Config.GetAppSetting("AttributeNameLoss");
+            String nameTemplateElementLine = AFConfig.Config.GetAppSetting("NameTemplateElementLine");
+            String lossAttributeName = AFConfig.Config.GetAppSetting("AttributeNameLoss");
             String planningDisciplineName = "Planejamento";
             String attrNameDiscipline = AFConfig.Config.GetAppSetting("AttributeNameDiscipline");
 
@@ -687,7 +687,7 @@ namespace Melrovio.DallaTra.Service.Service
             // reads only FilterType, so the buckets themselves come from FilterType.
             graphicRequest.AttributeGroupData = new AttributeAF
             {
-                Name = NameTemplateElementLine
+                Name = nameTemplateElementLine
             };
             foreach (var grouping in GetGroupingBase(graphicRequest, listEvents))
             {
@@ -716,7 +716,7 @@ namespace Melrovio.DallaTra.Service.Service
                     if (
                         StringExtensions.ParseDouble(
                             StringExtensions.Coalesce(
-                                evt.Attributes.FirstOrDefault(x => x.Name == LossAttributeName)?.Value
+                                evt.Attributes.FirstOrDefault(x => x.Name == lossAttributeName)?.Value
                                    ?.ToString(), "0")) == 0)
                     {
                         lstNoLoss.Add(evt);
@@ -1406,9 +1406,9 @@ namespace Melrovio.DallaTra.Service.Service
                 }
                 else if (graphicRequest.InformationGraphic == InformationGraphics.LossT || graphicRequest.InformationGraphic == InformationGraphics.LossM)
                 {
-                    string LossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LossT) ? lossTAttribute : lossM3Attribute;
+                    string lossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LossT) ? lossTAttribute : lossM3Attribute;
 
-                    double lossItem = Math.Round(grouping.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(LossAttribute))).Sum(x => (x?.Value?.ToString()).ParseDouble()), 2);
+                    double lossItem = Math.Round(grouping.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(lossAttribute))).Sum(x => (x?.Value?.ToString()).ParseDouble()), 2);
 
                     graphicDataItem.ItemValue = lossItem;
                 }
@@ -1472,9 +1472,9 @@ namespace Melrovio.DallaTra.Service.Service
                 }
                 else if (graphicRequest.InformationGraphic == InformationGraphics.LossT || graphicRequest.InformationGraphic == InformationGraphics.LossM)
                 {
-                    string LossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LossT) ? lossTAttribute : lossM3Attribute;
+                    string lossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LossT) ? lossTAttribute : lossM3Attribute;
 
-                    double lossItem = Math.Round(grouping.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(LossAttribute))).Sum(x => (x?.Value?.ToString()).ParseDouble()), 2);
+                    double lossItem = Math.Round(grouping.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(lossAttribute))).Sum(x => (x?.Value?.ToString()).ParseDouble()), 2);
 
                     graphicDataItem.ItemValue = lossItem;
                 }
@@ -1498,9 +1498,9 @@ namespace Melrovio.DallaTra.Service.Service
                     }
                     else if (graphicRequest.InformationGraphic == InformationGraphics.LossT || graphicRequest.InformationGraphic == InformationGraphics.LossM)
                     {
-                        string LossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LossT) ? lossTAttribute : lossM3Attribute;
+                        string lossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LossT) ? lossTAttribute : lossM3Attribute;
 
-                        double lossItem = Math.Round(subGroup.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(LossAttribute))).Sum(x => (x?.Value?.ToString()).ParseDouble()), 2);
+                        double lossItem = Math.Round(subGroup.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(lossAttribute))).Sum(x => (x?.Value?.ToString()).ParseDouble()), 2);
 
                         subGraphicDataItem.ItemValue = lossItem;
                     }
@@ -1587,9 +1587,9 @@ namespace Melrovio.DallaTra.Service.Service
                 }
                 else if (graphicRequest.InformationGraphic == InformationGraphics.LossT || graphicRequest.InformationGraphic == InformationGraphics.LossM)
                 {
-                    string LossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LossT) ? lossTAttribute : lossM3Attribute;
+                    string lossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LossT) ? lossTAttribute : lossM3Attribute;
 
-                    double lossItem = Math.Round(grouping.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(LossAttribute))).Sum(x => (x?.Value?.ToString()).ParseDouble()), 2);
+                    double lossItem = Math.Round(grouping.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(lossAttribute))).Sum(x => (x?.Value?.ToString()).ParseDouble()), 2);
 
                     graphicDataItem.ItemValue = lossItem;
                 }
@@ -1614,9 +1614,9 @@ namespace Melrovio.DallaTra.Service.Service
                     }
                     else if (graphicRequest.InformationGraphic == InformationGraphics.LossT || graphicRequest.InformationGraphic == InformationGraphics.LossM)
                     {
-                        string LossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LossT) ? lossTAttribute : lossM3Attribute;
+                        string lossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LossT) ? lossTAttribute : lossM3Attribute;
 
-                        double lossItem = Math.Round(subGroup.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(LossAttribute))).Sum(x => (x?.Value?.ToString()).ParseDouble()), 2);
+                        double lossItem = Math.Round(subGroup.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(lossAttribute))).Sum(x => (x?.Value?.ToString()).ParseDouble()), 2);
 
                         subGraphicDataItem.ItemValue = lossItem;
                     }
