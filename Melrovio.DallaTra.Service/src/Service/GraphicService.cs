@@ -446,8 +446,6 @@ namespace Melrovio.DallaTra.Service.Service
 
             var asher = !string.IsNullOrEmpty(graphicRequest.Asher) ? graphicRequest.Asher : "";
 
-            var lineAsher = graphicRequest.LineAsher;
-
             graphicData.Label = "MTBF " + TimeMeasureDescription.Description(graphicRequest.timeMeasure) + " - " + asher;
 
             var eventGrouping = GetGroupingBaseOverTimeGeneric(graphicRequest, listEvents).ToList();
@@ -485,9 +483,7 @@ namespace Melrovio.DallaTra.Service.Service
                 {
                     if (CheckEventActiveInPeriod(evt, partial))
                     {
-                        TimeSpan totalParcial = new TimeSpan();
-
-                        totalParcial = CalculateDurationEventInDate(evt, partial);
+                        TimeSpan totalParcial = CalculateDurationEventInDate(evt, partial);
 
                         durationTotal += totalParcial.TotalHours;
 
@@ -579,8 +575,6 @@ namespace Melrovio.DallaTra.Service.Service
 
             var asher = !string.IsNullOrEmpty(graphicRequest.Asher) ? graphicRequest.Asher : "";
 
-            var lineAsher = graphicRequest.LineAsher;
-
             graphicData.Label = "MTTR " + TimeMeasureDescription.Description(graphicRequest.timeMeasure) + " - " + asher;
 
             var eventGrouping = GetGroupingBaseOverTimeGeneric(graphicRequest, listEvents).ToList();
@@ -588,8 +582,6 @@ namespace Melrovio.DallaTra.Service.Service
             foreach (var part in parts)
             {
                 GraphicDataItem item = new GraphicDataItem();
-
-                item.ItemLabel = part.Item1 != null ? part.Item1 : "Vazio";
 
                 double events = 0;
 
@@ -615,9 +607,7 @@ namespace Melrovio.DallaTra.Service.Service
                 {
                     if (CheckEventActiveInPeriod(evt, partial))
                     {
-                        TimeSpan totalParcial = new TimeSpan();
-
-                        totalParcial = CalculateDurationEventInDate(evt, partial);
+                        TimeSpan totalParcial = CalculateDurationEventInDate(evt, partial);
 
                         durationTotal += totalParcial.TotalHours;
 
@@ -792,8 +782,6 @@ namespace Melrovio.DallaTra.Service.Service
 
         public List<IGrouping<string, EventFrameAF>> GetGroupingBase(GraphicRequest request, List<EventFrameAF> listEvents)
         {
-            var attribute = request.AttributeGroupData;
-
             List<IGrouping<string, EventFrameAF>> groupEvents = new List<IGrouping<string, EventFrameAF>>();
 
             // Only FilterType 1 (year), 2 (month) and 3 (day) produce groups. Any other value
@@ -854,12 +842,9 @@ namespace Melrovio.DallaTra.Service.Service
 
         public List<IGrouping<string, EventFrameAF>> GetGroupingLine(GraphicRequest request, List<EventFrameAF> listEvents)
         {
-            var attribute = request.AttributeGroupData;
-
-            List<IGrouping<string, EventFrameAF>> groupEvents = new List<IGrouping<string, EventFrameAF>>();
             // Lines are taken from the attribute literally named "Linha". The same First() rule
             // applies.
-            groupEvents = listEvents.GroupBy(x => { return x.Attributes.Where(y => y.Name == "Linha").First().Value?.ToString(); }).ToList();
+            List<IGrouping<string, EventFrameAF>> groupEvents = listEvents.GroupBy(x => { return x.Attributes.Where(y => y.Name == "Linha").First().Value?.ToString(); }).ToList();
 
             if (request.Ungroup)
             {
@@ -873,9 +858,7 @@ namespace Melrovio.DallaTra.Service.Service
         {
             AttributeAF attribute = request.AttributeGroupData;
 
-            List<IGrouping<string, EventFrameAF>> groupEvents = new List<IGrouping<string, EventFrameAF>>();
-
-            groupEvents = listEvents.GroupBy(x => { return x.Attributes.Where(y => y.Name == attribute.Name).First().Value?.ToString(); }).ToList();
+            List<IGrouping<string, EventFrameAF>> groupEvents = listEvents.GroupBy(x => { return x.Attributes.Where(y => y.Name == attribute.Name).First().Value?.ToString(); }).ToList();
 
             if (request.Ungroup)
             {
@@ -894,8 +877,6 @@ namespace Melrovio.DallaTra.Service.Service
         public List<IGrouping<string, EventFrameAF>> RegroupEvents(GraphicRequest request, List<IGrouping<string, EventFrameAF>> groupEvents)
         {
             List<EventFrameAF> listEvents = new List<EventFrameAF>();
-
-            List<IGrouping<string, EventFrameAF>> newGroupEvents = new List<IGrouping<string, EventFrameAF>>();
 
             groupEvents = groupEvents.OrderByDescending(x => x.Count()).ToList();
 
@@ -922,7 +903,7 @@ namespace Melrovio.DallaTra.Service.Service
 
             // Regrouping does not re-sort, so the output follows the order of first appearance,
             // with "Outros" last.
-            newGroupEvents = listEvents.GroupBy(x => x.GroupingFactor).ToList();
+            List<IGrouping<string, EventFrameAF>> newGroupEvents = listEvents.GroupBy(x => x.GroupingFactor).ToList();
 
             return newGroupEvents;
         }
@@ -972,11 +953,7 @@ namespace Melrovio.DallaTra.Service.Service
         /// </summary>
         public Dictionary<DateTime, GroupEvent> GetGroupingBaseOverTime(GraphicRequest request, List<EventFrameAF> listEvents)
         {
-            List<IGrouping<string, KeyValuePair<DateTime, GroupEvent>>> groupEvents = new List<IGrouping<string, KeyValuePair<DateTime, GroupEvent>>>();
-
             Dictionary<DateTime, GroupEvent> groupData = new Dictionary<DateTime, GroupEvent>();
-
-            List<DateTime> dates = new List<DateTime>();
 
             var startTime = request.StartTime;
 
@@ -1050,13 +1027,13 @@ namespace Melrovio.DallaTra.Service.Service
                         if (evs.EndTime == null && evs.StartTime.Date != DateTime.Now.Date)
                         {
                             DateTime finisLocalDay = new DateTime(date.Date.Year, date.Date.Month, date.Date.Day, 23, 59, 59);
-                            groupData[date].Duration = groupData[date].Duration += (finisLocalDay - evs.StartTime).TotalHours;
+                            groupData[date].Duration += (finisLocalDay - evs.StartTime).TotalHours;
 
                             groupData[date].Duration = Math.Round(groupData[date].Duration, 2);
 
                             if (addM)
                             {
-                                groupData[date].DurationMaintenance = groupData[date].DurationMaintenance += (finisLocalDay - evs.StartTime).TotalHours;
+                                groupData[date].DurationMaintenance += (finisLocalDay - evs.StartTime).TotalHours;
                                 groupData[date].DurationMaintenance = Math.Round(groupData[date].DurationMaintenance, 2);
                             }
 
@@ -1067,13 +1044,13 @@ namespace Melrovio.DallaTra.Service.Service
                         {
                             DateTime eventAfterFilterSelected = new DateTime(date.Date.Year, date.Date.Month, date.Date.Day, DateTime.Now.Hour, DateTime.Now.Minute, DateTime.Now.Second);
 
-                            groupData[date].Duration = groupData[date].Duration += evs.Duration.TotalHours;
+                            groupData[date].Duration += evs.Duration.TotalHours;
 
                             groupData[date].Duration = Math.Round(groupData[date].Duration, 2);
 
                             if (addM)
                             {
-                                groupData[date].DurationMaintenance = groupData[date].DurationMaintenance += (eventAfterFilterSelected - evs.StartTime).TotalHours;
+                                groupData[date].DurationMaintenance += (eventAfterFilterSelected - evs.StartTime).TotalHours;
                                 groupData[date].DurationMaintenance = Math.Round(groupData[date].DurationMaintenance, 2);
                             }
 
@@ -1081,13 +1058,13 @@ namespace Melrovio.DallaTra.Service.Service
                         }
                         else if (evs.EndTime.Value.Date == date.Date)
                         {
-                            groupData[date].Duration = groupData[date].Duration += evs.Duration.TotalHours;
+                            groupData[date].Duration += evs.Duration.TotalHours;
 
                             groupData[date].Duration = Math.Round(groupData[date].Duration, 2);
 
                             if (addM)
                             {
-                                groupData[date].DurationMaintenance = groupData[date].DurationMaintenance += evs.Duration.TotalHours;
+                                groupData[date].DurationMaintenance += evs.Duration.TotalHours;
                                 groupData[date].DurationMaintenance = Math.Round(groupData[date].DurationMaintenance, 2);
                             }
                         }
@@ -1123,13 +1100,13 @@ namespace Melrovio.DallaTra.Service.Service
                                     // outside listDates are skipped.
                                     if (groupData.ContainsKey(dtAtual.Date))
                                     {
-                                        groupData[dtAtual.Date].Duration = groupData[dtAtual.Date].Duration += durationToAttr;
+                                        groupData[dtAtual.Date].Duration += durationToAttr;
 
                                         groupData[dtAtual.Date].Duration = Math.Round(groupData[dtAtual.Date].Duration, 2);
 
                                         if (addM)
                                         {
-                                            groupData[dtAtual.Date].DurationMaintenance = groupData[dtAtual.Date].DurationMaintenance += durationToAttr;
+                                            groupData[dtAtual.Date].DurationMaintenance += durationToAttr;
                                             groupData[dtAtual.Date].DurationMaintenance = Math.Round(groupData[dtAtual.Date].DurationMaintenance, 2);
                                         }
 
@@ -1145,13 +1122,13 @@ namespace Melrovio.DallaTra.Service.Service
 
                                             var duratonCurrentDate = (endDateEvent - firstTimeInNewDate).TotalHours;
 
-                                            groupData[firstTimeInNewDate].Duration = groupData[firstTimeInNewDate].Duration += duratonCurrentDate;
+                                            groupData[firstTimeInNewDate].Duration += duratonCurrentDate;
 
                                             groupData[firstTimeInNewDate].Duration = Math.Round(groupData[firstTimeInNewDate].Duration, 2);
 
                                             if (addM)
                                             {
-                                                groupData[firstTimeInNewDate].DurationMaintenance = groupData[firstTimeInNewDate].DurationMaintenance += duratonCurrentDate;
+                                                groupData[firstTimeInNewDate].DurationMaintenance += duratonCurrentDate;
                                                 groupData[firstTimeInNewDate].DurationMaintenance = Math.Round(groupData[firstTimeInNewDate].DurationMaintenance, 2);
                                             }
                                         }
@@ -1272,7 +1249,7 @@ namespace Melrovio.DallaTra.Service.Service
         /// </summary>
         public TimeSpan CalculateDurationEventInDate(EventFrameAF evt, Period day)
         {
-            TimeSpan total = new TimeSpan();
+            TimeSpan total;
 
             // The branches are tested in order. An event inside the period on both ends reaches
             // none of the first three and takes its own Duration in the else branch. A null
@@ -1362,8 +1339,6 @@ namespace Melrovio.DallaTra.Service.Service
             string lossTAttribute = AFConfig.Config.GetAppSetting("AttributeNameLossT");
 
             string lossM3Attribute = AFConfig.Config.GetAppSetting("AttributeNameLossM3");
-
-            List <GraphicData> graphicDataList = new List<GraphicData>();
 
             GraphicData graphicData = new GraphicData();
 
@@ -1521,8 +1496,6 @@ namespace Melrovio.DallaTra.Service.Service
 
         public List<IGrouping<string, EventFrameAF>> GetGroupingBaseLine(GraphicRequest request, List<EventFrameAF> listEvents)
         {
-            List<IGrouping<string, EventFrameAF>> groupEvents = new List<IGrouping<string, EventFrameAF>>();
-
             foreach (EventFrameAF evts in listEvents)
             {
                 var teste = evts.Line;
@@ -1530,7 +1503,7 @@ namespace Melrovio.DallaTra.Service.Service
 
             // Groups by each event's first attribute, whatever its name, so the result depends on
             // attribute order.
-            groupEvents = listEvents.GroupBy(x => { return x.Attributes.First().Value?.ToString(); }).ToList();
+            List<IGrouping<string, EventFrameAF>> groupEvents = listEvents.GroupBy(x => { return x.Attributes.First().Value?.ToString(); }).ToList();
 
             if (request.Ungroup)
             {
@@ -1701,11 +1674,9 @@ namespace Melrovio.DallaTra.Service.Service
         {
             var attribute = request.AttributeGroupData;
 
-            List<IGrouping<string, EventFrameAF>> groupEvents = new List<IGrouping<string, EventFrameAF>>();
-
             // Unlike the other groupings, this one ignores Ungroup, so every attribute value keeps
             // its own bar.
-            groupEvents = listEvents.GroupBy(x => { return x.Attributes.Where(y => y.Name == attribute.Name).First().Value?.ToString(); }).ToList();
+            List<IGrouping<string, EventFrameAF>> groupEvents = listEvents.GroupBy(x => { return x.Attributes.Where(y => y.Name == attribute.Name).First().Value?.ToString(); }).ToList();
 
             return groupEvents;
         }
