@@ -208,12 +208,12 @@ namespace Melrovio.DallaTra.Service.Service
             newValuesStop.Where(x => x.Attribute != null)
                 .Select(x => x.Attribute.Element)
                 .Distinct()
-                .ToList().ForEach(ef =>
+                .ToList().ForEach(element =>
                 {
-                    var ef2 = (AFEventFrame)ef;
+                    var eventFrame = (AFEventFrame)element;
                     FWLog.DoLog(LogLevel.DEBUG,
-                        $"Try Update Values eventframe {ef2} Lock:{ef2.IsLocked} CanWrite:{ef2.Security.CanWrite} " +
-                        $"CanWriteData:{ef2.Security.CanWriteData} User:{ef2.PISystem.CurrentUserIdentityString}");
+                        $"Try Update Values eventframe {eventFrame} Lock:{eventFrame.IsLocked} CanWrite:{eventFrame.Security.CanWrite} " +
+                        $"CanWriteData:{eventFrame.Security.CanWriteData} User:{eventFrame.PISystem.CurrentUserIdentityString}");
                 });
 
             UpdateValuesAttribute(newValuesStop);
@@ -264,13 +264,13 @@ namespace Melrovio.DallaTra.Service.Service
             // AFFile overload, this write may be buffered.
             AFFile fileToUpload = new AFFile();
             fileToUpload.Upload(path);
-            AFValue errorAttri = new AFValue()
+            AFValue fileValue = new AFValue()
             {
                 Timestamp = new AFTime(DateTime.Now),
                 Value = fileToUpload,
                 Attribute = attribute
             };
-            attribute.Data.UpdateValue(errorAttri, AFUpdateOption.Replace, AFBufferOption.BufferIfPossible);
+            attribute.Data.UpdateValue(fileValue, AFUpdateOption.Replace, AFBufferOption.BufferIfPossible);
         }
 
         /// <summary>
@@ -280,13 +280,13 @@ namespace Melrovio.DallaTra.Service.Service
         /// <param name="attribute"></param>
         public void SetValueFileToAttribute(AFFile file, AFAttribute attribute)
         {
-            AFValue errorAttri = new AFValue()
+            AFValue fileValue = new AFValue()
             {
                 Timestamp = new AFTime(DateTime.Now),
                 Value = file,
                 Attribute = attribute
             };
-            attribute.Data.UpdateValue(errorAttri, AFUpdateOption.Replace, AFBufferOption.DoNotBuffer);
+            attribute.Data.UpdateValue(fileValue, AFUpdateOption.Replace, AFBufferOption.DoNotBuffer);
         }
 
         /// <summary>
@@ -313,10 +313,10 @@ namespace Melrovio.DallaTra.Service.Service
             // the lookup attribute itself gets Value.
             if ((att.DataReference?.Name == "Table Lookup"))
             {
-                var getAttributesReferenceTable = att.Attributes.Cast<AFAttribute>().Where(x => x.CategoriesString.Contains("Referencia Tabela")).ToList();
-                if (getAttributesReferenceTable.Any())
+                var referenceTableAttributes = att.Attributes.Cast<AFAttribute>().Where(x => x.CategoriesString.Contains("Referencia Tabela")).ToList();
+                if (referenceTableAttributes.Any())
                 {
-                    return new AFValue(getAttributesReferenceTable.First(), attributeAF.ValueReference, eventFrame.StartTime);
+                    return new AFValue(referenceTableAttributes.First(), attributeAF.ValueReference, eventFrame.StartTime);
                 }
             }
 
@@ -338,10 +338,10 @@ namespace Melrovio.DallaTra.Service.Service
 
             if ((att.DataReference?.Name == "Table Lookup"))
             {
-                var getAttributesReferenceTable = att.Attributes.Cast<AFAttribute>().Where(x => x.CategoriesString.Contains("Referencia Tabela")).ToList();
-                if (getAttributesReferenceTable.Any())
+                var referenceTableAttributes = att.Attributes.Cast<AFAttribute>().Where(x => x.CategoriesString.Contains("Referencia Tabela")).ToList();
+                if (referenceTableAttributes.Any())
                 {
-                    return new AFValue(getAttributesReferenceTable.First(), attributeAF.ValueReference, eventFrame.StartTime);
+                    return new AFValue(referenceTableAttributes.First(), attributeAF.ValueReference, eventFrame.StartTime);
                 }
             }
 
@@ -369,21 +369,21 @@ namespace Melrovio.DallaTra.Service.Service
             if ((att.DataReference?.Name == "Table Lookup"))
             {
                 /* Recupera o valor antigo dos atributos*/
-                var getAttributesOldReferenceTable = oldAtt?.Attributes.Cast<AFAttribute>().Where(x => x.CategoriesString.Contains("Referencia Tabela")).ToList() ?? new List<AFAttribute>();
+                var oldReferenceTableAttributes = oldAtt?.Attributes.Cast<AFAttribute>().Where(x => x.CategoriesString.Contains("Referencia Tabela")).ToList() ?? new List<AFAttribute>();
 
                 /* Recupera o valor novo dos atributos*/
-                var getAttributesReferenceTable = att.Attributes.Cast<AFAttribute>().Where(x => x.CategoriesString.Contains("Referencia Tabela")).ToList();
+                var referenceTableAttributes = att.Attributes.Cast<AFAttribute>().Where(x => x.CategoriesString.Contains("Referencia Tabela")).ToList();
 
-                if (getAttributesReferenceTable.Any())
+                if (referenceTableAttributes.Any())
                 {
-                    if (getAttributesOldReferenceTable.Count > 0)
+                    if (oldReferenceTableAttributes.Count > 0)
                     {
-                        Guid attributeValueGuid = Guid.Parse(getAttributesOldReferenceTable.First().GetValue().Value.ToString());
-                        return new AFValue(getAttributesReferenceTable.First(), attributeValueGuid, eventFrame.StartTime);
+                        Guid attributeValueGuid = Guid.Parse(oldReferenceTableAttributes.First().GetValue().Value.ToString());
+                        return new AFValue(referenceTableAttributes.First(), attributeValueGuid, eventFrame.StartTime);
                     }
                     else
                     {
-                        return new AFValue(getAttributesReferenceTable.First(), attributeAF.ValueReference, eventFrame.StartTime);
+                        return new AFValue(referenceTableAttributes.First(), attributeAF.ValueReference, eventFrame.StartTime);
                     }
                 }
             }
@@ -392,8 +392,8 @@ namespace Melrovio.DallaTra.Service.Service
             // of the value sent in attributeAF, so scheduling never overwrites it.
             if (attributeAF.Name.Equals(AFConfig.Config.GetAppSetting("AttributeSequecialIDEventFrame")))
             {
-                AFAttribute AttributeSequecial = eventFrame.Attributes[AFConfig.Config.GetAppSetting("AttributeSequecialIDEventFrame")];
-                return new AFValue(att, AttributeSequecial.GetValue().Value, eventFrame.StartTime);
+                AFAttribute sequentialIdAttribute = eventFrame.Attributes[AFConfig.Config.GetAppSetting("AttributeSequecialIDEventFrame")];
+                return new AFValue(att, sequentialIdAttribute.GetValue().Value, eventFrame.StartTime);
             }
 
             return new AFValue(att, attributeAF.Value, eventFrame.StartTime);
@@ -480,10 +480,10 @@ namespace Melrovio.DallaTra.Service.Service
         /// <returns></returns>
         public IEnumerable<AttributeAF> GetAttributesFromTemplatesAvailable()
         {
-            List<AttributeAF> AttributeAFs = new List<AttributeAF>();
+            List<AttributeAF> attributeAFs = new List<AttributeAF>();
 
-            TemplateService _templateService = new TemplateService();
-            var afTemplates = _templateService.GetEventFrameTemplates();
+            TemplateService templateService = new TemplateService();
+            var afTemplates = templateService.GetEventFrameTemplates();
             var templateElementsReferece = AFConfig.Config.GetAppSetting("CategoryElementsReference");
 
             if (afTemplates.Any())
@@ -492,11 +492,11 @@ namespace Melrovio.DallaTra.Service.Service
                 {
                     // Distinct works on template references, so attributes with the same name from
                     // different templates are all kept.
-                    AttributeAFs.AddRange(templateAF.TemplateAttributes.Distinct().Select(x => new AttributeAF(x)));
+                    attributeAFs.AddRange(templateAF.TemplateAttributes.Distinct().Select(x => new AttributeAF(x)));
                 }
             }
-            AttributeAFs = ConfigureAttributes(AttributeAFs);
-            return AttributeAFs;
+            attributeAFs = ConfigureAttributes(attributeAFs);
+            return attributeAFs;
         }
 
         /// <summary>
@@ -505,7 +505,7 @@ namespace Melrovio.DallaTra.Service.Service
         /// <returns></returns>
         public IEnumerable<AttributeAF> GetAttributesAvailableToFilter()
         {
-            List<AttributeAF> AttributeAFs = new List<AttributeAF>();
+            List<AttributeAF> attributeAFs = new List<AttributeAF>();
             var dataBase = GetDatabaseAF();
 
             var templateCategory = dataBase.ElementCategories[AFConfig.Config.GetAppSetting("CategoryTemplateAvailable")];
@@ -520,18 +520,18 @@ namespace Melrovio.DallaTra.Service.Service
                 // name also matches.
                 if (item.CategoriesString.Contains(attributeCategory.ToString()))
                 {
-                    AttributeAFs.Add(new AttributeAF(item));
+                    attributeAFs.Add(new AttributeAF(item));
                 }
             }
-            AttributeAFs = ConfigureAttributes(AttributeAFs);
+            attributeAFs = ConfigureAttributes(attributeAFs);
 
             // OrderAttributeFilter is a comma-separated list of attribute names; it is split
             // as-is, without trimming spaces.
             List<string> listNameAttributes = AFConfig.Config.GetAppSetting("OrderAttributeFilter").Split(',').ToList();
             //Organiza na lista como esta como no item OrderAttributeFilter do web.config
-            AttributeAFs = orderByDescription(AttributeAFs.Distinct().ToList(), listNameAttributes);
+            attributeAFs = orderByDescription(attributeAFs.Distinct().ToList(), listNameAttributes);
 
-            return AttributeAFs;
+            return attributeAFs;
 
         }
 
@@ -611,30 +611,30 @@ namespace Melrovio.DallaTra.Service.Service
         {
             var searchCategory = new SearchAttributes { CategoryName = categoryName };
 
-            List<AttributeAF> AttributeAFs = new List<AttributeAF>();
+            List<AttributeAF> attributeAFs = new List<AttributeAF>();
             List<AttributeTemplateAF> attributeTemplates = new List<AttributeTemplateAF>();
 
-            TemplateService _templateService = new TemplateService();
+            TemplateService templateService = new TemplateService();
             var nomeTemplate = AFConfig.Config.GetAppSetting("NameTemplate");
             // Only insertable event templates whose name equals NameTemplate are read; categories
             // are matched by substring.
-            var TemplateAFs = _templateService.GetEventFrameTemplatesForInsert().
+            var templateAFs = templateService.GetEventFrameTemplatesForInsert().
                 Where(x => x.Name == nomeTemplate).ToList();
             var templateElementsReferece = AFConfig.Config.GetAppSetting("CategoryElementsReference");
 
-            foreach (var TemplateAF in TemplateAFs)
+            foreach (var templateAF in templateAFs)
             {
-                attributeTemplates.AddRange(TemplateAF.TemplateAttributes.Where(x => x.CategoriesString.Contains(categoryName)));
+                attributeTemplates.AddRange(templateAF.TemplateAttributes.Where(x => x.CategoriesString.Contains(categoryName)));
             }
 
             foreach (var attributeTemplateAF in attributeTemplates)
             {
-                AttributeAFs.Add(new AttributeAF(attributeTemplateAF));
+                attributeAFs.Add(new AttributeAF(attributeTemplateAF));
             }
 
-            AttributeAFs = ConfigureAttributes(AttributeAFs);
+            attributeAFs = ConfigureAttributes(attributeAFs);
 
-            return AttributeAFs;
+            return attributeAFs;
         }
 
         /// <summary>
@@ -740,9 +740,9 @@ namespace Melrovio.DallaTra.Service.Service
         /// <returns></returns>
         public DataTable getDataTableAttribute(List<AttributeAF> attributes, string nameAttribute)
         {
-            var AttributeAF = attributes.Where(x => x.Name == nameAttribute).FirstOrDefault();
+            var attribute = attributes.Where(x => x.Name == nameAttribute).FirstOrDefault();
 
-            return AttributeAF?.OptionsTable;
+            return attribute?.OptionsTable;
         }
 
         /// <summary>
