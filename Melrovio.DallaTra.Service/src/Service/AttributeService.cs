@@ -311,7 +311,7 @@ namespace Melrovio.DallaTra.Service.Service
             // Same Table Lookup rule as the scheduler overload: the reference child receives
             // ValueReference, while other attributes receive Value. If no reference child exists,
             // the lookup attribute itself gets Value.
-            if ((att.DataReference?.Name == "Table Lookup"))
+            if (att.DataReference?.Name == "Table Lookup")
             {
                 var referenceTableAttributes = att.Attributes.Cast<AFAttribute>().Where(x => x.CategoriesString.Contains("Referencia Tabela")).ToList();
                 if (referenceTableAttributes.Any())
@@ -320,11 +320,7 @@ namespace Melrovio.DallaTra.Service.Service
                 }
             }
 
-            var attributeValue = attributeAF.Value;
-
-           
-
-            return new AFValue(att, attributeValue, eventFrame.StartTime);
+            return new AFValue(att, attributeAF.Value, eventFrame.StartTime);
         }
 
         public AFValue GetAttributeValueEvent(AFEventFrame eventFrame, AttributeAF attributeAF)
@@ -336,7 +332,7 @@ namespace Melrovio.DallaTra.Service.Service
                 return new AFValue();
             }
 
-            if ((att.DataReference?.Name == "Table Lookup"))
+            if (att.DataReference?.Name == "Table Lookup")
             {
                 var referenceTableAttributes = att.Attributes.Cast<AFAttribute>().Where(x => x.CategoriesString.Contains("Referencia Tabela")).ToList();
                 if (referenceTableAttributes.Any())
@@ -366,7 +362,7 @@ namespace Melrovio.DallaTra.Service.Service
             // has such a child, its stored value is parsed as a Guid and copied, so a non-Guid
             // value throws FormatException here. An old event without the attribute has no such
             // child.
-            if ((att.DataReference?.Name == "Table Lookup"))
+            if (att.DataReference?.Name == "Table Lookup")
             {
                 /* Recupera o valor antigo dos atributos*/
                 var oldReferenceTableAttributes = oldAtt?.Attributes.Cast<AFAttribute>().Where(x => x.CategoriesString.Contains("Referencia Tabela")).ToList() ?? new List<AFAttribute>();
