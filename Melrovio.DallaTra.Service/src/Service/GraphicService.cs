@@ -43,9 +43,9 @@ namespace Melrovio.DallaTra.Service.Service
         {
             GraphicSearchView graphicSearchView = new GraphicSearchView();
 
-            string categoryAttributeAvailableFilterGraphics = AFConfig.Config.GetAppSetting("CategoryAttributeAvailableGroupingGraphics");
+            string categoryAttributeAvailableGroupingGraphics = AFConfig.Config.GetAppSetting("CategoryAttributeAvailableGroupingGraphics");
 
-            string categoryAttributeAvailableGroupingGraphics = AFConfig.Config.GetAppSetting("CategoryAttributeAvailableFilterGraphics");
+            string categoryAttributeAvailableFilterGraphics = AFConfig.Config.GetAppSetting("CategoryAttributeAvailableFilterGraphics");
 
             IEnumerable<AttributeAF> templatesAttributes = _attributeService.GetAttributesFromTemplatesAvailable().Distinct();
 
@@ -53,9 +53,9 @@ namespace Melrovio.DallaTra.Service.Service
 
             graphicSearchView.EndTime = DateTime.Now;
 
-            graphicSearchView.FilterDataAttributes = templatesAttributes.Where(x => x.CategoriesString.Contains(categoryAttributeAvailableGroupingGraphics)).OrderBy(x => x.Name);
+            graphicSearchView.FilterDataAttributes = templatesAttributes.Where(x => x.CategoriesString.Contains(categoryAttributeAvailableFilterGraphics)).OrderBy(x => x.Name);
 
-            graphicSearchView.AttributesAvailableToGroup = templatesAttributes.Where(x => x.CategoriesString.Contains(categoryAttributeAvailableFilterGraphics)).OrderBy(x => x.Name);
+            graphicSearchView.AttributesAvailableToGroup = templatesAttributes.Where(x => x.CategoriesString.Contains(categoryAttributeAvailableGroupingGraphics)).OrderBy(x => x.Name);
 
             string orderAttributesValue = AFConfig.Config.GetAppSetting("OrderAttributesGraphics");
 
@@ -149,12 +149,12 @@ namespace Melrovio.DallaTra.Service.Service
                 }
                 else if (graphicRequest.InformationGraphic == InformationGraphics.LossT || graphicRequest.InformationGraphic == InformationGraphics.LossM)
                 {
-                    string LossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LossT) ? lossTAttribute : lossM3Attribute;
+                    string lossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LossT) ? lossTAttribute : lossM3Attribute;
 
                     // Each event contributes the parsed value of its first attribute with the
                     // configured loss name. An event without that attribute, or without a value,
                     // adds 0.
-                    double lossItem = Math.Round(grouping.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(LossAttribute))).Sum(x => (x?.Value?.ToString()).ParseDouble()), 2);
+                    double lossItem = Math.Round(grouping.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(lossAttribute))).Sum(x => (x?.Value?.ToString()).ParseDouble()), 2);
 
                     graphicDataItem.ItemValue = lossItem;
                 }
@@ -232,9 +232,9 @@ namespace Melrovio.DallaTra.Service.Service
                 }
                 else if (graphicRequest.InformationGraphic == InformationGraphics.LossT || graphicRequest.InformationGraphic == InformationGraphics.LossM)
                 {
-                    string LossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LossT) ? lossTAttribute : lossM3Attribute;
+                    string lossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LossT) ? lossTAttribute : lossM3Attribute;
 
-                    double lossItem = Math.Round(grouping.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(LossAttribute))).Sum(x => (x?.Value?.ToString()).ParseDouble()), 2);
+                    double lossItem = Math.Round(grouping.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(lossAttribute))).Sum(x => (x?.Value?.ToString()).ParseDouble()), 2);
 
                     graphicDataItem.ItemValue = lossItem;
                 }
@@ -332,11 +332,11 @@ namespace Melrovio.DallaTra.Service.Service
 
                             List<AttributeAF> lossAttrs = new List<AttributeAF>();
 
-                            string LossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LossT) ? lossTAttribute : lossM3Attribute;
+                            string lossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LossT) ? lossTAttribute : lossM3Attribute;
 
                             eventFrameAFs.ForEach(x =>
                             {
-                                lossAttrs.AddRange(x.Attributes.Where(z => z.Name.Equals(LossAttribute)).ToList());
+                                lossAttrs.AddRange(x.Attributes.Where(z => z.Name.Equals(lossAttribute)).ToList());
                             });
 
                             double lossAttr = Math.Round(lossAttrs.Sum(x => { return (x.Value?.ToString()).ParseDouble(); }), 2);
@@ -359,9 +359,9 @@ namespace Melrovio.DallaTra.Service.Service
                 }
                 else if (graphicRequest.InformationGraphic == InformationGraphics.LossT || graphicRequest.InformationGraphic == InformationGraphics.LossM)
                 {
-                    string LossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LossT) ? lossTAttribute : lossM3Attribute;
+                    string lossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LossT) ? lossTAttribute : lossM3Attribute;
 
-                    double lossItem = Math.Round(grouping.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(LossAttribute))).Sum(x => (x?.Value?.ToString()).ParseDouble()), 2);
+                    double lossItem = Math.Round(grouping.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(lossAttribute))).Sum(x => (x?.Value?.ToString()).ParseDouble()), 2);
 
                     graphicDataItem.ItemValue = lossItem;
                 }
@@ -446,8 +446,6 @@ namespace Melrovio.DallaTra.Service.Service
 
             var asher = !string.IsNullOrEmpty(graphicRequest.Asher) ? graphicRequest.Asher : "";
 
-            var lineAsher = graphicRequest.LineAsher;
-
             graphicData.Label = "MTBF " + TimeMeasureDescription.Description(graphicRequest.timeMeasure) + " - " + asher;
 
             var eventGrouping = GetGroupingBaseOverTimeGeneric(graphicRequest, listEvents).ToList();
@@ -485,9 +483,7 @@ namespace Melrovio.DallaTra.Service.Service
                 {
                     if (CheckEventActiveInPeriod(evt, partial))
                     {
-                        TimeSpan totalParcial = new TimeSpan();
-
-                        totalParcial = CalculateDurationEventInDate(evt, partial);
+                        TimeSpan totalParcial = CalculateDurationEventInDate(evt, partial);
 
                         durationTotal += totalParcial.TotalHours;
 
@@ -519,14 +515,14 @@ namespace Melrovio.DallaTra.Service.Service
                     // MTBF is the hours of the bucket not spent in events, divided by the number
                     // of events. Example: a day of 24 h with 3 events totalling 6 h gives (24 - 6)
                     // / 3 = 6.
-                    double count = Math.Round((lenght - durationTotal) / events, 2);
+                    double mtbf = Math.Round((lenght - durationTotal) / events, 2);
                     // Overlapping or clipped events can add up to more than the bucket length, so
                     // a negative result is shown as 0.
-                    if (count < 0)
+                    if (mtbf < 0)
                     {
-                        count = 0;
+                        mtbf = 0;
                     }
-                    item.ItemValue = count;
+                    item.ItemValue = mtbf;
                 }
                 else
                 {
@@ -559,7 +555,7 @@ namespace Melrovio.DallaTra.Service.Service
 
             graphicRequest.EndTime = graphicRequest.EndTime?.ToLocalTime();
 
-            string goalMTBF = AFConfig.Config.GetAppSetting("GoalMTTR");
+            string goalMTTR = AFConfig.Config.GetAppSetting("GoalMTTR");
 
             GraphicData graphicData = new GraphicData();
 
@@ -579,8 +575,6 @@ namespace Melrovio.DallaTra.Service.Service
 
             var asher = !string.IsNullOrEmpty(graphicRequest.Asher) ? graphicRequest.Asher : "";
 
-            var lineAsher = graphicRequest.LineAsher;
-
             graphicData.Label = "MTTR " + TimeMeasureDescription.Description(graphicRequest.timeMeasure) + " - " + asher;
 
             var eventGrouping = GetGroupingBaseOverTimeGeneric(graphicRequest, listEvents).ToList();
@@ -588,8 +582,6 @@ namespace Melrovio.DallaTra.Service.Service
             foreach (var part in parts)
             {
                 GraphicDataItem item = new GraphicDataItem();
-
-                item.ItemLabel = part.Item1 != null ? part.Item1 : "Vazio";
 
                 double events = 0;
 
@@ -615,9 +607,7 @@ namespace Melrovio.DallaTra.Service.Service
                 {
                     if (CheckEventActiveInPeriod(evt, partial))
                     {
-                        TimeSpan totalParcial = new TimeSpan();
-
-                        totalParcial = CalculateDurationEventInDate(evt, partial);
+                        TimeSpan totalParcial = CalculateDurationEventInDate(evt, partial);
 
                         durationTotal += totalParcial.TotalHours;
 
@@ -643,7 +633,7 @@ namespace Melrovio.DallaTra.Service.Service
                     item.ItemValue = 0;
                 }
 
-                if (int.TryParse(goalMTBF, out int result))
+                if (int.TryParse(goalMTTR, out int result))
                 {
                     item.Goal = result;
                 }
@@ -662,8 +652,8 @@ namespace Melrovio.DallaTra.Service.Service
 
         public GraphicData GetGraphicDataForManagementPanel(GraphicRequest graphicRequest)
         {
-            String NameTemplateElementLine = AFConfig.Config.GetAppSetting("NameTemplateElementLine");
-            String LossAttributeName = AFConfig.Config.GetAppSetting("AttributeNameLoss");
+            String nameTemplateElementLine = AFConfig.Config.GetAppSetting("NameTemplateElementLine");
+            String lossAttributeName = AFConfig.Config.GetAppSetting("AttributeNameLoss");
             String planningDisciplineName = "Planejamento";
             String attrNameDiscipline = AFConfig.Config.GetAppSetting("AttributeNameDiscipline");
 
@@ -687,7 +677,7 @@ namespace Melrovio.DallaTra.Service.Service
             // reads only FilterType, so the buckets themselves come from FilterType.
             graphicRequest.AttributeGroupData = new AttributeAF
             {
-                Name = NameTemplateElementLine
+                Name = nameTemplateElementLine
             };
             foreach (var grouping in GetGroupingBase(graphicRequest, listEvents))
             {
@@ -716,7 +706,7 @@ namespace Melrovio.DallaTra.Service.Service
                     if (
                         StringExtensions.ParseDouble(
                             StringExtensions.Coalesce(
-                                evt.Attributes.FirstOrDefault(x => x.Name == LossAttributeName)?.Value
+                                evt.Attributes.FirstOrDefault(x => x.Name == lossAttributeName)?.Value
                                    ?.ToString(), "0")) == 0)
                     {
                         lstNoLoss.Add(evt);
@@ -792,8 +782,6 @@ namespace Melrovio.DallaTra.Service.Service
 
         public List<IGrouping<string, EventFrameAF>> GetGroupingBase(GraphicRequest request, List<EventFrameAF> listEvents)
         {
-            var attribute = request.AttributeGroupData;
-
             List<IGrouping<string, EventFrameAF>> groupEvents = new List<IGrouping<string, EventFrameAF>>();
 
             // Only FilterType 1 (year), 2 (month) and 3 (day) produce groups. Any other value
@@ -854,12 +842,9 @@ namespace Melrovio.DallaTra.Service.Service
 
         public List<IGrouping<string, EventFrameAF>> GetGroupingLine(GraphicRequest request, List<EventFrameAF> listEvents)
         {
-            var attribute = request.AttributeGroupData;
-
-            List<IGrouping<string, EventFrameAF>> groupEvents = new List<IGrouping<string, EventFrameAF>>();
             // Lines are taken from the attribute literally named "Linha". The same First() rule
             // applies.
-            groupEvents = listEvents.GroupBy(x => { return x.Attributes.Where(y => y.Name == "Linha").First().Value?.ToString(); }).ToList();
+            List<IGrouping<string, EventFrameAF>> groupEvents = listEvents.GroupBy(x => { return x.Attributes.Where(y => y.Name == "Linha").First().Value?.ToString(); }).ToList();
 
             if (request.Ungroup)
             {
@@ -873,9 +858,7 @@ namespace Melrovio.DallaTra.Service.Service
         {
             AttributeAF attribute = request.AttributeGroupData;
 
-            List<IGrouping<string, EventFrameAF>> groupEvents = new List<IGrouping<string, EventFrameAF>>();
-
-            groupEvents = listEvents.GroupBy(x => { return x.Attributes.Where(y => y.Name == attribute.Name).First().Value?.ToString(); }).ToList();
+            List<IGrouping<string, EventFrameAF>> groupEvents = listEvents.GroupBy(x => { return x.Attributes.Where(y => y.Name == attribute.Name).First().Value?.ToString(); }).ToList();
 
             if (request.Ungroup)
             {
@@ -894,8 +877,6 @@ namespace Melrovio.DallaTra.Service.Service
         public List<IGrouping<string, EventFrameAF>> RegroupEvents(GraphicRequest request, List<IGrouping<string, EventFrameAF>> groupEvents)
         {
             List<EventFrameAF> listEvents = new List<EventFrameAF>();
-
-            List<IGrouping<string, EventFrameAF>> newGroupEvents = new List<IGrouping<string, EventFrameAF>>();
 
             groupEvents = groupEvents.OrderByDescending(x => x.Count()).ToList();
 
@@ -922,7 +903,7 @@ namespace Melrovio.DallaTra.Service.Service
 
             // Regrouping does not re-sort, so the output follows the order of first appearance,
             // with "Outros" last.
-            newGroupEvents = listEvents.GroupBy(x => x.GroupingFactor).ToList();
+            List<IGrouping<string, EventFrameAF>> newGroupEvents = listEvents.GroupBy(x => x.GroupingFactor).ToList();
 
             return newGroupEvents;
         }
@@ -972,11 +953,7 @@ namespace Melrovio.DallaTra.Service.Service
         /// </summary>
         public Dictionary<DateTime, GroupEvent> GetGroupingBaseOverTime(GraphicRequest request, List<EventFrameAF> listEvents)
         {
-            List<IGrouping<string, KeyValuePair<DateTime, GroupEvent>>> groupEvents = new List<IGrouping<string, KeyValuePair<DateTime, GroupEvent>>>();
-
             Dictionary<DateTime, GroupEvent> groupData = new Dictionary<DateTime, GroupEvent>();
-
-            List<DateTime> dates = new List<DateTime>();
 
             var startTime = request.StartTime;
 
@@ -1050,13 +1027,13 @@ namespace Melrovio.DallaTra.Service.Service
                         if (evs.EndTime == null && evs.StartTime.Date != DateTime.Now.Date)
                         {
                             DateTime finisLocalDay = new DateTime(date.Date.Year, date.Date.Month, date.Date.Day, 23, 59, 59);
-                            groupData[date].Duration = groupData[date].Duration += (finisLocalDay - evs.StartTime).TotalHours;
+                            groupData[date].Duration += (finisLocalDay - evs.StartTime).TotalHours;
 
                             groupData[date].Duration = Math.Round(groupData[date].Duration, 2);
 
                             if (addM)
                             {
-                                groupData[date].DurationMaintenance = groupData[date].DurationMaintenance += (finisLocalDay - evs.StartTime).TotalHours;
+                                groupData[date].DurationMaintenance += (finisLocalDay - evs.StartTime).TotalHours;
                                 groupData[date].DurationMaintenance = Math.Round(groupData[date].DurationMaintenance, 2);
                             }
 
@@ -1067,13 +1044,13 @@ namespace Melrovio.DallaTra.Service.Service
                         {
                             DateTime eventAfterFilterSelected = new DateTime(date.Date.Year, date.Date.Month, date.Date.Day, DateTime.Now.Hour, DateTime.Now.Minute, DateTime.Now.Second);
 
-                            groupData[date].Duration = groupData[date].Duration += evs.Duration.TotalHours;
+                            groupData[date].Duration += evs.Duration.TotalHours;
 
                             groupData[date].Duration = Math.Round(groupData[date].Duration, 2);
 
                             if (addM)
                             {
-                                groupData[date].DurationMaintenance = groupData[date].DurationMaintenance += (eventAfterFilterSelected - evs.StartTime).TotalHours;
+                                groupData[date].DurationMaintenance += (eventAfterFilterSelected - evs.StartTime).TotalHours;
                                 groupData[date].DurationMaintenance = Math.Round(groupData[date].DurationMaintenance, 2);
                             }
 
@@ -1081,13 +1058,13 @@ namespace Melrovio.DallaTra.Service.Service
                         }
                         else if (evs.EndTime.Value.Date == date.Date)
                         {
-                            groupData[date].Duration = groupData[date].Duration += evs.Duration.TotalHours;
+                            groupData[date].Duration += evs.Duration.TotalHours;
 
                             groupData[date].Duration = Math.Round(groupData[date].Duration, 2);
 
                             if (addM)
                             {
-                                groupData[date].DurationMaintenance = groupData[date].DurationMaintenance += evs.Duration.TotalHours;
+                                groupData[date].DurationMaintenance += evs.Duration.TotalHours;
                                 groupData[date].DurationMaintenance = Math.Round(groupData[date].DurationMaintenance, 2);
                             }
                         }
@@ -1123,13 +1100,13 @@ namespace Melrovio.DallaTra.Service.Service
                                     // outside listDates are skipped.
                                     if (groupData.ContainsKey(dtAtual.Date))
                                     {
-                                        groupData[dtAtual.Date].Duration = groupData[dtAtual.Date].Duration += durationToAttr;
+                                        groupData[dtAtual.Date].Duration += durationToAttr;
 
                                         groupData[dtAtual.Date].Duration = Math.Round(groupData[dtAtual.Date].Duration, 2);
 
                                         if (addM)
                                         {
-                                            groupData[dtAtual.Date].DurationMaintenance = groupData[dtAtual.Date].DurationMaintenance += durationToAttr;
+                                            groupData[dtAtual.Date].DurationMaintenance += durationToAttr;
                                             groupData[dtAtual.Date].DurationMaintenance = Math.Round(groupData[dtAtual.Date].DurationMaintenance, 2);
                                         }
 
@@ -1145,13 +1122,13 @@ namespace Melrovio.DallaTra.Service.Service
 
                                             var duratonCurrentDate = (endDateEvent - firstTimeInNewDate).TotalHours;
 
-                                            groupData[firstTimeInNewDate].Duration = groupData[firstTimeInNewDate].Duration += duratonCurrentDate;
+                                            groupData[firstTimeInNewDate].Duration += duratonCurrentDate;
 
                                             groupData[firstTimeInNewDate].Duration = Math.Round(groupData[firstTimeInNewDate].Duration, 2);
 
                                             if (addM)
                                             {
-                                                groupData[firstTimeInNewDate].DurationMaintenance = groupData[firstTimeInNewDate].DurationMaintenance += duratonCurrentDate;
+                                                groupData[firstTimeInNewDate].DurationMaintenance += duratonCurrentDate;
                                                 groupData[firstTimeInNewDate].DurationMaintenance = Math.Round(groupData[firstTimeInNewDate].DurationMaintenance, 2);
                                             }
                                         }
@@ -1272,7 +1249,7 @@ namespace Melrovio.DallaTra.Service.Service
         /// </summary>
         public TimeSpan CalculateDurationEventInDate(EventFrameAF evt, Period day)
         {
-            TimeSpan total = new TimeSpan();
+            TimeSpan total;
 
             // The branches are tested in order. An event inside the period on both ends reaches
             // none of the first three and takes its own Duration in the else branch. A null
@@ -1363,8 +1340,6 @@ namespace Melrovio.DallaTra.Service.Service
 
             string lossM3Attribute = AFConfig.Config.GetAppSetting("AttributeNameLossM3");
 
-            List <GraphicData> graphicDataList = new List<GraphicData>();
-
             GraphicData graphicData = new GraphicData();
 
             SearchEvent searchEvent = new SearchEvent()
@@ -1406,9 +1381,9 @@ namespace Melrovio.DallaTra.Service.Service
                 }
                 else if (graphicRequest.InformationGraphic == InformationGraphics.LossT || graphicRequest.InformationGraphic == InformationGraphics.LossM)
                 {
-                    string LossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LossT) ? lossTAttribute : lossM3Attribute;
+                    string lossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LossT) ? lossTAttribute : lossM3Attribute;
 
-                    double lossItem = Math.Round(grouping.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(LossAttribute))).Sum(x => (x?.Value?.ToString()).ParseDouble()), 2);
+                    double lossItem = Math.Round(grouping.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(lossAttribute))).Sum(x => (x?.Value?.ToString()).ParseDouble()), 2);
 
                     graphicDataItem.ItemValue = lossItem;
                 }
@@ -1472,9 +1447,9 @@ namespace Melrovio.DallaTra.Service.Service
                 }
                 else if (graphicRequest.InformationGraphic == InformationGraphics.LossT || graphicRequest.InformationGraphic == InformationGraphics.LossM)
                 {
-                    string LossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LossT) ? lossTAttribute : lossM3Attribute;
+                    string lossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LossT) ? lossTAttribute : lossM3Attribute;
 
-                    double lossItem = Math.Round(grouping.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(LossAttribute))).Sum(x => (x?.Value?.ToString()).ParseDouble()), 2);
+                    double lossItem = Math.Round(grouping.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(lossAttribute))).Sum(x => (x?.Value?.ToString()).ParseDouble()), 2);
 
                     graphicDataItem.ItemValue = lossItem;
                 }
@@ -1498,9 +1473,9 @@ namespace Melrovio.DallaTra.Service.Service
                     }
                     else if (graphicRequest.InformationGraphic == InformationGraphics.LossT || graphicRequest.InformationGraphic == InformationGraphics.LossM)
                     {
-                        string LossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LossT) ? lossTAttribute : lossM3Attribute;
+                        string lossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LossT) ? lossTAttribute : lossM3Attribute;
 
-                        double lossItem = Math.Round(subGroup.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(LossAttribute))).Sum(x => (x?.Value?.ToString()).ParseDouble()), 2);
+                        double lossItem = Math.Round(subGroup.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(lossAttribute))).Sum(x => (x?.Value?.ToString()).ParseDouble()), 2);
 
                         subGraphicDataItem.ItemValue = lossItem;
                     }
@@ -1521,8 +1496,6 @@ namespace Melrovio.DallaTra.Service.Service
 
         public List<IGrouping<string, EventFrameAF>> GetGroupingBaseLine(GraphicRequest request, List<EventFrameAF> listEvents)
         {
-            List<IGrouping<string, EventFrameAF>> groupEvents = new List<IGrouping<string, EventFrameAF>>();
-
             foreach (EventFrameAF evts in listEvents)
             {
                 var teste = evts.Line;
@@ -1530,7 +1503,7 @@ namespace Melrovio.DallaTra.Service.Service
 
             // Groups by each event's first attribute, whatever its name, so the result depends on
             // attribute order.
-            groupEvents = listEvents.GroupBy(x => { return x.Attributes.First().Value?.ToString(); }).ToList();
+            List<IGrouping<string, EventFrameAF>> groupEvents = listEvents.GroupBy(x => { return x.Attributes.First().Value?.ToString(); }).ToList();
 
             if (request.Ungroup)
             {
@@ -1587,9 +1560,9 @@ namespace Melrovio.DallaTra.Service.Service
                 }
                 else if (graphicRequest.InformationGraphic == InformationGraphics.LossT || graphicRequest.InformationGraphic == InformationGraphics.LossM)
                 {
-                    string LossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LossT) ? lossTAttribute : lossM3Attribute;
+                    string lossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LossT) ? lossTAttribute : lossM3Attribute;
 
-                    double lossItem = Math.Round(grouping.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(LossAttribute))).Sum(x => (x?.Value?.ToString()).ParseDouble()), 2);
+                    double lossItem = Math.Round(grouping.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(lossAttribute))).Sum(x => (x?.Value?.ToString()).ParseDouble()), 2);
 
                     graphicDataItem.ItemValue = lossItem;
                 }
@@ -1614,9 +1587,9 @@ namespace Melrovio.DallaTra.Service.Service
                     }
                     else if (graphicRequest.InformationGraphic == InformationGraphics.LossT || graphicRequest.InformationGraphic == InformationGraphics.LossM)
                     {
-                        string LossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LossT) ? lossTAttribute : lossM3Attribute;
+                        string lossAttribute = (graphicRequest.InformationGraphic == InformationGraphics.LossT) ? lossTAttribute : lossM3Attribute;
 
-                        double lossItem = Math.Round(subGroup.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(LossAttribute))).Sum(x => (x?.Value?.ToString()).ParseDouble()), 2);
+                        double lossItem = Math.Round(subGroup.Select(x => x.Attributes.FirstOrDefault(z => z.Name.Equals(lossAttribute))).Sum(x => (x?.Value?.ToString()).ParseDouble()), 2);
 
                         subGraphicDataItem.ItemValue = lossItem;
                     }
@@ -1701,11 +1674,9 @@ namespace Melrovio.DallaTra.Service.Service
         {
             var attribute = request.AttributeGroupData;
 
-            List<IGrouping<string, EventFrameAF>> groupEvents = new List<IGrouping<string, EventFrameAF>>();
-
             // Unlike the other groupings, this one ignores Ungroup, so every attribute value keeps
             // its own bar.
-            groupEvents = listEvents.GroupBy(x => { return x.Attributes.Where(y => y.Name == attribute.Name).First().Value?.ToString(); }).ToList();
+            List<IGrouping<string, EventFrameAF>> groupEvents = listEvents.GroupBy(x => { return x.Attributes.Where(y => y.Name == attribute.Name).First().Value?.ToString(); }).ToList();
 
             return groupEvents;
         }
