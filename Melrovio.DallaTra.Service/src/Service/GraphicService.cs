@@ -957,11 +957,6 @@ namespace Melrovio.DallaTra.Service.Service
 
             var startTime = request.StartTime;
 
-            if (request.EndTime != null)
-            {
-                var endTime = request.EndTime.Value;
-            }
-
             bool add = false;
             bool addM = false;
 
@@ -1496,11 +1491,6 @@ namespace Melrovio.DallaTra.Service.Service
 
         public List<IGrouping<string, EventFrameAF>> GetGroupingBaseLine(GraphicRequest request, List<EventFrameAF> listEvents)
         {
-            foreach (EventFrameAF evts in listEvents)
-            {
-                var teste = evts.Line;
-            }
-
             // Groups by each event's first attribute, whatever its name, so the result depends on
             // attribute order.
             List<IGrouping<string, EventFrameAF>> groupEvents = listEvents.GroupBy(x => { return x.Attributes.First().Value?.ToString(); }).ToList();
