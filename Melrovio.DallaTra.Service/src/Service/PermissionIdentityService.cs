@@ -31,8 +31,7 @@ namespace Melrovio.DallaTra.Service.Service
 
         private DataTable GetFilterDataTable()
         {
-            DataTable PermissionIdentityDataTable = GetDataTable();
-            return PermissionIdentityDataTable;
+            return GetDataTable();
         }
 
         /// <summary>
@@ -59,9 +58,9 @@ namespace Melrovio.DallaTra.Service.Service
 
         public IEnumerable<PermissionIdentity> GetByIdentityName(string identityName)
         {
-            IEnumerable<PermissionIdentity> permissionIdentity = FindAll();
+            IEnumerable<PermissionIdentity> permissionIdentities = FindAll();
 
-            return permissionIdentity.Where(x => x.IdentityName.Equals(identityName) && x.Delete == false).ToList();
+            return permissionIdentities.Where(x => x.IdentityName.Equals(identityName) && x.Delete == false).ToList();
         }
 
         /// <summary>
@@ -102,31 +101,31 @@ namespace Melrovio.DallaTra.Service.Service
         /// IdentityName, not Name. Name is only used in the message and must be non-null, or
         /// ToString throws.
         /// </summary>
-        public void Create(PermissionIdentity PermissionIdentity)
+        public void Create(PermissionIdentity permissionIdentity)
         {
             // Verificação de existência do PermissionIdentity
-            PermissionIdentity.ID = Guid.NewGuid();
+            permissionIdentity.ID = Guid.NewGuid();
 
             if (FindAll().ToList().Any(
-                x => x.PermissionId == PermissionIdentity.PermissionId &&
-                x.IdentityName == PermissionIdentity.IdentityName)) {
+                x => x.PermissionId == permissionIdentity.PermissionId &&
+                x.IdentityName == permissionIdentity.IdentityName)) {
                 throw new ExistingEntityByIdException(
-                    MessageException.ExistingEntityByNameAndTypeEquip(PermissionIdentity.Name.ToString(), "PermissionIdentity"));
+                    MessageException.ExistingEntityByNameAndTypeEquip(permissionIdentity.Name.ToString(), "PermissionIdentity"));
             }
             
             // The ID was just generated, so this only fires if a row already holds the same Guid.
-            if (this.GetById((Guid)PermissionIdentity.ID) != null)
+            if (this.GetById((Guid)permissionIdentity.ID) != null)
             {
-                throw new ExistingEntityByIdException(MessageException.ExistingEntityById(PermissionIdentity.Name.ToString(), "causa"));
+                throw new ExistingEntityByIdException(MessageException.ExistingEntityById(permissionIdentity.Name.ToString(), "causa"));
             }
 
-            DataTable PermissionIdentityDataTable = this.GetDataTable();
+            DataTable permissionIdentityDataTable = this.GetDataTable();
 
-            var PermissionIdentityRow = PermissionIdentityDataTable.NewRow();
+            var permissionIdentityRow = permissionIdentityDataTable.NewRow();
 
-            SetFieldsPermissionIdentity(PermissionIdentityRow, PermissionIdentity);
+            SetFieldsPermissionIdentity(permissionIdentityRow, permissionIdentity);
 
-            PermissionIdentityDataTable.Rows.Add(PermissionIdentityRow);
+            permissionIdentityDataTable.Rows.Add(permissionIdentityRow);
 
             // Gravar no AF
             var afDatabase = this.GetDatabaseAF();
@@ -138,23 +137,23 @@ namespace Melrovio.DallaTra.Service.Service
         /// Excludes the row being edited from the pair check. ID must have a value, or .Value
         /// throws.
         /// </summary>
-        public void Edit(PermissionIdentity PermissionIdentity)
+        public void Edit(PermissionIdentity permissionIdentity)
         {
             if (FindAll().ToList().Any(
-                x => x.ID != PermissionIdentity.ID.Value &&
-                x.PermissionId == PermissionIdentity.PermissionId &&
-                x.IdentityName == PermissionIdentity.IdentityName))
+                x => x.ID != permissionIdentity.ID.Value &&
+                x.PermissionId == permissionIdentity.PermissionId &&
+                x.IdentityName == permissionIdentity.IdentityName))
             {
                 throw new ExistingEntityByIdException(
-                    MessageException.ExistingEntityByNameAndTypeEquip(PermissionIdentity.Name.ToString(), "PermissionIdentitye"));
+                    MessageException.ExistingEntityByNameAndTypeEquip(permissionIdentity.Name.ToString(), "PermissionIdentitye"));
             }
 
-            DataTable PermissionIdentityDataTable = this.GetDataTable();
+            DataTable permissionIdentityDataTable = this.GetDataTable();
             
             // Finds the existing row for this entity, then overwrites its fields in place before
             // check-in.
-            var PermissionIdentityRow = GetById(PermissionIdentityDataTable, PermissionIdentity, new PermissionIdentityService().GetTableXML());
-           PermissionIdentityMapper.PermissionIdentityToRow(PermissionIdentity, GetTableXML(), PermissionIdentityRow);
+            var permissionIdentityRow = GetById(permissionIdentityDataTable, permissionIdentity, new PermissionIdentityService().GetTableXML());
+           PermissionIdentityMapper.PermissionIdentityToRow(permissionIdentity, GetTableXML(), permissionIdentityRow);
             
             // Gravar no AF
             var afDatabase = this.GetDatabaseAF();
@@ -165,20 +164,20 @@ namespace Melrovio.DallaTra.Service.Service
         /// Throws if the ID is not found among non-deleted rows, because GetById returns null and
         /// the flag is then set on null.
         /// </summary>
-        public void Delete(Guid PermissionIdentityId)
+        public void Delete(Guid permissionIdentityId)
         {
-            DataTable PermissionIdentityDataTable = this.GetDataTable();
-            PermissionIdentity PermissionIdentity = this.GetById(PermissionIdentityId);
+            DataTable permissionIdentityDataTable = this.GetDataTable();
+            PermissionIdentity permissionIdentity = this.GetById(permissionIdentityId);
 
             // The flag is written into the row first, but the row is then removed and
             // AcceptChanges is called. This drops it from the table rather than leaving a flagged
             // row, unlike the other services.
-            PermissionIdentity.Delete = true;
-            var PermissionIdentityRow = GetById(PermissionIdentityDataTable, PermissionIdentity, new PermissionIdentityService().GetTableXML());
+            permissionIdentity.Delete = true;
+            var permissionIdentityRow = GetById(permissionIdentityDataTable, permissionIdentity, new PermissionIdentityService().GetTableXML());
 
-            PermissionIdentityMapper.PermissionIdentityToRow(PermissionIdentity, GetTableXML(), PermissionIdentityRow);
-            PermissionIdentityRow.Delete();
-            PermissionIdentityDataTable.AcceptChanges();
+            PermissionIdentityMapper.PermissionIdentityToRow(permissionIdentity, GetTableXML(), permissionIdentityRow);
+            permissionIdentityRow.Delete();
+            permissionIdentityDataTable.AcceptChanges();
             // Gravar no AF
             var afDatabase = this.GetDatabaseAF();
             afDatabase.CheckIn();
@@ -190,20 +189,20 @@ namespace Melrovio.DallaTra.Service.Service
         /// </summary>
         public void DeleteByIdentityName(string identityName)
         {
-            var permissionIdentity = GetByIdentityName(identityName);
-            foreach (PermissionIdentity per in permissionIdentity)
+            var permissionIdentities = GetByIdentityName(identityName);
+            foreach (PermissionIdentity permissionIdentity in permissionIdentities)
             {
-                if (per.ID.HasValue)
+                if (permissionIdentity.ID.HasValue)
                 {
-                    Delete(per.ID.Value);
+                    Delete(permissionIdentity.ID.Value);
                 }
             }
         }
 
-        private void SetFieldsPermissionIdentity(DataRow PermissionIdentityRow, PermissionIdentity PermissionIdentity)
+        private void SetFieldsPermissionIdentity(DataRow permissionIdentityRow, PermissionIdentity permissionIdentity)
         {
-            ModelsConfig.TableXML tablePermissionIdentityXML = new PermissionIdentityService().GetTableXML();
-            PermissionIdentityMapper.PermissionIdentityToRow(PermissionIdentity, tablePermissionIdentityXML, PermissionIdentityRow);
+            TableXML tablePermissionIdentityXML = new PermissionIdentityService().GetTableXML();
+            PermissionIdentityMapper.PermissionIdentityToRow(permissionIdentity, tablePermissionIdentityXML, permissionIdentityRow);
         }
     }
 }

@@ -30,9 +30,7 @@ namespace Melrovio.DallaTra.Service.Service
 
         private DataTable GetFilterDataTable()
         {
-            DataTable PermissionDataTable = GetDataTable();
-
-            return PermissionDataTable;
+            return GetDataTable();
         }
 
         public IEnumerable<Permission> FindAll()
@@ -91,48 +89,48 @@ namespace Melrovio.DallaTra.Service.Service
         /// A duplicate is the same Name under the same MenuId. The same name under another menu is
         /// allowed.
         /// </summary>
-        public void Create(Permission Permission)
+        public void Create(Permission permission)
         {
             // Verificação de existência do Permission
-            Permission.ID = Guid.NewGuid();
+            permission.ID = Guid.NewGuid();
 
-            if (FindAll().ToList().Any(x => x.Name == Permission.Name && x.MenuId == Permission.MenuId))
+            if (FindAll().ToList().Any(x => x.Name == permission.Name && x.MenuId == permission.MenuId))
             {
-                throw new ExistingEntityByIdException(MessageException.ExistingEntityByNameAndTypeEquip(Permission.Name.ToString(), "Permissão"));
+                throw new ExistingEntityByIdException(MessageException.ExistingEntityByNameAndTypeEquip(permission.Name.ToString(), "Permissão"));
             }
 
             // Checks the freshly generated Guid against every row, deleted ones included.
-            if (this.GetById((Guid)Permission.ID) != null)
+            if (this.GetById((Guid)permission.ID) != null)
             {
-                throw new ExistingEntityByIdException(MessageException.ExistingEntityById(Permission.Name.ToString(), "Permissão"));
+                throw new ExistingEntityByIdException(MessageException.ExistingEntityById(permission.Name.ToString(), "Permissão"));
             }
 
-            DataTable PermissionDataTable = this.GetDataTable();
+            DataTable permissionDataTable = this.GetDataTable();
 
-            var PermissionRow = PermissionDataTable.NewRow();
+            var permissionRow = permissionDataTable.NewRow();
 
-            SetFieldsPermission(PermissionRow, Permission);
+            SetFieldsPermission(permissionRow, permission);
 
-            PermissionDataTable.Rows.Add(PermissionRow);
+            permissionDataTable.Rows.Add(permissionRow);
 
             // Gravar no AF
             var afDatabase = this.GetDatabaseAF();
             afDatabase.CheckIn();
         }
 
-        public void Edit(Permission Permission)
+        public void Edit(Permission permission)
         {
             // Applies the same Name plus MenuId rule while ignoring this permission's own row. ID
             // must be set.
-            if (FindAll().ToList().Any(x => x.ID != Permission.ID.Value && x.Name == Permission.Name && x.MenuId == Permission.MenuId)) {
-                throw new ExistingEntityByIdException(MessageException.ExistingEntityByNameAndTypeEquip(Permission.Name.ToString(), "Permissão"));
+            if (FindAll().ToList().Any(x => x.ID != permission.ID.Value && x.Name == permission.Name && x.MenuId == permission.MenuId)) {
+                throw new ExistingEntityByIdException(MessageException.ExistingEntityByNameAndTypeEquip(permission.Name.ToString(), "Permissão"));
             }
 
-            DataTable PermissionDataTable = this.GetDataTable();
+            DataTable permissionDataTable = this.GetDataTable();
             
-            var PermissionRow = GetById(PermissionDataTable, Permission, new PermissionService().GetTableXML());
+            var permissionRow = GetById(permissionDataTable, permission, new PermissionService().GetTableXML());
 
-            PermissionMapper.PermissionToRow(Permission, GetTableXML(), PermissionRow);
+            PermissionMapper.PermissionToRow(permission, GetTableXML(), permissionRow);
                         
             // Gravar no AF
             var afDatabase = this.GetDatabaseAF();
@@ -143,27 +141,27 @@ namespace Melrovio.DallaTra.Service.Service
         /// Soft delete: it sets the flag and rewrites the row, so the row stays and FindAll hides
         /// it. An unknown ID makes GetById return null and throws.
         /// </summary>
-        public void Delete(Guid PermissionId)
+        public void Delete(Guid permissionId)
         {
-            DataTable PermissionDataTable = this.GetDataTable();
-            Permission Permission = this.GetById(PermissionId);
+            DataTable permissionDataTable = this.GetDataTable();
+            Permission permission = this.GetById(permissionId);
 
-            Permission.Delete = true;
+            permission.Delete = true;
 
-            var PermissionRow = GetById(PermissionDataTable, Permission, new PermissionService().GetTableXML());
+            var permissionRow = GetById(permissionDataTable, permission, new PermissionService().GetTableXML());
 
-            PermissionMapper.PermissionToRow(Permission, GetTableXML(), PermissionRow);
+            PermissionMapper.PermissionToRow(permission, GetTableXML(), permissionRow);
 
             // Gravar no AF
             var afDatabase = this.GetDatabaseAF();
             afDatabase.CheckIn();
         }
         
-        private void SetFieldsPermission(DataRow PermissionRow, Permission Permission)
+        private void SetFieldsPermission(DataRow permissionRow, Permission permission)
         {
            
-            ModelsConfig.TableXML tablePermissionXML = new PermissionService().GetTableXML();
-            PermissionMapper.PermissionToRow(Permission, tablePermissionXML, PermissionRow);
+            TableXML tablePermissionXML = new PermissionService().GetTableXML();
+            PermissionMapper.PermissionToRow(permission, tablePermissionXML, permissionRow);
         }
     }
 }
