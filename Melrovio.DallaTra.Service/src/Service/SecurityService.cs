@@ -64,7 +64,7 @@ namespace Melrovio.DallaTra.Service.Service
 
             // Both comparisons are case-insensitive because both sides are lowered. The Contains
             // test and the StartsWith test must both hold.
-            var securityIdentityAF = database.Security.GetSecurityEntries()
+            var securityIdentities = database.Security.GetSecurityEntries()
                 .Select(ent => ent.Identity).Cast<AFSecurityIdentity>().ToList()
                 .Where(x => x.Name.ToLower().Contains(identityName.ToLower()) && x.Name.ToLower().StartsWith(prefixNameIdentities.ToLower()))
                 .Select(identity => SecurityIdentityMapper.AFSecurityIdentityToSecurityIdentityAF(identity))
@@ -73,18 +73,18 @@ namespace Melrovio.DallaTra.Service.Service
             // Menus are loaded once and shared by every group in the loop below.
             var menus = _menuService.FindAll().ToList();
 
-            foreach (var identity in securityIdentityAF)
+            foreach (var identity in securityIdentities)
             {
                 identity.Menus = new List<MenuAF>();
                 var permissions = _permissionIdentityService.GetByIdentityName(identity.Name).ToList();
                 
-                foreach (var add in menus)
+                foreach (var menu in menus)
                 {
                     // Each group gets a clone of each menu. Without it, a permission set to true
                     // for one group would carry over to every later group that shares the same
                     // menu object.
-                    MenuAF addPermissions = (MenuAF)add.Clone();
-                    foreach (var permission in addPermissions.PermissionsList)
+                    MenuAF menuCopy = (MenuAF)menu.Clone();
+                    foreach (var permission in menuCopy.PermissionsList)
                     {
                         // A permission is marked only when a stored PermissionIdentity row has the
                         // same ID. Unmatched permissions keep the value they had on the clone.
@@ -94,11 +94,11 @@ namespace Melrovio.DallaTra.Service.Service
                         }
                     }
 
-                    identity.Menus.Add(addPermissions);
+                    identity.Menus.Add(menuCopy);
                 }
             }
 
-            return securityIdentityAF;
+            return securityIdentities;
         }
 
         /// <summary>
@@ -113,19 +113,19 @@ namespace Melrovio.DallaTra.Service.Service
             string prefixNameIdentities = AFConfig.Config.GetAppSetting("PrefixNameIdentity");
             prefixNameIdentities = prefixNameIdentities == "*" ? "" : prefixNameIdentities;
 
-            var securityIdentityAF = database.Security.GetSecurityEntries().Select(ent => ent.Identity).Cast<AFSecurityIdentity>().ToList()
+            var securityIdentities = database.Security.GetSecurityEntries().Select(ent => ent.Identity).Cast<AFSecurityIdentity>().ToList()
                 .Where(x => x.Name.ToLower().Contains(identityName.ToLower()) && x.Name.ToLower().StartsWith(prefixNameIdentities.ToLower()))
                 .Select(identity => SecurityIdentityMapper.AFSecurityIdentityToSecurityIdentityAF(identity))
                 .ToList();
 
-            securityIdentityAF.ForEach(x =>
+            securityIdentities.ForEach(x =>
                 x.Users.ForEach(z =>
                 {
                     z.UserName = z.Description;
                 })
                 );
 
-            return securityIdentityAF;
+            return securityIdentities;
         }
 
         /// <summary>
@@ -359,7 +359,7 @@ namespace Melrovio.DallaTra.Service.Service
 
             // An all-zero Guid marks a group that does not exist yet. AddIdentity writes the new
             // ID back into the same object, so the lookup below finds the new group.
-            if (securityMappingAF.SecurityIdentityAF.ID.ToString() == "00000000-0000-0000-0000-000000000000")
+            if (securityMappingAF.SecurityIdentityAF.ID == Guid.Empty)
             {
                 AddIdentity(securityMappingAF.SecurityIdentityAF);
             }
@@ -401,8 +401,8 @@ namespace Melrovio.DallaTra.Service.Service
                 prefixNameIdentities = "";
             }
 
-            var securityIdentityAFAdd = piSystem.SecurityIdentities.Add(prefixNameIdentities + securityIdentityAF.Name);
-            securityIdentityAFAdd.Description = securityIdentityAF.Description;
+            var newIdentity = piSystem.SecurityIdentities.Add(prefixNameIdentities + securityIdentityAF.Name);
+            newIdentity.Description = securityIdentityAF.Description;
             piSystem.CheckIn();
 
             // Append adds Read next to the group's existing rights on the database, and true
@@ -410,7 +410,7 @@ namespace Melrovio.DallaTra.Service.Service
             // the database-entry lookups used elsewhere in this class.
             AFSecurity.AddIdentity(
                 piSystem,
-                securityIdentityAFAdd,
+                newIdentity,
                 new List<AFSecurity>() { database.Security },
                 AFSecurityRights.Read,
                 AFSecurityRights.None,
@@ -418,7 +418,7 @@ namespace Melrovio.DallaTra.Service.Service
                 true);
 
             // The new ID is written back to the caller's object, which AddUser relies on.
-            securityIdentityAF.ID = securityIdentityAFAdd.ID;
+            securityIdentityAF.ID = newIdentity.ID;
 
             return GetSecurityIdentityAFs("");
         }
@@ -442,9 +442,9 @@ namespace Melrovio.DallaTra.Service.Service
                 piSystem.CheckIn();
             }
 
-            var securityIdentityAF = database.Security.GetSecurityEntries().Select(ent => ent.Identity).FirstOrDefault(x => x.ID == securityMappingAF.SecurityIdentityAF.ID);
+            var securityIdentity = database.Security.GetSecurityEntries().Select(ent => ent.Identity).FirstOrDefault(x => x.ID == securityMappingAF.SecurityIdentityAF.ID);
 
-            return SecurityIdentityMapper.AFSecurityIdentityToSecurityIdentityAF(securityIdentityAF);
+            return SecurityIdentityMapper.AFSecurityIdentityToSecurityIdentityAF(securityIdentity);
         }
 
         /// <summary>
@@ -587,7 +587,7 @@ namespace Melrovio.DallaTra.Service.Service
                     }
 
                     using (var searcher = new PrincipalSearcher(user))
-                    using (System.DirectoryServices.AccountManagement.PrincipalSearchResult<Principal> result = searcher.FindAll())
+                    using (PrincipalSearchResult<Principal> result = searcher.FindAll())
                     {
                         // An empty result is only logged; the empty User is returned.
                         if (result.Count() == 0)
@@ -663,9 +663,9 @@ namespace Melrovio.DallaTra.Service.Service
             if (!string.IsNullOrEmpty(login))
             {
 
-                using (var context = UserPrincipal.FindByIdentity(UserPrincipal.Current.Context, IdentityType.SamAccountName, login)
+                using (var user = UserPrincipal.FindByIdentity(UserPrincipal.Current.Context, IdentityType.SamAccountName, login)
                                  ?? UserPrincipal.FindByIdentity(UserPrincipal.Current.Context, IdentityType.UserPrincipalName, login))
-                    windowsIdentity = context == null ? null : new WindowsIdentity(context.UserPrincipalName);
+                    windowsIdentity = user == null ? null : new WindowsIdentity(user.UserPrincipalName);
             }
             else
             {
@@ -748,7 +748,7 @@ namespace Melrovio.DallaTra.Service.Service
                     user.SamAccountName = logon;
 
                     using (var searcher = new PrincipalSearcher(user))
-                    using (System.DirectoryServices.AccountManagement.PrincipalSearchResult<Principal> result = searcher.FindAll())
+                    using (PrincipalSearchResult<Principal> result = searcher.FindAll())
                     {
                         if (result.Count() == 0)
                         {
@@ -794,13 +794,13 @@ namespace Melrovio.DallaTra.Service.Service
             string prefixNameIdentities = AFConfig.Config.GetAppSetting("PrefixNameIdentity");
             prefixNameIdentities = prefixNameIdentities == "*" ? "" : prefixNameIdentities;
 
-            var securityIdentityAF = database.Security.GetSecurityEntries()
+            var securityIdentities = database.Security.GetSecurityEntries()
                 .Select(ent => ent.Identity).Cast<AFSecurityIdentity>().ToList()
                 .Where(x => x.Name.ToLower().Contains(identityName.ToLower()) && x.Name.ToLower().StartsWith(prefixNameIdentities.ToLower()))
                 .Select(identity => SecurityIdentityMapper.AFSecurityIdentityToSecurityIdentityAF(identity))
                 .ToList();
 
-            securityIdentityAF.ForEach(x =>
+            securityIdentities.ForEach(x =>
             {
                 x.Users.ForEach(z =>
                 {
