@@ -48,7 +48,6 @@ namespace Melrovio.DallaTra.Service.Service
                 var elementNameValue = eventFrame.Attributes.Where(x => x.Name == calcinador).FirstOrDefault().Value.ToString();
                 var idArea = attributes.Where(x => x.Name == "Área").FirstOrDefault().ValueReference;
                 var idDiscipline = attributes.Where(x => x.Name == AFConfig.Config.GetAppSetting("AttributeNameDiscipline")).FirstOrDefault().ValueReference;
-                var emailsToSend = new List<Email>();
                 var pointmentType = "Apontamento Detalhado";
                 var prefix = AFConfig.Config.GetAppSetting("PrefixNameIdentity");
 
@@ -65,7 +64,7 @@ namespace Melrovio.DallaTra.Service.Service
                 // Recipients are resolved with the "Apontamento Inicial" label even though
                 // pointmentType is the detailed one. That label only shows up in the per-user log
                 // messages.
-                emailsToSend = GetAvaibleEmails(identityName?.ToString(), "Apontamento Inicial");
+                var emailsToSend = GetAvaibleEmails(identityName, "Apontamento Inicial");
 
                 if (emailsToSend.Count > 0)
                 {
@@ -110,7 +109,6 @@ namespace Melrovio.DallaTra.Service.Service
             var elementNameValue = attributes.Where(x => x.Name == calcinador).FirstOrDefault().Value.ToString();
             var idArea = attributes.Where(x => x.Name == "Área").FirstOrDefault().ValueReference;
             var idDiscipline = attributes.Where(x => x.Name == AFConfig.Config.GetAppSetting("AttributeNameDiscipline")).FirstOrDefault().ValueReference;
-            var emailsToSend = new List<Email>();
             var pointmentType = "Apontamento Detalhado";
             var prefix = AFConfig.Config.GetAppSetting("PrefixNameIdentity");
 
@@ -120,7 +118,7 @@ namespace Melrovio.DallaTra.Service.Service
             var area = new AreaService().GetById(Guid.Parse(idArea.ToString()));
             var discipline = new DisciplineService().GetById(Guid.Parse(idDiscipline.ToString()));
             var identityName = $"{prefix} - {area.Name} {discipline.Name}";
-            emailsToSend = GetAvaibleEmails(identityName?.ToString(), "Apontamento Inicial");
+            var emailsToSend = GetAvaibleEmails(identityName, "Apontamento Inicial");
 
             if (emailsToSend.Count > 0)
             {
@@ -147,7 +145,6 @@ namespace Melrovio.DallaTra.Service.Service
                 var eventFrameLink = string.Format("{0}/#/Events/edit/{1}", ConfigFile.GetAppSetting("URLSistema"), eventFrame.ID);
                 var idArea = eventFrame.Attributes.Where(x => x.Name == "Área").FirstOrDefault().ValueReference;
                 var idDiscipline = eventFrame.Attributes.Where(x => x.Name == AFConfig.Config.GetAppSetting("AttributeNameDiscipline")).FirstOrDefault().ValueReference;
-                var emailsToSend = new List<Email>();
                 var pointmentType = "Apontamento Inicial";
                 var prefix = AFConfig.Config.GetAppSetting("PrefixNameIdentity");
 
@@ -155,7 +152,7 @@ namespace Melrovio.DallaTra.Service.Service
                 var area = new AreaService().GetById(Guid.Parse(idArea.ToString()));
                 var discipline = new DisciplineService().GetById(Guid.Parse(idDiscipline.ToString()));
                 var identityName = $"{prefix} - {area.Name} {discipline.Name}";
-                emailsToSend = GetAvaibleEmails(identityName?.ToString(), pointmentType);
+                var emailsToSend = GetAvaibleEmails(identityName, pointmentType);
 
                 if (emailsToSend.Count > 0)
                 {
@@ -188,14 +185,13 @@ namespace Melrovio.DallaTra.Service.Service
             // these attributes must be present on the request. There is no catch in this method.
             var elementNameValue = attributes.Where(x => x.Name == calcinador).FirstOrDefault().Value.ToString();
             var idArea = attributes.Where(x => x.Name == "Área").FirstOrDefault().ValueReference;
-            var Line = attributes.Where(x => x.Name == "Linha").FirstOrDefault().Value;
-            var Event = attributes.Where(x => x.Name == "Evento").FirstOrDefault().Value;
-            var Equipment = attributes.Where(x => x.Name == "Equipamento").FirstOrDefault().Value;
-            var SubArea = attributes.Where(x => x.Name == "Subárea").FirstOrDefault().Value;
-            var LinkFca = attributes.Where(x => x.Name == "Link FCA").FirstOrDefault().Value;
-            var Observation = attributes.Where(x => x.Name == "Observações").FirstOrDefault().Value;
+            var line = attributes.Where(x => x.Name == "Linha").FirstOrDefault().Value;
+            var evnt = attributes.Where(x => x.Name == "Evento").FirstOrDefault().Value;
+            var equipment = attributes.Where(x => x.Name == "Equipamento").FirstOrDefault().Value;
+            var subArea = attributes.Where(x => x.Name == "Subárea").FirstOrDefault().Value;
+            var linkFca = attributes.Where(x => x.Name == "Link FCA").FirstOrDefault().Value;
+            var observation = attributes.Where(x => x.Name == "Observações").FirstOrDefault().Value;
             var idDiscipline = attributes.Where(x => x.Name == AFConfig.Config.GetAppSetting("AttributeNameDiscipline")).FirstOrDefault().ValueReference;
-            var emailsToSend = new List<Email>();
             var pointmentType = "Apontamento Detalhado";
             var prefix = AFConfig.Config.GetAppSetting("PrefixNameIdentity");
 
@@ -206,15 +202,15 @@ namespace Melrovio.DallaTra.Service.Service
             // service stops the method even when no one would be emailed.
             var currentUser = _securityService.GetCurrentUserName();
             var identityName = $"{prefix} - {area.Name} {discipline.Name}";
-            emailsToSend = GetAvaibleEmails(identityName?.ToString(), "Apontamento Inicial");
+            var emailsToSend = GetAvaibleEmails(identityName, "Apontamento Inicial");
             var equipmentString = $"Relacionado a Equipamento: Não <br/>";
 
 
             // The equipment line switches to "Sim" only when the attribute value is non-null. An
             // empty string still counts as related equipment.
-            if (Equipment != null)
+            if (equipment != null)
             {
-                equipmentString = $"Relacionado a Equipamento: Sim <br/> &nbsp &nbsp Equipamento: {HtmlText(Equipment)}";
+                equipmentString = $"Relacionado a Equipamento: Sim <br/> &nbsp &nbsp Equipamento: {HtmlText(equipment)}";
             }
 
             if (emailsToSend.Count > 0)
@@ -223,20 +219,20 @@ namespace Melrovio.DallaTra.Service.Service
 
                 // Every interpolated value except the link is HTML-encoded. The link is built from
                 // configuration and the event ID and is placed in the href as it stands.
-                var tst = $"O {pointmentType} do evento {HtmlText(eventFrameName)} foi modificado pelo engenheiro de turno {HtmlText(currentUser)} e a disciplina {HtmlText(request.Discipline)} foi modificada para a disciplina {HtmlText(discipline?.Name)}" +
+                var body = $"O {pointmentType} do evento {HtmlText(eventFrameName)} foi modificado pelo engenheiro de turno {HtmlText(currentUser)} e a disciplina {HtmlText(request.Discipline)} foi modificada para a disciplina {HtmlText(discipline?.Name)}" +
                     $" da área {HtmlText(area?.Name)} <a href='{eventFrameLink} '>Link do Evento</a>. <br/>" +
                     $" <br/>&nbsp Detalhe do Evento: <br/>" +
-                    $"&nbsp &nbsp Linha: {HtmlText(Line)} <br/>" +
-                    $"&nbsp &nbsp Evento: {HtmlText(Event)} <br/>" +
+                    $"&nbsp &nbsp Linha: {HtmlText(line)} <br/>" +
+                    $"&nbsp &nbsp Evento: {HtmlText(evnt)} <br/>" +
                     $"&nbsp &nbsp {equipmentString} <br/>" +
                     $"&nbsp &nbsp Área: {HtmlText(area.Name)} <br/>" +
-                    $"&nbsp &nbsp Sub-área: {HtmlText(SubArea)} <br/>" +
+                    $"&nbsp &nbsp Sub-área: {HtmlText(subArea)} <br/>" +
                     $"&nbsp &nbsp Disciplina: {HtmlText(discipline?.Name)} <br/>" +
-                    $"&nbsp &nbsp Link FCA: {HtmlText(LinkFca)} <br/>" +
-                    $"&nbsp &nbsp Observações: {HtmlText(Observation)} <br/> <br/>" +
+                    $"&nbsp &nbsp Link FCA: {HtmlText(linkFca)} <br/>" +
+                    $"&nbsp &nbsp Observações: {HtmlText(observation)} <br/> <br/>" +
                     $"Por favor, não responda este e-mail.";
 
-                SendEmail(emailsToSend, $"SGP Hidrato - Modificação de disciplina feita pelo Engenheiro de turno - Evento {eventFrameName}", tst);
+                SendEmail(emailsToSend, $"SGP Hidrato - Modificação de disciplina feita pelo Engenheiro de turno - Evento {eventFrameName}", body);
 
             }
             else { FWLog.DoLog($"Nenhum email do {pointmentType} foi enviado por falta de permissão ou porque não foi possível recuperar o usuário do AD através dos emails"); }
