@@ -118,7 +118,7 @@ namespace Melrovio.DallaTra.Service.Service
             {
                 path = request.Path;
             }
-            return GetAFElementChildren(path).Select<AFElement, ElementAF>((elem) => elem.AFElementToElementAF(true));
+            return GetAFElementChildren(path).Select(elem => elem.AFElementToElementAF(true));
         }
 
         public IEnumerable<AFElement> GetAFElementChildren(string pathElement)
@@ -218,7 +218,7 @@ namespace Melrovio.DallaTra.Service.Service
                 // repeated runs add no duplicates.
                 if (_subAreaService.GetByNameArea(subAreaName, Guid.Parse(area.ID.ToString())) == null)
                 {
-                    _subAreaService.Create(new Portal.Model.TableModel.SubArea() { Name = subAreaName, IDArea = area.ID });
+                    _subAreaService.Create(new SubArea() { Name = subAreaName, IDArea = area.ID });
                     GetDatabaseAF().Refresh();
                 }
             }
@@ -303,7 +303,7 @@ namespace Melrovio.DallaTra.Service.Service
             var element = afdb.Elements["Hydro - Telvatec"];
             foreach (var elementAtual in listElementsNovo)
             {
-                var valueElementAtual = elementAtual.Attributes.Where(x => x.Name == "Linha").Select(x => (object)x.Value).FirstOrDefault();
+                var valueElementAtual = elementAtual.Attributes.Where(x => x.Name == "Linha").Select(x => x.Value).FirstOrDefault();
                 foreach (var elementAF in element.Elements)
                 {
                     // Matches the child whose ToString equals the submitted "Linha" value, so
@@ -314,7 +314,7 @@ namespace Melrovio.DallaTra.Service.Service
                         // Writes the submitted "Meta" value into the child's "Hidrato" element,
                         // then checks in the parent line element. A line with no "Hidrato" child
                         // or no "Meta" attribute throws, and earlier lines stay updated.
-                        elementAF.Elements["Hidrato"].Attributes["Meta"].SetValue(elementAtual.Attributes.Where(x => x.Name == "Meta").Select(x => (object)x.Value).FirstOrDefault(), null);
+                        elementAF.Elements["Hidrato"].Attributes["Meta"].SetValue(elementAtual.Attributes.Where(x => x.Name == "Meta").Select(x => x.Value).FirstOrDefault(), null);
                         elementAF.CheckIn();
                     }
                 }
