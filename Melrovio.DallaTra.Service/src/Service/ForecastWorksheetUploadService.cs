@@ -65,11 +65,11 @@ namespace Melrovio.DallaTra.Service.Service
                     WorkbookPart workbookPart = spreadSheetDocument.WorkbookPart;
                     Sheet sheet = workbookPart.Workbook.Sheets.Elements<Sheet>().FirstOrDefault(s => s.Name == sheetName);
 
-                    SheetData sheetData = ((WorksheetPart)(workbookPart.GetPartById(sheet.Id.Value))).Worksheet.Elements<SheetData>().First();
+                    SheetData sheetData = ((WorksheetPart)workbookPart.GetPartById(sheet.Id.Value)).Worksheet.Elements<SheetData>().First();
 
                     // Line elements are loaded once and reused to read each row's tonnage
                     // attributes.
-                    var scheduledStops = _elementService.GetElementsLines();
+                    var lineElements = _elementService.GetElementsLines();
                     
                     // The first row is a header and is skipped.
                     foreach (var row in sheetData.Elements<Row>().Skip(1))
@@ -131,8 +131,8 @@ namespace Melrovio.DallaTra.Service.Service
                         {
                             // Meta Forecast and Fator Divisao are read from the first line element
                             // whose path contains the line name.
-                            var metaForecast = double.Parse(scheduledStops.Where(x => x.Path.Contains(_lineService.GetByName(GetCellValue(cells[2], workbookPart))?.Name)).Select(x => x.Attributes).FirstOrDefault().Find(x => x.Name.Equals("Meta Forecast")).Value.ToString());
-                            var fatorDivision = double.Parse(scheduledStops.Where(x => x.Path.Contains(_lineService.GetByName(GetCellValue(cells[2], workbookPart))?.Name)).Select(x => x.Attributes).FirstOrDefault().Find(x => x.Name.Equals("Fator Divisao")).Value.ToString());
+                            var metaForecast = double.Parse(lineElements.Where(x => x.Path.Contains(_lineService.GetByName(GetCellValue(cells[2], workbookPart))?.Name)).Select(x => x.Attributes).FirstOrDefault().Find(x => x.Name.Equals("Meta Forecast")).Value.ToString());
+                            var fatorDivision = double.Parse(lineElements.Where(x => x.Path.Contains(_lineService.GetByName(GetCellValue(cells[2], workbookPart))?.Name)).Select(x => x.Attributes).FirstOrDefault().Find(x => x.Name.Equals("Fator Divisao")).Value.ToString());
 
                             // Example: a reduction of 10 with Meta Forecast 500 and Fator Divisao 100
                             // gives 10 * 500 / 100 = 50.
