@@ -41,7 +41,7 @@ namespace Melrovio.DallaTra.Service.Service
             AFTimeRange timeRange = new AFTimeRange(startTimeLocal, endTimeLocal);
 
             var baseDatabase = GetDatabaseAF();
-            var baseService = GetPISystem();
+            var piSystem = GetPISystem();
 
             // Only analyses in the 'CRM' category are recalculated.
             using (AFAnalysisSearch afAnalysisSearch = new AFAnalysisSearch(baseDatabase, "Find Analysis", "Category:'CRM'"))
@@ -51,17 +51,17 @@ namespace Melrovio.DallaTra.Service.Service
                 Console.WriteLine("AFDatabase: {0}", baseDatabase);
                 Console.WriteLine("AFDatabaseID: {0}", baseDatabase.UniqueID);
                 Console.WriteLine("Found {0} Analysis ", totalCount);
-                List<AFAnalysis> analiieesBackFilling = new List<AFAnalysis>();
+                List<AFAnalysis> analysesBackFilling = new List<AFAnalysis>();
                 // Every matching analysis is collected first so a single queue request covers them
                 // all.
                 foreach (AFAnalysis afAnalysis in afAnalysisSearch.FindObjects(0, true, 0))
                 {
-                    analiieesBackFilling.Add(afAnalysis);
+                    analysesBackFilling.Add(afAnalysis);
                     Console.WriteLine("Nome {0}", afAnalysis.Name);
                 }
                 // DeleteExistingData removes previously stored results in the range before
                 // recalculating, so earlier output there is replaced.
-                baseService.AnalysisService.QueueCalculation(analiieesBackFilling, timeRange, AFAnalysisService.CalculationMode.DeleteExistingData);
+                piSystem.AnalysisService.QueueCalculation(analysesBackFilling, timeRange, AFAnalysisService.CalculationMode.DeleteExistingData);
             }
         }
     }
