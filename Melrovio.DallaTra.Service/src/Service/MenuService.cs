@@ -222,13 +222,13 @@ namespace Melrovio.DallaTra.Service.Service
         /// <summary>
         /// Seta as configuração de menu
         /// </summary>
-        /// <param name="causeRow">Linha que deve ser configurada</param>
+        /// <param name="menuRow">Linha que deve ser configurada</param>
         /// <param name="menuAF">Menu</param>
-        private void SetFieldsMenuAF(DataRow causeRow, MenuAF menuAF)
+        private void SetFieldsMenuAF(DataRow menuRow, MenuAF menuAF)
         {
             TableXML tableXML = GetTableXML();
 
-            MenuMapper.MenuToRow(menuAF, tableXML, causeRow);
+            MenuMapper.MenuToRow(menuAF, tableXML, menuRow);
         }
     }
 }
