@@ -12,7 +12,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using OSIsoft.AF;
 using Melrovio.DallaTra.Service.ModelMapper;
-using ModelsConfig = Melrovio.DallaTra.Configuration.ModelsConfig;
 
 namespace Melrovio.DallaTra.Service.Service
 {
