@@ -154,10 +154,10 @@ namespace Melrovio.DallaTra.Service.Service
             GetDatabaseAF().CheckIn();
         }
 
-        private void SetFieldsAction(DataRow causeRow, Acao action)
+        private void SetFieldsAction(DataRow actionRow, Acao action)
         {
             var xmlGeneral = GetTableXML();
-            ActionMapper.ActionToRow(action, xmlGeneral, causeRow);
+            ActionMapper.ActionToRow(action, xmlGeneral, actionRow);
         }
     }
 }

@@ -84,22 +84,22 @@ namespace Melrovio.DallaTra.Service.Service
         /// Duplicate names among live areas are rejected with a case-sensitive comparison; names of
         /// deleted areas may be reused.
         /// </summary>
-        public void Create(Area Area)
+        public void Create(Area area)
         {
 
             // Set before the checks so the id check has a value.
-            Area.ID = Guid.NewGuid();
-            if (GetByName(Area.Name) != null)
+            area.ID = Guid.NewGuid();
+            if (GetByName(area.Name) != null)
             {
-                throw new ExistingEntityByIdException(MessageException.ExistingEntityByName(Area.Name.ToString(), "disciplina"));
+                throw new ExistingEntityByIdException(MessageException.ExistingEntityByName(area.Name.ToString(), "disciplina"));
             }
-            if (GetById(Area.ID.Value) != null)
+            if (GetById(area.ID.Value) != null)
             {
-                throw new ExistingEntityByIdException(MessageException.ExistingEntityById(Area.Name.ToString(), "disciplina"));
+                throw new ExistingEntityByIdException(MessageException.ExistingEntityById(area.Name.ToString(), "disciplina"));
             }
             DataTable table = GetDataTable();
             DataRow tableNewRow = table.NewRow();
-            SetFieldsArea(tableNewRow, Area);
+            SetFieldsArea(tableNewRow, area);
             table.Rows.Add(tableNewRow);
 
             // Changes are stored only at check-in, so a rejected create writes nothing.
@@ -110,15 +110,15 @@ namespace Melrovio.DallaTra.Service.Service
         /// Requires a non-null ID; the area's current name is excluded from the duplicate check so
         /// saving it unchanged passes.
         /// </summary>
-        public void Edit(Area Area)
+        public void Edit(Area area)
         {
-            if (GetByNameAndDifferenceId(Area.Name, Area.ID.Value) != null)
+            if (GetByNameAndDifferenceId(area.Name, area.ID.Value) != null)
             {
-                throw new ExistingEntityByIdException(MessageException.ExistingEntityByName(Area.Name.ToString(), "causa"));
+                throw new ExistingEntityByIdException(MessageException.ExistingEntityByName(area.Name.ToString(), "causa"));
             }
             DataTable table = GetDataTable();
-            DataRow tableRow = GetById(table, Area, new AreaService().GetTableXML());
-            AreaMapper.AreaToRow(Area, GetTableXML(), tableRow);
+            DataRow tableRow = GetById(table, area, new AreaService().GetTableXML());
+            AreaMapper.AreaToRow(area, GetTableXML(), tableRow);
 
             GetDatabaseAF().CheckIn();
         }
@@ -127,21 +127,21 @@ namespace Melrovio.DallaTra.Service.Service
         /// Throws if the id is unknown or the area is already deleted, because GetById returns null
         /// then.
         /// </summary>
-        public void Delete(Guid causeId)
+        public void Delete(Guid areaId)
         {
             DataTable table = GetDataTable();
-            Area Area = GetById(causeId);
+            Area area = GetById(areaId);
             // The row is kept and rewritten with the flag set.
-            Area.Delete = true;
-            DataRow tableRow = GetById(table, Area, new AreaService().GetTableXML());
-            AreaMapper.AreaToRow(Area, GetTableXML(), tableRow);
+            area.Delete = true;
+            DataRow tableRow = GetById(table, area, new AreaService().GetTableXML());
+            AreaMapper.AreaToRow(area, GetTableXML(), tableRow);
             GetDatabaseAF().CheckIn();
         }
 
-        private void SetFieldsArea(DataRow causeRow, Area Area)
+        private void SetFieldsArea(DataRow areaRow, Area area)
         {
             var xmlGeneral = new AreaService().GetTableXML();
-            AreaMapper.AreaToRow(Area, xmlGeneral, causeRow);
+            AreaMapper.AreaToRow(area, xmlGeneral, areaRow);
         }
     }
 }

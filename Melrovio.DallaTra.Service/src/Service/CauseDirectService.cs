@@ -84,8 +84,8 @@ namespace Melrovio.DallaTra.Service.Service
       { throw new ExistingEntityByIdException(MessageException.ExistingEntityByName(cause.Name.ToString(), "causa")); }
 
       // The id was just generated, so this only fails on a collision.
-      var cause2 = GetById(cause.ID.Value);
-      if (cause2 != null)
+      var existingById = GetById(cause.ID.Value);
+      if (existingById != null)
       { throw new ExistingEntityByIdException(MessageException.ExistingEntityById(cause.Name.ToString(), "causa")); }
 
       var dataTable = GetDataTable();

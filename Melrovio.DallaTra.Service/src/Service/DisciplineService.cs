@@ -113,28 +113,28 @@ namespace Melrovio.DallaTra.Service.Service
 
         }
 
-        public void Delete(Guid causeId)
+        public void Delete(Guid disciplineId)
         {
-            DataTable causaTable = GetDataTable();
+            DataTable disciplineTable = GetDataTable();
 
             // GetById returns null for an unknown or already deleted id, and the next line then
             // throws NullReferenceException.
-            Discipline discipline = GetById(causeId);
+            Discipline discipline = GetById(disciplineId);
             // Soft delete: the row stays in the table with its flag set, so FindAll hides it while
             // names remain reusable.
             discipline.Delete = true;
-            DataRow causeRow = GetById(causaTable, discipline, new DisciplineService().GetTableXML());
+            DataRow disciplineRow = GetById(disciplineTable, discipline, new DisciplineService().GetTableXML());
 
-            DisciplineMapper.CauseToRow(discipline, GetTableXML(), causeRow);
+            DisciplineMapper.CauseToRow(discipline, GetTableXML(), disciplineRow);
 
             GetDatabaseAF().CheckIn();
         }
 
-        private void SetFieldsDiscipline(DataRow causeRow, Discipline discipline)
+        private void SetFieldsDiscipline(DataRow disciplineRow, Discipline discipline)
         {
             var tableXML = new DisciplineService().GetTableXML();
 
-            DisciplineMapper.CauseToRow(discipline, tableXML, causeRow);
+            DisciplineMapper.CauseToRow(discipline, tableXML, disciplineRow);
         }
 
 

@@ -84,26 +84,26 @@ namespace Melrovio.DallaTra.Service.Service
         /// Event names must be unique among active events; a clash throws before any row is
         /// written.
         /// </summary>
-        public void Create(Event Event)
+        public void Create(Event evnt)
         {
-            Event.ID = Guid.NewGuid();
+            evnt.ID = Guid.NewGuid();
 
-            if (GetByName(Event.Name) != null)
+            if (GetByName(evnt.Name) != null)
             {
-                throw new ExistingEntityByIdException(MessageException.ExistingEntityByName(Event.Name.ToString(), "origem"));
+                throw new ExistingEntityByIdException(MessageException.ExistingEntityByName(evnt.Name.ToString(), "origem"));
             }
 
             // The ID was just generated, so this only fires if a new Guid matches an existing
             // active row.
-            if (GetById(Event.ID.Value) != null)
+            if (GetById(evnt.ID.Value) != null)
             {
-                throw new ExistingEntityByIdException(MessageException.ExistingEntityById(Event.Name.ToString(), "origem"));
+                throw new ExistingEntityByIdException(MessageException.ExistingEntityById(evnt.Name.ToString(), "origem"));
             }
 
             var tableEvent = GetDataTable();
             var eventRow = tableEvent.NewRow();
 
-            SetFieldsEvent(eventRow, Event);
+            SetFieldsEvent(eventRow, evnt);
 
             tableEvent.Rows.Add(eventRow);
             // Adding the row only changes the in-memory table; CheckIn is what saves the change to
@@ -115,19 +115,19 @@ namespace Melrovio.DallaTra.Service.Service
         /// Renaming to a name held by another active event throws; keeping the event's own name is
         /// allowed because its own ID is excluded.
         /// </summary>
-        public void Edit(Event Event)
+        public void Edit(Event evnt)
         {
-            if (GetByNameAndDifferenceId(Event.Name, Event.ID.Value) != null)
+            if (GetByNameAndDifferenceId(evnt.Name, evnt.ID.Value) != null)
             {
-                throw new ExistingEntityByIdException(MessageException.ExistingEntityByName(Event.Name.ToString(), "origem"));
+                throw new ExistingEntityByIdException(MessageException.ExistingEntityByName(evnt.Name.ToString(), "origem"));
             }
 
             DataTable table = GetDataTable();
-            DataRow row = GetById(table, Event, new EventService().GetTableXML());
+            DataRow row = GetById(table, evnt, new EventService().GetTableXML());
 
             // The mapper writes the event's fields into the located row in place, so no row is
             // added.
-            EventMapper.ToRow(Event, GetTableXML(), row);
+            EventMapper.ToRow(evnt, GetTableXML(), row);
 
             GetDatabaseAF().CheckIn();
         }
@@ -136,25 +136,25 @@ namespace Melrovio.DallaTra.Service.Service
         /// Soft delete: the row stays in the table with Delete set to true. GetById only sees
         /// active events, so an unknown or already deleted ID is reported as not found.
         /// </summary>
-        public void Delete(Guid EventId)
+        public void Delete(Guid eventId)
         {
             DataTable table = GetDataTable();
 
-            Event Event = GetById(EventId) ?? throw new ItemNotFoundException(MessageException.NotFound(EventId, "evento"));
-            Event.Delete = true;
+            Event evnt = GetById(eventId) ?? throw new ItemNotFoundException(MessageException.NotFound(eventId, "evento"));
+            evnt.Delete = true;
 
-            DataRow row = GetById(table, Event, new EventService().GetTableXML());
+            DataRow row = GetById(table, evnt, new EventService().GetTableXML());
 
-            EventMapper.ToRow(Event, GetTableXML(), row);
+            EventMapper.ToRow(evnt, GetTableXML(), row);
 
             GetDatabaseAF().CheckIn();
         }
 
-        private void SetFieldsEvent(DataRow EventRow, Event Event)
+        private void SetFieldsEvent(DataRow eventRow, Event evnt)
         {
             var eventXML = new EventService().GetTableXML();
 
-            EventMapper.ToRow(Event, eventXML, EventRow);
+            EventMapper.ToRow(evnt, eventXML, eventRow);
         }
 
         #endregion Public Methods

@@ -137,11 +137,11 @@ namespace Melrovio.DallaTra.Service.Service
             GetDatabaseAF().CheckIn();
         }
 
-        private void SetFieldsFailMode(DataRow causeRow, FailMode failMode)
+        private void SetFieldsFailMode(DataRow failModeRow, FailMode failMode)
         {
-            var causeXML = new FailModeService().GetTableXML();
+            var failModeXML = new FailModeService().GetTableXML();
 
-            FailModeMapper.FailModeToRow(failMode, causeXML, causeRow);
+            FailModeMapper.FailModeToRow(failMode, failModeXML, failModeRow);
         }
 
         #endregion Public Methods

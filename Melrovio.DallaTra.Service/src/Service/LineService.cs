@@ -47,25 +47,25 @@ namespace Melrovio.DallaTra.Service.Service
         /// <summary>
         /// Line names must be unique among rows not marked deleted.
         /// </summary>
-        public void Create(Line Line)
+        public void Create(Line line)
         {
             // The new ID is set before the checks so the ID lookup below can run.
-            Line.ID = Guid.NewGuid();
+            line.ID = Guid.NewGuid();
 
-            if (GetByName(Line.Name) != null)
+            if (GetByName(line.Name) != null)
             {
-                throw new ExistingEntityByIdException(MessageException.ExistingEntityByName(Line.Name.ToString(), "disciplina"));
+                throw new ExistingEntityByIdException(MessageException.ExistingEntityByName(line.Name.ToString(), "disciplina"));
             }
 
-            if (GetById(Line.ID.Value) != null)
+            if (GetById(line.ID.Value) != null)
             {
-                throw new ExistingEntityByIdException(MessageException.ExistingEntityById(Line.Name.ToString(), "disciplina"));
+                throw new ExistingEntityByIdException(MessageException.ExistingEntityById(line.Name.ToString(), "disciplina"));
             }
 
             var dataTable = GetDataTable();
             DataRow dr = dataTable.NewRow();
 
-            this.SetFieldsLine(dr, Line);
+            this.SetFieldsLine(dr, line);
             
             dataTable.Rows.Add(dr);
 
@@ -73,19 +73,19 @@ namespace Melrovio.DallaTra.Service.Service
             this.GetDatabaseAF().CheckIn();
         }
 
-        public void Edit(Line Line)
+        public void Edit(Line line)
         {
             // Renaming onto another active line's name is rejected; keeping the same name on the
             // same line is allowed.
-            if (GetByNameAndDifferenceId(Line.Name, Line.ID.Value) != null)
+            if (GetByNameAndDifferenceId(line.Name, line.ID.Value) != null)
             {
-                throw new ExistingEntityByIdException(MessageException.ExistingEntityByName(Line.Name.ToString(), "causa"));
+                throw new ExistingEntityByIdException(MessageException.ExistingEntityByName(line.Name.ToString(), "causa"));
             }
 
             var dataTable = this.GetDataTable();
-            var lineRow = this.GetById(dataTable, Line, new LineService().GetTableXML());
+            var lineRow = this.GetById(dataTable, line, new LineService().GetTableXML());
 
-            LineMapper.LineToRow(Line, this.GetTableXML(), lineRow);
+            LineMapper.LineToRow(line, this.GetTableXML(), lineRow);
 
             this.GetDatabaseAF().CheckIn();
         }
@@ -94,17 +94,17 @@ namespace Melrovio.DallaTra.Service.Service
         /// Soft delete: the row stays in the table with its Delete flag set, and FindAll no longer
         /// returns it.
         /// </summary>
-        public void Delete(Guid causeId)
+        public void Delete(Guid lineId)
         {
             var dataTable = GetDataTable();
 
-            var Line = GetById(causeId) ?? throw new ItemNotFoundException(MessageException.NotFound(causeId, "linha"));
+            var line = GetById(lineId) ?? throw new ItemNotFoundException(MessageException.NotFound(lineId, "linha"));
 
-            Line.Delete = true;
+            line.Delete = true;
 
-            var lineRow = this.GetById(dataTable, Line, new LineService().GetTableXML());
+            var lineRow = this.GetById(dataTable, line, new LineService().GetTableXML());
 
-            LineMapper.LineToRow(Line, this.GetTableXML(), lineRow);
+            LineMapper.LineToRow(line, this.GetTableXML(), lineRow);
 
             this.GetDatabaseAF().CheckIn();
         }
@@ -113,10 +113,10 @@ namespace Melrovio.DallaTra.Service.Service
 
         #region Utils
 
-        private void SetFieldsLine(DataRow causeRow, Line Line)
+        private void SetFieldsLine(DataRow lineRow, Line line)
         {
             var lineTableXML = new LineService().GetTableXML();
-            LineMapper.LineToRow(Line, lineTableXML, causeRow);
+            LineMapper.LineToRow(line, lineTableXML, lineRow);
         }
 
         #endregion

@@ -73,12 +73,12 @@ namespace Melrovio.DallaTra.Service.Service
         {
             var dtOrigins = GetDataTable();
 
-            var search = Get().ToList();
-            totalRecords = search.Count();
+            var origins = Get().ToList();
+            totalRecords = origins.Count();
 
-            filterRecords = search.Count();
+            filterRecords = origins.Count();
 
-            return search.OrderBy(x => x.Name);
+            return origins.OrderBy(x => x.Name);
         }
 
         public void Create(TableModel.Origin origin)
@@ -130,9 +130,9 @@ namespace Melrovio.DallaTra.Service.Service
 
             var tableService = new OriginService();
             // Recupera a linha do DataTable pelo Id da origem
-            var equipmentRow = GetById(origins, origin, tableService.GetTableXML());
+            var originRow = GetById(origins, origin, tableService.GetTableXML());
             // Atualiza as configurações da linha da origem
-            OriginMapper.ToRow(origin, GetTableXML(), equipmentRow);
+            OriginMapper.ToRow(origin, GetTableXML(), originRow);
             GetDatabaseAF().CheckIn();
         }
 

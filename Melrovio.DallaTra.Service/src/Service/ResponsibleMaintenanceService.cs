@@ -65,12 +65,12 @@ namespace Melrovio.DallaTra.Service.Service
         private IEnumerable<ResponsibleMaintenance> GetRowsByRequest(SearchEvent request, out int totalRecords, out int filterRecords)
         {
             GetDataTable();
-            List<ResponsibleMaintenance> materials = FindAll().ToList();
+            List<ResponsibleMaintenance> responsibleMaintenances = FindAll().ToList();
 
-            totalRecords = materials.Count();
-            filterRecords = materials.Count();
+            totalRecords = responsibleMaintenances.Count();
+            filterRecords = responsibleMaintenances.Count();
 
-            return materials.OrderBy(x => x.Name);
+            return responsibleMaintenances.OrderBy(x => x.Name);
         }
 
         public void Create(ResponsibleMaintenance responsibleMaintenance)
@@ -87,17 +87,17 @@ namespace Melrovio.DallaTra.Service.Service
             }
 
             // The new GUID is checked against active entries before the row is added.
-            var cause = GetById(responsibleMaintenance.ID.Value);
-            if (cause != null)
+            var existingById = GetById(responsibleMaintenance.ID.Value);
+            if (existingById != null)
             {
                 throw new ExistingEntityByIdException(MessageException.ExistingEntityById(responsibleMaintenance.Name.ToString(), "ação"));
 
             }
 
             DataTable dataTable = GetDataTable();
-            DataRow NewRow = dataTable.NewRow();
-            SetFieldsResponsibleMaintenance(NewRow, responsibleMaintenance);
-            dataTable.Rows.Add(NewRow);
+            DataRow newRow = dataTable.NewRow();
+            SetFieldsResponsibleMaintenance(newRow, responsibleMaintenance);
+            dataTable.Rows.Add(newRow);
             // CheckIn commits the new row to the AF database.
             GetDatabaseAF().CheckIn();
 
@@ -124,19 +124,19 @@ namespace Melrovio.DallaTra.Service.Service
             DataTable dataTable = GetDataTable();
             // A null result for an unknown or deleted ID makes the next line throw
             // NullReferenceException.
-            ResponsibleMaintenance   causeBusiness = GetById(responsibleMaintenanceId);
-            causeBusiness.Delete = true;
+            ResponsibleMaintenance responsibleMaintenance = GetById(responsibleMaintenanceId);
+            responsibleMaintenance.Delete = true;
             // The row is located by ID and rewritten with Delete set to true rather than removed
             // from the table.
-            DataRow dataRow = GetById(dataTable, causeBusiness, GetTableXML());
-            ResponsibleMaintenanceMapper.ResponsibleMaintenanceToRow(causeBusiness, GetTableXML(), dataRow);
+            DataRow dataRow = GetById(dataTable, responsibleMaintenance, GetTableXML());
+            ResponsibleMaintenanceMapper.ResponsibleMaintenanceToRow(responsibleMaintenance, GetTableXML(), dataRow);
             GetDatabaseAF().CheckIn();
         }
 
-        private void SetFieldsResponsibleMaintenance(DataRow causeRow, ResponsibleMaintenance responsibleMaintenance)
+        private void SetFieldsResponsibleMaintenance(DataRow responsibleMaintenanceRow, ResponsibleMaintenance responsibleMaintenance)
         {
             TableXML tableXML = GetTableXML();
-             ResponsibleMaintenanceMapper.ResponsibleMaintenanceToRow(responsibleMaintenance, tableXML, causeRow);
+             ResponsibleMaintenanceMapper.ResponsibleMaintenanceToRow(responsibleMaintenance, tableXML, responsibleMaintenanceRow);
         }
     }
 }

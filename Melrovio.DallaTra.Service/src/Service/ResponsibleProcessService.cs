@@ -66,79 +66,79 @@ namespace Melrovio.DallaTra.Service.Service
         private IEnumerable<ResponsibleProcess> GetRowsByRequest(SearchEvent request, out int totalRecords, out int filterRecords)
         {
             GetDataTable();
-            List<ResponsibleProcess> materials = FindAll().ToList();
+            List<ResponsibleProcess> responsibleProcesses = FindAll().ToList();
 
-            totalRecords = materials.Count();
-            filterRecords = materials.Count();
+            totalRecords = responsibleProcesses.Count();
+            filterRecords = responsibleProcesses.Count();
 
-            return materials.OrderBy(x => x.Name);
+            return responsibleProcesses.OrderBy(x => x.Name);
         }
 
-        public void Create(ResponsibleProcess responsibleMaintenance)
+        public void Create(ResponsibleProcess responsibleProcess)
         {
             // The ID is set before the checks, so any ID the caller passed in is replaced.
-            responsibleMaintenance.ID = Guid.NewGuid();
+            responsibleProcess.ID = Guid.NewGuid();
 
             var data = FindAll().ToList();
             // Names are compared only against active entries, so a soft-deleted entry's name can
             // be reused.
-            if (data.Any(x => x.Name == responsibleMaintenance.Name))
+            if (data.Any(x => x.Name == responsibleProcess.Name))
             {
-                throw new ExistingEntityByIdException(MessageException.ExistingEntityByNameAndTypeEquip(responsibleMaintenance.Name.ToString(), "ação"));
+                throw new ExistingEntityByIdException(MessageException.ExistingEntityByNameAndTypeEquip(responsibleProcess.Name.ToString(), "ação"));
             }
 
             // A freshly generated GUID is looked up against active entries before the row is
             // written.
-            var cause = GetById(responsibleMaintenance.ID.Value);
-            if (cause != null)
+            var existingById = GetById(responsibleProcess.ID.Value);
+            if (existingById != null)
             {
-                throw new ExistingEntityByIdException(MessageException.ExistingEntityById(responsibleMaintenance.Name.ToString(), "ação"));
+                throw new ExistingEntityByIdException(MessageException.ExistingEntityById(responsibleProcess.Name.ToString(), "ação"));
 
             }
 
             DataTable dataTable = GetDataTable();
-            DataRow NewRow = dataTable.NewRow();
-            SetFieldsResponsibleProcess(NewRow, responsibleMaintenance);
-            dataTable.Rows.Add(NewRow);
+            DataRow newRow = dataTable.NewRow();
+            SetFieldsResponsibleProcess(newRow, responsibleProcess);
+            dataTable.Rows.Add(newRow);
             // CheckIn commits the added row to the AF database; until then the change stays local.
             GetDatabaseAF().CheckIn();
 
         }
 
-        public void Edit(ResponsibleProcess responsibleMaintenance)
+        public void Edit(ResponsibleProcess responsibleProcess)
         {
             var data = FindAll().ToList();
             // ID must have a value or .Value throws; the entry may keep its own name but not take
             // another active entry's name.
-            if (data.Any(x => x.ID != responsibleMaintenance.ID.Value && x.Name == responsibleMaintenance.Name))
+            if (data.Any(x => x.ID != responsibleProcess.ID.Value && x.Name == responsibleProcess.Name))
             {
-                throw new ExistingEntityByIdException(MessageException.ExistingEntityByNameAndTypeEquip(responsibleMaintenance.Name.ToString(), "ação"));
+                throw new ExistingEntityByIdException(MessageException.ExistingEntityByNameAndTypeEquip(responsibleProcess.Name.ToString(), "ação"));
             }
 
             DataTable dataTable = GetDataTable();
-            DataRow dataRow = GetById(dataTable, responsibleMaintenance, GetTableXML());
-            ResponsibleProcessMapper.ResponsibleProcessToRow(responsibleMaintenance, GetTableXML(), dataRow);
+            DataRow dataRow = GetById(dataTable, responsibleProcess, GetTableXML());
+            ResponsibleProcessMapper.ResponsibleProcessToRow(responsibleProcess, GetTableXML(), dataRow);
             GetDatabaseAF().CheckIn();
         }
 
-        public void Delete(Guid responsibleMaintenanceId)
+        public void Delete(Guid responsibleProcessId)
         {
             DataTable dataTable = GetDataTable();
             // GetById returns null for a missing or already deleted ID, which is reported as not
             // found.
-            ResponsibleProcess causeBusiness = GetById(responsibleMaintenanceId) ?? throw new ItemNotFoundException(MessageException.NotFound(responsibleMaintenanceId, "responsável"));
-            causeBusiness.Delete = true;
+            ResponsibleProcess responsibleProcess = GetById(responsibleProcessId) ?? throw new ItemNotFoundException(MessageException.NotFound(responsibleProcessId, "responsável"));
+            responsibleProcess.Delete = true;
             // The row is found from the entity's ID and rewritten with Delete set, so the row
             // stays in the table.
-            DataRow dataRow = GetById(dataTable, causeBusiness, GetTableXML());
-            ResponsibleProcessMapper.ResponsibleProcessToRow(causeBusiness, GetTableXML(), dataRow);
+            DataRow dataRow = GetById(dataTable, responsibleProcess, GetTableXML());
+            ResponsibleProcessMapper.ResponsibleProcessToRow(responsibleProcess, GetTableXML(), dataRow);
             GetDatabaseAF().CheckIn();
         }
 
-        private void SetFieldsResponsibleProcess(DataRow causeRow, ResponsibleProcess responsibleMaintenance)
+        private void SetFieldsResponsibleProcess(DataRow responsibleProcessRow, ResponsibleProcess responsibleProcess)
         {
             TableXML tableXML = GetTableXML();
-            ResponsibleProcessMapper.ResponsibleProcessToRow(responsibleMaintenance, tableXML, causeRow);
+            ResponsibleProcessMapper.ResponsibleProcessToRow(responsibleProcess, tableXML, responsibleProcessRow);
         }
     }
 }

@@ -58,11 +58,11 @@ namespace Melrovio.DallaTra.Service.Service
             // only in the returned sequence.
             var lstResult = GetAll<SubArea>().ToList();
             var lstArea = _areaService.FindAll().ToList();
-            foreach (var SubArea in lstResult)
+            foreach (var subArea in lstResult)
             {
                 // A sub-area whose area id matches no area keeps a null Area instead of failing.
-                var lst = lstArea?.Where(x => x.ID == SubArea.IDArea);
-                if (lst.Any()) SubArea.Area = lst.First();
+                var lst = lstArea?.Where(x => x.ID == subArea.IDArea);
+                if (lst.Any()) subArea.Area = lst.First();
             }
             // The filter and sort run lazily, so every enumeration of the result repeats them over
             // the list built above.
@@ -80,14 +80,14 @@ namespace Melrovio.DallaTra.Service.Service
             var lstArea = _areaService.FindAll().ToList();
             // FindAll already drops deleted rows, so a soft-deleted sub-area is returned as null
             // here.
-            var s= lstSubArea.Where(x => x.ID.Equals(idSubArea)).FirstOrDefault();
-            if(s != null)
+            var subArea = lstSubArea.Where(x => x.ID.Equals(idSubArea)).FirstOrDefault();
+            if(subArea != null)
             {
-                var lst = lstArea?.Where(x => x.ID == s.IDArea);
-                if (lst.Any()) s.Area = lst.First();
+                var lst = lstArea?.Where(x => x.ID == subArea.IDArea);
+                if (lst.Any()) subArea.Area = lst.First();
             }
 
-            return s;
+            return subArea;
         }
 
         /// <summary>
@@ -112,15 +112,15 @@ namespace Melrovio.DallaTra.Service.Service
             var lstArea = _areaService.FindAll().ToList();
             // Name matching uses ordinal, case-sensitive Equals, so names differing only in case
             // count as distinct. A row with a null Name throws here.
-            var s =lstSubArea.Where(x => x.Name.Equals(name) && !x.Delete).FirstOrDefault();
+            var subArea = lstSubArea.Where(x => x.Name.Equals(name) && !x.Delete).FirstOrDefault();
 
-            if (s != null)
+            if (subArea != null)
             {
-                var lst = lstArea?.Where(x => x.ID == s.IDArea);
-                if (lst.Any()) s.Area = lst.First();
+                var lst = lstArea?.Where(x => x.ID == subArea.IDArea);
+                if (lst.Any()) subArea.Area = lst.First();
             }
             
-            return s;
+            return subArea;
         }
 
         /// <summary>
@@ -133,15 +133,15 @@ namespace Melrovio.DallaTra.Service.Service
             var lstArea = _areaService.FindAll().ToList();
             // The same name may exist under different areas. Create uses this method to reject a
             // duplicate only within one area.
-            var s = lstSubArea.Where(x => x.Name.Equals(name) && x.IDArea == idArea && !x.Delete).FirstOrDefault();
+            var subArea = lstSubArea.Where(x => x.Name.Equals(name) && x.IDArea == idArea && !x.Delete).FirstOrDefault();
 
-            if (s != null)
+            if (subArea != null)
             {
-                var lst = lstArea?.Where(x => x.ID == s.IDArea);
-                if (lst.Any()) s.Area = lst.First();
+                var lst = lstArea?.Where(x => x.ID == subArea.IDArea);
+                if (lst.Any()) subArea.Area = lst.First();
             }
 
-            return s;
+            return subArea;
         }
 
         /// <summary>
@@ -154,41 +154,41 @@ namespace Melrovio.DallaTra.Service.Service
             var lstArea = _areaService.FindAll().ToList();
             // Finds another live record, in any area, that already holds the name. The record with
             // this id is excluded.
-            var s = lstResult.Where(x => x.Name.Equals(name) && x.ID != id && !x.Delete).FirstOrDefault();
-            if (s != null)
+            var subArea = lstResult.Where(x => x.Name.Equals(name) && x.ID != id && !x.Delete).FirstOrDefault();
+            if (subArea != null)
             {
-                var lst = lstArea?.Where(x => x.ID == s.IDArea);
-                if (lst.Any()) s.Area = lst.First();
+                var lst = lstArea?.Where(x => x.ID == subArea.IDArea);
+                if (lst.Any()) subArea.Area = lst.First();
             }
-            return s;
+            return subArea;
         }
 
         /// <summary>
         /// Cria um subarea no xml.
         /// </summary>
-        /// <param name="SubArea"></param>
-        public void Create(SubArea SubArea)
+        /// <param name="subArea"></param>
+        public void Create(SubArea subArea)
         {
             // The id is assigned before the checks, so a rejected call still leaves a new id on
             // the caller's object.
-            SubArea.ID = Guid.NewGuid();
-            if (GetByNameArea(SubArea.Name, Guid.Parse(SubArea.IDArea.ToString())) != null)
+            subArea.ID = Guid.NewGuid();
+            if (GetByNameArea(subArea.Name, Guid.Parse(subArea.IDArea.ToString())) != null)
             {
-                throw new ExistingEntityByIdException(Util.MessageException.ExistingEntityByName(SubArea.Name.ToString(), "sub-disciplina"));
+                throw new ExistingEntityByIdException(Util.MessageException.ExistingEntityByName(subArea.Name.ToString(), "sub-disciplina"));
             }
 
             // A freshly generated Guid is expected never to match, so this check only guards an id
             // collision.
-            if (GetById(SubArea.ID.Value) != null)
+            if (GetById(subArea.ID.Value) != null)
             {
-                throw new ExistingEntityByIdException(Util.MessageException.ExistingEntityById(SubArea.Name.ToString(), "sub-disciplina"));
+                throw new ExistingEntityByIdException(Util.MessageException.ExistingEntityById(subArea.Name.ToString(), "sub-disciplina"));
             }
 
-            var SubAreaTable = GetDataTable();
+            var subAreaTable = GetDataTable();
 
-            var newRow = SubAreaTable.NewRow();
-            SetFieldsSubArea(newRow, SubArea);
-            SubAreaTable.Rows.Add(newRow);
+            var newRow = subAreaTable.NewRow();
+            SetFieldsSubArea(newRow, subArea);
+            subAreaTable.Rows.Add(newRow);
             // Rows are added to the in-memory table and stay unsaved until the AF database
             // check-in below.
             GetDatabaseAF().CheckIn();
@@ -197,49 +197,49 @@ namespace Melrovio.DallaTra.Service.Service
         /// <summary>
         /// Edita uma SubArea do xml.
         /// </summary>
-        /// <param name="SubArea"></param>
-        public void Edit(SubArea SubArea)
+        /// <param name="subArea"></param>
+        public void Edit(SubArea subArea)
         {
             // As in Create, the name must be unique only within the sub-area's area. The record's
             // own ID is skipped, so saving without renaming does not clash with itself.
-            if (FindAll().Any(x => x.ID != SubArea.ID.Value && x.Name == SubArea.Name && x.IDArea == SubArea.IDArea))
+            if (FindAll().Any(x => x.ID != subArea.ID.Value && x.Name == subArea.Name && x.IDArea == subArea.IDArea))
             {
-                throw new ExistingEntityByIdException(Util.MessageException.ExistingEntityByName(SubArea.Name.ToString(), "causa"));
+                throw new ExistingEntityByIdException(Util.MessageException.ExistingEntityByName(subArea.Name.ToString(), "causa"));
             }
             
-            var SubAreaTable = GetDataTable();
+            var subAreaTable = GetDataTable();
             // Edit needs a non-null ID, because ID.Value throws when it has no value.
-            var row = GetById(SubAreaTable, SubArea, GetTableXML());
-            SubAreaMapper.AreaToRow(SubArea, GetTableXML(), row);
+            var row = GetById(subAreaTable, subArea, GetTableXML());
+            SubAreaMapper.AreaToRow(subArea, GetTableXML(), row);
             GetDatabaseAF().CheckIn();
         }
 
         /// <summary>
         /// Remove um Subarea no xml.
         /// </summary>
-        /// <param name="SubAreaId"></param>
-        public void Delete(Guid SubAreaId)
+        /// <param name="subAreaId"></param>
+        public void Delete(Guid subAreaId)
         {
-            var SubAreaTable = GetDataTable();
-            // Only live rows are found. Deleting an unknown or already deleted id leaves SubArea
+            var subAreaTable = GetDataTable();
+            // Only live rows are found. Deleting an unknown or already deleted id leaves subArea
             // null, so the next line throws NullReferenceException.
-            var SubArea = GetById(SubAreaId);
-            SubArea.Delete = true;
-            var row = GetById(SubAreaTable, SubArea, GetTableXML());
+            var subArea = GetById(subAreaId);
+            subArea.Delete = true;
+            var row = GetById(subAreaTable, subArea, GetTableXML());
             // Soft delete writes the whole record back with the flag set, and the row stays in the
             // table.
-            SubAreaMapper.AreaToRow(SubArea, GetTableXML(), row);
+            SubAreaMapper.AreaToRow(subArea, GetTableXML(), row);
             GetDatabaseAF().CheckIn();
         }
 
         /// <summary>
         /// Define a SubArea do xml.
         /// </summary>
-        /// <param name="SubArea"></param>
-        private void SetFieldsSubArea(DataRow SubAreaRow, SubArea SubArea)
+        /// <param name="subArea"></param>
+        private void SetFieldsSubArea(DataRow subAreaRow, SubArea subArea)
         {
             var tablexml = GetTableXML();
-            SubAreaMapper.AreaToRow(SubArea, tablexml, SubAreaRow);
+            SubAreaMapper.AreaToRow(subArea, tablexml, subAreaRow);
         }
     }
 }

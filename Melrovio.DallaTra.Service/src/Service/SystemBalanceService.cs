@@ -143,11 +143,11 @@ namespace Melrovio.DallaTra.Service.Service
                 throw new ExistingEntityByIdException(Util.MessageException.ExistingEntityById(systemBalance.ID.ToString(), "navio"));
             }
 
-            var lstSystemBalance = GetDataTable();
+            var systemBalanceTable = GetDataTable();
 
-            var newRow = lstSystemBalance.NewRow();
+            var newRow = systemBalanceTable.NewRow();
             SetFieldsSystemBalance(newRow, systemBalance);
-            lstSystemBalance.Rows.Add(newRow);
+            systemBalanceTable.Rows.Add(newRow);
             // Nothing is saved until this check-in, which writes the pending table change to the
             // AF database.
             GetDatabaseAF().CheckIn();
@@ -165,8 +165,8 @@ namespace Melrovio.DallaTra.Service.Service
             {
                 throw new ExistingEntityByIdException(Util.MessageException.ExistingEntityByName(systemBalance.Name.ToString(), "navio"));
             }
-            var SystemBalance = GetDataTable();
-            var row = GetById(SystemBalance, systemBalance, GetTableXML());
+            var systemBalanceTable = GetDataTable();
+            var row = GetById(systemBalanceTable, systemBalance, GetTableXML());
             SystemBalanceMapper.SystemBalanceToRow(systemBalance, GetTableXML(), row);
             GetDatabaseAF().CheckIn();
         }
@@ -177,12 +177,12 @@ namespace Melrovio.DallaTra.Service.Service
         /// <param name="id"></param>
         public void Delete(Guid id)
         {
-            var SystemBalance = GetDataTable();
+            var systemBalanceTable = GetDataTable();
             var systemBalance = GetSystemBalanceByID(id);
             // A missing id makes the lookup return null, so setting the flag throws
             // NullReferenceException.
             systemBalance.Delete = true;
-            var row = GetById(SystemBalance, systemBalance, GetTableXML());
+            var row = GetById(systemBalanceTable, systemBalance, GetTableXML());
             // The row is kept and only marked deleted, so ids of deleted systems are never reused
             // by lookups by id.
             SystemBalanceMapper.SystemBalanceToRow(systemBalance, GetTableXML(), row);

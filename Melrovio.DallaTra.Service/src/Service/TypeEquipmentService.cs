@@ -48,28 +48,28 @@ namespace Melrovio.DallaTra.Service.Service
         /// <returns></returns>
         private List<TypeEquipment> GetAll()
         {
-            var appSettingElementDisc = AFConfig.Config.GetAppSetting("CategoryElementTypeEquipment");
+            var categoryTypeEquipment = AFConfig.Config.GetAppSetting("CategoryElementTypeEquipment");
 
-            var discp = new List<TypeEquipment>();
+            var typeEquipments = new List<TypeEquipment>();
 
             var elementTemplates = (GetDatabaseAF()?.ElementTemplates);
             if (elementTemplates != null && elementTemplates.Any())
             {
                 foreach (AFElementTemplate template in elementTemplates)
                 {
-                    if (template.CategoriesString.Contains(appSettingElementDisc))
+                    if (template.CategoriesString.Contains(categoryTypeEquipment))
                     {
-                        var e = new TypeEquipment()
+                        var typeEquipment = new TypeEquipment()
                         {
                             ID = template.ID,
                             Name = template.Name,
                             Delete = false
                         };
-                        discp.Add(e);
+                        typeEquipments.Add(typeEquipment);
                     }
                 }
             }
-            return discp;
+            return typeEquipments;
         }
     }
 }
