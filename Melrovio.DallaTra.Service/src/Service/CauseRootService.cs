@@ -23,23 +23,21 @@ namespace Melrovio.DallaTra.Service.Service
 
 		private DataTable GetFilterDataTable()
 		{
-			return base.GetDataTable();
+			return GetDataTable();
 		}
 
 		public IEnumerable<CauseRoot> FindAll()
 		{
-			List<CauseRoot> list = GetAll<CauseRoot>().ToList();
-			List<CauseDirect> list2 = new CauseDirectService().FindAll().ToList();
-			foreach (CauseRoot cause in list)
+			List<CauseRoot> causeRoots = GetAll<CauseRoot>().ToList();
+			List<CauseDirect> causeDirects = new CauseDirectService().FindAll().ToList();
+			foreach (CauseRoot cause in causeRoots)
 			{
-				CauseRoot causeRoot = cause;
-				IEnumerable<CauseDirect> source = list2;
 				// FirstOrDefault leaves CauseDirect null when no direct cause has a matching ID.
-				causeRoot.CauseDirect = source?.Where((CauseDirect x) => x.ID == cause.IDCauseDirect)?.FirstOrDefault<CauseDirect>();
+				cause.CauseDirect = causeDirects.Where(x => x.ID == cause.IDCauseDirect).FirstOrDefault();
 			}
 			// Soft-deleted entries are hidden here, and the rest are ordered by name. The query is
 			// deferred, so it runs when the caller enumerates it.
-			return from x in list
+			return from x in causeRoots
 				where !x.Delete
 				orderby x.Name
 				select x;
@@ -50,45 +48,39 @@ namespace Melrovio.DallaTra.Service.Service
 			List<CauseRoot> all = GetAll<CauseRoot>();
 			// Unlike GetByName, this also returns soft-deleted entries. It returns null when the
 			// ID is unknown.
-			CauseRoot causeRoot = all.Where((CauseRoot x) => x.ID.Equals(idCause)).FirstOrDefault<CauseRoot>();
-			List<CauseDirect> list = new CauseDirectService().FindAll().ToList();
+			CauseRoot causeRoot = all.Where(x => x.ID.Equals(idCause)).FirstOrDefault();
+			List<CauseDirect> causeDirects = new CauseDirectService().FindAll().ToList();
 			if (causeRoot != null)
 			{
-				CauseRoot causeRoot2 = causeRoot;
-				IEnumerable<CauseDirect> source = list;
-				causeRoot2.CauseDirect = source?.Where((CauseDirect x) => x.ID == causeRoot.IDCauseDirect)?.FirstOrDefault<CauseDirect>();
+				causeRoot.CauseDirect = causeDirects.Where(x => x.ID == causeRoot.IDCauseDirect).FirstOrDefault();
 			}
 			return causeRoot;
 		}
 
 		public CauseRoot GetByName(string name)
 		{
-			List<CauseRoot> source = GetAll<CauseRoot>().ToList();
-			List<CauseDirect> list = new CauseDirectService().FindAll().ToList();
+			List<CauseRoot> causeRoots = GetAll<CauseRoot>().ToList();
+			List<CauseDirect> causeDirects = new CauseDirectService().FindAll().ToList();
 			// The name match is case-sensitive and ignores soft-deleted entries. A row with a null
 			// Name would throw here.
-			CauseRoot causeRoot = source.Where((CauseRoot x) => x.Name.Equals(name) && !x.Delete)?.FirstOrDefault<CauseRoot>();
+			CauseRoot causeRoot = causeRoots.Where(x => x.Name.Equals(name) && !x.Delete).FirstOrDefault();
 			if (causeRoot != null)
 			{
-				CauseRoot causeRoot2 = causeRoot;
-				IEnumerable<CauseDirect> source2 = list;
-				causeRoot2.CauseDirect = source2?.Where((CauseDirect x) => x.ID == causeRoot.IDCauseDirect)?.FirstOrDefault<CauseDirect>();
+				causeRoot.CauseDirect = causeDirects.Where(x => x.ID == causeRoot.IDCauseDirect).FirstOrDefault();
 			}
 			return causeRoot;
 		}
 
 		public CauseRoot GetByNameAndDifferenceId(string name, Guid id)
 		{
-			List<CauseRoot> list = GetAll<CauseRoot>().ToList();
-			List<CauseDirect> list2 = new CauseDirectService().FindAll().ToList();
+			List<CauseRoot> causeRoots = GetAll<CauseRoot>().ToList();
+			List<CauseDirect> causeDirects = new CauseDirectService().FindAll().ToList();
 			// The entry's own ID is excluded, so saving an entry under its current name is not
 			// reported as a duplicate.
-			CauseRoot causeRoot = list.Where((CauseRoot x) => x.Name.Equals(name) && x.ID != id && !x.Delete).FirstOrDefault<CauseRoot>();
+			CauseRoot causeRoot = causeRoots.Where(x => x.Name.Equals(name) && x.ID != id && !x.Delete).FirstOrDefault();
 			if (causeRoot != null)
 			{
-				CauseRoot causeRoot2 = causeRoot;
-				IEnumerable<CauseDirect> source = list2;
-				causeRoot2.CauseDirect = source?.Where((CauseDirect x) => x.ID == causeRoot.IDCauseDirect)?.FirstOrDefault<CauseDirect>();
+				causeRoot.CauseDirect = causeDirects.Where(x => x.ID == causeRoot.IDCauseDirect).FirstOrDefault();
 			}
 			return causeRoot;
 		}
@@ -101,19 +93,17 @@ namespace Melrovio.DallaTra.Service.Service
 		private IEnumerable<CauseRoot> GetRowsByRequest(SearchEvent request, out int totalRecords, out int filterRecords)
 		{
 			GetDataTable();
-			List<CauseRoot> list = FindAll().ToList().ToList();
-			List<CauseDirect> list2 = new CauseDirectService().FindAll().ToList();
-			foreach (CauseRoot cause in list)
+			List<CauseRoot> causeRoots = FindAll().ToList();
+			List<CauseDirect> causeDirects = new CauseDirectService().FindAll().ToList();
+			foreach (CauseRoot cause in causeRoots)
 			{
-				CauseRoot causeRoot = cause;
-				IEnumerable<CauseDirect> source = list2;
-				causeRoot.CauseDirect = source?.Where((CauseDirect x) => x.ID == cause.IDCauseDirect)?.FirstOrDefault<CauseDirect>();
+				cause.CauseDirect = causeDirects.Where(x => x.ID == cause.IDCauseDirect).FirstOrDefault();
 			}
 			// The request does not narrow the list, so both counts equal the number of non-deleted
 			// entries.
-			totalRecords = list.Count();
-			filterRecords = list.Count();
-			return list.OrderBy((CauseRoot x) => x.Name);
+			totalRecords = causeRoots.Count();
+			filterRecords = causeRoots.Count();
+			return causeRoots.OrderBy(x => x.Name);
 		}
 
 		public void Create(CauseRoot cause)
@@ -135,7 +125,7 @@ namespace Melrovio.DallaTra.Service.Service
 			dataTable.Rows.Add(causeRow);
 			// CheckIn writes the changed table back to the AF database. Without it, the new row
 			// stays only in the local DataTable.
-			base.GetDatabaseAF().CheckIn();
+			GetDatabaseAF().CheckIn();
 		}
 
 		public void Edit(CauseRoot cause)
