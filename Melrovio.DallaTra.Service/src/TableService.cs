@@ -115,8 +115,7 @@ namespace Melrovio.DallaTra.Service
             var dataRows = GetDataTable().AsEnumerable();
             // Rows are mapped in parallel, so the order of the returned list is not guaranteed to
             // follow the table row order.
-            var models = dataRows.AsParallel().Select(x => MapperTableToObject<T>(x, GetTableXML())).ToList();
-            return models;
+            return dataRows.AsParallel().Select(x => MapperTableToObject<T>(x, GetTableXML())).ToList();
         }
 
         /// <summary>
@@ -136,11 +135,9 @@ namespace Melrovio.DallaTra.Service
 
             // The key column and the mapped property must both hold Guid values; returns null when
             // no row matches.
-            var model = table.AsEnumerable()
-                  .Where(row => (Guid)row.Field<Guid>(column.Name) == (Guid)prop.GetValue(obj, null))
+            return table.AsEnumerable()
+                  .Where(row => row.Field<Guid>(column.Name) == (Guid)prop.GetValue(obj, null))
                   .FirstOrDefault();
-
-            return model;
         }
 
         /// <summary>

@@ -122,9 +122,7 @@ namespace Melrovio.DallaTra.Service
             AFElementTemplate baseTemplate = database.ElementTemplates[baseTemplateName] ?? throw new ItemNotFoundException(MessageException.NotFound(baseTemplateName, "template", "database", database));
 
             //FindDerivedTemplates(recursive, sortField, sortOrder, maxCount)
-            var list = baseTemplate.FindDerivedTemplates(false, AFSortField.Name, AFSortOrder.Ascending, 9999).Select(x => x.Name).ToList();
-
-            return list;
+            return baseTemplate.FindDerivedTemplates(false, AFSortField.Name, AFSortOrder.Ascending, 9999).Select(x => x.Name).ToList();
         }
 
     }

@@ -12,9 +12,7 @@ namespace Melrovio.DallaTra.Service.ModelMapper
         /// <returns></returns>
         public static AttributeAF AFAttributeTemplateToAttributeAF(AFAttributeTemplate template)
         {
-            var AttributeAF = new AttributeAF(template);
-
-            return AttributeAF;
+            return new AttributeAF(template);
         }
 
         /// <summary>

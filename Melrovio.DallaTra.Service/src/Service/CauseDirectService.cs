@@ -19,7 +19,7 @@ namespace Melrovio.DallaTra.Service.Service
   /// </summary>
   public class CauseDirectService : TableService, ICauseDirectService
   {
-    string nameFileXML = $"~/TabelasXML/SGP Hidrato - Causa Direta.xml";
+    string nameFileXML = "~/TabelasXML/SGP Hidrato - Causa Direta.xml";
 
     #region Métodos Herdados
 
@@ -48,8 +48,7 @@ namespace Melrovio.DallaTra.Service.Service
 
     public CauseDirect GetById(Guid idCauseDirect)
     {
-      var result = this.FindAll().Where(x => x.ID.Equals(idCauseDirect)).FirstOrDefault();
-      return result;
+      return this.FindAll().Where(x => x.ID.Equals(idCauseDirect)).FirstOrDefault();
     }
 
     /// <summary>
@@ -69,8 +68,7 @@ namespace Melrovio.DallaTra.Service.Service
     {
       // Reads all rows directly rather than through FindAll, so ordering is skipped; deleted rows
       // are still excluded.
-      var result = GetAll<CauseDirect>().ToList().Where(x => x.Name.Equals(name) && x.ID != id && x.Delete == false).FirstOrDefault();
-      return result;
+      return GetAll<CauseDirect>().ToList().Where(x => x.Name.Equals(name) && x.ID != id && x.Delete == false).FirstOrDefault();
     }
 
     public void Create(CauseDirect cause)

@@ -30,8 +30,7 @@ namespace Melrovio.DallaTra.Service.Service
 
         private DataTable GetFilterDataTable()
         {
-            DataTable componentDataTable = GetDataTable();
-            return componentDataTable;
+            return GetDataTable();
         }
 
         public IEnumerable<Component> FindAll()

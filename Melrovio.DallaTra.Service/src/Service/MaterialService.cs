@@ -37,9 +37,7 @@ namespace Melrovio.DallaTra.Service.Service
         public DataTable GetFilterDataTable()
         {
             // Returns every row, deleted ones included, since no filter is applied here.
-            DataTable dtResult = GetDataTable(); ;
-
-            return dtResult;
+            return GetDataTable();
         }
 
         /// <summary>

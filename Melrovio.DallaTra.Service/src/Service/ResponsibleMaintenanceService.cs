@@ -33,27 +33,21 @@ namespace Melrovio.DallaTra.Service.Service
         public ResponsibleMaintenance GetById(Guid idResponsibleMaintenance)
         {
             // Returns null when the ID is unknown or belongs to a soft-deleted entry.
-            var data = FindAll()
+            return FindAll()
                 .Where(x => x.ID.Equals(idResponsibleMaintenance))?.FirstOrDefault();
-
-            return data;
         }
 
         public ResponsibleMaintenance GetByName(string name)
         {
-            var data = FindAll()
+            return FindAll()
                 .Where(x => x.Name.Equals(name) && x.Delete == false)?.FirstOrDefault();
-
-            return data;
         }
         public ResponsibleMaintenance GetByNameAndDifferenceId(string name, Guid id)
         {
             // Finds an active entry with the same exact name but a different ID; this is the
             // duplicate test an edit needs.
-            var data = FindAll()
+            return FindAll()
                 .Where(x => x.Name.Equals(name) && x.ID != id && x.Delete == false)?.FirstOrDefault();
-
-            return data;
         }
 
         public IEnumerable<ResponsibleMaintenance> GetByRequest(SearchEvent request, out int totalRecords, out int filterRecords)

@@ -34,27 +34,21 @@ namespace Melrovio.DallaTra.Service.Service
         public ResponsibleProcess GetById(Guid idResponsibleProcess)
         {
             // Returns null when no active entry has this ID, including a soft-deleted one.
-            var data = FindAll()
+            return FindAll()
                 .Where(x => x.ID.Equals(idResponsibleProcess))?.FirstOrDefault();
-
-            return data;
         }
 
         public ResponsibleProcess GetByName(string name)
         {
-            var data = FindAll()
+            return FindAll()
                 .Where(x => x.Name.Equals(name) && x.Delete == false)?.FirstOrDefault();
-
-            return data;
         }
         public ResponsibleProcess GetByNameAndDifferenceId(string name, Guid id)
         {
             // Used for edits: finds another active entry already holding this name, skipping the
             // entry being edited.
-            var data = FindAll()
+            return FindAll()
                 .Where(x => x.Name.Equals(name) && x.ID != id && x.Delete == false)?.FirstOrDefault();
-
-            return data;
         }
 
         public IEnumerable<ResponsibleProcess> GetByRequest(SearchEvent request, out int totalRecords, out int filterRecords)

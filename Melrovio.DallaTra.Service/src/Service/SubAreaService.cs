@@ -98,8 +98,7 @@ namespace Melrovio.DallaTra.Service.Service
         {
             var lstResult = GetAll<SubArea>().ToList();
             // Unlike FindAll, the results here carry no Area object and keep the stored order.
-            var lstResult1 = lstResult.Where(x => x.IDArea.Equals(idArea) && !x.Delete).ToList();
-            return lstResult1;
+            return lstResult.Where(x => x.IDArea.Equals(idArea) && !x.Delete).ToList();
         }
 
         /// <summary>

@@ -99,7 +99,7 @@ namespace Melrovio.DallaTra.Service.Service
         /// <param name="totalRecords"></param>
         /// <param name="filterRecords"></param>
         /// <returns></returns>
-        public IEnumerable<SystemBalance> GetSystemBalancesByRequest(Melrovio.DallaTra.Portal.Model.SearchEvent search, out int totalRecords, out int filterRecords)
+        public IEnumerable<SystemBalance> GetSystemBalancesByRequest(SearchEvent search, out int totalRecords, out int filterRecords)
         {
             // Distinct relies on SystemBalance equality. If that type does not override Equals,
             // this removes only repeated references.
@@ -112,7 +112,7 @@ namespace Melrovio.DallaTra.Service.Service
             /// <param name="totalRecords"></param>
             /// <param name="filterRecords"></param>
             /// <returns></returns>
-            public IEnumerable<SystemBalance> GetSystemBalancesRowsByRequest(Melrovio.DallaTra.Portal.Model.SearchEvent search, out int totalRecords, out int filterRecords)
+            public IEnumerable<SystemBalance> GetSystemBalancesRowsByRequest(SearchEvent search, out int totalRecords, out int filterRecords)
         {
             // The search argument is not applied here, so both counts always equal the number of
             // live systems.

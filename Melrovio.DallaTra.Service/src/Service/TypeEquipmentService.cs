@@ -52,7 +52,7 @@ namespace Melrovio.DallaTra.Service.Service
 
             var typeEquipments = new List<TypeEquipment>();
 
-            var elementTemplates = (GetDatabaseAF()?.ElementTemplates);
+            var elementTemplates = GetDatabaseAF()?.ElementTemplates;
             if (elementTemplates != null && elementTemplates.Any())
             {
                 foreach (AFElementTemplate template in elementTemplates)
