@@ -20,13 +20,13 @@ namespace Melrovio.DallaTra.Service.ModelMapper
         /// <summary>
         ///  Responsible for mapping a line of Area
         /// </summary>
-        /// <param name="Discipline"></param>
+        /// <param name="area"></param>
         /// <param name="table"></param>
         /// <param name="newRow"></param>
         /// <returns></returns>
-        public static DataRow AreaToRow(Area Discipline, TableXML table, DataRow newRow)
+        public static DataRow AreaToRow(Area area, TableXML table, DataRow newRow)
         {
-            return ObjectMapper.MapperObjectToTable(Discipline, table, newRow);
+            return ObjectMapper.MapperObjectToTable(area, table, newRow);
         }
     }
 }

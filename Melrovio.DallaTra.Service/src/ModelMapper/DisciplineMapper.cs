@@ -19,12 +19,12 @@ namespace Melrovio.DallaTra.Service.ModelMapper
         /// <summary>
         /// Get a database line through the disciplina object
         /// </summary>
-        /// <param name="Discipline"></param>
+        /// <param name="discipline"></param>
         /// <param name="newRow"></param>
         /// <returns></returns>
-        public static DataRow CauseToRow(Discipline Discipline, TableXML table, DataRow newRow)
+        public static DataRow CauseToRow(Discipline discipline, TableXML table, DataRow newRow)
         {
-            return ObjectMapper.MapperObjectToTable(Discipline, table, newRow);
+            return ObjectMapper.MapperObjectToTable(discipline, table, newRow);
         }
     }
 }

@@ -19,13 +19,13 @@ namespace Melrovio.DallaTra.Service.ModelMapper
         /// <summary>
         /// Get a database line through the PermissionIdentity object
         /// </summary>
-        /// <param name="PermissionIdentity"></param>
+        /// <param name="permissionIdentity"></param>
         /// <param name="table"></param>
         /// <param name="newRow"></param>
         /// <returns></returns>
-        public static DataRow PermissionIdentityToRow(PermissionIdentity PermissionIdentity, TableXML table, DataRow newRow)
+        public static DataRow PermissionIdentityToRow(PermissionIdentity permissionIdentity, TableXML table, DataRow newRow)
         {
-            return ObjectMapper.MapperObjectToTable(PermissionIdentity, table, newRow);
+            return ObjectMapper.MapperObjectToTable(permissionIdentity, table, newRow);
         }
     }
 }

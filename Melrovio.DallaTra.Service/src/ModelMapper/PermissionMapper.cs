@@ -19,13 +19,13 @@ namespace Melrovio.DallaTra.Service.ModelMapper
         /// <summary>
         /// Get a database line through the Permission object
         /// </summary>
-        /// <param name="Permission"></param>
+        /// <param name="permission"></param>
         /// <param name="table"></param>
         /// <param name="newRow"></param>
         /// <returns></returns>
-        public static DataRow PermissionToRow(Permission Permission, TableXML table, DataRow newRow)
+        public static DataRow PermissionToRow(Permission permission, TableXML table, DataRow newRow)
         {
-            return ObjectMapper.MapperObjectToTable(Permission, table, newRow);
+            return ObjectMapper.MapperObjectToTable(permission, table, newRow);
         }
     }
 }

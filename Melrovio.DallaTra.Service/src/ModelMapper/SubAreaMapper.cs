@@ -17,9 +17,9 @@ namespace Melrovio.DallaTra.Service.ModelMapper
         /// <summary>
         /// Fills the supplied row from the sub area and returns that same row.
         /// </summary>
-        public static DataRow AreaToRow(SubArea Discipline, TableXML table, DataRow newRow)
+        public static DataRow AreaToRow(SubArea subArea, TableXML table, DataRow newRow)
         {
-            return ObjectMapper.MapperObjectToTable(Discipline, table, newRow);
+            return ObjectMapper.MapperObjectToTable(subArea, table, newRow);
         }
     }
 }

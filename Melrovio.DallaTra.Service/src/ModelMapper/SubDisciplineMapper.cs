@@ -18,9 +18,9 @@ namespace Melrovio.DallaTra.Service.ModelMapper
         /// <summary>
         /// Fills the supplied row from the sub discipline and returns that same row.
         /// </summary>
-        public static DataRow SubDisciplineToRow(SubDiscipline responsible, TableXML table, DataRow newRow)
+        public static DataRow SubDisciplineToRow(SubDiscipline subDiscipline, TableXML table, DataRow newRow)
         {
-            return ObjectMapper.MapperObjectToTable(responsible, table, newRow);
+            return ObjectMapper.MapperObjectToTable(subDiscipline, table, newRow);
         }
     }
 }
