@@ -9,6 +9,6 @@ namespace Melrovio.DallaTra.Service.Service.Contracts.AFTable
         /// Returns the motive with this name in the area, and creates it first if it does not
         /// exist.
         /// </summary>
-        Motive GetOrCreateByName(String name, Guid AreaId);
+        Motive GetOrCreateByName(String name, Guid areaId);
     }
 }

@@ -13,7 +13,7 @@ namespace Melrovio.DallaTra.Service.Service.Contracts.AFTable
     {
         IEnumerable<T> FindAll();
 
-        T GetById(Guid identityRow);
+        T GetById(Guid id);
 
         T GetByName(String name);
 
