@@ -40,11 +40,11 @@ namespace Melrovio.DallaTra.Service
         {
             // The Delete test repeats FindAll's filter; the null branch below cannot trigger
             // because Where never returns null.
-            var cause = FindAll().Where(x => x.Name.Equals(name) && x.Delete == false);
-            if (cause == null) return null;
+            var causeResult = FindAll().Where(x => x.Name.Equals(name) && x.Delete == false);
+            if (causeResult == null) return null;
             else
             {
-                return cause.FirstOrDefault();
+                return causeResult.FirstOrDefault();
             }
         }
 

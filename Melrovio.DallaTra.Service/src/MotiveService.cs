@@ -36,11 +36,11 @@ namespace Melrovio.DallaTra.Service
 
         public Motive GetByName(string name)
         {
-            var motive = FindAll().Where(x => x.Name.Equals(name) && x.Delete == false);
-            if (motive == null) return null;
+            var motiveResult = FindAll().Where(x => x.Name.Equals(name) && x.Delete == false);
+            if (motiveResult == null) return null;
             else
             {
-                return motive.FirstOrDefault();
+                return motiveResult.FirstOrDefault();
             }
         }
 

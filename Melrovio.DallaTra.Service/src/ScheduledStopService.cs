@@ -64,11 +64,11 @@ namespace Melrovio.DallaTra.Service
         {
             // Where never returns null, so the null branch below is never taken; an unmatched name
             // reaches FirstOrDefault and yields null.
-            var scheduledStop = FindAll().Where(x => x.Name.Equals(name) && x.Delete == false);
-            if (scheduledStop == null) return null;
+            var scheduledStopResult = FindAll().Where(x => x.Name.Equals(name) && x.Delete == false);
+            if (scheduledStopResult == null) return null;
             else
             {
-                return scheduledStop.FirstOrDefault();
+                return scheduledStopResult.FirstOrDefault();
             }
         }
 

@@ -57,10 +57,10 @@ namespace Melrovio.DallaTra.Service.Service
 
         public Acao GetByName(string name)
         {
-            var action = FindAll()
+            var actionResult = FindAll()
                 .Where(x => x.Name.Equals(name) && x.Delete == false);
 
-            return action == null ? null : action.FirstOrDefault();
+            return actionResult == null ? null : actionResult.FirstOrDefault();
         }
 
         public Acao GetByNameAndDifferenceId(string name, Guid id)

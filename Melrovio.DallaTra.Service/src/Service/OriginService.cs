@@ -45,9 +45,9 @@ namespace Melrovio.DallaTra.Service.Service
             var origins = GetAll<TableModel.Origin>().ToList();
             var typeEquipments = new TypeEquipmentService().FindAll().ToList();
 
-            var origin = origins.Where(x => x.Name.Equals(name) && x.Delete.Equals(false));
-            if (origin == null) return null;
-            return origin.FirstOrDefault();
+            var originResult = origins.Where(x => x.Name.Equals(name) && x.Delete.Equals(false));
+            if (originResult == null) return null;
+            return originResult.FirstOrDefault();
         }
 
         /// <summary>
