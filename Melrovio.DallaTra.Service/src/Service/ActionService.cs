@@ -57,10 +57,10 @@ namespace Melrovio.DallaTra.Service.Service
 
         public Acao GetByName(string name)
         {
-            var action = FindAll()
+            var actionResult = FindAll()
                 .Where(x => x.Name.Equals(name) && x.Delete == false);
 
-            return action == null ? null : action.FirstOrDefault();
+            return actionResult == null ? null : actionResult.FirstOrDefault();
         }
 
         public Acao GetByNameAndDifferenceId(string name, Guid id)
@@ -154,10 +154,10 @@ namespace Melrovio.DallaTra.Service.Service
             GetDatabaseAF().CheckIn();
         }
 
-        private void SetFieldsAction(DataRow causeRow, Acao action)
+        private void SetFieldsAction(DataRow actionRow, Acao action)
         {
             var xmlGeneral = GetTableXML();
-            ActionMapper.ActionToRow(action, xmlGeneral, causeRow);
+            ActionMapper.ActionToRow(action, xmlGeneral, actionRow);
         }
     }
 }
