@@ -93,88 +93,88 @@ namespace Melrovio.DallaTra.Portal.Model
         {
             // Reads values only for attributes already listed in Attributes, in one bulk call, so
             // Attributes must be filled first.
-            AFAttributeList lscan = new AFAttributeList();
+            AFAttributeList attributesToRead = new AFAttributeList();
             foreach (var item in evt.Attributes)
 		    {
                 if(Attributes.Any(x => x.Name == item.Name))
                 {
-                    lscan.Add(item);
+                    attributesToRead.Add(item);
                 }                
             }
-            Values = lscan.GetValue();
-            foreach (var prop in Attributes)
+            Values = attributesToRead.GetValue();
+            foreach (var attribute in Attributes)
             {
-                var value = evt.Attributes[prop.Name];
-                if (prop.Type.Name == "Guid")
+                var afAttribute = evt.Attributes[attribute.Name];
+                if (attribute.Type.Name == "Guid")
                 {
                     Guid guid;
                     // The parse result is overwritten; a failed parse leaves Guid.Empty, so Value
                     // is never null here.
-                    prop.Value = Guid.TryParse(GetValueFromAFValue(value)?.ToString(), out guid);
-                    prop.Value = guid;
-                    if (prop.IsTableLookup)
+                    attribute.Value = Guid.TryParse(GetValueFromAFValue(afAttribute)?.ToString(), out guid);
+                    attribute.Value = guid;
+                    if (attribute.IsTableLookup)
                     {
-                        if (prop.Value != null)
+                        if (attribute.Value != null)
                         {
-                            prop.ValueReference = GetValuesFromAttributeReference(value.Attributes);
+                            attribute.ValueReference = GetValuesFromAttributeReference(afAttribute.Attributes);
                         }
                     }
-                    else if (prop.TypeAttribute == Enum.Enums.TypeAttribute.TabelaLookup)
+                    else if (attribute.TypeAttribute == Enum.Enums.TypeAttribute.TabelaLookup)
                     {
-                        prop.ValueReference = prop.Value;
+                        attribute.ValueReference = attribute.Value;
                     }
-                    else if (prop.Name.Contains(AFConfig.Config.GetAppSetting("AttributeNameSystemBalance")))
+                    else if (attribute.Name.Contains(AFConfig.Config.GetAppSetting("AttributeNameSystemBalance")))
                     {
-                        prop.ValueReference = prop.Value;
+                        attribute.ValueReference = attribute.Value;
                     }
                 }
                 else
                 {
                     // Doubles are rounded to 2 places, e.g. 3.14159 becomes 3.14.
-                    if (value.Type == typeof(double))
+                    if (afAttribute.Type == typeof(double))
                     {
-                        double.TryParse(GetValueFromAFValue(value)?.ToString(), out double aDouble);
-                        prop.Value = System.Math.Round(aDouble, 2);
+                        double.TryParse(GetValueFromAFValue(afAttribute)?.ToString(), out double aDouble);
+                        attribute.Value = System.Math.Round(aDouble, 2);
                     }
                     // When the conversion to the wrapper's type fails, Value becomes an empty
                     // string regardless of that type.
-                    else if (value.GetValue().IsGood)
+                    else if (afAttribute.GetValue().IsGood)
                     {
                         try
                         {
-                            prop.Value = Convert.ChangeType(GetValueFromAFValue(value)?.ToString(), prop.Type);
+                            attribute.Value = Convert.ChangeType(GetValueFromAFValue(afAttribute)?.ToString(), attribute.Type);
                         }
                         catch (Exception)
                         {
-                            prop.Value = "";
+                            attribute.Value = "";
                         }
                     }
-                    if (prop.IsTableLookup)
+                    if (attribute.IsTableLookup)
                     {
-                        if (prop.Value != null)
+                        if (attribute.Value != null)
                         {
-                            prop.ValueReference = GetValuesFromAttributeReference(value.Attributes);
+                            attribute.ValueReference = GetValuesFromAttributeReference(afAttribute.Attributes);
                         }
                     }
-                    else if (prop.Type == typeof(bool))
+                    else if (attribute.Type == typeof(bool))
                     {
                         // Unparseable booleans become false, so a bool value is always set.
-                        if (bool.TryParse(GetValueFromAFValue(value)?.ToString(), out bool ok))
+                        if (bool.TryParse(GetValueFromAFValue(afAttribute)?.ToString(), out bool boolValue))
                         {
-                            prop.Value = ok;
+                            attribute.Value = boolValue;
                         }
                         else
                         {
-                            prop.Value = false;
+                            attribute.Value = false;
                         }
-                        if (prop.Value != null)
+                        if (attribute.Value != null)
                         {
-                            prop.ValueReference = prop.Value;
+                            attribute.ValueReference = attribute.Value;
                         }
                     }
-                    else if (prop.TypeAttribute == Enum.Enums.TypeAttribute.Reference)
+                    else if (attribute.TypeAttribute == Enum.Enums.TypeAttribute.Reference)
                     {
-                        prop.ValueReference = prop.Value;
+                        attribute.ValueReference = attribute.Value;
                     }
                 }
             }
@@ -224,10 +224,10 @@ namespace Melrovio.DallaTra.Portal.Model
             {
                 if (item.Name.Contains(prefix))
                 {
-                    var name = item.Name.Split(' ');
-                    if (name.Length > 1)
+                    var words = item.Name.Split(' ');
+                    if (words.Length > 1)
                     {
-                        referenceAttribute = name.Last();
+                        referenceAttribute = words.Last();
                     }
                 }
             }
@@ -241,10 +241,10 @@ namespace Melrovio.DallaTra.Portal.Model
             {
                 if (item.Name.Contains(prefix))
                 {
-                    var name = item.Name.Split(' ');
-                    if (name.Length > 1)
+                    var words = item.Name.Split(' ');
+                    if (words.Length > 1)
                     {
-                        referenceAttribute = name.Last();
+                        referenceAttribute = words.Last();
                     }
                 }
             }
