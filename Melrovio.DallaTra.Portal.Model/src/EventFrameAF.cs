@@ -108,9 +108,8 @@ namespace Melrovio.DallaTra.Portal.Model
                 if (attribute.Type.Name == "Guid")
                 {
                     Guid guid;
-                    // The parse result is overwritten; a failed parse leaves Guid.Empty, so Value
-                    // is never null here.
-                    attribute.Value = Guid.TryParse(GetValueFromAFValue(afAttribute)?.ToString(), out guid);
+                    // A failed parse leaves Guid.Empty, so Value is never null here.
+                    Guid.TryParse(GetValueFromAFValue(afAttribute)?.ToString(), out guid);
                     attribute.Value = guid;
                     if (attribute.IsTableLookup)
                     {
@@ -134,7 +133,7 @@ namespace Melrovio.DallaTra.Portal.Model
                     if (afAttribute.Type == typeof(double))
                     {
                         double.TryParse(GetValueFromAFValue(afAttribute)?.ToString(), out double aDouble);
-                        attribute.Value = System.Math.Round(aDouble, 2);
+                        attribute.Value = Math.Round(aDouble, 2);
                     }
                     // When the conversion to the wrapper's type fails, Value becomes an empty
                     // string regardless of that type.
@@ -194,7 +193,7 @@ namespace Melrovio.DallaTra.Portal.Model
                 {
                     if (attr.GetValue().IsGood)
                     {
-                        value = Guid.TryParse(attr.GetValue().ToString(), out Guid guid);
+                        Guid.TryParse(attr.GetValue().ToString(), out Guid guid);
                         value = guid;
                         if (guid == Guid.Empty)
                         {
