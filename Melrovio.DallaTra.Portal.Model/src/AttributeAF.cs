@@ -62,8 +62,8 @@ namespace Melrovio.DallaTra.Portal.Model
                 {
                     // dynamic is used to read the Table property of the data reference, so a
                     // missing property fails only at run time.
-                    dynamic database = aFAttribute.DataReference;
-                    AFTable table = aFAttribute.Database.Tables[database.Table];
+                    dynamic dataReference = aFAttribute.DataReference;
+                    AFTable table = aFAttribute.Database.Tables[dataReference.Table];
                     SetOptionsTable(table);
                 }
             }
@@ -74,23 +74,23 @@ namespace Melrovio.DallaTra.Portal.Model
             // text; this is a substring test, not an exact category match.
             Required = aFAttribute.CategoriesString.Contains(AFConfig.Config.GetAppSetting("CategoryAttributeRequired"));
         }
-        public AttributeAF(AFAttributeTemplate aFAttribute)
+        public AttributeAF(AFAttributeTemplate aFAttributeTemplate)
         {
-            this.SetProperties(aFAttribute);
+            this.SetProperties(aFAttributeTemplate);
 
-            if (aFAttribute.DataReference != null)
+            if (aFAttributeTemplate.DataReference != null)
             {
-                IsTableLookup = aFAttribute.DataReference.Name == "Table Lookup";
+                IsTableLookup = aFAttributeTemplate.DataReference.Name == "Table Lookup";
 
                 if (IsTableLookup)
                 {
-                    dynamic database = aFAttribute.DataReference;
-                    AFTable table = aFAttribute.Database.Tables[database?.Table];
+                    dynamic dataReference = aFAttributeTemplate.DataReference;
+                    AFTable table = aFAttributeTemplate.Database.Tables[dataReference?.Table];
                     SetOptionsTable(table);
                 }
             }
             SetTypeAttribute();
-            Required = aFAttribute.CategoriesString.Contains(AFConfig.Config.GetAppSetting("CategoryAttributeRequired"));
+            Required = aFAttributeTemplate.CategoriesString.Contains(AFConfig.Config.GetAppSetting("CategoryAttributeRequired"));
         }
         public AttributeAF(AttributeTemplateAF attributeTemplateAF)
         {
@@ -102,8 +102,8 @@ namespace Melrovio.DallaTra.Portal.Model
 
                 if (IsTableLookup)
                 {
-                    dynamic database = attributeTemplateAF.DataReference;
-                    AFTable table = attributeTemplateAF.Database.Tables[database?.Table];
+                    dynamic dataReference = attributeTemplateAF.DataReference;
+                    AFTable table = attributeTemplateAF.Database.Tables[dataReference?.Table];
                     SetOptionsTable(table);
                 }
             }
@@ -164,12 +164,12 @@ namespace Melrovio.DallaTra.Portal.Model
                 // collapsed, keeping the first row of each group in sorted order.
                 if (table.Name.Contains("Linha"))
                 {
-                    var result = rows.GroupBy(x => x.ItemArray[1]);
-                    rows = new DataRow[result.Count()];
+                    var groups = rows.GroupBy(x => x.ItemArray[1]);
+                    rows = new DataRow[groups.Count()];
                     int i = 0;
-                    foreach (var item in result)
+                    foreach (var group in groups)
                     {
-                        var row = item.ElementAt(0);
+                        var row = group.ElementAt(0);
                         rows[i] = row;
                         i = i +1;
                     }

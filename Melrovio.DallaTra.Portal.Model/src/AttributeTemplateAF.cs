@@ -50,35 +50,35 @@ namespace Melrovio.DallaTra.Portal.Model
 
         }
 
-        public AttributeTemplateAF(AFAttributeTemplate aFAttribute)
+        public AttributeTemplateAF(AFAttributeTemplate aFAttributeTemplate)
         {
             // Indexed properties are skipped because GetValue without index arguments would throw
             // on them.
-            var sourceProperties = typeof(AttributeTemplateAF).GetProperties().Where(p => !p.GetIndexParameters().Any());
-            var intputAttributeProperties = typeof(AFAttributeTemplate).GetProperties().Where(p => !p.GetIndexParameters().Any());
-            foreach (var prop in sourceProperties)
+            var properties = typeof(AttributeTemplateAF).GetProperties().Where(p => !p.GetIndexParameters().Any());
+            var afProperties = typeof(AFAttributeTemplate).GetProperties().Where(p => !p.GetIndexParameters().Any());
+            foreach (var prop in properties)
             {
                 // Matching is by name only; a same-named property whose type differs would make
                 // SetValue throw.
-                var testProperty = intputAttributeProperties.Where(x => x.Name == prop.Name).FirstOrDefault();
-                if (testProperty != null)
+                var afProperty = afProperties.Where(x => x.Name == prop.Name).FirstOrDefault();
+                if (afProperty != null)
                 {
-                    var testValue = testProperty.GetValue(aFAttribute);
+                    var value = afProperty.GetValue(aFAttributeTemplate);
                     // Read-only properties such as TypeName are matched but never assigned.
                     if (prop.CanWrite)
                     {
-                        prop.SetValue(this, testValue);
+                        prop.SetValue(this, value);
                     }
                 }
             }
-            if (aFAttribute.DataReference != null)
+            if (aFAttributeTemplate.DataReference != null)
             {
-                IsTableLookup = aFAttribute.DataReference.Name == "Table Lookup";
+                IsTableLookup = aFAttributeTemplate.DataReference.Name == "Table Lookup";
                 if (IsTableLookup)
                 {
                     // The dynamic cast reads the data reference's Table name at run time, since
                     // the base AFDataReference type does not declare it.
-                    OSIsoft.AF.Asset.AFTable table = aFAttribute.Database.Tables[((dynamic)aFAttribute.DataReference).Table];
+                    OSIsoft.AF.Asset.AFTable table = aFAttributeTemplate.Database.Tables[((dynamic)aFAttributeTemplate.DataReference).Table];
                     if (table != null)
                     {
                         // Keeps rows whose Deletado column is false; Select throws if the table
@@ -99,10 +99,10 @@ namespace Melrovio.DallaTra.Portal.Model
             }
             // Children stays null when there are no child templates, so callers must check for
             // null.
-            if (aFAttribute.HasChildren)
+            if (aFAttributeTemplate.HasChildren)
             {
                 Children = new List<AttributeAF>();
-                foreach (var item in aFAttribute.AttributeTemplates)
+                foreach (var item in aFAttributeTemplate.AttributeTemplates)
                 {
                     Children.Add(new AttributeAF(item));
                 }
@@ -115,17 +115,17 @@ namespace Melrovio.DallaTra.Portal.Model
         /// </summary>
         public AttributeTemplateAF(AFAttribute aFAttribute)
         {
-            var sourceProperties = typeof(AttributeTemplateAF).GetProperties().Where(p => !p.GetIndexParameters().Any());
-            var intputAttributeProperties = typeof(AFAttribute).GetProperties().Where(p => !p.GetIndexParameters().Any());
-            foreach (var prop in sourceProperties)
+            var properties = typeof(AttributeTemplateAF).GetProperties().Where(p => !p.GetIndexParameters().Any());
+            var afProperties = typeof(AFAttribute).GetProperties().Where(p => !p.GetIndexParameters().Any());
+            foreach (var prop in properties)
             {
-                var testProperty = intputAttributeProperties.Where(x => x.Name == prop.Name).FirstOrDefault();
-                if (testProperty != null)
+                var afProperty = afProperties.Where(x => x.Name == prop.Name).FirstOrDefault();
+                if (afProperty != null)
                 {
-                    var testValue = testProperty.GetValue(aFAttribute);
+                    var value = afProperty.GetValue(aFAttribute);
                     if (prop.CanWrite)
                     {
-                        prop.SetValue(this, testValue);
+                        prop.SetValue(this, value);
                     }
                 }
             }
