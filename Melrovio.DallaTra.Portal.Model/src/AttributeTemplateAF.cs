@@ -78,7 +78,7 @@ namespace Melrovio.DallaTra.Portal.Model
                 {
                     // The dynamic cast reads the data reference's Table name at run time, since
                     // the base AFDataReference type does not declare it.
-                    OSIsoft.AF.Asset.AFTable table = aFAttributeTemplate.Database.Tables[((dynamic)aFAttributeTemplate.DataReference).Table];
+                    AFTable table = aFAttributeTemplate.Database.Tables[((dynamic)aFAttributeTemplate.DataReference).Table];
                     if (table != null)
                     {
                         // Keeps rows whose Deletado column is false; Select throws if the table
@@ -134,7 +134,7 @@ namespace Melrovio.DallaTra.Portal.Model
                 IsTableLookup = aFAttribute.DataReference.Name == "Table Lookup";
                 if (IsTableLookup)
                 {
-                    OSIsoft.AF.Asset.AFTable table = aFAttribute.Database.Tables[((dynamic)aFAttribute.DataReference).Table];
+                    AFTable table = aFAttribute.Database.Tables[((dynamic)aFAttribute.DataReference).Table];
                     if (table != null)
                     {
                       var validRows = table.Table.Select("Deletado = false");
