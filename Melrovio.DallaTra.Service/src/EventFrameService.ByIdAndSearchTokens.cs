@@ -117,7 +117,7 @@ namespace Melrovio.DallaTra.Service
                         Value = discipline_new.TypeDetail;
                     }
 
-                    OSIsoft.AF.EventFrame.AFEventFrame myevent = GetAFEventFrameById(eventFrame.ID);
+                    AFEventFrame myevent = GetAFEventFrameById(eventFrame.ID);
 
                     var attribute_new = _attributeService.getAttributeByEventFrame(myevent, detalhamento.Name);
 
@@ -445,7 +445,7 @@ namespace Melrovio.DallaTra.Service
             // The search covers event frames that overlap the configured start and end times,
             // newest first. It reads at most 100000 values, so any sequential id outside that
             // window or beyond that count is not considered.
-            var attributeValues = AFAttribute.FindEventFrameAttributes(database, AFSearchMode.Overlapped, (object)startTimeSequential, (object)endTimeSequential, null, null, null, null, eventFrameTemplate, null, NameAttributeSequentialID, null, TypeCode.String, true, AFSortField.StartTime, AFSortOrder.Descending, 0, 100000);
+            var attributeValues = AFAttribute.FindEventFrameAttributes(database, AFSearchMode.Overlapped, startTimeSequential, endTimeSequential, null, null, null, null, eventFrameTemplate, null, NameAttributeSequentialID, null, TypeCode.String, true, AFSortField.StartTime, AFSortOrder.Descending, 0, 100000);
 
             // Only good-quality values are kept. The order here is by the raw value, so the list
             // is sorted again numerically after parsing.

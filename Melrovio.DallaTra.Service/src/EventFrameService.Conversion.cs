@@ -31,7 +31,7 @@ namespace Melrovio.DallaTra.Service
                 attrFailMode = ""
             };
             var strTemplateAvailable = AFConfig.Config.GetAppSetting("CategoryTemplateAvailable");
-            var categoryAvailable = (AFCategory)GetDatabaseAF().ElementCategories[strTemplateAvailable];
+            var categoryAvailable = GetDatabaseAF().ElementCategories[strTemplateAvailable];
 
             var listEventFramesAF = new List<EventFrameAF>();
             var strReference = AFConfig.Config.GetAppSetting("CategoryElementsReference");
@@ -131,7 +131,7 @@ namespace Melrovio.DallaTra.Service
                 attrSequentilId = ""
             };
             var strTemplateAvailable = AFConfig.Config.GetAppSetting("CategoryTemplateAvailable");
-            var categoryAvailable = (AFCategory)GetDatabaseAF().ElementCategories[strTemplateAvailable];
+            var categoryAvailable = GetDatabaseAF().ElementCategories[strTemplateAvailable];
 
             var listEventFramesAF = new List<EventFrameAF>();
             var strReference = AFConfig.Config.GetAppSetting("CategoryElementsReference");
@@ -198,7 +198,7 @@ namespace Melrovio.DallaTra.Service
                 attrSequentilId = ""
             };
             var strTemplateAvailable = AFConfig.Config.GetAppSetting("CategoryTemplateAvailable");
-            var categoryAvailable = (AFCategory)GetDatabaseAF().ElementCategories[strTemplateAvailable];
+            var categoryAvailable = GetDatabaseAF().ElementCategories[strTemplateAvailable];
 
             var listEventFramesAF = new List<EventFrameAF>();
             var strReference = AFConfig.Config.GetAppSetting("CategoryElementsReference");

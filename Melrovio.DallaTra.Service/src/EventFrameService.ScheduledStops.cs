@@ -74,7 +74,7 @@ namespace Melrovio.DallaTra.Service
                     string nameTypeEvent = verificStop.Attributes.Where(even => even.Name.Equals("Evento")).ToList().Count>0?verificStop.Attributes.Where(even => even.Name.Equals("Evento")).Select(a => a.Value).FirstOrDefault().ToString():"";
                     if (verificarSeTemLinha && verificarSeTemArea && !nameTypeEvent.Equals("")&& nameTypeEvent.ToLower().Equals("parada não planejada"))
                     {
-                        OSIsoft.AF.EventFrame.AFEventFrame eventFrameEvent = GetAFEventFrameById(verificStop.ID);
+                        AFEventFrame eventFrameEvent = GetAFEventFrameById(verificStop.ID);
 
                         string attributeName = AFConfig.Config.GetAppSetting("AttributeNameEvento");
                         string attributeTime = AFConfig.Config.GetAppSetting("AttributeEndTime");
@@ -107,16 +107,16 @@ namespace Melrovio.DallaTra.Service
                         {
                             #region criar evento old event perda real
 
-                            OSIsoft.AF.EventFrame.AFEventFrame oldAFEventFrame = GetAFEventFrameById(verificStop.ID);
+                            AFEventFrame oldAFEventFrame = GetAFEventFrameById(verificStop.ID);
 
                             // The database is refreshed before the new frame is created, so the
                             // frame is built against current server state.
                             bancoAF.Refresh();
 
 
-                            OSIsoft.AF.EventFrame.AFEventFrame newEventFrameRealLoss = new OSIsoft.AF.EventFrame.AFEventFrame(bancoAF, $"{oldAFEventFrame.Template.Name} {verificStop.StartTime}", oldAFEventFrame.Template);
+                            AFEventFrame newEventFrameRealLoss = new AFEventFrame(bancoAF, $"{oldAFEventFrame.Template.Name} {verificStop.StartTime}", oldAFEventFrame.Template);
 
-                            OSIsoft.AF.Asset.AFAttribute attribute = newEventFrameRealLoss.Attributes[AFConfig.Config.GetAppSetting("AttributeSequecialIDEventFrame")];
+                            AFAttribute attribute = newEventFrameRealLoss.Attributes[AFConfig.Config.GetAppSetting("AttributeSequecialIDEventFrame")];
 
                             if (attribute != null)
                             {

@@ -50,9 +50,9 @@ namespace Melrovio.DallaTra.Service
             // Only good-quality values of the sequential attribute are read, on event frames from
             // the manual template. The search covers the configured time window and is capped at
             // 100000 results.
-            List<string> resultAttributes = OSIsoft.AF.Asset.AFAttribute.FindEventFrameAttributes(database, AFSearchMode.Overlapped, startTimeSequential, endTimeSequential,
+            List<string> resultAttributes = AFAttribute.FindEventFrameAttributes(database, AFSearchMode.Overlapped, startTimeSequential, endTimeSequential,
                             null, null, null, null, elementTemplate, null, attributeNameSequential, null, TypeCode.String, true, AFSortField.StartTime, AFSortOrder.Descending, 0, 100000)
-                .GetValue().Where(x => x.IsGood).OrderByDescending(x => (object)x.Value).Select(x => x.ToString()).ToList();
+                .GetValue().Where(x => x.IsGood).OrderByDescending(x => x.Value).Select(x => x.ToString()).ToList();
  
             foreach (var id in resultAttributes)
             {
@@ -138,7 +138,7 @@ namespace Melrovio.DallaTra.Service
         private void ProcessEventFramesWithoutSequentialID(string startTime, string endTime)
         {
             List<EventFrameAF> eventFrames = new List<EventFrameAF>();
-            List<OSIsoft.AF.EventFrame.AFEventFrame> aFEventFrames = new List<OSIsoft.AF.EventFrame.AFEventFrame>();
+            List<AFEventFrame> aFEventFrames = new List<AFEventFrame>();
             var sTime = new AFTime(startTime);
             var eTime = new AFTime(endTime);
 
@@ -226,9 +226,9 @@ namespace Melrovio.DallaTra.Service
         /// <summary>
         /// The sort argument 1 means ascending. Zero and any other value mean descending.
         /// </summary>
-        public List<OSIsoft.AF.EventFrame.AFEventFrame> OrderBySort(List<OSIsoft.AF.EventFrame.AFEventFrame> aFEventFrames, string sortField, int sort = 0)
+        public List<AFEventFrame> OrderBySort(List<AFEventFrame> aFEventFrames, string sortField, int sort = 0)
         {
-            List<OSIsoft.AF.EventFrame.AFEventFrame> aFEvents = new List<OSIsoft.AF.EventFrame.AFEventFrame>();
+            List<AFEventFrame> aFEvents = new List<AFEventFrame>();
  
             // An empty field falls back to newest start time first, whatever sort argument was
             // passed.
@@ -238,7 +238,7 @@ namespace Melrovio.DallaTra.Service
                 sort = 0;
             }
              
-            aFEvents = new List<OSIsoft.AF.EventFrame.AFEventFrame>();
+            aFEvents = new List<AFEventFrame>();
 
             string attrNameSequentialID = AFConfig.Config.GetAppSetting("AttributeSequecialIDEventFrame");
             switch (sort)

@@ -53,8 +53,8 @@ namespace Melrovio.DallaTra.Service
                 // The merged period runs from the earliest start to the latest end of all selected
                 // events, even across gaps. Events at 08:00-09:00 and 10:00-12:00 become one event
                 // at 08:00-12:00.
-                AFEventFrame first = (afEventFrames.OrderBy(x => x.StartTime).First());
-                AFEventFrame last = (afEventFrames.OrderByDescending(x => x.EndTime).First());
+                AFEventFrame first = afEventFrames.OrderBy(x => x.StartTime).First();
+                AFEventFrame last = afEventFrames.OrderByDescending(x => x.EndTime).First();
 
                 EventFrameAF eventSearchExisting = new EventFrameAF()
                 {

@@ -402,7 +402,7 @@ namespace Melrovio.DallaTra.Service
 
 
                     _attributeService.UpdateValuesEventFrames(afValues);
-                    string userName = System.Web.HttpContext.Current.User.Identity.Name;
+                    string userName = HttpContext.Current.User.Identity.Name;
                     string attributeNameUser = AFConfig.Config.GetAppSetting("AttributeNameUser");
                     _attributeService.SetAttributeValueEventFrame(newEventFrameInSplit, userName, attributeNameUser, new AFTime(DateTime.Now.ToLocalTime()));
 
