@@ -475,8 +475,7 @@ namespace Melrovio.DallaTra.Service
             listCodes = listCodes.OrderByDescending(x => x).ToList();
             // The codes are sorted in descending order, so the first one is the highest. If the
             // search finds nothing, FirstOrDefault returns 0.
-            var getLastValue = listCodes.FirstOrDefault();
-            return getLastValue;
+            return listCodes.FirstOrDefault();
         }
     }
 }

@@ -25,11 +25,6 @@ namespace Melrovio.DallaTra.Service
         /// </summary>
         public List<EventFrameAF> GetEventFramesAFFromAFEventFrames(List<AFEventFrame> eventFrames, bool attributes, SearchEvent search = null)
         {
-            var af = new
-            {
-                attrSequentilId = "",
-                attrFailMode = ""
-            };
             var strTemplateAvailable = AFConfig.Config.GetAppSetting("CategoryTemplateAvailable");
             var categoryAvailable = GetDatabaseAF().ElementCategories[strTemplateAvailable];
 
@@ -38,7 +33,7 @@ namespace Melrovio.DallaTra.Service
             // Results are ordered newest start first before conversion, so the returned list keeps
             // that order.
             eventFrames = eventFrames.OrderByDescending(f => f.StartTime).ToList();
-            af = new
+            var af = new
             {
                 attrSequentilId = AFConfig.Config.GetAppSetting("AttributeSequecialIDEventFrame"),
                 attrFailMode = "Modo de Falha"
@@ -126,10 +121,6 @@ namespace Melrovio.DallaTra.Service
         /// </summary>
         public List<EventFrameAF> GetEventFramesAFFromAFEventFramesForSearch(List<AFEventFrame> eventFrames)
         {
-            var af = new
-            {
-                attrSequentilId = ""
-            };
             var strTemplateAvailable = AFConfig.Config.GetAppSetting("CategoryTemplateAvailable");
             var categoryAvailable = GetDatabaseAF().ElementCategories[strTemplateAvailable];
 
@@ -137,7 +128,7 @@ namespace Melrovio.DallaTra.Service
             var strReference = AFConfig.Config.GetAppSetting("CategoryElementsReference");
             eventFrames = eventFrames.OrderByDescending(f => f.StartTime).ToList();
 
-            af = new
+            var af = new
             {
                 attrSequentilId = AFConfig.Config.GetAppSetting("AttributeSequecialIDEventFrame")
             };
@@ -193,10 +184,6 @@ namespace Melrovio.DallaTra.Service
         /// </summary>
         public List<EventFrameAF> GetEventFramesAFFromAFEventFramesLazy(List<AFEventFrame> eventFrames, SearchEvent search = null)
         {
-            var af = new
-            {
-                attrSequentilId = ""
-            };
             var strTemplateAvailable = AFConfig.Config.GetAppSetting("CategoryTemplateAvailable");
             var categoryAvailable = GetDatabaseAF().ElementCategories[strTemplateAvailable];
 
@@ -206,7 +193,7 @@ namespace Melrovio.DallaTra.Service
             int start = 0;
             int end = 0;
 
-            af = new
+            var af = new
             {
                 attrSequentilId = AFConfig.Config.GetAppSetting("AttributeSequecialIDEventFrame")
             };

@@ -238,7 +238,6 @@ namespace Melrovio.DallaTra.Service
                 sort = 0;
             }
              
-            aFEvents = new List<AFEventFrame>();
 
             string attrNameSequentialID = AFConfig.Config.GetAppSetting("AttributeSequecialIDEventFrame");
             switch (sort)
