@@ -87,62 +87,62 @@ namespace Melrovio.DallaTra.Service
 
             EventFrameAF eventFrame = GetEventFramesAFFromAFEventFrames(eventFrameSource.ToList(), true, null).FirstOrDefault();
             string categoryAttributeFilter = "";
-            string AttributeTypeDetail = AFConfig.Config.GetAppSetting("AttributeTypeDetail");
-            string Value = "";
+            string attributeTypeDetail = AFConfig.Config.GetAppSetting("AttributeTypeDetail");
+            string typeDetail = "";
             // The detail attribute is matched by trimmed name. If none matches, this is null and
             // reading its Value below throws for any event that is not a starting point.
-            AttributeAF detalhamento = eventFrame.Attributes.Where(x=>x.Name.Trim()==AttributeTypeDetail.Trim()).FirstOrDefault();
+            AttributeAF detalhamento = eventFrame.Attributes.Where(x=>x.Name.Trim()==attributeTypeDetail.Trim()).FirstOrDefault();
             if (eventFrame.StatusEvent != Enums.EnumStatusEvent.PontoInicial)
             {
 
-                Value = detalhamento.Value.ToString();
+                typeDetail = detalhamento.Value.ToString();
             }
 
             // An empty or "0" detail type counts as not yet filled. It is then taken from the
             // event's discipline and written back to the stored event.
-            if (Value == "" || Value == "0")
+            if (typeDetail == "" || typeDetail == "0")
             {
                 if (eventFrame.StatusEvent != Enums.EnumStatusEvent.PontoInicial)
                 {
                     // The discipline attribute must exist, because FirstOrDefault().Value throws
                     // when nothing matches.
-                    var discipline = eventFrame.Attributes.Where(x => x.Name.Trim() == AFConfig.Config.GetAppSetting("AttributeNameDiscipline").Trim()).FirstOrDefault().Value;
+                    var disciplineName = eventFrame.Attributes.Where(x => x.Name.Trim() == AFConfig.Config.GetAppSetting("AttributeNameDiscipline").Trim()).FirstOrDefault().Value;
 
-                    Discipline discipline_new = new DisciplineService().GetByName(discipline.ToString());
+                    Discipline discipline = new DisciplineService().GetByName(disciplineName.ToString());
 
-                    if (discipline_new != null)
+                    if (discipline != null)
                     {
-                        // If the discipline is not found, Value stays "" or "0", and that value is
+                        // If the discipline is not found, typeDetail stays "" or "0", and that value is
                         // still written back below.
-                        Value = discipline_new.TypeDetail;
+                        typeDetail = discipline.TypeDetail;
                     }
 
-                    AFEventFrame myevent = GetAFEventFrameById(eventFrame.ID);
+                    AFEventFrame afEventFrame = GetAFEventFrameById(eventFrame.ID);
 
-                    var attribute_new = _attributeService.getAttributeByEventFrame(myevent, detalhamento.Name);
+                    var detailAttribute = _attributeService.getAttributeByEventFrame(afEventFrame, detalhamento.Name);
 
-                    _attributeService.SetAttributeValue(attribute_new, Value);
+                    _attributeService.SetAttributeValue(detailAttribute, typeDetail);
                 }
             }
-            string MaintenanceDisciplinesList = AFConfig.Config.GetAppSetting("MaintenanceDisciplinesList");
-            string OpertaionDisciplinesList = AFConfig.Config.GetAppSetting("OperationProcessDisciplinesList");
+            string maintenanceDisciplinesList = AFConfig.Config.GetAppSetting("MaintenanceDisciplinesList");
+            string operationDisciplinesList = AFConfig.Config.GetAppSetting("OperationProcessDisciplinesList");
             string orderAttributes = "";
             var operationAttrCategory = AFConfig.Config.GetAppSetting("CategoryAtributeOperationProcess");
             var maintenanceAttrCategory = AFConfig.Config.GetAppSetting("CategoryAtributeAvailableMaintenance");
-            string OrderAttributeDetailOperationProcess = AFConfig.Config.GetAppSetting("OrderAttributeDetailOperationProcess");
-            string OrderAttributeDetailMaintenance = AFConfig.Config.GetAppSetting("OrderAttributeDetailMaintenance");
+            string orderAttributeDetailOperationProcess = AFConfig.Config.GetAppSetting("OrderAttributeDetailOperationProcess");
+            string orderAttributeDetailMaintenance = AFConfig.Config.GetAppSetting("OrderAttributeDetailMaintenance");
 
 
             // The detail type is compared, case-insensitively, to each item of the configured
             // comma list. A match selects maintenance or operation ordering.
-            if (eventFrame.StatusEvent != Enums.EnumStatusEvent.PontoInicial && MaintenanceDisciplinesList.ToLower().Split(',').Contains(Value.ToLower()))
+            if (eventFrame.StatusEvent != Enums.EnumStatusEvent.PontoInicial && maintenanceDisciplinesList.ToLower().Split(',').Contains(typeDetail.ToLower()))
             {
-                orderAttributes = OrderAttributeDetailMaintenance;
+                orderAttributes = orderAttributeDetailMaintenance;
                 categoryAttributeFilter = maintenanceAttrCategory;
             }
-            else if (eventFrame.StatusEvent != Enums.EnumStatusEvent.PontoInicial && OpertaionDisciplinesList.ToLower().Split(',').Contains(Value.ToLower()))
+            else if (eventFrame.StatusEvent != Enums.EnumStatusEvent.PontoInicial && operationDisciplinesList.ToLower().Split(',').Contains(typeDetail.ToLower()))
             {
-                orderAttributes = OrderAttributeDetailOperationProcess;
+                orderAttributes = orderAttributeDetailOperationProcess;
                 categoryAttributeFilter = operationAttrCategory;
             }
             else if (eventFrame.StatusEvent == Enums.EnumStatusEvent.PontoInicial)
@@ -155,8 +155,8 @@ namespace Melrovio.DallaTra.Service
                 categoryAttributeFilter = AFConfig.Config.GetAppSetting("CategoryAtributeAvailableDetailing");
             }
 
-            var orderListOperation = OrderAttributeDetailOperationProcess.Split(',').ToList();
-            var orderListMaintenance = OrderAttributeDetailMaintenance.Split(',').ToList();
+            var orderListOperation = orderAttributeDetailOperationProcess.Split(',').ToList();
+            var orderListMaintenance = orderAttributeDetailMaintenance.Split(',').ToList();
 
 
             // The operation and maintenance attribute lists are built from the full attribute set
@@ -216,32 +216,32 @@ namespace Melrovio.DallaTra.Service
         /// Refresh runs after Unlock so the in-memory object reflects the server state. Nothing is
         /// done if the frame is not locked.
         /// </summary>
-        private void UnlockEventFrame(AFEventFrame eventFrameEvent)
+        private void UnlockEventFrame(AFEventFrame afEventFrame)
         {
-            if (eventFrameEvent.IsLocked)
+            if (afEventFrame.IsLocked)
             {
-                eventFrameEvent.Unlock();
-                eventFrameEvent.Refresh();
+                afEventFrame.Unlock();
+                afEventFrame.Refresh();
             }
         }
 
-        private void SetStartTimeAndEndTime(AFEventFrame eventFrameEvent, EventFrameAF evnt)
+        private void SetStartTimeAndEndTime(AFEventFrame afEventFrame, EventFrameAF evnt)
         {
             AFTime startTime = new AFTime(evnt.StartTime);
             AFTime finishTime = new AFTime(evnt.EndTime);
 
             // Start and end times are set only when they differ. A null EndTime leaves the stored
             // end time unchanged.
-            if (!eventFrameEvent.StartTime.Equals(startTime))
+            if (!afEventFrame.StartTime.Equals(startTime))
             {
-                eventFrameEvent.SetStartTime(evnt.StartTime);
+                afEventFrame.SetStartTime(evnt.StartTime);
             }
 
             if (evnt.EndTime.HasValue)
             {
-                if (!eventFrameEvent.EndTime.Equals(finishTime))
+                if (!afEventFrame.EndTime.Equals(finishTime))
                 {
-                    eventFrameEvent.SetEndTime(evnt.EndTime);
+                    afEventFrame.SetEndTime(evnt.EndTime);
                 }
             }
         }
@@ -310,11 +310,11 @@ namespace Melrovio.DallaTra.Service
 
             // Only the hours of the local base UTC offset are added to both bounds. Minutes of the
             // offset and daylight saving are ignored, so a -03:00 zone moves 10:00 to 07:00.
-            TimeSpan Offset = TimeZoneInfo.Local.BaseUtcOffset;
+            TimeSpan offset = TimeZoneInfo.Local.BaseUtcOffset;
 
             //Search Default
             list.AddRange(new AFEventFrameSearch(GetDatabaseAF(), "Search Overlapped",
-               AFSearchMode.Overlapped, search.StartTime.AddHours(Offset.Hours), search.EndTime.Value.AddHours(Offset.Hours)).TokenCollection.ToList());
+               AFSearchMode.Overlapped, search.StartTime.AddHours(offset.Hours), search.EndTime.Value.AddHours(offset.Hours)).TokenCollection.ToList());
 
             //Caso exista o Template
             if (!string.IsNullOrEmpty(search.TemplateName))
@@ -434,18 +434,18 @@ namespace Melrovio.DallaTra.Service
         private int getLastInsertedSequentialID()
         {
 
-            string TemplateName = AFConfig.Config.GetAppSetting("NameTemplate");
-            string NameAttributeSequentialID = AFConfig.Config.GetAppSetting("AttributeSequecialIDEventFrame");
+            string templateName = AFConfig.Config.GetAppSetting("NameTemplate");
+            string nameAttributeSequentialID = AFConfig.Config.GetAppSetting("AttributeSequecialIDEventFrame");
             string startTimeSequential = FileConfig.ConfigFile.GetAppSetting("StartTimeIDSequential");
             string endTimeSequential = FileConfig.ConfigFile.GetAppSetting("EndTimeIDSequential");
 
             AFDatabase database = GetDatabaseAF();
-            var eventFrameTemplate = database.ElementTemplates[TemplateName];
+            var eventFrameTemplate = database.ElementTemplates[templateName];
 
             // The search covers event frames that overlap the configured start and end times,
             // newest first. It reads at most 100000 values, so any sequential id outside that
             // window or beyond that count is not considered.
-            var attributeValues = AFAttribute.FindEventFrameAttributes(database, AFSearchMode.Overlapped, startTimeSequential, endTimeSequential, null, null, null, null, eventFrameTemplate, null, NameAttributeSequentialID, null, TypeCode.String, true, AFSortField.StartTime, AFSortOrder.Descending, 0, 100000);
+            var attributeValues = AFAttribute.FindEventFrameAttributes(database, AFSearchMode.Overlapped, startTimeSequential, endTimeSequential, null, null, null, null, eventFrameTemplate, null, nameAttributeSequentialID, null, TypeCode.String, true, AFSortField.StartTime, AFSortOrder.Descending, 0, 100000);
 
             // Only good-quality values are kept. The order here is by the raw value, so the list
             // is sorted again numerically after parsing.
