@@ -33,7 +33,7 @@ namespace Melrovio.DallaTra.Service
             // Results are ordered newest start first before conversion, so the returned list keeps
             // that order.
             eventFrames = eventFrames.OrderByDescending(f => f.StartTime).ToList();
-            var af = new
+            var attrNames = new
             {
                 attrSequentilId = AFConfig.Config.GetAppSetting("AttributeSequecialIDEventFrame"),
                 attrFailMode = "Modo de Falha"
@@ -79,7 +79,7 @@ namespace Melrovio.DallaTra.Service
                         foreach (var att in item.Attributes)
                             eventFrame.Attributes.Add(new AttributeAF(att));
 
-                        var mode = eventFrame.Attributes.FirstOrDefault(a => a.Name == af.attrFailMode);
+                        var mode = eventFrame.Attributes.FirstOrDefault(a => a.Name == attrNames.attrFailMode);
                         // Maintenance is set only when the failure-mode attribute holds exactly
                         // the text "Manutenção". The comparison is case- and accent-sensitive, and
                         // a missing attribute or null value leaves the flag false.
@@ -96,7 +96,7 @@ namespace Melrovio.DallaTra.Service
                         // detail-type attributes are loaded.
                         eventFrame.Attributes.Add(new AttributeAF(_attributeService.GetAttributeEventFrame(item, strTemplate)));
                         eventFrame.Attributes.Add(new AttributeAF(_attributeService.GetAttributeEventFrame(item, strAttloss)));
-                        eventFrame.Attributes.Add(new AttributeAF(_attributeService.GetAttributeEventFrame(item, af.attrSequentilId)));
+                        eventFrame.Attributes.Add(new AttributeAF(_attributeService.GetAttributeEventFrame(item, attrNames.attrSequentilId)));
                         eventFrame.Attributes.Add(new AttributeAF(_attributeService.GetAttributeEventFrame(item, strTypeDetail)));
                     }
                     // Values are filled for every record, including records built from the reduced
@@ -106,7 +106,7 @@ namespace Melrovio.DallaTra.Service
                     // The sequential ID value is rewritten with "." in place of ",", so a value
                     // formatted with a comma decimal separator reads the same everywhere. The
                     // lookup matches by the configured attribute name.
-                    eventFrame.Attributes.FirstOrDefault(a => a.Name == af.attrSequentilId).Value = eventFrame?.Attributes?.FirstOrDefault(a => a.Name == af.attrSequentilId)?.Value?.ToString().Replace(",", ".");
+                    eventFrame.Attributes.FirstOrDefault(a => a.Name == attrNames.attrSequentilId).Value = eventFrame?.Attributes?.FirstOrDefault(a => a.Name == attrNames.attrSequentilId)?.Value?.ToString().Replace(",", ".");
 
                     listEventFramesAF.Add(eventFrame);
                 }            
@@ -128,7 +128,7 @@ namespace Melrovio.DallaTra.Service
             var strReference = AFConfig.Config.GetAppSetting("CategoryElementsReference");
             eventFrames = eventFrames.OrderByDescending(f => f.StartTime).ToList();
 
-            var af = new
+            var attrNames = new
             {
                 attrSequentilId = AFConfig.Config.GetAppSetting("AttributeSequecialIDEventFrame")
             };
@@ -170,7 +170,7 @@ namespace Melrovio.DallaTra.Service
 
                     // The comma-to-dot rewrite is the same as in the other conversions, so search
                     // results match the list and detail views.
-                    eventFrame.Attributes.FirstOrDefault(a => a.Name == af.attrSequentilId).Value = eventFrame?.Attributes?.FirstOrDefault(a => a.Name == af.attrSequentilId)?.Value?.ToString().Replace(",", ".");
+                    eventFrame.Attributes.FirstOrDefault(a => a.Name == attrNames.attrSequentilId).Value = eventFrame?.Attributes?.FirstOrDefault(a => a.Name == attrNames.attrSequentilId)?.Value?.ToString().Replace(",", ".");
 
                     listEventFramesAF.Add(eventFrame);
                 }
@@ -193,7 +193,7 @@ namespace Melrovio.DallaTra.Service
             int start = 0;
             int end = 0;
 
-            var af = new
+            var attrNames = new
             {
                 attrSequentilId = AFConfig.Config.GetAppSetting("AttributeSequecialIDEventFrame")
             };
@@ -266,14 +266,14 @@ namespace Melrovio.DallaTra.Service
                     eventFrame.Attributes.Add(_attributeService.GetAttributeAFEventFrame(item, strLostM3));
                     eventFrame.Attributes.Add(_attributeService.GetAttributeAFEventFrame(item, strLostTForecast));
                     eventFrame.Attributes.Add(_attributeService.GetAttributeAFEventFrame(item, strLostM3Forecast));
-                    eventFrame.Attributes.Add(_attributeService.GetAttributeAFEventFrame(item, af.attrSequentilId));
+                    eventFrame.Attributes.Add(_attributeService.GetAttributeAFEventFrame(item, attrNames.attrSequentilId));
                     eventFrame.Attributes.Add(_attributeService.GetAttributeAFEventFrame(item, strTypeDetail));
 
                     eventFrame.GetStatusEvent(item);
 
                     // The comma-to-dot rewrite is the same as in the full conversion, so lazy and
                     // full records show the sequential ID alike.
-                    eventFrame.Attributes.FirstOrDefault(a => a.Name == af.attrSequentilId).Value = eventFrame?.Attributes?.FirstOrDefault(a => a.Name == af.attrSequentilId)?.Value?.ToString().Replace(",", ".");
+                    eventFrame.Attributes.FirstOrDefault(a => a.Name == attrNames.attrSequentilId).Value = eventFrame?.Attributes?.FirstOrDefault(a => a.Name == attrNames.attrSequentilId)?.Value?.ToString().Replace(",", ".");
 
                    listEventFramesAF.Add(eventFrame);
                 }

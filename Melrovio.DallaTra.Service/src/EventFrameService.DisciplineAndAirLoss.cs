@@ -36,12 +36,12 @@ namespace Melrovio.DallaTra.Service
             var attributeTypeDetail = AFConfig.Config.GetAppSetting("AttributeTypeDetail");
             var attributeGroupColumnDefault = new List<string> { "filtro", "detalhamento", "apontamento", "gráfico" };
             var attributeNameLine = AFConfig.Config.GetAppSetting("AttributeNameLine");
-            var attributeToAdd = AFConfig.Config.GetAppSetting("AttributeNameLossT");
+            var attributeNameLossT = AFConfig.Config.GetAppSetting("AttributeNameLossT");
             var attributeToAddEvento = AFConfig.Config.GetAppSetting("AttributeNameEvento");
             var attributeToAddEventTime = AFConfig.Config.GetAppSetting("AttributeEndTime");
             var attributeTemplateArea = AFConfig.Config.GetAppSetting("TemplateAreaAF");
             var attributeObservacoes = AFConfig.Config.GetAppSetting("AttrtibuteObservacoes");
-            var attributeObservacoesGenerica = AFConfig.Config.GetAppSetting("AttributeNameDisciplina");
+            var attributeNameDisciplina = AFConfig.Config.GetAppSetting("AttributeNameDisciplina");
             var attributeTag = AFConfig.Config.GetAppSetting("AttributeNameTag");
             // Without a search, the input order is kept as given.
             if (search != null)
@@ -59,9 +59,9 @@ namespace Melrovio.DallaTra.Service
                 }
                 else
                 {
-                    var startTemp = search.Rows;
+                    var rows = search.Rows;
                     start = search.SearchIndex;
-                    max = startTemp + start;
+                    max = rows + start;
 
                     // Clamps the window to the list end, so a last partial page never indexes past
                     // Count.
@@ -106,7 +106,7 @@ namespace Melrovio.DallaTra.Service
                 eventFrameTransfer.Attributes
                     .Add(_attributeService.GetAttributeAFEventFrame(eventFrame, attributeNameLine));
                 eventFrameTransfer.Attributes
-                    .Add(_attributeService.GetAttributeAFEventFrame(eventFrame, attributeToAdd));
+                    .Add(_attributeService.GetAttributeAFEventFrame(eventFrame, attributeNameLossT));
                 eventFrameTransfer.Attributes.Add(_attributeService.GetAttributeAFEventFrame(eventFrame, attrSequentilId));
                 eventFrameTransfer.Attributes
                     .Add(_attributeService.GetAttributeAFEventFrame(eventFrame, attributeTypeDetail));
@@ -119,7 +119,7 @@ namespace Melrovio.DallaTra.Service
                 eventFrameTransfer.Attributes
                     .Add(_attributeService.GetAttributeAFEventFrame(eventFrame, attributeObservacoes));
                 eventFrameTransfer.Attributes
-                    .Add(_attributeService.GetAttributeAFEventFrame(eventFrame, attributeObservacoesGenerica));
+                    .Add(_attributeService.GetAttributeAFEventFrame(eventFrame, attributeNameDisciplina));
                 eventFrameTransfer.Attributes
                     .Add(_attributeService.GetAttributeAFEventFrame(eventFrame, attributeTag));
                 

@@ -60,22 +60,22 @@ namespace Melrovio.DallaTra.Service
 
                 // Stored IDs can be text with a decimal part, and either separator may occur.
                 // Commas are turned into dots so that "12,0" and "12.0" both give 12.
-                string l = id.Replace(",", ".");
+                string normalizedId = id.Replace(",", ".");
 
                 // The whitespace check runs on the raw value. An empty entry falls through with
                 // number still 0, so it adds a 0 and never raises the maximum.
                 if (!string.IsNullOrWhiteSpace(id))
                 {
-                    if (l.Contains("."))
+                    if (normalizedId.Contains("."))
                     {
                         // Only the integer part before the first dot is kept, so "12.7" gives 12.
                         // A value that is not numeric before the dot makes int.Parse throw and
                         // abort the whole scan.
-                        number = int.Parse(l.Split('.')[0]);
+                        number = int.Parse(normalizedId.Split('.')[0]);
                     }
                     else
                     {
-                        number = int.Parse(l);
+                        number = int.Parse(normalizedId);
                     }
                 } 
                 listIds.Add(number);
@@ -394,7 +394,7 @@ namespace Melrovio.DallaTra.Service
 
             // The configured value uses TimeSpan syntax, for example "00:30:00" for 30 minutes. A
             // malformed value makes Parse throw.
-            TimeSpan timeMaxIntervalInMinutes = TimeSpan.Parse(AFConfig.Config.GetAppSetting("TimeMaxIntervalUnifyEvents"));
+            TimeSpan timeMaxInterval = TimeSpan.Parse(AFConfig.Config.GetAppSetting("TimeMaxIntervalUnifyEvents"));
 
             foreach (var eventItem in listEvents)
             {
@@ -404,7 +404,7 @@ namespace Melrovio.DallaTra.Service
                 {
                     var nextEventItem = listEvents.ElementAt(index + 1);
 
-                    if (eventItem.EndTime + timeMaxIntervalInMinutes < nextEventItem.StartTime)
+                    if (eventItem.EndTime + timeMaxInterval < nextEventItem.StartTime)
                     {
                     }
                 }

@@ -180,14 +180,14 @@ namespace Melrovio.DallaTra.Service
 
             using (var afProbe = new AFProbe("GetEventsByRequest", GetPISystem()))
             {
-                AFEventFrameSearch af = new AFEventFrameSearch(GetDatabaseAF(), @"Find EventFrames Events by Request", GetListAFSearchTokenBase(search))
+                AFEventFrameSearch eventFramesSearch = new AFEventFrameSearch(GetDatabaseAF(), @"Find EventFrames Events by Request", GetListAFSearchTokenBase(search))
                 {
                     ThrowOnError = true,
                     CacheTimeout = TimeSpan.FromMinutes(0),
                     CacheInterval = TimeSpan.FromMinutes(0)
                 };
 
-                result = af.FindObjects();
+                result = eventFramesSearch.FindObjects();
             }
 
             return result;
@@ -280,14 +280,14 @@ namespace Melrovio.DallaTra.Service
             using (var afProbe = new AFProbe("GetMaintenanceEventsByRequest", GetPISystem()))
             {
 
-                AFEventFrameSearch af = new AFEventFrameSearch(GetDatabaseAF(), @"Find EventFrames Events by Request To Maintenance", GetListAFSearchTokenMaintenance(search))
+                AFEventFrameSearch eventFramesSearch = new AFEventFrameSearch(GetDatabaseAF(), @"Find EventFrames Events by Request To Maintenance", GetListAFSearchTokenMaintenance(search))
                 {
                     ThrowOnError = true,
                     CacheTimeout = TimeSpan.FromMinutes(0),
                     CacheInterval = TimeSpan.FromMinutes(0)
                 };
 
-                resultEventFrames = af.FindEventFrames();
+                resultEventFrames = eventFramesSearch.FindEventFrames();
             }
 
             return GetEventFramesAFFromAFEventFramesForSearch(resultEventFrames.ToList()).OrderByDescending(x => x.StartTime);
@@ -298,14 +298,14 @@ namespace Melrovio.DallaTra.Service
         public IEnumerable<AFEventFrame> GetAFEventsByRequest(SearchEvent search)
         {
             // The search is disposed once its results are read, which releases its server cache.
-            using (var af = new AFEventFrameSearch(GetDatabaseAF(), @"Find EventFrames Events by Request", GetListAFSearchToken(search))
+            using (var eventFramesSearch = new AFEventFrameSearch(GetDatabaseAF(), @"Find EventFrames Events by Request", GetListAFSearchToken(search))
             {
                 ThrowOnError = true,
                 CacheTimeout = TimeSpan.FromMinutes(10),
                 CacheInterval = TimeSpan.FromMinutes(10)
             })
             {
-                IEnumerable<AFEventFrame> resultEventFrames = af.FindEventFrames().ToList();
+                IEnumerable<AFEventFrame> resultEventFrames = eventFramesSearch.FindEventFrames().ToList();
 
                 return resultEventFrames.OrderByDescending(x => x.StartTime);
             }
@@ -323,9 +323,9 @@ namespace Melrovio.DallaTra.Service
                         AFSearchFilter.ID, id.ToString(), null)
                 };
 
-                var af = new AFEventFrameSearch(database, @"Find EventFrames by Ids", searchTokens)
+                var eventFramesSearch = new AFEventFrameSearch(database, @"Find EventFrames by Ids", searchTokens)
                 { ThrowOnError = true };
-                var resultEventFrames = af.FindEventFrames();
+                var resultEventFrames = eventFramesSearch.FindEventFrames();
                 // A missing ID is raised as a not-found error rather than returned as null.
                 if (!resultEventFrames.Any())
                 {
