@@ -26,7 +26,7 @@ namespace Melrovio.DallaTra.Service
             var startTime = new AFTime(search.StartTime);
             var endTime = new AFTime(search.EndTime);
 
-            var AttributeDelete = Config.GetAppSetting("AttributeDelete");
+            var attributeDelete = Config.GetAppSetting("AttributeDelete");
 
             var templateName = Config.GetAppSetting("NameTemplate");
             // Overwrites any template name the caller supplied with the configured one.
@@ -41,7 +41,7 @@ namespace Melrovio.DallaTra.Service
             // Keeps only frames whose delete-flag attribute, named by the "AttributeDelete"
             // setting, holds the text "False".
             result.Add(
-                new AFSearchToken(AFSearchFilter.Attribute, AFSearchOperator.Equal, bool.FalseString, $"|{AttributeDelete}")
+                new AFSearchToken(AFSearchFilter.Attribute, AFSearchOperator.Equal, bool.FalseString, $"|{attributeDelete}")
             );
             if (!String.IsNullOrEmpty(search.TemplateName))
             {

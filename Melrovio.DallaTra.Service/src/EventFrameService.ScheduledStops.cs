@@ -45,9 +45,9 @@ namespace Melrovio.DallaTra.Service
             var resultatos = GetEventFramesAFFromAFEventFramesForSearch(events.ToList()).OrderByDescending(x => x.StartTime);
             // Only stops not yet executed are considered, so a stop is never applied twice by
             // later runs.
-            var parametro = _scheduledStopService.FindAll().Where(s => s.Executed == false);
+            var paradasPendentes = _scheduledStopService.FindAll().Where(s => s.Executed == false);
             
-            foreach (ScheduledStop stop in parametro)
+            foreach (ScheduledStop stop in paradasPendentes)
             {
                 // Bounds are in hours. For a 10-hour stop, a stoppage must last more than 7 h to
                 // match, up to 11 h is reclassified as a whole, and beyond 11 h it is split.
@@ -60,36 +60,36 @@ namespace Melrovio.DallaTra.Service
                 // stop's date and lasted more than the minimum. The longest is tried first.
                 // EndTime.HasValue must be tested before the duration, because
                 // CalcularHorasEntreDatas reads EndTime.Value.
-                var VerificaStop = resultatos.Where(ev => ev.EndTime.HasValue && CompararDatas(ev.StartTime.Date, stop.Date) == 0 && CalcularHorasEntreDatas(ev.StartTime, ev.EndTime) > minimo && ev.StatusEvent == EnumStatusEvent.Unplanned).ToList().OrderByDescending(ev => ev.Duration);
+                var paradasCandidatas = resultatos.Where(ev => ev.EndTime.HasValue && CompararDatas(ev.StartTime.Date, stop.Date) == 0 && CalcularHorasEntreDatas(ev.StartTime, ev.EndTime) > minimo && ev.StatusEvent == EnumStatusEvent.Unplanned).ToList().OrderByDescending(ev => ev.Duration);
 
                 OSIsoft.AF.AFDatabase bancoAF = GetDatabaseAF();
-                foreach (var verificStop in VerificaStop)
+                foreach (var paradaCandidata in paradasCandidatas)
                 {
                     // Line and area match when any attribute value equals the name, whichever
                     // attribute holds it.
-                    bool verificarSeTemLinha = verificStop.Attributes.Where(even => even.Value.ToString().Equals(line.Name)).ToList().Count == 0 ? false : true;
-                    bool verificarSeTemArea = verificStop.Attributes.Where(even => even.Value.ToString().Equals(area.Name)).ToList().Count == 0 ? false : true;
+                    bool verificarSeTemLinha = paradaCandidata.Attributes.Where(even => even.Value.ToString().Equals(line.Name)).ToList().Count == 0 ? false : true;
+                    bool verificarSeTemArea = paradaCandidata.Attributes.Where(even => even.Value.ToString().Equals(area.Name)).ToList().Count == 0 ? false : true;
                     // This is empty when the frame has no "Evento" attribute, so such frames are
                     // skipped by the check below.
-                    string nameTypeEvent = verificStop.Attributes.Where(even => even.Name.Equals("Evento")).ToList().Count>0?verificStop.Attributes.Where(even => even.Name.Equals("Evento")).Select(a => a.Value).FirstOrDefault().ToString():"";
+                    string nameTypeEvent = paradaCandidata.Attributes.Where(even => even.Name.Equals("Evento")).ToList().Count>0?paradaCandidata.Attributes.Where(even => even.Name.Equals("Evento")).Select(a => a.Value).FirstOrDefault().ToString():"";
                     if (verificarSeTemLinha && verificarSeTemArea && !nameTypeEvent.Equals("")&& nameTypeEvent.ToLower().Equals("parada não planejada"))
                     {
-                        AFEventFrame eventFrameEvent = GetAFEventFrameById(verificStop.ID);
+                        AFEventFrame afEventFrame = GetAFEventFrameById(paradaCandidata.ID);
 
                         string attributeName = AFConfig.Config.GetAppSetting("AttributeNameEvento");
                         string attributeTime = AFConfig.Config.GetAppSetting("AttributeEndTime");
-                        string AttributeID = AFConfig.Config.GetAppSetting("AttributeIdEvento");
+                        string attributeId = AFConfig.Config.GetAppSetting("AttributeIdEvento");
 
                         Event eventoStop = new EventService().GetByName("Parada Planejada");
-                        Event eventoParadaPlanejdaReal = new EventService().GetByName(nameTypeEvent);
+                        Event eventoParadaNaoPlanejada = new EventService().GetByName(nameTypeEvent);
                         // Only a stoppage within the maximum has its own frame relabelled as
                         // planned. A longer one is split further down instead.
-                        if (eventoStop != null && CalcularHorasEntreDatas(verificStop.StartTime, verificStop.EndTime) <= maximo)
+                        if (eventoStop != null && CalcularHorasEntreDatas(paradaCandidata.StartTime, paradaCandidata.EndTime) <= maximo)
                         {
                             var nomeEvent = eventoStop.Name;
 
-                            _attributeService.SetAttributeValueEventFrame(eventFrameEvent, eventoStop.Name, attributeName, new AFTime(eventFrameEvent.StartTime));
-                            _attributeService.SetAttributeValueEventFrame(eventFrameEvent, eventoStop.ID, attributeName, AttributeID, new AFTime(eventFrameEvent.StartTime));
+                            _attributeService.SetAttributeValueEventFrame(afEventFrame, eventoStop.Name, attributeName, new AFTime(afEventFrame.StartTime));
+                            _attributeService.SetAttributeValueEventFrame(afEventFrame, eventoStop.ID, attributeName, attributeId, new AFTime(afEventFrame.StartTime));
 
                           
                         }
@@ -103,18 +103,18 @@ namespace Melrovio.DallaTra.Service
                         // + 1 s and keeps its end, so it holds only the excess. For example, a 12
                         // h stoppage against an 11 h maximum becomes 11 h planned plus a loss
                         // frame of about 1 h.
-                        if (CalcularHorasEntreDatas(verificStop.StartTime, verificStop.EndTime) > maximo)
+                        if (CalcularHorasEntreDatas(paradaCandidata.StartTime, paradaCandidata.EndTime) > maximo)
                         {
                             #region criar evento old event perda real
 
-                            AFEventFrame oldAFEventFrame = GetAFEventFrameById(verificStop.ID);
+                            AFEventFrame oldAFEventFrame = GetAFEventFrameById(paradaCandidata.ID);
 
                             // The database is refreshed before the new frame is created, so the
                             // frame is built against current server state.
                             bancoAF.Refresh();
 
 
-                            AFEventFrame newEventFrameRealLoss = new AFEventFrame(bancoAF, $"{oldAFEventFrame.Template.Name} {verificStop.StartTime}", oldAFEventFrame.Template);
+                            AFEventFrame newEventFrameRealLoss = new AFEventFrame(bancoAF, $"{oldAFEventFrame.Template.Name} {paradaCandidata.StartTime}", oldAFEventFrame.Template);
 
                             AFAttribute attribute = newEventFrameRealLoss.Attributes[AFConfig.Config.GetAppSetting("AttributeSequecialIDEventFrame")];
 
@@ -123,28 +123,28 @@ namespace Melrovio.DallaTra.Service
                                 // The new frame takes the next sequential ID after the last
                                 // inserted one.
                                 int lastSequencialId = getLastInsertedSequentialPerdaManualID();
-                                attribute.SetValue(new AFValue(attribute, lastSequencialId + 1, verificStop.StartTime));
+                                attribute.SetValue(new AFValue(attribute, lastSequencialId + 1, paradaCandidata.StartTime));
                             }
                             newEventFrameRealLoss.PrimaryReferencedElement = oldAFEventFrame.PrimaryReferencedElement;
 
-                            SetStartTimeAndAddHoursEndTime(newEventFrameRealLoss, verificStop, maximo);
+                            SetStartTimeAndAddHoursEndTime(newEventFrameRealLoss, paradaCandidata, maximo);
 
                             SetNameEventFrame(newEventFrameRealLoss);
 
-                            SetAddSecoundsStartTimeAndEndTime(eventFrameEvent, verificStop, maximo, 1);
+                            SetAddSecoundsStartTimeAndEndTime(afEventFrame, paradaCandidata, maximo, 1);
                             // Attribute names on the in-memory copy are resolved from their IDs
                             // against the original frame. This lets their values be copied by name
                             // onto the new frame.
-                            verificStop.Attributes.ForEach(x =>
+                            paradaCandidata.Attributes.ForEach(x =>
                             {
                                 x.Name = _attributeService.GetAFAttributeNameFromID(x, oldAFEventFrame);
                             });
 
-                            var resultado = _attributeService.GetValuesForAttributesUpdatesEventBaseScheduler(newEventFrameRealLoss, oldAFEventFrame, verificStop.Attributes);
+                            var resultado = _attributeService.GetValuesForAttributesUpdatesEventBaseScheduler(newEventFrameRealLoss, oldAFEventFrame, paradaCandidata.Attributes);
 
                             _attributeService.UpdateValuesEventFrames(resultado);
-                            _attributeService.SetAttributeValueEventFrame(newEventFrameRealLoss, eventoStop.Name, attributeName, new AFTime(eventFrameEvent.StartTime));
-                            _attributeService.SetAttributeValueEventFrame(newEventFrameRealLoss, eventoStop.ID, attributeName, AttributeID, new AFTime(eventFrameEvent.StartTime));
+                            _attributeService.SetAttributeValueEventFrame(newEventFrameRealLoss, eventoStop.Name, attributeName, new AFTime(afEventFrame.StartTime));
+                            _attributeService.SetAttributeValueEventFrame(newEventFrameRealLoss, eventoStop.ID, attributeName, attributeId, new AFTime(afEventFrame.StartTime));
                             #endregion
 
                         }
@@ -164,7 +164,7 @@ namespace Melrovio.DallaTra.Service
 
         public IEnumerable<AFEventFrame> GetEventsOnMemorySchedulerStop(SearchEvent search)
         {
-            IEnumerable<AFEventFrame> AfEventFrames;
+            IEnumerable<AFEventFrame> afEventFrames;
             // An inverted time range is rejected before any server call.
             if (search.StartTime > search.EndTime)
             {
@@ -180,26 +180,26 @@ namespace Melrovio.DallaTra.Service
                     CacheTimeout = TimeSpan.FromMinutes(0),
                     CacheInterval = TimeSpan.FromMinutes(0)
                 };
-                AfEventFrames = searchByAttribute.FindObjects();
+                afEventFrames = searchByAttribute.FindObjects();
 
 
             }
 
-            return AfEventFrames;
+            return afEventFrames;
 
         }
         private List<AFSearchTokenBase> GetListAFSearchTokenBaseSchedulerStop(SearchEvent search)
         {
             List<AFSearchTokenBase> tokensList = new List<AFSearchTokenBase>();
-            AFTime StartTime = new AFTime(search.StartTime);
-            AFTime EndTime = new AFTime(search.EndTime);
+            AFTime startTime = new AFTime(search.StartTime);
+            AFTime endTime = new AFTime(search.EndTime);
             string deleted = AFConfig.Config.GetAppSetting("AttributeDelete");
             string templateName = AFConfig.Config.GetAppSetting("NameTemplate");
             search.TemplateName = templateName;
 
 
             //Recupera dados de acordo com a data,
-            tokensList.AddRange(new AFEventFrameSearch(GetDatabaseAF(), "Search Overlapped", AFSearchMode.Overlapped, StartTime, EndTime).TokenCollection.ToList());
+            tokensList.AddRange(new AFEventFrameSearch(GetDatabaseAF(), "Search Overlapped", AFSearchMode.Overlapped, startTime, endTime).TokenCollection.ToList());
 
             #region Where inicial de delete e time
             if (!string.IsNullOrEmpty(search.TemplateName))
@@ -211,12 +211,12 @@ namespace Melrovio.DallaTra.Service
 
             if (search.AttributeList?.Count >= 1)
             {
-                foreach (var AttributeCollection in search.AttributeList)
+                foreach (var attribute in search.AttributeList)
                 {
-                    if (AttributeCollection?.Value != null)
+                    if (attribute?.Value != null)
                     {
-                        tokensList.Add(new AFSearchValueToken("|" + AttributeCollection.Name,
-                            string.Format("{0}", AttributeCollection.Value), AFSearchOperator.Equal,
+                        tokensList.Add(new AFSearchValueToken("|" + attribute.Name,
+                            string.Format("{0}", attribute.Value), AFSearchOperator.Equal,
                             AFSearchValueType.String));
                     }
                 }
@@ -233,22 +233,22 @@ namespace Melrovio.DallaTra.Service
         /// <summary>
         /// The frame is set to start at the event start and last exactly the given number of hours.
         /// </summary>
-        private void SetStartTimeAndAddHoursEndTime(AFEventFrame eventFrameEvent, EventFrameAF evnt, double horas)
+        private void SetStartTimeAndAddHoursEndTime(AFEventFrame afEventFrame, EventFrameAF evnt, double horas)
         {
-            eventFrameEvent.SetStartTime(evnt.StartTime);
-            eventFrameEvent.SetEndTime(AdicionarHoras(evnt.StartTime, horas));
+            afEventFrame.SetStartTime(evnt.StartTime);
+            afEventFrame.SetEndTime(AdicionarHoras(evnt.StartTime, horas));
 
         }
         /// <summary>
         /// The frame now starts at event start + hours + seconds and keeps the event's end. A
         /// one-second offset avoids sharing an instant with the preceding split frame.
         /// </summary>
-        private void SetAddSecoundsStartTimeAndEndTime(AFEventFrame eventFrameEvent, EventFrameAF evnt, double horas, int segundos)
+        private void SetAddSecoundsStartTimeAndEndTime(AFEventFrame afEventFrame, EventFrameAF evnt, double horas, int segundos)
         {
             TimeSpan ts = TimeSpan.FromHours(horas);
 
-            eventFrameEvent.SetStartTime(evnt.StartTime.Add(ts).AddSeconds(segundos));
-            eventFrameEvent.SetEndTime(evnt.EndTime);
+            afEventFrame.SetStartTime(evnt.StartTime.Add(ts).AddSeconds(segundos));
+            afEventFrame.SetEndTime(evnt.EndTime);
 
         }
         private DateTime AdicionarHoras(DateTime data,double horas)
@@ -299,13 +299,13 @@ namespace Melrovio.DallaTra.Service
                 // Without attributes, no search runs and an empty list is returned.
                 if (search.AttributeList?.Count >= 1)
                 {
-                    foreach (var AttributeCollection in search.AttributeList)
+                    foreach (var attribute in search.AttributeList)
                     {
                         // A comma-separated value gives one search per entry. Frames found by
                         // several entries are added more than once.
-                        foreach (var line in AttributeCollection.Value.ToString().Split(','))
+                        foreach (var line in attribute.Value.ToString().Split(','))
                         {
-                            var searchByAttribute = new AFEventFrameSearch(GetDatabaseAF(), "Find EventFrames Events by Request", GetListAFSearchTokenScheduledPlannedStop(search, line, AttributeCollection.Name))
+                            var searchByAttribute = new AFEventFrameSearch(GetDatabaseAF(), "Find EventFrames Events by Request", GetListAFSearchTokenScheduledPlannedStop(search, line, attribute.Name))
                             {
                                 ThrowOnError = true,
                                 CacheTimeout = TimeSpan.FromMinutes(0),
@@ -335,14 +335,14 @@ namespace Melrovio.DallaTra.Service
         private IList<AFSearchTokenBase> GetListAFSearchTokenScheduledPlannedStop(SearchEvent search,string valor,string filtro)
         {
             List<AFSearchTokenBase> tokensList = new List<AFSearchTokenBase>();
-            AFTime StartTime = new AFTime(search.StartTime);
-            AFTime EndTime = new AFTime(search.EndTime);
+            AFTime startTime = new AFTime(search.StartTime);
+            AFTime endTime = new AFTime(search.EndTime);
             string deleted = AFConfig.Config.GetAppSetting("AttributeDelete");
             string templateName = AFConfig.Config.GetAppSetting("NameTemplate");
             search.TemplateName = templateName;
 
             //Recupera dados de acordo com a data,
-            tokensList.AddRange(new AFEventFrameSearch(GetDatabaseAF(), "Search Overlapped", AFSearchMode.Overlapped, StartTime, EndTime).TokenCollection.ToList());
+            tokensList.AddRange(new AFEventFrameSearch(GetDatabaseAF(), "Search Overlapped", AFSearchMode.Overlapped, startTime, endTime).TokenCollection.ToList());
             #region Where inicial de delete e template Name
             // Deleted frames are excluded by requiring the delete attribute to equal "False".
             tokensList.Add(new AFSearchToken(AFSearchFilter.Attribute, AFSearchOperator.Equal, bool.FalseString, $"|{deleted}"));
@@ -386,9 +386,9 @@ namespace Melrovio.DallaTra.Service
                 if (search.AttributeList?.Count >= 1)
                 {
                     // Ir direto em linha e procurar linha
-                    foreach (var AttributeCollection in search.AttributeList.Where(a => a.Name.Equals("Linha")))
+                    foreach (var linha in search.AttributeList.Where(a => a.Name.Equals("Linha")))
                     {
-                        foreach (var line in AttributeCollection.Value.ToString().Split(','))
+                        foreach (var line in linha.Value.ToString().Split(','))
                         {
                             var searchByAttribute = new AFEventFrameSearch(GetDatabaseAF(), "Find EventFrames Events by Request", GetListAFSearchTokenScheduledStop(search, line))
                             {
