@@ -431,7 +431,7 @@ namespace Melrovio.DallaTra.Service
 
         }
 
-        private int getLastInsertedSequentialID()
+        private int GetLastInsertedSequentialID()
         {
 
             string templateName = AFConfig.Config.GetAppSetting("NameTemplate");

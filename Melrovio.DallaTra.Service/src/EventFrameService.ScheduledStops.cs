@@ -122,7 +122,7 @@ namespace Melrovio.DallaTra.Service
                             {
                                 // The new frame takes the next sequential ID after the last
                                 // inserted one.
-                                int lastSequencialId = getLastInsertedSequentialPerdaManualID();
+                                int lastSequencialId = GetLastInsertedSequentialPerdaManualID();
                                 attribute.SetValue(new AFValue(attribute, lastSequencialId + 1, paradaCandidata.StartTime));
                             }
                             newEventFrameRealLoss.PrimaryReferencedElement = oldAFEventFrame.PrimaryReferencedElement;

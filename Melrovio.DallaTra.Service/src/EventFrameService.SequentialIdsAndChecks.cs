@@ -32,7 +32,7 @@ namespace Melrovio.DallaTra.Service
         /// Returns the highest sequential ID found on manual-template event frames, or 0 when none
         /// is found.
         /// </summary>
-        private int getLastInsertedSequentialPerdaManualID()
+        private int GetLastInsertedSequentialPerdaManualID()
         {
             string templateName = AFConfig.Config.GetAppSetting("NameTemplateManual");
             string attributeNameSequential = AFConfig.Config.GetAppSetting("AttributeSequecialIDEventFrame");
@@ -188,7 +188,7 @@ namespace Melrovio.DallaTra.Service
                 {
                     // Numbering continues from the highest ID already in use, so every new ID is
                     // greater than every existing one.
-                    int id = this.getLastInsertedSequentialID();
+                    int id = this.GetLastInsertedSequentialID();
 
                     foreach (var item in result)
                     {
