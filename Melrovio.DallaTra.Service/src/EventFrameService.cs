@@ -76,13 +76,13 @@ namespace Melrovio.DallaTra.Service
 
                 FWLog.DoLog(LogLevel.INFO, "nameTemplateElement : " + nameTemplateElement);
 
-                var lineElement = _elementService.GetAFElementsByTemplate(nameTemplateElement);
+                var lineElements = _elementService.GetAFElementsByTemplate(nameTemplateElement);
 
-                FWLog.DoLog(LogLevel.INFO, string.Format("Found {0} afElements", lineElement.Count()));
+                FWLog.DoLog(LogLevel.INFO, string.Format("Found {0} afElements", lineElements.Count()));
 
                 FWLog.DoLog(LogLevel.INFO, "eventFrame.Line > " + eventFrame.Line);
 
-                var afElementParent = lineElement.Where(x => x.Name == eventFrame.Line).FirstOrDefault() ?? throw new ItemNotFoundException(MessageException.NotFound(eventFrame.Line, "linha", "database", GetDatabaseAF()));
+                var afElementParent = lineElements.Where(x => x.Name == eventFrame.Line).FirstOrDefault() ?? throw new ItemNotFoundException(MessageException.NotFound(eventFrame.Line, "linha", "database", GetDatabaseAF()));
 
                 FWLog.DoLog(LogLevel.INFO, "afElementParent > " + afElementParent.Name);
 
@@ -234,7 +234,7 @@ namespace Melrovio.DallaTra.Service
                 }
 
                 string attributeTypeDetail = AFConfig.Config.GetAppSetting("AttributeTypeDetail");
-                string obsOffset = "";
+                string typeDetail = "";
 
                 // Get eventframe just for set values of attributes fixed of event (Inicio, Fim, etc)
                 AFEventFrame afEventFrame = GetAFEventFrameById(eventFrame.ID);
@@ -350,8 +350,8 @@ namespace Melrovio.DallaTra.Service
 
                     if (discipline != null)
                     {
-                        obsOffset = discipline.TypeDetail;
-                        _attributeService.SetAttributeValueEventFrame(afEventFrame, obsOffset, attributeTypeDetail, new AFTime(DateTime.Now.ToLocalTime()));
+                        typeDetail = discipline.TypeDetail;
+                        _attributeService.SetAttributeValueEventFrame(afEventFrame, typeDetail, attributeTypeDetail, new AFTime(DateTime.Now.ToLocalTime()));
                     }
                 }
 
@@ -370,7 +370,7 @@ namespace Melrovio.DallaTra.Service
 
                 UnlockEventFrame(oldAFEventFrameSplit);
 
-                int attributeSequential = 1;
+                int childCounter = 1;
 
                 foreach (var newEventInSplit in splitDTO.SplitEvents)
                 {
@@ -420,7 +420,7 @@ namespace Melrovio.DallaTra.Service
 
                     // Children are numbered from the parent's sequential id plus a counter
                     // starting at 1, so parent 12 split in three gives 12.1, 12.2 and 12.3.
-                    _attributeService.SetAttributeValueEventFrame(newEventFrameInSplit, $"{idSequence}.{attributeSequential}", attributeSequentialID, new AFTime(DateTime.Now.ToLocalTime()));
+                    _attributeService.SetAttributeValueEventFrame(newEventFrameInSplit, $"{idSequence}.{childCounter}", attributeSequentialID, new AFTime(DateTime.Now.ToLocalTime()));
 
                     var annot = new List<AFAnnotation>();
 
@@ -430,7 +430,7 @@ namespace Melrovio.DallaTra.Service
 
                     CaptureValuesEventFrame(newEventFrameInSplit);
 
-                    attributeSequential++;
+                    childCounter++;
                 }
 
                 // The parent is deleted only after every part has been created. If any part
