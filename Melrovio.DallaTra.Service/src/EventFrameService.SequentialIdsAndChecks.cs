@@ -32,7 +32,7 @@ namespace Melrovio.DallaTra.Service
         /// Returns the highest sequential ID found on manual-template event frames, or 0 when none
         /// is found.
         /// </summary>
-        private int getLastInsertedSequentialPerdaManualID()
+        private int GetLastInsertedSequentialPerdaManualID()
         {
             string templateName = AFConfig.Config.GetAppSetting("NameTemplateManual");
             string attributeNameSequential = AFConfig.Config.GetAppSetting("AttributeSequecialIDEventFrame");
@@ -50,9 +50,9 @@ namespace Melrovio.DallaTra.Service
             // Only good-quality values of the sequential attribute are read, on event frames from
             // the manual template. The search covers the configured time window and is capped at
             // 100000 results.
-            List<string> resultAttributes = OSIsoft.AF.Asset.AFAttribute.FindEventFrameAttributes(database, AFSearchMode.Overlapped, startTimeSequential, endTimeSequential,
+            List<string> resultAttributes = AFAttribute.FindEventFrameAttributes(database, AFSearchMode.Overlapped, startTimeSequential, endTimeSequential,
                             null, null, null, null, elementTemplate, null, attributeNameSequential, null, TypeCode.String, true, AFSortField.StartTime, AFSortOrder.Descending, 0, 100000)
-                .GetValue().Where(x => x.IsGood).OrderByDescending(x => (object)x.Value).Select(x => x.ToString()).ToList();
+                .GetValue().Where(x => x.IsGood).OrderByDescending(x => x.Value).Select(x => x.ToString()).ToList();
  
             foreach (var id in resultAttributes)
             {
@@ -60,22 +60,22 @@ namespace Melrovio.DallaTra.Service
 
                 // Stored IDs can be text with a decimal part, and either separator may occur.
                 // Commas are turned into dots so that "12,0" and "12.0" both give 12.
-                string l = id.Replace(",", ".");
+                string normalizedId = id.Replace(",", ".");
 
                 // The whitespace check runs on the raw value. An empty entry falls through with
                 // number still 0, so it adds a 0 and never raises the maximum.
                 if (!string.IsNullOrWhiteSpace(id))
                 {
-                    if (l.Contains("."))
+                    if (normalizedId.Contains("."))
                     {
                         // Only the integer part before the first dot is kept, so "12.7" gives 12.
                         // A value that is not numeric before the dot makes int.Parse throw and
                         // abort the whole scan.
-                        number = int.Parse(l.Split('.')[0]);
+                        number = int.Parse(normalizedId.Split('.')[0]);
                     }
                     else
                     {
-                        number = int.Parse(l);
+                        number = int.Parse(normalizedId);
                     }
                 } 
                 listIds.Add(number);
@@ -138,7 +138,7 @@ namespace Melrovio.DallaTra.Service
         private void ProcessEventFramesWithoutSequentialID(string startTime, string endTime)
         {
             List<EventFrameAF> eventFrames = new List<EventFrameAF>();
-            List<OSIsoft.AF.EventFrame.AFEventFrame> aFEventFrames = new List<OSIsoft.AF.EventFrame.AFEventFrame>();
+            List<AFEventFrame> aFEventFrames = new List<AFEventFrame>();
             var sTime = new AFTime(startTime);
             var eTime = new AFTime(endTime);
 
@@ -188,7 +188,7 @@ namespace Melrovio.DallaTra.Service
                 {
                     // Numbering continues from the highest ID already in use, so every new ID is
                     // greater than every existing one.
-                    int id = this.getLastInsertedSequentialID();
+                    int id = this.GetLastInsertedSequentialID();
 
                     foreach (var item in result)
                     {
@@ -226,9 +226,9 @@ namespace Melrovio.DallaTra.Service
         /// <summary>
         /// The sort argument 1 means ascending. Zero and any other value mean descending.
         /// </summary>
-        public List<OSIsoft.AF.EventFrame.AFEventFrame> OrderBySort(List<OSIsoft.AF.EventFrame.AFEventFrame> aFEventFrames, string sortField, int sort = 0)
+        public List<AFEventFrame> OrderBySort(List<AFEventFrame> aFEventFrames, string sortField, int sort = 0)
         {
-            List<OSIsoft.AF.EventFrame.AFEventFrame> aFEvents = new List<OSIsoft.AF.EventFrame.AFEventFrame>();
+            List<AFEventFrame> aFEvents = new List<AFEventFrame>();
  
             // An empty field falls back to newest start time first, whatever sort argument was
             // passed.
@@ -238,7 +238,6 @@ namespace Melrovio.DallaTra.Service
                 sort = 0;
             }
              
-            aFEvents = new List<OSIsoft.AF.EventFrame.AFEventFrame>();
 
             string attrNameSequentialID = AFConfig.Config.GetAppSetting("AttributeSequecialIDEventFrame");
             switch (sort)
@@ -395,7 +394,7 @@ namespace Melrovio.DallaTra.Service
 
             // The configured value uses TimeSpan syntax, for example "00:30:00" for 30 minutes. A
             // malformed value makes Parse throw.
-            TimeSpan timeMaxIntervalInMinutes = TimeSpan.Parse(AFConfig.Config.GetAppSetting("TimeMaxIntervalUnifyEvents"));
+            TimeSpan timeMaxInterval = TimeSpan.Parse(AFConfig.Config.GetAppSetting("TimeMaxIntervalUnifyEvents"));
 
             foreach (var eventItem in listEvents)
             {
@@ -405,7 +404,7 @@ namespace Melrovio.DallaTra.Service
                 {
                     var nextEventItem = listEvents.ElementAt(index + 1);
 
-                    if (eventItem.EndTime + timeMaxIntervalInMinutes < nextEventItem.StartTime)
+                    if (eventItem.EndTime + timeMaxInterval < nextEventItem.StartTime)
                     {
                     }
                 }
