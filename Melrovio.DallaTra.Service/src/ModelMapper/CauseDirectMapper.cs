@@ -11,7 +11,7 @@ namespace Melrovio.DallaTra.Service.ModelMapper
         /// </summary>
         /// <param name="filterRow"></param>
         /// <returns></returns>
-        public static CauseDirect RowToCause(DataRow filterRow, TableXML table)
+        public static CauseDirect RowToCauseDirect(DataRow filterRow, TableXML table)
         {
             return ObjectMapper.MapperTableToObject<CauseDirect>(filterRow, table);
         }
@@ -23,7 +23,7 @@ namespace Melrovio.DallaTra.Service.ModelMapper
         /// <param name="table"></param>
         /// <param name="newRow"></param>
         /// <returns></returns>
-        public static DataRow CauseToRow(CauseDirect cause, TableXML table, DataRow newRow)
+        public static DataRow CauseDirectToRow(CauseDirect cause, TableXML table, DataRow newRow)
         {
             return ObjectMapper.MapperObjectToTable(cause, table, newRow);
         }

@@ -11,7 +11,7 @@ namespace Melrovio.DallaTra.Service.ModelMapper
         /// </summary>
         /// <param name="filterRow"></param>
         /// <returns></returns>
-        public static CauseRoot RowToCause(DataRow filterRow, TableXML table)
+        public static CauseRoot RowToCauseRoot(DataRow filterRow, TableXML table)
         {
             return ObjectMapper.MapperTableToObject<CauseRoot>(filterRow, table);
         }
@@ -22,7 +22,7 @@ namespace Melrovio.DallaTra.Service.ModelMapper
         /// <param name="cause"></param>
         /// <param name="newRow"></param>
         /// <returns></returns>
-        public static DataRow CauseToRow(CauseRoot cause, TableXML table, DataRow newRow)
+        public static DataRow CauseRootToRow(CauseRoot cause, TableXML table, DataRow newRow)
         {
             return ObjectMapper.MapperObjectToTable(cause, table, newRow);
         }

@@ -11,7 +11,7 @@ namespace Melrovio.DallaTra.Service.ModelMapper
         /// </summary>
         /// <param name="filterRow"></param>
         /// <returns></returns>
-        public static Discipline RowToCause(DataRow filterRow, TableXML table)
+        public static Discipline RowToDiscipline(DataRow filterRow, TableXML table)
         {
             return ObjectMapper.MapperTableToObject<Discipline>(filterRow, table);
         }
@@ -22,7 +22,7 @@ namespace Melrovio.DallaTra.Service.ModelMapper
         /// <param name="discipline"></param>
         /// <param name="newRow"></param>
         /// <returns></returns>
-        public static DataRow CauseToRow(Discipline discipline, TableXML table, DataRow newRow)
+        public static DataRow DisciplineToRow(Discipline discipline, TableXML table, DataRow newRow)
         {
             return ObjectMapper.MapperObjectToTable(discipline, table, newRow);
         }

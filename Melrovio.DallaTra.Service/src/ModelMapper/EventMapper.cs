@@ -25,7 +25,7 @@ namespace Melrovio.DallaTra.Service.ModelMapper
         /// <param name="table"></param>
         /// <param name="newRow"></param>
         /// <returns></returns>
-        public static DataRow ToRow(Event obj, TableXML table, DataRow newRow)
+        public static DataRow EventToRow(Event obj, TableXML table, DataRow newRow)
         {
             return ObjectMapper.MapperObjectToTable(obj, table, newRow);
         }

@@ -11,7 +11,7 @@ namespace Melrovio.DallaTra.Service.ModelMapper
         /// </summary>
         /// <param name="filterRow"></param>
         /// <returns></returns>
-        public static Origin RowToCause(DataRow filterRow, TableXML table)
+        public static Origin RowToOrigin(DataRow filterRow, TableXML table)
         {
             return ObjectMapper.MapperTableToObject<Origin>(filterRow, table);
         }
@@ -22,7 +22,7 @@ namespace Melrovio.DallaTra.Service.ModelMapper
         /// <param name="obj"></param>
         /// <param name="newRow"></param>
         /// <returns></returns>
-        public static DataRow ToRow(Origin obj, TableXML table, DataRow newRow)
+        public static DataRow OriginToRow(Origin obj, TableXML table, DataRow newRow)
         {
             return ObjectMapper.MapperObjectToTable(obj, table, newRow);
         }

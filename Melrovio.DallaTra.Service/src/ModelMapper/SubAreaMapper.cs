@@ -9,7 +9,7 @@ namespace Melrovio.DallaTra.Service.ModelMapper
         /// <summary>
         /// Reads a SubArea from a table row, using the column layout given by the table definition.
         /// </summary>
-        public static SubArea RowToArea(DataRow filterRow, TableXML table)
+        public static SubArea RowToSubArea(DataRow filterRow, TableXML table)
         {
             return ObjectMapper.MapperTableToObject<SubArea>(filterRow, table);
         }
@@ -17,7 +17,7 @@ namespace Melrovio.DallaTra.Service.ModelMapper
         /// <summary>
         /// Fills the supplied row from the sub area and returns that same row.
         /// </summary>
-        public static DataRow AreaToRow(SubArea subArea, TableXML table, DataRow newRow)
+        public static DataRow SubAreaToRow(SubArea subArea, TableXML table, DataRow newRow)
         {
             return ObjectMapper.MapperObjectToTable(subArea, table, newRow);
         }

@@ -105,7 +105,7 @@ namespace Melrovio.DallaTra.Service.Service
       var dataTable = GetDataTable();
 
       DataRow row = GetById(dataTable, cause, GetTableXML());
-      CauseDirectMapper.CauseToRow(cause, GetTableXML(), row);
+      CauseDirectMapper.CauseDirectToRow(cause, GetTableXML(), row);
 
       GetDatabaseAF().CheckIn();
     }
@@ -118,7 +118,7 @@ namespace Melrovio.DallaTra.Service.Service
       cause.Delete = true;
       DataRow row = GetById(dataTable, cause, GetTableXML());
 
-      CauseDirectMapper.CauseToRow(cause, GetTableXML(), row);
+      CauseDirectMapper.CauseDirectToRow(cause, GetTableXML(), row);
 
       GetDatabaseAF().CheckIn();
     }
@@ -126,7 +126,7 @@ namespace Melrovio.DallaTra.Service.Service
     private void SetFieldsCauseDirect(DataRow causeRow, CauseDirect cause)
     {
       ModelsConfig.TableXML tableCause = GetTableXML();
-      CauseDirectMapper.CauseToRow(cause, tableCause, causeRow);
+      CauseDirectMapper.CauseDirectToRow(cause, tableCause, causeRow);
     }
   }
 }

@@ -137,7 +137,7 @@ namespace Melrovio.DallaTra.Service.Service
 			}
 			DataTable dataTable = GetDataTable();
 			DataRow dataRow = GetById(dataTable, cause, new CauseService().GetTableXML());
-			CauseRootMapper.CauseToRow(cause, GetTableXML(), dataRow);
+			CauseRootMapper.CauseRootToRow(cause, GetTableXML(), dataRow);
 			GetDatabaseAF().CheckIn();
 		}
 
@@ -149,14 +149,14 @@ namespace Melrovio.DallaTra.Service.Service
 			// unknown ID, so an unknown ID makes this line throw NullReferenceException.
 			cause.Delete = true;
 			DataRow dataRow = GetById(dataTable, cause, new CauseService().GetTableXML());
-			CauseRootMapper.CauseToRow(cause, GetTableXML(), dataRow);
+			CauseRootMapper.CauseRootToRow(cause, GetTableXML(), dataRow);
 			GetDatabaseAF().CheckIn();
 		}
 
 		private void SetFieldsCause(DataRow causeRow, CauseRoot cause)
 		{
 			TableXML tableXML = new CauseRootService().GetTableXML();
-			CauseRootMapper.CauseToRow(cause, tableXML, causeRow);
+			CauseRootMapper.CauseRootToRow(cause, tableXML, causeRow);
 		}
 	}
 }

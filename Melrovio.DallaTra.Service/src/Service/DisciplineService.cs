@@ -106,7 +106,7 @@ namespace Melrovio.DallaTra.Service.Service
 
             DataRow disciplineRow = GetById(disciplineTable, discipline, new DisciplineService().GetTableXML());
 
-            DisciplineMapper.CauseToRow(discipline, GetTableXML(), disciplineRow);
+            DisciplineMapper.DisciplineToRow(discipline, GetTableXML(), disciplineRow);
 
             // Changes mapped into the row are persisted only by this check-in.
             GetDatabaseAF().CheckIn();
@@ -125,7 +125,7 @@ namespace Melrovio.DallaTra.Service.Service
             discipline.Delete = true;
             DataRow disciplineRow = GetById(disciplineTable, discipline, new DisciplineService().GetTableXML());
 
-            DisciplineMapper.CauseToRow(discipline, GetTableXML(), disciplineRow);
+            DisciplineMapper.DisciplineToRow(discipline, GetTableXML(), disciplineRow);
 
             GetDatabaseAF().CheckIn();
         }
@@ -134,7 +134,7 @@ namespace Melrovio.DallaTra.Service.Service
         {
             var tableXML = new DisciplineService().GetTableXML();
 
-            DisciplineMapper.CauseToRow(discipline, tableXML, disciplineRow);
+            DisciplineMapper.DisciplineToRow(discipline, tableXML, disciplineRow);
         }
 
 

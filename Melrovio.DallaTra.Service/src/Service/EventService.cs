@@ -127,7 +127,7 @@ namespace Melrovio.DallaTra.Service.Service
 
             // The mapper writes the event's fields into the located row in place, so no row is
             // added.
-            EventMapper.ToRow(evnt, GetTableXML(), row);
+            EventMapper.EventToRow(evnt, GetTableXML(), row);
 
             GetDatabaseAF().CheckIn();
         }
@@ -145,7 +145,7 @@ namespace Melrovio.DallaTra.Service.Service
 
             DataRow row = GetById(table, evnt, new EventService().GetTableXML());
 
-            EventMapper.ToRow(evnt, GetTableXML(), row);
+            EventMapper.EventToRow(evnt, GetTableXML(), row);
 
             GetDatabaseAF().CheckIn();
         }
@@ -154,7 +154,7 @@ namespace Melrovio.DallaTra.Service.Service
         {
             var eventXML = new EventService().GetTableXML();
 
-            EventMapper.ToRow(evnt, eventXML, eventRow);
+            EventMapper.EventToRow(evnt, eventXML, eventRow);
         }
 
         #endregion Public Methods

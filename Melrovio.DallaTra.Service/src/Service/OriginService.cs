@@ -115,7 +115,7 @@ namespace Melrovio.DallaTra.Service.Service
             var originRow = GetById(origins, origin, tableService.GetTableXML());
             // Atualiza as configurações da linha do DataTable com base no modelo da tabela
 
-            OriginMapper.ToRow(origin, GetTableXML(), originRow);
+            OriginMapper.OriginToRow(origin, GetTableXML(), originRow);
             GetDatabaseAF().CheckIn();
         }
 
@@ -132,14 +132,14 @@ namespace Melrovio.DallaTra.Service.Service
             // Recupera a linha do DataTable pelo Id da origem
             var originRow = GetById(origins, origin, tableService.GetTableXML());
             // Atualiza as configurações da linha da origem
-            OriginMapper.ToRow(origin, GetTableXML(), originRow);
+            OriginMapper.OriginToRow(origin, GetTableXML(), originRow);
             GetDatabaseAF().CheckIn();
         }
 
         private void SetFieldsOrigin(DataRow originRow, TableModel.Origin origin)
         {
             var tableService = new OriginService();
-            OriginMapper.ToRow(origin, tableService.GetTableXML(), originRow);
+            OriginMapper.OriginToRow(origin, tableService.GetTableXML(), originRow);
         }
     }
 }

@@ -209,7 +209,7 @@ namespace Melrovio.DallaTra.Service.Service
             var subAreaTable = GetDataTable();
             // Edit needs a non-null ID, because ID.Value throws when it has no value.
             var row = GetById(subAreaTable, subArea, GetTableXML());
-            SubAreaMapper.AreaToRow(subArea, GetTableXML(), row);
+            SubAreaMapper.SubAreaToRow(subArea, GetTableXML(), row);
             GetDatabaseAF().CheckIn();
         }
 
@@ -227,7 +227,7 @@ namespace Melrovio.DallaTra.Service.Service
             var row = GetById(subAreaTable, subArea, GetTableXML());
             // Soft delete writes the whole record back with the flag set, and the row stays in the
             // table.
-            SubAreaMapper.AreaToRow(subArea, GetTableXML(), row);
+            SubAreaMapper.SubAreaToRow(subArea, GetTableXML(), row);
             GetDatabaseAF().CheckIn();
         }
 
@@ -238,7 +238,7 @@ namespace Melrovio.DallaTra.Service.Service
         private void SetFieldsSubArea(DataRow subAreaRow, SubArea subArea)
         {
             var tablexml = GetTableXML();
-            SubAreaMapper.AreaToRow(subArea, tablexml, subAreaRow);
+            SubAreaMapper.SubAreaToRow(subArea, tablexml, subAreaRow);
         }
     }
 }
