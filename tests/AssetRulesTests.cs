@@ -15,7 +15,7 @@ namespace MelrovioDallaTra.Tests
         public void AttributeOrder_FollowsTheConfiguredList()
         {
             var attributes = new[] { "Observações", "Evento", "área", "Linha", "Disciplina" }.Select(n => new AttributeAF(n, null)).ToList();
-            var ordered = new AttributeService(null).orderByDescription(attributes, "Linha,ÁREA,Nada,Linha, Evento".Split(',').ToList());
+            var ordered = new AttributeService(null).OrderByNameList(attributes, "Linha,ÁREA,Nada,Linha, Evento".Split(',').ToList());
             Assert.Equal(new[] { "Linha", "área", "Evento", "Observações", "Disciplina" }, ordered.Select(a => a.Name));
         }
     }

@@ -119,7 +119,7 @@ namespace Melrovio.DallaTra.Service
 
                     AFEventFrame afEventFrame = GetAFEventFrameById(eventFrame.ID);
 
-                    var detailAttribute = _attributeService.getAttributeByEventFrame(afEventFrame, detalhamento.Name);
+                    var detailAttribute = _attributeService.GetAttributeByEventFrame(afEventFrame, detalhamento.Name);
 
                     _attributeService.SetAttributeValue(detailAttribute, typeDetail);
                 }
@@ -162,10 +162,10 @@ namespace Melrovio.DallaTra.Service
             // The operation and maintenance attribute lists are built from the full attribute set
             // before eventFrame.Attributes is replaced by the filtered list at the end.
             eventFrame.OperationAttributes = eventFrame.Attributes.Where(x => x.CategoriesString.Contains(operationAttrCategory)).ToList();
-            eventFrame.OperationAttributes = _attributeService.orderByDescription(eventFrame.OperationAttributes, orderListOperation);
+            eventFrame.OperationAttributes = _attributeService.OrderByNameList(eventFrame.OperationAttributes, orderListOperation);
 
             eventFrame.MaintenanceAttributes = eventFrame.Attributes.Where(x => x.CategoriesString.Contains(maintenanceAttrCategory)).ToList();
-            eventFrame.MaintenanceAttributes = _attributeService.orderByDescription(eventFrame.MaintenanceAttributes, orderListMaintenance);
+            eventFrame.MaintenanceAttributes = _attributeService.OrderByNameList(eventFrame.MaintenanceAttributes, orderListMaintenance);
 
 
             // The category check is a substring match. An empty category filter would match every
@@ -174,7 +174,7 @@ namespace Melrovio.DallaTra.Service
 
             var orderList = orderAttributes.Split(',').ToList();
 
-            eventFrame.Attributes = _attributeService.orderByDescription(attributes, orderList);
+            eventFrame.Attributes = _attributeService.OrderByNameList(attributes, orderList);
             // Annotations are read from the first AF event frame found, which is the same one that
             // was converted above.
             eventFrame.Annotations = eventFrameSource.FirstOrDefault().GetAnnotations();
@@ -182,7 +182,7 @@ namespace Melrovio.DallaTra.Service
 
         }
 
-        public List<AttributeAF> getAttributesPointInitial(EventFrameAF eventFrame)
+        public List<AttributeAF> GetAttributesPointInitial(EventFrameAF eventFrame)
         {
 
             string orderAttributes = AFConfig.Config.GetAppSetting("OrderAttributePointInitial");
@@ -193,11 +193,11 @@ namespace Melrovio.DallaTra.Service
 
             var orderList = orderAttributes.Split(',').ToList();
 
-            eventFrame.Attributes = _attributeService.orderByDescription(eventFrame.Attributes, orderList);
+            eventFrame.Attributes = _attributeService.OrderByNameList(eventFrame.Attributes, orderList);
             return eventFrame.Attributes;
         }
 
-        public SearchEvent GetParametersforSearchEvents()
+        public SearchEvent GetParametersForSearchEvents()
         {
             var search = new SearchEvent();
             IEnumerable<AttributeAF> attributesAvailableToFilter = _attributeService.GetAttributesAvailableToFilter().Distinct();
@@ -206,7 +206,7 @@ namespace Melrovio.DallaTra.Service
             search.EndTime = DateTime.Now;
             List<string> orderList = AFConfig.Config.GetAppSetting("OrderAttributeFilter").Split(',').ToList();
 
-            search.AttributeList = _attributeService.orderByDescription(attributesAvailableToFilter.ToList(), orderList);
+            search.AttributeList = _attributeService.OrderByNameList(attributesAvailableToFilter.ToList(), orderList);
 
             return search;
 

@@ -217,7 +217,7 @@ namespace Melrovio.DallaTra.Service
                 // to the ordering call.
                 var orderAttrbitutesList = orderAttributesExcel.Split(',').ToList();
                 eventFrame.Attributes = eventFrame.Attributes.Where(x => x.CategoriesString != null && x.CategoriesString.Contains(attrCategoryExcel)).ToList();
-                eventFrame.Attributes = _attributeService.orderByDescription(eventFrame.Attributes, orderAttrbitutesList);
+                eventFrame.Attributes = _attributeService.OrderByNameList(eventFrame.Attributes, orderAttrbitutesList);
 
                 var attrEquipment = eventFrame.Attributes.FirstOrDefault(x => x.Name == "Equipamento");
                 var attrEquipmentId = eventFrame.Attributes.FirstOrDefault(x => x.Name == "ID Equipamento");

@@ -57,7 +57,7 @@ namespace Melrovio.DallaTra.Service
         /// Looks up an element template by its exact name; returns null when the database has no
         /// template of that name.
         /// </summary>
-        public TemplateAF getTemplateByNamy(string name)
+        public TemplateAF GetTemplateByName(string name)
         {
             var database = this.GetDatabaseAF();
             var templateAF = database.ElementTemplates[name];

@@ -41,7 +41,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
         {
             try
             {
-                var result = _eventFrameService.GetParametersforSearchEvents();
+                var result = _eventFrameService.GetParametersForSearchEvents();
                 return Json(result);
             }
             catch (Exception e)
@@ -75,7 +75,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
         {
             try
             {
-                var attributes = _attributeService.getAttributesForPointInitial();
+                var attributes = _attributeService.GetAttributesForPointInitial();
                 return Json(attributes);
             }
             catch (Exception e)
@@ -90,7 +90,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
         {
             try
             {
-                var attributes = _attributeService.getAttributesForPointInitial();
+                var attributes = _attributeService.GetAttributesForPointInitial();
                 return Json(attributes);
             }
             catch (Exception e)

@@ -92,7 +92,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
                 var eventFrameAF = _eventFrameService.GetEventFrameAFByID(Guid.Parse(request.ID.ToString()));
                 // Replaces the attribute list on the loaded event before it is serialized. The
                 // other fields are returned exactly as the service loaded them.
-                eventFrameAF.Attributes = _eventFrameService.getAttributesPointInitial(eventFrameAF);
+                eventFrameAF.Attributes = _eventFrameService.GetAttributesPointInitial(eventFrameAF);
                 return Json(eventFrameAF);
             }
             catch (ItemNotFoundException ex)

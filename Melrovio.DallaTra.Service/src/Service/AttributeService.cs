@@ -525,7 +525,7 @@ namespace Melrovio.DallaTra.Service.Service
             // as-is, without trimming spaces.
             List<string> listNameAttributes = AFConfig.Config.GetAppSetting("OrderAttributeFilter").Split(',').ToList();
             //Organiza na lista como esta como no item OrderAttributeFilter do web.config
-            attributeAFs = orderByDescription(attributeAFs.Distinct().ToList(), listNameAttributes);
+            attributeAFs = OrderByNameList(attributeAFs.Distinct().ToList(), listNameAttributes);
 
             return attributeAFs;
 
@@ -538,7 +538,7 @@ namespace Melrovio.DallaTra.Service.Service
         /// <param name="attributeAFs"></param>
         /// <param name="listNameAttributes"></param>
         /// <returns></returns>
-        public List<AttributeAF> orderByDescription(List<AttributeAF> attributeAFs, List<string> listNameAttributes)
+        public List<AttributeAF> OrderByNameList(List<AttributeAF> attributeAFs, List<string> listNameAttributes)
         {
             // Attributes named in listNameAttributes come first in that order, matched without
             // case. Names not found are skipped, and the remaining attributes keep their incoming
@@ -590,7 +590,7 @@ namespace Melrovio.DallaTra.Service.Service
             return GetAFAttributesByCategory(categoryName);
         }
 
-        public List<AttributeAF> getAttributesForPointInitial()
+        public List<AttributeAF> GetAttributesForPointInitial()
         {
             var categoryName = AFConfig.Config.GetAppSetting("CategoryAtributeAvailablePoint");
 
@@ -734,7 +734,7 @@ namespace Melrovio.DallaTra.Service.Service
         /// <param name="attributes"></param>
         /// <param name="nameAttribute"></param>
         /// <returns></returns>
-        public DataTable getDataTableAttribute(List<AttributeAF> attributes, string nameAttribute)
+        public DataTable GetDataTableAttribute(List<AttributeAF> attributes, string nameAttribute)
         {
             var attribute = attributes.Where(x => x.Name == nameAttribute).FirstOrDefault();
 
@@ -747,7 +747,7 @@ namespace Melrovio.DallaTra.Service.Service
         /// <param name="eventFrame"></param>
         /// <param name="nameAttribute"></param>
         /// <returns></returns>
-        public AFAttribute getAttributeByEventFrame(AFEventFrame eventFrame, string nameAttribute)
+        public AFAttribute GetAttributeByEventFrame(AFEventFrame eventFrame, string nameAttribute)
         {
             return eventFrame.Attributes[nameAttribute];
         }

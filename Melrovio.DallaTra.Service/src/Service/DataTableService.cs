@@ -87,7 +87,7 @@ namespace Melrovio.DallaTra.Service.Service
         /// Only an empty string is ever returned; the Select result is discarded and the loop body
         /// is empty, so the table and id do not affect the outcome.
         /// </summary>
-        public static string getValueDataTable(DataTable dados, string id)
+        public static string GetValueDataTable(DataTable dados, string id)
         {
             if (dados.Rows.Count > 0)
             {

@@ -193,7 +193,7 @@ namespace Melrovio.DallaTra.Service.Service
         }
 
 
-        public void saveElementsAreaSubArea()
+        public void SaveElementsAreaSubArea()
         {
             var templName = AFConfig.Config.GetAppSetting("TemplateSubAreaAF");
             var lstElements = GetAFElementsByTemplate(templName);

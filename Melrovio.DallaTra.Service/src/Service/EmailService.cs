@@ -64,7 +64,7 @@ namespace Melrovio.DallaTra.Service.Service
                 // Recipients are resolved with the "Apontamento Inicial" label even though
                 // pointmentType is the detailed one. That label only shows up in the per-user log
                 // messages.
-                var emailsToSend = GetAvaibleEmails(identityName, "Apontamento Inicial");
+                var emailsToSend = GetAvailableEmails(identityName, "Apontamento Inicial");
 
                 if (emailsToSend.Count > 0)
                 {
@@ -118,7 +118,7 @@ namespace Melrovio.DallaTra.Service.Service
             var area = new AreaService().GetById(Guid.Parse(idArea.ToString()));
             var discipline = new DisciplineService().GetById(Guid.Parse(idDiscipline.ToString()));
             var identityName = $"{prefix} - {area.Name} {discipline.Name}";
-            var emailsToSend = GetAvaibleEmails(identityName, "Apontamento Inicial");
+            var emailsToSend = GetAvailableEmails(identityName, "Apontamento Inicial");
 
             if (emailsToSend.Count > 0)
             {
@@ -152,7 +152,7 @@ namespace Melrovio.DallaTra.Service.Service
                 var area = new AreaService().GetById(Guid.Parse(idArea.ToString()));
                 var discipline = new DisciplineService().GetById(Guid.Parse(idDiscipline.ToString()));
                 var identityName = $"{prefix} - {area.Name} {discipline.Name}";
-                var emailsToSend = GetAvaibleEmails(identityName, pointmentType);
+                var emailsToSend = GetAvailableEmails(identityName, pointmentType);
 
                 if (emailsToSend.Count > 0)
                 {
@@ -202,7 +202,7 @@ namespace Melrovio.DallaTra.Service.Service
             // service stops the method even when no one would be emailed.
             var currentUser = _securityService.GetCurrentUserName();
             var identityName = $"{prefix} - {area.Name} {discipline.Name}";
-            var emailsToSend = GetAvaibleEmails(identityName, "Apontamento Inicial");
+            var emailsToSend = GetAvailableEmails(identityName, "Apontamento Inicial");
             var equipmentString = $"Relacionado a Equipamento: Não <br/>";
 
 
@@ -238,7 +238,7 @@ namespace Melrovio.DallaTra.Service.Service
             else { FWLog.DoLog($"Nenhum email do {pointmentType} foi enviado por falta de permissão ou porque não foi possível recuperar o usuário do AD através dos emails"); }
         }
 
-        public List<Email> GetAvaibleEmails(string identityName, string pointmentType = "Apontamento")
+        public List<Email> GetAvailableEmails(string identityName, string pointmentType = "Apontamento")
         {
             var emailsToSend = new List<Email>();
             var securityIdentityList = _securityService.GetSecurityIdentitiesWithUserNames(identityName);

@@ -63,7 +63,7 @@ namespace Melrovio.DallaTra.Service.Service
             // attributes.
             List<string> ordenationAttributes = orderAttributesValue.Split(',').ToList<string>();
             //ordenar as informações
-            graphicSearchView.FilterDataAttributes = _attributeService.orderByDescription(graphicSearchView.FilterDataAttributes.Distinct().ToList(), ordenationAttributes);
+            graphicSearchView.FilterDataAttributes = _attributeService.OrderByNameList(graphicSearchView.FilterDataAttributes.Distinct().ToList(), ordenationAttributes);
 
             return graphicSearchView;
         }
@@ -1305,7 +1305,7 @@ namespace Melrovio.DallaTra.Service.Service
 
             List<string> ordenationAttributes = orderAttributesValue.Split(',').ToList<string>();
 
-            graphicSearchView.FilterDataAttributes = _attributeService.orderByDescription(graphicSearchView.FilterDataAttributes.Distinct().ToList() , ordenationAttributes);
+            graphicSearchView.FilterDataAttributes = _attributeService.OrderByNameList(graphicSearchView.FilterDataAttributes.Distinct().ToList() , ordenationAttributes);
 
             return graphicSearchView;
         }

@@ -73,16 +73,16 @@ namespace Melrovio.DallaTra.Service.Service.Contracts.AFGeneral
         AFValues GetValuesForAttributesUpdatesEventBase(AFEventFrame aFeventFrame, List<AttributeAF> attributes, bool findByName = false);
         IEnumerable<AttributeAF> GetAttributesFromTemplatesAvailable();
         IEnumerable<AttributeAF> GetAttributesAvailableToFilter();
-        List<AttributeAF> orderByDescription(List<AttributeAF> attributeAFs, List<string> listNameAttributes);
+        List<AttributeAF> OrderByNameList(List<AttributeAF> attributeAFs, List<string> listNameAttributes);
         AttributeAF GetAttributeSystem();
         List<AttributeAF> GetAttributesAvailableToCreateEvents();
-        List<AttributeAF> getAttributesForPointInitial();
+        List<AttributeAF> GetAttributesForPointInitial();
         List<AttributeAF> GetAFAttributesByCategory(string categoryName);
         List<AttributeAF> ConfigureAttributes(List<AttributeAF> attributeAFs);
         void SetOptionsTableAttribute(AttributeAF attributeAF);
         string RemovePrefixCategoryElements(string CategoryPrefix, string category);
-        DataTable getDataTableAttribute(List<AttributeAF> attributes, string nameAttribute);
-        AFAttribute getAttributeByEventFrame(AFEventFrame eventFrame, string nameAttribute);
+        DataTable GetDataTableAttribute(List<AttributeAF> attributes, string nameAttribute);
+        AFAttribute GetAttributeByEventFrame(AFEventFrame eventFrame, string nameAttribute);
         /// <summary>
         /// Overload that writes to a child attribute under the named attribute.
         /// </summary>

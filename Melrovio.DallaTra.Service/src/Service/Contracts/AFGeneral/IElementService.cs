@@ -41,7 +41,7 @@ namespace Melrovio.DallaTra.Service.Service.Contracts.AFGeneral
         /// </summary>
         IEnumerable<AFElement> GetAFElementsByCategory(string categoryName, AFElement element);
 
-        void saveElementsAreaSubArea();
+        void SaveElementsAreaSubArea();
         List<AFElement> GetAFElementsByBaseTemplate(string baseTemplateName);
         IEnumerable<AFElement> GetAFElementsByRequestWithBaseTemplate(RequestElements request);
         IList<ElementAF> GetElementsLines();

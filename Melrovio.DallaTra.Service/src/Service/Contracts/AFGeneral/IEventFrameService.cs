@@ -81,8 +81,8 @@ namespace Melrovio.DallaTra.Service.Service.Contracts.AFGeneral
         List<AFEventFrame> GetAFEventFramesByID(List<Guid> listIds);
 
         EventFrameAF GetEventFrameAFByIDForAction(Request request);
-        List<AttributeAF> getAttributesPointInitial(EventFrameAF eventFrame);
-        SearchEvent GetParametersforSearchEvents();
+        List<AttributeAF> GetAttributesPointInitial(EventFrameAF eventFrame);
+        SearchEvent GetParametersForSearchEvents();
         EventFrameAF RecaptureValues(EventFrameAF eventFrame);
 
         /// <summary>

@@ -13,7 +13,7 @@ namespace Melrovio.DallaTra.Service.Service.Contracts.AFGeneral
     {
         IEnumerable<TemplateAF> GetEventFrameTemplates();
 
-        TemplateAF getTemplateByNamy(string name);
+        TemplateAF GetTemplateByName(string name);
 
 
         /// <summary>

@@ -23,7 +23,7 @@ namespace Melrovio.DallaTra.Service.Service.Contracts.Regular
         /// When no type is given, the lookup uses the pointment type "Apontamento"; callers needing
         /// another type must pass it explicitly.
         /// </summary>
-        List<Email> GetAvaibleEmails(string identityName, string pointmentType = "Apontamento");
+        List<Email> GetAvailableEmails(string identityName, string pointmentType = "Apontamento");
 
         /// <summary>
         /// Sends a single message with one subject and body to every address in the list.
