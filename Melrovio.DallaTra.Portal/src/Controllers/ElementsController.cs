@@ -6,7 +6,7 @@ using System.Net.Http;
 using System.Web.Http;
 using Melrovio.DallaTra.CustomException;
 using Melrovio.DallaTra.Log.core.log;
-using Melrovio.DallaTra.Portal.Model.AssetMonitoringSytem;
+using Melrovio.DallaTra.Portal.Model.AssetMonitoringSystem;
 using Melrovio.DallaTra.Portal.Model.RequestModel;
 using static Melrovio.DallaTra.Enum.Enums;
 

@@ -1,5 +1,5 @@
 using Melrovio.DallaTra.Log.core.log;
-using Melrovio.DallaTra.Portal.Model.AssetMonitoringSytem;
+using Melrovio.DallaTra.Portal.Model.AssetMonitoringSystem;
 using Melrovio.DallaTra.Service.Requests.Email;
 using Melrovio.DallaTra.Service.Service.Contracts.AFGeneral;
 using Melrovio.DallaTra.Service.Service.Contracts.Regular;

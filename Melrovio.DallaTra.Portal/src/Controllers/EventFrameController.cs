@@ -508,7 +508,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
 
         [HttpPost]
         [ActionName("updateSequentialIds")]
-        public IHttpActionResult UpdateSequentialIds(SenquentialIDDto dto)
+        public IHttpActionResult UpdateSequentialIds(SequentialIDDto dto)
         {
             try
             {

@@ -1,6 +1,6 @@
 using Melrovio.DallaTra.Configuration;
 using Melrovio.DallaTra.Log.core.log;
-using Melrovio.DallaTra.Portal.Model.AssetMonitoringSytem;
+using Melrovio.DallaTra.Portal.Model.AssetMonitoringSystem;
 using Melrovio.DallaTra.Service.Service.Contracts.AFGeneral;
 using Melrovio.DallaTra.Service.Service.Contracts.Regular;
 using System;

@@ -7,7 +7,7 @@ using Melrovio.DallaTra.Log.core.log;
 using Melrovio.DallaTra.CustomException;
 using Melrovio.DallaTra.Enum;
 using Melrovio.DallaTra.Portal.Model;
-using Melrovio.DallaTra.Portal.Model.AssetMonitoringSytem;
+using Melrovio.DallaTra.Portal.Model.AssetMonitoringSystem;
 using Melrovio.DallaTra.Service.Service.Contracts.AFTable;
 using Melrovio.DallaTra.Service.Service.Contracts.AFGeneral;
 

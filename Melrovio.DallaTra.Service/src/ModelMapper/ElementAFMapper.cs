@@ -1,5 +1,5 @@
 using Melrovio.DallaTra.Configuration;
-using Melrovio.DallaTra.Portal.Model.AssetMonitoringSytem;
+using Melrovio.DallaTra.Portal.Model.AssetMonitoringSystem;
 using OSIsoft.AF;
 using OSIsoft.AF.Asset;
 using System;

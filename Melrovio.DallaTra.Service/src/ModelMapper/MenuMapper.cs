@@ -1,5 +1,5 @@
 using Melrovio.DallaTra.Configuration.ModelsConfig;
-using Melrovio.DallaTra.Portal.Model.AssetMonitoringSytem;
+using Melrovio.DallaTra.Portal.Model.AssetMonitoringSystem;
 using System.Data;
 
 namespace Melrovio.DallaTra.Service.ModelMapper

@@ -1,6 +1,6 @@
 using OSIsoft.AF;
 using OSIsoft.AF.Data;
-using Melrovio.DallaTra.Portal.Model.AssetMonitoringSytem;
+using Melrovio.DallaTra.Portal.Model.AssetMonitoringSystem;
 using System.Linq;
 
 namespace Melrovio.DallaTra.Service.ModelMapper

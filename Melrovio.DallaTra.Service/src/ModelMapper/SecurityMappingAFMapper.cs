@@ -1,4 +1,4 @@
-using Melrovio.DallaTra.Portal.Model.AssetMonitoringSytem;
+using Melrovio.DallaTra.Portal.Model.AssetMonitoringSystem;
 using OSIsoft.AF;
 using System.DirectoryServices.AccountManagement;
 using System;

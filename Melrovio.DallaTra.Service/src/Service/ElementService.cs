@@ -1,5 +1,5 @@
 using Melrovio.DallaTra.Configuration;
-using Melrovio.DallaTra.Portal.Model.AssetMonitoringSytem;
+using Melrovio.DallaTra.Portal.Model.AssetMonitoringSystem;
 using Melrovio.DallaTra.Portal.Model.RequestModel;
 using Melrovio.DallaTra.Portal.Model.TableModel;
 using Melrovio.DallaTra.Service.ModelMapper;

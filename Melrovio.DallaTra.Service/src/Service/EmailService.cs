@@ -8,7 +8,7 @@ using Melrovio.DallaTra.Configuration.FileConfig;
 using Melrovio.DallaTra.Service.Service.Contracts.Regular;
 using Melrovio.DallaTra.Service.Service.Contracts.AFGeneral;
 using Melrovio.DallaTra.Service.Requests.Email;
-using Melrovio.DallaTra.Portal.Model.AssetMonitoringSytem;
+using Melrovio.DallaTra.Portal.Model.AssetMonitoringSystem;
 using Melrovio.DallaTra.Portal.Model.TableModel;
 using Melrovio.DallaTra.Portal.Model;
 using Melrovio.DallaTra.Portal.Model.Enums;

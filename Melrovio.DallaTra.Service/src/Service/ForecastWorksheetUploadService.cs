@@ -7,7 +7,7 @@ using System.Web;
 using Melrovio.DallaTra.Configuration;
 using Melrovio.DallaTra.CustomException;
 
-using Melrovio.DallaTra.Portal.Model.AssetMonitoringSytem;
+using Melrovio.DallaTra.Portal.Model.AssetMonitoringSystem;
 using Melrovio.DallaTra.Util;
 using Melrovio.DallaTra.Util.Extensions;
 using Melrovio.DallaTra.Log.core.log;

@@ -5,7 +5,7 @@ using System.Linq;
 using Melrovio.DallaTra.Configuration.ModelsConfig;
 using Melrovio.DallaTra.CustomException;
 using Melrovio.DallaTra.Portal.Model;
-using Melrovio.DallaTra.Portal.Model.AssetMonitoringSytem;
+using Melrovio.DallaTra.Portal.Model.AssetMonitoringSystem;
 using Melrovio.DallaTra.Service.ModelMapper;
 using Melrovio.DallaTra.Service.Service.Contracts.AFTable;
 using Melrovio.DallaTra.Util;

@@ -2,7 +2,7 @@ using Melrovio.DallaTra.Configuration;
 using Melrovio.DallaTra.CustomException;
 using Melrovio.DallaTra.Log.core.log;
 using Melrovio.DallaTra.Portal.Model;
-using Melrovio.DallaTra.Portal.Model.AssetMonitoringSytem;
+using Melrovio.DallaTra.Portal.Model.AssetMonitoringSystem;
 using Melrovio.DallaTra.Portal.Model.EntityModel;
 using Melrovio.DallaTra.Portal.Model.Enums;
 using Melrovio.DallaTra.Portal.Model.TableModel;

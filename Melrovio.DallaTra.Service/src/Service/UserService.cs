@@ -1,4 +1,4 @@
-using Melrovio.DallaTra.Portal.Model.AssetMonitoringSytem;
+using Melrovio.DallaTra.Portal.Model.AssetMonitoringSystem;
 using Melrovio.DallaTra.Service.ModelMapper;
 using Melrovio.DallaTra.Service.Service.Contracts.Regular;
 using System.Collections.Generic;

@@ -9,7 +9,7 @@ using OSIsoft.AF.Time;
 using Melrovio.DallaTra.Portal.Model.DTO;
 using Melrovio.DallaTra.Portal.Model.Enums;
 using Melrovio.DallaTra.Portal.Model;
-using Melrovio.DallaTra.Portal.Model.AssetMonitoringSytem;
+using Melrovio.DallaTra.Portal.Model.AssetMonitoringSystem;
 
 namespace Melrovio.DallaTra.Service.Service.Contracts.AFGeneral
 {

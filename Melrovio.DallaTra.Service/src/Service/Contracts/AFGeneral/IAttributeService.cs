@@ -6,7 +6,7 @@ using OSIsoft.AF.Data;
 using OSIsoft.AF.Time;
 using OSIsoft.AF.EventFrame;
 using System.Data;
-using Melrovio.DallaTra.Portal.Model.AssetMonitoringSytem;
+using Melrovio.DallaTra.Portal.Model.AssetMonitoringSystem;
 using Melrovio.DallaTra.Portal.Model;
 
 namespace Melrovio.DallaTra.Service.Service.Contracts.AFGeneral

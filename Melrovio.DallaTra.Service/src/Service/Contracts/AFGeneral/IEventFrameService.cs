@@ -9,7 +9,7 @@ using OSIsoft.AF.EventFrame;
 
 using Melrovio.DallaTra.Portal.Model.DTO;
 using Melrovio.DallaTra.Portal.Model.Enums;
-using Melrovio.DallaTra.Portal.Model.AssetMonitoringSytem;
+using Melrovio.DallaTra.Portal.Model.AssetMonitoringSystem;
 using Melrovio.DallaTra.Portal.Model.EntityModel;
 
 namespace Melrovio.DallaTra.Service.Service.Contracts.AFGeneral

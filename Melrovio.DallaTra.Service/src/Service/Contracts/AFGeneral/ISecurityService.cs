@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using OSIsoft.AF;
 using OSIsoft.AF.Data;
-using Melrovio.DallaTra.Portal.Model.AssetMonitoringSytem;
+using Melrovio.DallaTra.Portal.Model.AssetMonitoringSystem;
 using Melrovio.DallaTra.Portal.Model.Enums;
 using Melrovio.DallaTra.Portal.Model.TableModel;
 using Melrovio.DallaTra.Portal.Model.EntityModel;

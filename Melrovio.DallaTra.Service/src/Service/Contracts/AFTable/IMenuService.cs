@@ -1,4 +1,4 @@
-using Melrovio.DallaTra.Portal.Model.AssetMonitoringSytem;
+using Melrovio.DallaTra.Portal.Model.AssetMonitoringSystem;
 
 namespace Melrovio.DallaTra.Service.Service.Contracts.AFTable
 {

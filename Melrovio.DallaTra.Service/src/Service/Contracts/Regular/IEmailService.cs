@@ -1,5 +1,5 @@
 using Melrovio.DallaTra.Portal.Model;
-using Melrovio.DallaTra.Portal.Model.AssetMonitoringSytem;
+using Melrovio.DallaTra.Portal.Model.AssetMonitoringSystem;
 using Melrovio.DallaTra.Portal.Model.TableModel;
 using System.Collections.Generic;
 

@@ -1,4 +1,4 @@
-using Melrovio.DallaTra.Portal.Model.AssetMonitoringSytem;
+using Melrovio.DallaTra.Portal.Model.AssetMonitoringSystem;
 using System.Collections.Generic;
 
 namespace Melrovio.DallaTra.Service.Service.Contracts.Regular

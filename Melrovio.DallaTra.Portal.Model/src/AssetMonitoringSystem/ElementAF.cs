@@ -3,7 +3,7 @@ using OSIsoft.AF.Asset;
 using System;
 using System.Collections.Generic;
 
-namespace Melrovio.DallaTra.Portal.Model.AssetMonitoringSytem
+namespace Melrovio.DallaTra.Portal.Model.AssetMonitoringSystem
 {
     /// <summary>
     /// Node in the AF element tree with scores, flags and child elements.

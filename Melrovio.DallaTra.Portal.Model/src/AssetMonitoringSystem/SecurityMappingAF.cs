@@ -3,7 +3,7 @@ using OSIsoft.AF;
 using OSIsoft.AF.Security;
 using System;
 
-namespace Melrovio.DallaTra.Portal.Model.AssetMonitoringSytem
+namespace Melrovio.DallaTra.Portal.Model.AssetMonitoringSystem
 {
     /// <summary>
     /// User mapping to a security identity; new members hide those on ObjectAF.

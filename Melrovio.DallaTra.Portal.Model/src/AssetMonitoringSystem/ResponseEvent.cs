@@ -1,6 +1,6 @@
 using System;
 
-namespace Melrovio.DallaTra.Portal.Model.AssetMonitoringSytem
+namespace Melrovio.DallaTra.Portal.Model.AssetMonitoringSystem
 {
     using Melrovio.DallaTra.Enum;
 

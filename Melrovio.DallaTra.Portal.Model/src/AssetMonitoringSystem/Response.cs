@@ -1,4 +1,4 @@
-namespace Melrovio.DallaTra.Portal.Model.AssetMonitoringSytem
+namespace Melrovio.DallaTra.Portal.Model.AssetMonitoringSystem
 {
     using Melrovio.DallaTra.Enum;
 

@@ -1,6 +1,6 @@
 namespace Melrovio.DallaTra.Portal.Model.DTO
 {
-    public class SenquentialIDDto
+    public class SequentialIDDto
     {
         public string StartTime { get; set; }
         public string EndTime { get; set; }

@@ -2,7 +2,7 @@ using OSIsoft.AF;
 using System;
 using System.Collections.Generic;
 
-namespace Melrovio.DallaTra.Portal.Model.AssetMonitoringSytem
+namespace Melrovio.DallaTra.Portal.Model.AssetMonitoringSystem
 {
     /// <summary>
     /// AF security identity with its menus and mapped users.

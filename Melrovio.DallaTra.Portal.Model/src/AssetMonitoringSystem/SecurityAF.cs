@@ -1,4 +1,4 @@
-namespace Melrovio.DallaTra.Portal.Model.AssetMonitoringSytem
+namespace Melrovio.DallaTra.Portal.Model.AssetMonitoringSystem
 {
     /// <summary>
     /// Permission flags for a menu item, plus the owner's name.

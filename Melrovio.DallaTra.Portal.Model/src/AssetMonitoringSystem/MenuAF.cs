@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace Melrovio.DallaTra.Portal.Model.AssetMonitoringSytem
+namespace Melrovio.DallaTra.Portal.Model.AssetMonitoringSystem
 {
     /// <summary>
     /// Menu item with an AF security target and its permissions.

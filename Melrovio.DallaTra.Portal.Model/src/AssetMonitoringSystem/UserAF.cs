@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Melrovio.DallaTra.Portal.Model.AssetMonitoringSytem
+namespace Melrovio.DallaTra.Portal.Model.AssetMonitoringSystem
 {
     /// <summary>
     /// Signed-in user with menus, admin flag and group names.
