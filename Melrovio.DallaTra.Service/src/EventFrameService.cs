@@ -172,22 +172,22 @@ namespace Melrovio.DallaTra.Service
             }
         }
 
-        public void CreateEventsByTemplate(CustomEventFrameCreateDTO search)
+        public void CreateEventsByTemplate(CustomEventFrameCreateDTO request)
         {
             // The template name defaults to the manual template when blank, so the TemplateName
             // part of the check below can only fail if that setting is blank.
-            if (String.IsNullOrWhiteSpace(search.TemplateName))
-                search.TemplateName = AFConfig.Config.GetAppSetting("NameTemplateManual");
+            if (String.IsNullOrWhiteSpace(request.TemplateName))
+                request.TemplateName = AFConfig.Config.GetAppSetting("NameTemplateManual");
             // Offset 0 is rejected here because the loop would otherwise never advance sTime.
-            if (String.IsNullOrWhiteSpace(search.StartTime) || String.IsNullOrWhiteSpace(search.EndTime) || String.IsNullOrWhiteSpace(search.TemplateName) || search.Offset == 0)
+            if (String.IsNullOrWhiteSpace(request.StartTime) || String.IsNullOrWhiteSpace(request.EndTime) || String.IsNullOrWhiteSpace(request.TemplateName) || request.Offset == 0)
             {
                 throw new ArgumentException($"Preencha todos os campos para prosseguir! Campos: StartTime(string), EndTime(string), TemplateName(string), Offset(double) EX da data de inicio: *-5d");
             }
 
             // AFTime parses the strings, so relative expressions such as "*-5d" are accepted as
             // well as absolute dates.
-            var sTime = new AFTime(search.StartTime).LocalTime;
-            var eTime = new AFTime(search.EndTime).LocalTime;
+            var sTime = new AFTime(request.StartTime).LocalTime;
+            var eTime = new AFTime(request.EndTime).LocalTime;
 
 
             // One manual event is created per Offset-minute slice, from the start up to the end.
@@ -199,18 +199,18 @@ namespace Melrovio.DallaTra.Service
                 EventFrameAF eventFrame = new EventFrameAF()
                 {
                     StartTime = sTime,
-                    EndTime = sTime.AddMinutes(search.Offset),
+                    EndTime = sTime.AddMinutes(request.Offset),
                     Template = new TemplateAF()
                     {
-                        Name = search.TemplateName
+                        Name = request.TemplateName
                     },
-                    Line = search.Equipment
+                    Line = request.Equipment
                 };
 
 
                 // Each Create runs on its own, so if one slice throws (overlap, future end time),
                 // the loop stops and the slices already created are kept.
-                sTime = sTime.AddMinutes(search.Offset);
+                sTime = sTime.AddMinutes(request.Offset);
                 Create(eventFrame);
             }
 

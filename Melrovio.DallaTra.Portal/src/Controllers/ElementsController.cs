@@ -123,7 +123,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
          }
       }
       [ActionName("listAnalysisByElement"), HttpPost]
-      public IHttpActionResult ListElements(ElementAF element)
+      public IHttpActionResult listAnalysisByElement(ElementAF element)
       {
          try
          {

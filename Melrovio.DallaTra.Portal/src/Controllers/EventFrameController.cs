@@ -526,13 +526,13 @@ namespace Melrovio.DallaTra.Portal.Controllers
         [HttpPost]
         [ActionName("createEventFramesByHourAndTemplate")]
         [EventFrameAuthorize("Write")]
-        public IHttpActionResult CreateEventFramesByHourAndTemplate(CustomEventFrameCreateDTO search)
+        public IHttpActionResult CreateEventFramesByHourAndTemplate(CustomEventFrameCreateDTO request)
         {
             try
             {
                  // Any exception message, including unexpected ones, is returned to the client as
                  // is.
-                 _eventFrameService.CreateEventsByTemplate(search);
+                 _eventFrameService.CreateEventsByTemplate(request);
                 return Ok("Operação realizada com sucesso!");
             }
             catch (Exception ex)

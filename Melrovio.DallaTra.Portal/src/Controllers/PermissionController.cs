@@ -129,7 +129,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
 
         [HttpGet]
         [ActionName("getByMenuId")]
-        public IHttpActionResult getByTypeEquipment(Guid id)
+        public IHttpActionResult getByMenuId(Guid id)
         {
             try
             {

@@ -1223,13 +1223,13 @@ namespace Melrovio.DallaTra.Service.Service
         /// EndTime is null, the lifted comparison in the first test is false, so an open event that
         /// started before the period is not counted.
         /// </summary>
-        public bool CheckEventActiveInPeriod(EventFrameAF evt, Period day)
+        public bool CheckEventActiveInPeriod(EventFrameAF evt, Period period)
         {
-            if (evt.EndTime > day.StartTime && evt.StartTime < day.StartTime)
+            if (evt.EndTime > period.StartTime && evt.StartTime < period.StartTime)
             {
                 return true;
             }
-            else if (evt.StartTime >= day.StartTime && evt.StartTime <= day.EndTime)
+            else if (evt.StartTime >= period.StartTime && evt.StartTime <= period.EndTime)
             {
                 return true;
             }
@@ -1242,7 +1242,7 @@ namespace Melrovio.DallaTra.Service.Service
         /// from 00:00 to 23:59:59, an event from 22:00 the previous day to 02:00 gives 2 h. An
         /// event from 20:00 to 03:00 the next day gives about 3.99 h.
         /// </summary>
-        public TimeSpan CalculateDurationEventInDate(EventFrameAF evt, Period day)
+        public TimeSpan CalculateDurationEventInDate(EventFrameAF evt, Period period)
         {
             TimeSpan total;
 
@@ -1250,17 +1250,17 @@ namespace Melrovio.DallaTra.Service.Service
             // none of the first three and takes its own Duration in the else branch. A null
             // EndTime makes every comparison with it false, so that event also falls through to
             // the else.
-            if (evt.StartTime <= day.StartTime && evt.EndTime < day.EndTime)
+            if (evt.StartTime <= period.StartTime && evt.EndTime < period.EndTime)
             {
-                total = evt.EndTime.Value - day.StartTime;
+                total = evt.EndTime.Value - period.StartTime;
             }
-            else if (evt.StartTime <= day.StartTime && evt.EndTime >= day.EndTime)
+            else if (evt.StartTime <= period.StartTime && evt.EndTime >= period.EndTime)
             {
-                total = day.EndTime - day.StartTime;
+                total = period.EndTime - period.StartTime;
             }
-            else if (evt.StartTime >= day.StartTime && evt.EndTime >= day.EndTime)
+            else if (evt.StartTime >= period.StartTime && evt.EndTime >= period.EndTime)
             {
-                total = day.EndTime - evt.StartTime;
+                total = period.EndTime - evt.StartTime;
             }
             else
             {

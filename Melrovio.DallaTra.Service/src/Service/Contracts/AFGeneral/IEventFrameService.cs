@@ -22,7 +22,7 @@ namespace Melrovio.DallaTra.Service.Service.Contracts.AFGeneral
     {
         EventFrameAF Create(EventFrameAF eventFrame);
 
-        void CreateEventsByTemplate(CustomEventFrameCreateDTO search);
+        void CreateEventsByTemplate(CustomEventFrameCreateDTO request);
 
         EventFrameAF UpdateEventFrame(EventFrameAF eventFrame);
 

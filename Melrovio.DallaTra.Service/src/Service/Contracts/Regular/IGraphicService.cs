@@ -64,9 +64,9 @@ namespace Melrovio.DallaTra.Service.Service.Contracts.Regular
         /// Tells whether the event falls at least partly inside the given period;
         /// CalculateDurationEventInDate returns the time span that lies inside it.
         /// </summary>
-        bool CheckEventActiveInPeriod(EventFrameAF evt, Period day);
+        bool CheckEventActiveInPeriod(EventFrameAF evt, Period period);
 
-        TimeSpan CalculateDurationEventInDate(EventFrameAF evt, Period day);
+        TimeSpan CalculateDurationEventInDate(EventFrameAF evt, Period period);
 
         GraphicSearchView GetGraphicSearchForViewAir();
 
