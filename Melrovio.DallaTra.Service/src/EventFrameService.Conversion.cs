@@ -200,7 +200,6 @@ namespace Melrovio.DallaTra.Service
             var strTemplate = AFConfig.Config.GetAppSetting("NameTemplateElementLine");
             var strAttloss = AFConfig.Config.GetAppSetting("AttributeNameLoss");
             var strTypeDetail = AFConfig.Config.GetAppSetting("AttributeTypeDetail");
-            var listStringToChart = new List<string>{ "filtro", "detalhamento", "apontamento", "gráfico" };
             var strLine = AFConfig.Config.GetAppSetting("AttributeNameLine");
             var strLostT = AFConfig.Config.GetAppSetting("AttributeNameLossT");
             var strLostM3 = AFConfig.Config.GetAppSetting("AttributeNameLossM3");

@@ -34,7 +34,6 @@ namespace Melrovio.DallaTra.Service
             var templateElementLine = AFConfig.Config.GetAppSetting("NameTemplateElementLine");
             var attributeNameLoss = AFConfig.Config.GetAppSetting("AttributeNameLoss");
             var attributeTypeDetail = AFConfig.Config.GetAppSetting("AttributeTypeDetail");
-            var attributeGroupColumnDefault = new List<string> { "filtro", "detalhamento", "apontamento", "gráfico" };
             var attributeNameLine = AFConfig.Config.GetAppSetting("AttributeNameLine");
             var attributeNameLossT = AFConfig.Config.GetAppSetting("AttributeNameLossT");
             var attributeToAddEvento = AFConfig.Config.GetAppSetting("AttributeNameEvento");
@@ -229,8 +228,6 @@ namespace Melrovio.DallaTra.Service
         /// </summary>
         public IEnumerable<AFEventFrame> GetEventsLossAirOnMemory(SearchEvent search)
         {
-            var eventFramesAfTransfer = new List<EventFrameAF>();
-            var listEventFrame = new List<AFEventFrame>();
             List<AFEventFrame> list = new List<AFEventFrame>();
 
             if (search.StartTime > search.EndTime)

@@ -86,8 +86,6 @@ namespace Melrovio.DallaTra.Service
                         // planned. A longer one is split further down instead.
                         if (eventoStop != null && CalcularHorasEntreDatas(paradaCandidata.StartTime, paradaCandidata.EndTime) <= maximo)
                         {
-                            var nomeEvent = eventoStop.Name;
-
                             _attributeService.SetAttributeValueEventFrame(afEventFrame, eventoStop.Name, attributeName, new AFTime(afEventFrame.StartTime));
                             _attributeService.SetAttributeValueEventFrame(afEventFrame, eventoStop.ID, attributeName, attributeId, new AFTime(afEventFrame.StartTime));
 
