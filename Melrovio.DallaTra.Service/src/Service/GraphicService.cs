@@ -615,13 +615,6 @@ namespace Melrovio.DallaTra.Service.Service
                     }
                 }
 
-                if (graphicRequest.timeMeasure != TimeMeasure.Daily && graphicRequest.timeMeasure != TimeMeasure.Weekly)
-                {
-                    int month = partStartTime.Month;
-                    int year = partStartTime.Year;
-                    int days = DateTime.DaysInMonth(year, month);
-                }
-
                 if (events > 0)
                 {
                     // MTTR is the mean clipped event duration in the bucket. Example: 3 events
