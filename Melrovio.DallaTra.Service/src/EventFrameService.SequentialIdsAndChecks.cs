@@ -20,7 +20,7 @@ using OSIsoft.AF.Time;
 using OSIsoft.AF.Data;
 using Melrovio.DallaTra.Service.Service;
 using Melrovio.DallaTra.Configuration;
-using Melrovio.DallaTra.Service.Infraestructure;
+using Melrovio.DallaTra.Service.Infrastructure;
 using AFConfig = Melrovio.DallaTra.Configuration.AFConfig;
 using FileConfig = Melrovio.DallaTra.Configuration.FileConfig;
 

@@ -1,7 +1,7 @@
 using Melrovio.DallaTra.Util.Extensions;
 using OSIsoft.AF.EventFrame;
 
-namespace Melrovio.DallaTra.Service.Infraestructure
+namespace Melrovio.DallaTra.Service.Infrastructure
 {
     public static class EventFrameExtensions
     {
