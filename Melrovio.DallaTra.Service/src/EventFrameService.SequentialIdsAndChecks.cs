@@ -367,7 +367,7 @@ namespace Melrovio.DallaTra.Service
             // Unifying needs at least two events.
             if (listEventFrames.Count < 2)
             {
-                throw new NumberUnselectedMinimumStopsException(MessageException.NumberUnselectedMinimumOccurences());
+                throw new NumberUnselectedMinimumStopsException(MessageException.NumberUnselectedMinimumOccurrences());
             }
 
             this.CheckIsEndTimeGreatherThenMaxTime(listEventFrames);

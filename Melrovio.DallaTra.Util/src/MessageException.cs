@@ -17,11 +17,11 @@ namespace Melrovio.DallaTra.Util
         
         public static string DefaultHttpErrorResponse = "Houve um erro ao processar a requisição!";
 
-        public static string DefaultHttpSucessResponse = "Requisição realizada com sucesso!";
+        public static string DefaultHttpSuccessResponse = "Requisição realizada com sucesso!";
 
         public static string OnlyXLSXExtensionAllowed = "Apenas extensões .xlsx são permitidas!";
 
-        public static string SucessUploadWithExceptions = "Upload realizado, porém alguns registros não foram inseridos. Verifique na planilha quais registros estão com os campos motivo/redução LTH/tempo vazios ou zerados";
+        public static string SuccessUploadWithExceptions = "Upload realizado, porém alguns registros não foram inseridos. Verifique na planilha quais registros estão com os campos motivo/redução LTH/tempo vazios ou zerados";
 
         #region Cause
 
@@ -238,7 +238,7 @@ namespace Melrovio.DallaTra.Util
             return "Fim não pode ser superior que a data atual.";
         }
 
-        public static string NumberUnselectedMinimumOccurences()
+        public static string NumberUnselectedMinimumOccurrences()
         {
             return "Quantidade de eventos minimo não selecionado.";
         }

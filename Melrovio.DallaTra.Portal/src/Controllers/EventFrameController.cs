@@ -420,7 +420,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
                 // fails both reports the selection error.
                 if (!copyPasteRequest.eventFrameAFs.Any())
                 {
-                    throw new NumberUnselectedMinimumEventsException(MessageException.NumberUnselectedMinimumOccurences());
+                    throw new NumberUnselectedMinimumEventsException(MessageException.NumberUnselectedMinimumOccurrences());
                 }
                 else if (copyPasteRequest.idEventCopied == Guid.Empty)
                 {

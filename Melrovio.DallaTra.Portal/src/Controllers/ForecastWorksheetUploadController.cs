@@ -40,7 +40,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
                 // The service returns true when it read the file but hit problems along the way;
                 // that still counts as a successful upload with a different message.
                 bool hasException = false;
-                string httpResponse = MessageException.DefaultHttpSucessResponse;
+                string httpResponse = MessageException.DefaultHttpSuccessResponse;
 
                 // A missing file and an empty file are both reported as a read error without
                 // calling the service.
@@ -55,7 +55,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
 
                 if (hasException)
                 {
-                    httpResponse = MessageException.SucessUploadWithExceptions; 
+                    httpResponse = MessageException.SuccessUploadWithExceptions; 
                 }
 
                 return Ok(httpResponse);
