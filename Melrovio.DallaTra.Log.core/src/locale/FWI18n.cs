@@ -253,9 +253,5 @@ namespace Melrovio.DallaTra.Log.core.locale
                 }
             }
         }
-
-        private void buildI18nServer()
-        {
-        }
     }
 }

@@ -1,5 +1,5 @@
 using System.IO;
-using System.Collections;
+using System.Collections.Generic;
 
 namespace Melrovio.DallaTra.Log.core.locale
 {
@@ -16,7 +16,7 @@ namespace Melrovio.DallaTra.Log.core.locale
 			StreamReader inputStream = new StreamReader(p_FilePath);
 			string input = "";
 
-			ArrayList output = new ArrayList();
+			List<string> output = new List<string>();
 
 			while (input != null)
 			{
@@ -26,13 +26,7 @@ namespace Melrovio.DallaTra.Log.core.locale
 			}
 			inputStream.Close();
 
-			output.TrimToSize();
-			string[] fullString= new string[output.Count];
-			for (int i = 0; i < output.Count; i++)
-			{
-				fullString[i]= (string)output[i];
-			}
-            return fullString;
+            return output.ToArray();
 		}
 		
 		public static void writeLocale(string p_FilePath, string[] p_Data)
