@@ -718,14 +718,14 @@ namespace Melrovio.DallaTra.Service.Service
         /// <summary>
         /// Remove o prefixo de categoria de elemento
         /// </summary>
-        /// <param name="CategoryPrefix"></param>
+        /// <param name="categoryPrefix"></param>
         /// <param name="category"></param>
         /// <returns></returns>
-        public string RemovePrefixCategoryElements(string CategoryPrefix, string category)
+        public string RemovePrefixCategoryElements(string categoryPrefix, string category)
         {
-            // CategoryPrefix is used as a regular expression pattern, so characters like '.' or
+            // categoryPrefix is used as a regular expression pattern, so characters like '.' or
             // '(' in it act as regex syntax.
-            return (Regex.Replace(category, CategoryPrefix, string.Empty).Trim());
+            return Regex.Replace(category, categoryPrefix, string.Empty).Trim();
         }
 
         /// <summary>

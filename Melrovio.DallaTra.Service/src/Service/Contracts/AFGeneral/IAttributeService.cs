@@ -80,7 +80,7 @@ namespace Melrovio.DallaTra.Service.Service.Contracts.AFGeneral
         List<AttributeAF> GetAFAttributesByCategory(string categoryName);
         List<AttributeAF> ConfigureAttributes(List<AttributeAF> attributeAFs);
         void SetOptionsTableAttribute(AttributeAF attributeAF);
-        string RemovePrefixCategoryElements(string CategoryPrefix, string category);
+        string RemovePrefixCategoryElements(string categoryPrefix, string category);
         DataTable GetDataTableAttribute(List<AttributeAF> attributes, string nameAttribute);
         AFAttribute GetAttributeByEventFrame(AFEventFrame eventFrame, string nameAttribute);
         /// <summary>
