@@ -5,7 +5,6 @@ using System.Web.Http;
 using System.Web.Http.Results;
 using Melrovio.DallaTra.Log.core.log;
 using Melrovio.DallaTra.CustomException;
-using Melrovio.DallaTra.Enum;
 using Melrovio.DallaTra.Portal.Model;
 using Melrovio.DallaTra.Portal.Model.AssetMonitoringSystem;
 using Melrovio.DallaTra.Service.Service.Contracts.AFTable;
@@ -167,12 +166,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             catch (Exception e)
             {
                 FWLog.DoLog(LogLevel.FATAL, "Houve um erro no método AddDefaultPermissions!", e);
-                var result = new ResponseEvent<string>()
-                {
-                    Status = Enums.StatusResponse.Error,
-                    Message = "Exceção inesperada: "
-                };
-                return BadRequest(result.Message);
+                return BadRequest("Exceção inesperada: ");
             }
         }
 

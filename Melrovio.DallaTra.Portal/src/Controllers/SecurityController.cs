@@ -87,8 +87,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             catch (Exception ex)
             {
                 FWLog.DoLog(LogLevel.INFO, $"Erro ao executar a função SecurityController.GetUsers {ex.Message}. {ex.StackTrace}");
-                ResponseEvent<string> response = new ResponseEvent<string>() { Status = Enums.StatusResponse.Error, Message = "Exceção inesperada: "};
-                return BadRequest(response.Message);
+                return BadRequest("Exceção inesperada: ");
             }
 
         }
@@ -111,8 +110,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             catch (Exception ex)
             {
                 FWLog.DoLog(LogLevel.INFO, $"Erro ao executar a função SecurityController.AddUser {ex.Message}. {ex.StackTrace}");
-                ResponseEvent<string> responseerror = new ResponseEvent<string>() { Status = Enums.StatusResponse.Error, Message = "Exceção inesperada: " };
-                return BadRequest(responseerror.Message);
+                return BadRequest("Exceção inesperada: ");
             }
 
         }
@@ -134,8 +132,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             catch (Exception ex)
             {
                 FWLog.DoLog(LogLevel.INFO, $"Erro ao executar a função SecurityController.RemoveUser {ex.Message}. {ex.StackTrace}");
-                ResponseEvent<string> response = new ResponseEvent<string>() { Status = Enums.StatusResponse.Error, Message = "Exceção inesperada: " };
-                return BadRequest(response.Message);
+                return BadRequest("Exceção inesperada: ");
             }
 
         }
@@ -159,8 +156,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             catch (Exception ex)
             {
                 FWLog.DoLog(LogLevel.INFO, $"Erro ao executar a função SecurityController.AddIdentity {ex.Message}. {ex.StackTrace}");
-                ResponseEvent<string> response = new ResponseEvent<string>() { Status = Enums.StatusResponse.Error, Message = "Exceção inesperada: " };
-                return BadRequest(response.Message);
+                return BadRequest("Exceção inesperada: ");
             }
 
         }
@@ -178,8 +174,7 @@ namespace Melrovio.DallaTra.Portal.Controllers
             catch (Exception ex)
             {
                 FWLog.DoLog(LogLevel.INFO, $"Erro ao executar a função SecurityController.HasIdentityPermission { ex.Message }. {ex.StackTrace}");
-                ResponseEvent<string> response = new ResponseEvent<string>() { Status = Enums.StatusResponse.Error, Message = "Exceção inesperada: " };
-                return BadRequest(response.Message);
+                return BadRequest("Exceção inesperada: ");
             }
 
         }
