@@ -1,5 +1,3 @@
-#region
-
 using System;
 using System.Web.Http;
 using System.Web.Http.Results;
@@ -9,8 +7,6 @@ using Melrovio.DallaTra.Portal.Model;
 using Melrovio.DallaTra.Portal.Model.AssetMonitoringSystem;
 using Melrovio.DallaTra.Service.Service.Contracts.AFTable;
 using Melrovio.DallaTra.Service.Service.Contracts.AFGeneral;
-
-#endregion
 
 namespace Melrovio.DallaTra.Portal.Controllers
 {
